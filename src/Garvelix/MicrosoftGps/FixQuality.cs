@@ -1,0 +1,12 @@
+namespace Garvelix.MicrosoftGps
+{
+    /// <summary>
+    /// Unknown is first, so a default or zeroed value reads as Unknown.
+    /// </summary>
+    internal enum FixQuality
+    {
+        Unknown,
+        Gps,
+        DGps
+    }
+}
