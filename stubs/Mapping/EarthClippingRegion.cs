@@ -17,10 +17,10 @@ namespace Garvelix.Mapping
             this.FurthestSouth = furthestSouth;
         }
 
-        public double FurthestWest { get; private set; }
-        public double FurthestNorth { get; private set; }
-        public double FurthestEast { get; private set; }
-        public double FurthestSouth { get; private set; }
+        public double FurthestWest { get; set; }
+        public double FurthestNorth { get; set; }
+        public double FurthestEast { get; set; }
+        public double FurthestSouth { get; set; }
 
         /// <summary>Width in degrees of longitude.</summary>
         public double Width { get { return this.FurthestEast - this.FurthestWest; } }

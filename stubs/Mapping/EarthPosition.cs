@@ -107,7 +107,9 @@ namespace Garvelix.Mapping
             return double.Parse(d, CultureInfo.InvariantCulture) + minutes / 60.0 + seconds / 3600.0;
         }
 
-        static readonly Regex part = new Regex(@"([NSEW])?\s*(-?\d+(?:\.\d+)?)((?:\s+\d+(?:\.\d+)?){0,2})\s*([NSEW])?", RegexOptions.IgnoreCase);
+        // Hemisphere letters either all before their numbers or all after them.
+        static readonly Regex letterFirst = new Regex(@"([NSEW])\s*(-?\d+(?:\.\d+)?)((?:\s+\d+(?:\.\d+)?){0,2})()", RegexOptions.IgnoreCase);
+        static readonly Regex letterLast = new Regex(@"()(-?\d+(?:\.\d+)?)((?:\s+\d+(?:\.\d+)?){0,2})\s*([NSEW])?", RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Accepts the plain form and looser ones: hemisphere letters before or after, degrees with
@@ -121,13 +123,13 @@ namespace Garvelix.Mapping
             try { return Parse(s); } catch (FormatException) { }
 
             string text = s.Replace(",", " ").Trim();
-            MatchCollection matches = part.Matches(text);
+            MatchCollection matches = (Regex.IsMatch(text, "^[NSEWnsew]") ? letterFirst : letterLast).Matches(text);
             if (matches.Count != 2) return Unknown;
             double? lat = null, lon = null;
             for (int i = 0; i < 2; i++)
             {
                 Match m = matches[i];
-                string letter = m.Groups[1].Success ? m.Groups[1].Value : (m.Groups[4].Success ? m.Groups[4].Value : null);
+                string letter = m.Groups[1].Length > 0 ? m.Groups[1].Value : (m.Groups[4].Length > 0 ? m.Groups[4].Value : null);
                 bool isLat = letter != null ? "NS".IndexOf(char.ToUpperInvariant(letter[0])) >= 0 : i == 0;
                 double value = ReadAngle(m.Groups[2].Value, m.Groups[3].Value, isLat, letter != null);
                 if (letter != null && "SW".IndexOf(char.ToUpperInvariant(letter[0])) >= 0) value = -value;

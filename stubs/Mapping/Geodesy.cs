@@ -248,7 +248,7 @@ namespace Garvelix.Mapping
     /// </summary>
     public struct Velocity
     {
-        private readonly double direction;
+        private double direction;
         private readonly double speed;
 
         public Velocity(double direction, double speed)
@@ -259,7 +259,7 @@ namespace Garvelix.Mapping
 
         public static readonly Velocity Invalid = new Velocity(double.NaN, double.NaN);
 
-        public double Direction { get { return this.direction; } }
+        public double Direction { get { return this.direction; } set { this.direction = value; } }
         public double Speed { get { return this.speed; } }
 
         public static bool operator ==(Velocity a, Velocity b) { return a.direction.Equals(b.direction) && a.speed.Equals(b.speed); }
