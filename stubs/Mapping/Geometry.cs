@@ -203,6 +203,8 @@ namespace Garvelix.Mapping
             double startRadius = GreatCircle.CalculateDistance(this.Point, this.From);
             double finishRadius = GreatCircle.CalculateDistance(this.Point, this.To);
             double sweep = BearingUtilities.Normalize(this.Clockwise ? finishBearing - startBearing : startBearing - finishBearing);
+            // Coinciding start and finish bearings make a whole circle.
+            if (sweep == 0) sweep = 360;
             int steps = Math.Max(1, (int)Math.Ceiling(sweep / StepDegrees));
             this.StartCalculatedIndex = points.Count;
             points.Add(this.From);
