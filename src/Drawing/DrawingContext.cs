@@ -208,7 +208,7 @@ namespace Garvelix.PelroZo.Drawing
 			{
 				// Dashed pens of thickness 1.5 or more are drawn by NativeSupport on the bitmap as
 				// a closed outline. Solid or thinner pens go through Graphics.
-				if (pen.DashStyle != System.Drawing.Drawing2D.DashStyle.Solid && pen.Thickness >= 1.5)
+				if (pen.DashStyle != PelroZoDashStyle.Solid && pen.Thickness >= 1.5)
 				{
 					PointF[] points = new PointF[] {
 						new PointF(bounds.X, bounds.Y), 
@@ -237,7 +237,7 @@ namespace Garvelix.PelroZo.Drawing
 				graphics.DrawRectangle(bounds, brush, null);
 			if (pen != null)
 			{
-				if (pen.DashStyle != System.Drawing.Drawing2D.DashStyle.Solid && pen.Thickness >= 1.5)
+				if (pen.DashStyle != PelroZoDashStyle.Solid && pen.Thickness >= 1.5)
 				{
 					PointF[] points = new PointF[] {
 						new PointF(bounds.X, bounds.Y), 
@@ -279,7 +279,7 @@ namespace Garvelix.PelroZo.Drawing
 			}
 			if (pen != null)
 			{
-				if (pen.DashStyle != System.Drawing.Drawing2D.DashStyle.Solid && pen.Thickness >= 1.5)
+				if (pen.DashStyle != PelroZoDashStyle.Solid && pen.Thickness >= 1.5)
 				{
 					NativeSupport.DrawDottedLine(bitmap, polygon, pen.Thickness, true, pen.Color, pen.DashStyle);
 
@@ -297,7 +297,7 @@ namespace Garvelix.PelroZo.Drawing
 		public void DrawLines(PelroZoPen pen, PointF[] points)
 		{
 			// Same split as for rectangles, but the path is left open.
-			if (pen.DashStyle != System.Drawing.Drawing2D.DashStyle.Solid && pen.Thickness >= 1.5)
+			if (pen.DashStyle != PelroZoDashStyle.Solid && pen.Thickness >= 1.5)
 			{
 				NativeSupport.DrawDottedLine(bitmap, points, pen.Thickness, false, pen.Color, pen.DashStyle);
 

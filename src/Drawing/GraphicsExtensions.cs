@@ -132,7 +132,7 @@ namespace Garvelix.PelroZo.Drawing
         /// Grows the rectangle by x on the left and right and by y on the top and bottom. For
         /// example, (10,10,20,20) inflated by 2,3 gives (8,7,24,26).
         /// </summary>
-        public static RectangleF InflateRect(RectangleF rect, float x, float y)
+        public static RectangleF InflateRect(this RectangleF rect, float x, float y)
         {
             rect.X -= x;
             rect.Y -= y;

@@ -111,7 +111,7 @@ namespace Garvelix.PelroZo.Drawing
                 {
                     return ExecuteCodeArm(method);
                 }
-                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_IX86_MACHINE)
+                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_INTEL)
                 {
                     return ExecuteCode86(method);
                 }
@@ -124,7 +124,7 @@ namespace Garvelix.PelroZo.Drawing
                 {
                     DrawPolygonArm(destinationArray, stride, bitmapWidth, bitmapHeight, poly, pointCount, width, miter, color);
                 }
-                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_IX86_MACHINE)
+                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_INTEL)
                 {
                     DrawPolygon86(destinationArray, stride, bitmapWidth, bitmapHeight, poly, pointCount, width, miter, color);
                 }
@@ -136,7 +136,7 @@ namespace Garvelix.PelroZo.Drawing
                 {
                     DrawLinesArm(destinationArray, stride, bitmapWidth, bitmapHeight, poly, pointCount, width, miter, color);
                 }
-                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_IX86_MACHINE)
+                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_INTEL)
                 {
                     DrawLines86(destinationArray, stride, bitmapWidth, bitmapHeight, poly, pointCount, width, miter, color);
                 }
@@ -148,7 +148,7 @@ namespace Garvelix.PelroZo.Drawing
                 {
                     FillPolygonTextureArm(destinationArray, stride, width, height, poly, pointCount, sourceArray);
                 }
-                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_IX86_MACHINE)
+                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_INTEL)
                 {
                     FillPolygonTexture86(destinationArray, stride, width, height, poly, pointCount, sourceArray);
                 }
@@ -160,7 +160,7 @@ namespace Garvelix.PelroZo.Drawing
                 {
                     FillPolygonSolidArm(destinationArray, stride, width, height, poly, pointCount, mustBeZero, mustBeZero2, color);
                 }
-                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_IX86_MACHINE)
+                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_INTEL)
                 {
                     FillPolygonSolid86(destinationArray, stride, width, height, poly, pointCount, mustBeZero, mustBeZero2, color);
                 }
@@ -172,7 +172,7 @@ namespace Garvelix.PelroZo.Drawing
                 {
                     FillPolygonSolidArm(destinationArray, stride, width, height, poly, pointCount, startIndices, startIndexCount, color);
                 }
-                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_IX86_MACHINE)
+                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_INTEL)
                 {
                     FillPolygonSolid86(destinationArray, stride, width, height, poly, pointCount, startIndices, startIndexCount, color);
                 }
@@ -184,7 +184,7 @@ namespace Garvelix.PelroZo.Drawing
                 {
                     FillPolygonHatchedArm(destinationArray, stride, width, height, poly, pointCount, mustBeZero, mustBeZero2, foregroundColor, backgroundColor);
                 }
-                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_IX86_MACHINE)
+                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_INTEL)
                 {
                     FillPolygonHatched86(destinationArray, stride, width, height, poly, pointCount, mustBeZero, mustBeZero2, foregroundColor, backgroundColor);
                 }
@@ -196,7 +196,7 @@ namespace Garvelix.PelroZo.Drawing
                 {
                     FillPolygonHatchedArm(destinationArray, stride, width, height, poly, pointCount, startIndices, startIndexCount, foregroundColor, backgroundColor);
                 }
-                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_IX86_MACHINE)
+                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_INTEL)
                 {
                     FillPolygonHatched86(destinationArray, stride, width, height, poly, pointCount, startIndices, startIndexCount, foregroundColor, backgroundColor);
                 }
@@ -208,7 +208,7 @@ namespace Garvelix.PelroZo.Drawing
                 {
                     FillRectangleSolidArm(destinationArray, stride, bitmapWidth, bitmapHeight, x, y, width, height, color);
                 }
-                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_IX86_MACHINE)
+                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_INTEL)
                 {
                     FillRectangleSolid86(destinationArray, stride, bitmapWidth, bitmapHeight, x, y, width, height, color);
                 }
@@ -220,7 +220,7 @@ namespace Garvelix.PelroZo.Drawing
                 {
                     FillRectangleHatchedArm(destinationArray, stride, bitmapWidth, bitmapHeight, x, y, width, height, foregroundColor, backgroundColor);
                 }
-                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_IX86_MACHINE)
+                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_INTEL)
                 {
                     FillRectangleHatched86(destinationArray, stride, bitmapWidth, bitmapHeight, x, y, width, height, foregroundColor, backgroundColor);
                 }
@@ -232,7 +232,7 @@ namespace Garvelix.PelroZo.Drawing
                 {
                     RotateArm(destinationArray, sourceArray, width, height, xStepW, yStepW, xStepH, yStepH, bmpSize, scale);
                 }
-                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_IX86_MACHINE)
+                else if (processorArchitecture == SysInfo.ProcessorArchitecture.PROCESSOR_ARCHITECTURE_INTEL)
                 {
                     Rotate86(destinationArray, sourceArray, width, height, xStepW, yStepW, xStepH, yStepH, bmpSize, scale);
                 }
