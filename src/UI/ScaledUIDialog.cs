@@ -8,7 +8,6 @@ using System.ComponentModel;
 using Microsoft.WindowsCE.Forms;
 
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Platform;
 
 using Garvelix.PelroZo.UI;
 

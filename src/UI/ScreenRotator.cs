@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using Microsoft.WindowsCE.Forms;
 
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Platform;
-using Garvelix.PelroZo.Settings;
 
 namespace Garvelix.PelroZo.UI {
     internal class ScreenRotator : Form {
