@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using Garvelix.PelroZo.HSA;
 
 namespace Garvelix.PelroZo.Drawing
 {
