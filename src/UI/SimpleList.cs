@@ -47,6 +47,7 @@ namespace Garvelix.PelroZo.UI
         /// </summary>
         public void SetItems(List<SimpleListItem> newItems)
         {
+            SelectedIndex = -1;
             foreach (SimpleListItem item in items)
                 item.parent = null;
 
@@ -57,7 +58,6 @@ namespace Garvelix.PelroZo.UI
                 items[i].index = i;
             }
 
-            SelectedIndex = -1;
             InvalidateMeasure();
         }
 
