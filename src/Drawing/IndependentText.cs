@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Garvelix.Mapping;
 
 namespace Garvelix.PelroZo.Drawing
 {
@@ -174,7 +175,8 @@ namespace Garvelix.PelroZo.Drawing
 			if (allowWrap)
 				vAlign = TextVAlign.Top;
 
-			using (TextFormattingInformation fi = TextFormattingInformation.CreateFormattingInformation(false, allowWrap, hAlign, vAlign, true))
+			// TextHAlign and TextVAlign list their values in StringAlignment's order: Near, Center, Far.
+			using (TextFormattingInformation fi = TextFormattingInformation.CreateFormattingInformation(false, allowWrap, (StringAlignment)hAlign, (StringAlignment)vAlign, true))
 			{
 				DrawText(graphics, text, font, bounds, fi, foreColor, shadowColor);
 			}
