@@ -56,31 +56,36 @@ namespace Garvelix.Aviation
             }
         }
 
+        /// <summary>
+        /// Name, NameOnly and Brief give the name (the identifier when there is no name), Type the
+        /// kind, Short the title, Full the title and kind on one line (warnings join several with
+        /// commas). Multiline, Plain and Extended give the title, then the kind and each detail on
+        /// lines of their own; HTML the same with the details joined by &lt;br&gt;. In every
+        /// multi-line form the first line is the heading and ends with "\r\n".
+        /// </summary>
         public string Format(EntityInformationFormattingType format)
         {
             switch (format)
             {
                 case EntityInformationFormattingType.Name:
                 case EntityInformationFormattingType.NameOnly:
+                case EntityInformationFormattingType.Brief:
                     return name.Length > 0 ? name : Title;
                 case EntityInformationFormattingType.Type:
                     return kind;
                 case EntityInformationFormattingType.Short:
                     return Title;
-                case EntityInformationFormattingType.Brief:
-                    return kind.Length > 0 && kind != Title ? kind + ": " + Title : Title;
+                case EntityInformationFormattingType.Full:
+                    return kind.Length > 0 && kind != Title ? Title + " (" + kind + ")" : Title;
                 case EntityInformationFormattingType.HTML:
                     {
-                        StringBuilder html = new StringBuilder();
-                        html.Append("<b>").Append(Escape(Title)).Append("</b>");
-                        if (kind.Length > 0) html.Append("<br>").Append(Escape(kind));
-                        foreach (string line in lines) html.Append("<br>").Append(Escape(line));
-                        return html.ToString();
+                        List<string> body = new List<string>();
+                        if (kind.Length > 0) body.Add(Escape(kind));
+                        foreach (string line in lines) body.Add(Escape(line));
+                        return Escape(Title) + "\r\n" + string.Join("<br>", body.ToArray());
                     }
                 default:
                     {
-                        // Multiline, Plain, Full, Extended: the title is the first line (the
-                        // Inspect menu takes it as the heading), the rest follow one per line.
                         StringBuilder text = new StringBuilder(Title);
                         if (kind.Length > 0) text.Append("\r\n").Append(kind);
                         foreach (string line in lines) text.Append("\r\n").Append(line);
