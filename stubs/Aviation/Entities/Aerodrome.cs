@@ -436,11 +436,8 @@ namespace Garvelix.Aviation
                         }
                     }
                     EarthClippingRegion region = new EarthClippingRegion(Position);
-                    foreach (EarthPosition point in points)
-                    {
-                        for (int bearing = 0; bearing < 360; bearing += 90)
-                            region.AddRangePoint(GreatCircle.CalculatePosition(point, bearing, 0.5));
-                    }
+                    foreach (EarthPosition point in points) region.AddRangePoint(point);
+                    region.Inflate(0.5);
                     groundClippingRegion = region;
                 }
                 return groundClippingRegion;

@@ -17,18 +17,14 @@ namespace Garvelix.Aviation
     public abstract partial class Waypoint : Entity
     {
         readonly string identifier;
-        readonly EarthPosition position;
 
         protected Waypoint(string identifier, string name, EarthPosition position)
             : base(name ?? string.Empty, new PositionGeometry(position))
         {
             this.identifier = identifier ?? string.Empty;
-            this.position = position;
         }
 
         public string Identifier { get { return identifier; } }
-
-        public override EarthPosition Position { get { return position; } }
 
         /// <summary>A readable name for lists and text: the identifier and name together.</summary>
         public string NameWithIdentifierPrefix
@@ -53,7 +49,7 @@ namespace Garvelix.Aviation
         {
             EntityText text = new EntityText(KindName, Name, identifier);
             Describe(text);
-            text.AddPosition(position);
+            text.AddPosition(Position);
             return text;
         }
 
