@@ -108,7 +108,7 @@ namespace Garvelix.PelroZo.Briefing
 			{
 				// Each string holds a date line, a CRLF, then the report. Reports that fail to
 				// parse come back null and are dropped silently.
-				Metar metar = Metar.Parse(reader.ReadString());
+				Metar metar = Aviation.Weather.Metar.Parse(reader.ReadString());
 				if(metar != null)
 				{
 					package.Metar.Add(metar);
@@ -120,7 +120,7 @@ namespace Garvelix.PelroZo.Briefing
 			package.Taf.Capacity = (int)count;
 			for(int i = 0; i < count; i++)
 			{
-				Taf fc = Taf.Parse(reader.ReadString());
+				Taf fc = Aviation.Weather.Taf.Parse(reader.ReadString());
 				if(fc != null)
 				{
 					package.Taf.Add(fc);
