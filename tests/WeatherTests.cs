@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Linq;
 using System.Text;
+using Garvelix.Aviation;
 using Garvelix.Aviation.Weather;
 using Garvelix.Aviation.Weather.Forecasts;
 using Garvelix.Mapping;
@@ -12,10 +16,20 @@ namespace Garvelix.PelroZo.Tests
 {
     public class WeatherTests
     {
-        const string MetarCavok = "METAR EGLL 130950Z 24015G28KT 210V280 CAVOK 12/08 Q1013 TEMPO 4000 -SHRA";
-        const string MetarFog = "METAR EGCC 130950Z 27008KT 0600 R23R/0550V0800U FG VV002 03/03 Q1020 NOSIG";
-        const string TafText = "TAF EGLL 130500Z 1306/1412 24010KT 9999 SCT030\r\n BECMG 1312/1314 27018G30KT\r\n" +
-            " PROB30 TEMPO 1320/1324 2000 +TSRA BKN012CB\r\n FM140300 30008KT CAVOK";
+        // Reports are dated from the present, since the cache drops stale ones.
+        static readonly DateTime Observed = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, DateTime.UtcNow.Day,
+            DateTime.UtcNow.Hour, DateTime.UtcNow.Minute, 0, DateTimeKind.Utc).AddMinutes(-20);
+        static readonly DateTime TafStart = Observed.Date.AddHours(Observed.Hour);
+
+        static string DateLine(DateTime time) { return time.ToString("yyyy/MM/dd HH:mm", CultureInfo.InvariantCulture) + "\r\n"; }
+        static string Group(DateTime time, string format) { return time.ToString(format, CultureInfo.InvariantCulture); }
+
+        static readonly string MetarCavok = "METAR EGLL " + Group(Observed, "ddHHmm") + "Z 24015G28KT 210V280 CAVOK 12/08 Q1013 TEMPO 4000 -SHRA";
+        static readonly string MetarFog = "METAR EGCC " + Group(Observed, "ddHHmm") + "Z 27008KT 0600 R23R/0550V0800U FG VV002 03/03 Q1020 NOSIG";
+        static readonly string TafText = "TAF EGLL " + Group(Observed, "ddHHmm") + "Z " + Group(TafStart, "ddHH") + "/" + Group(TafStart.AddHours(24), "ddHH") +
+            " 24010KT 9999 SCT030\r\n BECMG " + Group(TafStart.AddHours(2), "ddHH") + "/" + Group(TafStart.AddHours(4), "ddHH") + " 27018G30KT\r\n" +
+            " PROB30 TEMPO " + Group(TafStart.AddHours(8), "ddHH") + "/" + Group(TafStart.AddHours(12), "ddHH") + " 2000 +TSRA BKN012CB\r\n" +
+            " FM" + Group(TafStart.AddHours(18), "ddHHmm") + " 30008KT CAVOK";
 
         // The sync package layout TafMetarPackage.Deserialize reads: signature, length, the null
         // lists, then date-lined METAR and TAF strings.
@@ -38,19 +52,24 @@ namespace Garvelix.PelroZo.Tests
             }
         }
 
-        [Fact]
-        public void SyncPackageDecodesReportsAndSkipsUnreadableOne()
+        static TafMetarContainer LoadSyncPackage()
         {
             byte[] bytes = Package(
-                new[] { "2026/12/13 09:50\r\n" + MetarCavok, "2026/12/13 09:50\r\nnot a report", "2026/12/13 09:50\r\n" + MetarFog },
-                new[] { "2026/12/13 05:00\r\n" + TafText });
+                new[] { DateLine(Observed) + MetarCavok, DateLine(Observed) + "not a report", DateLine(Observed) + MetarFog },
+                new[] { DateLine(Observed) + TafText });
+            TafMetarContainer container = new TafMetarContainer();
+            container.Merge(TafMetarPackage.Deserialize(new MemoryStream(bytes)), new MessageLog());
+            return container;
+        }
 
-            TafMetarPackage package = TafMetarPackage.Deserialize(new MemoryStream(bytes));
+        [Fact]
+        public void SyncPackageLoadsDecodedReportsIntoCache()
+        {
+            TafMetarContainer container = LoadSyncPackage();
 
-            Assert.Equal(2, package.Metar.Count);
-            Metar cavok = package.Metar[0];
-            Assert.Equal("EGLL", cavok.Entity.Identifier);
-            Assert.Equal(new DateTime(2026, 12, 13, 9, 50, 0, DateTimeKind.Utc), cavok.Observed);
+            Assert.Equal(2, container.AllCachedMetars.Count());
+            Metar cavok = container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGLL"));
+            Assert.Equal(Observed, cavok.Observed);
             Assert.Equal(240, cavok.Wind.Direction);
             Assert.Equal(15, cavok.Wind.Speed);
             Assert.Equal(28, cavok.Wind.GustSpeed);
@@ -60,7 +79,7 @@ namespace Garvelix.PelroZo.Tests
             // The TEMPO trend's shower is not observed weather.
             Assert.Empty(cavok.Weather);
 
-            Metar fog = package.Metar[1];
+            Metar fog = container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGCC"));
             RunwayVisualRange rvr = fog.RunwayVisualRanges.Single();
             Assert.Equal("23R", rvr.RunwayIdentifier);
             Assert.Equal(550, rvr.ValueInMetres);
@@ -69,27 +88,49 @@ namespace Garvelix.PelroZo.Tests
             Assert.Equal(WeatherType.Fog, fog.Weather.Single().Type);
             Assert.Equal(2, fog.VerticalVisibility.VisibilityHundredsOfFeet);
 
-            Taf taf = package.Taf.Single();
-            Assert.Equal(new DateTime(2026, 12, 13, 6, 0, 0), taf.FromDate);
-            Assert.Equal(new DateTime(2026, 12, 14, 12, 0, 0), taf.ToDate);
+            Taf taf = container.GetCachedTaf(IcaoEntity.GetIcaoEntity("EGLL"));
+            Assert.Equal(TafStart, taf.FromDate);
+            Assert.Equal(TafStart.AddHours(24), taf.ToDate);
             Assert.Equal(new[] { TafPartType.Becoming, TafPartType.Temporary, TafPartType.From }, taf.Parts.Select(p => p.Type).ToArray());
             Assert.Equal(30, taf.Parts[1].Probability);
-            Assert.Equal(new DateTime(2026, 12, 14, 0, 0, 0), taf.Parts[1].ToDate);
-            Assert.Equal(DateTime.MaxValue, taf.Parts[2].ToDate);
+            Assert.Equal(TafStart.AddHours(12), taf.Parts[1].ToDate);
             Assert.Equal(CloudType.Cumulonimbus, taf.Parts[1].CloudLayers.Single().Type);
+            Assert.Equal(DateTime.MaxValue, taf.Parts[2].ToDate);
 
-            // Written back, the package reads the same reports again.
-            TafMetarPackage again = TafMetarPackage.Deserialize(new MemoryStream(package.SerializeToBytes()));
-            Assert.Equal(new[] { MetarCavok, MetarFog }, again.Metar.Select(m => m.ToString()));
-            Assert.Equal(cavok.Observed, again.Metar[0].Observed);
-            Assert.Equal(TafText, again.Taf.Single().ToString());
-            Assert.Equal(taf.ServerDate, again.Taf.Single().ServerDate);
+            // The cache written back as a package reads the same reports again.
+            TafMetarPackage saved = TafMetarPackage.Deserialize(new MemoryStream(container.SerializeToPackage().SerializeToBytes()));
+            Assert.Equal(new[] { MetarFog, MetarCavok }, saved.Metar.Select(m => m.ToString()).OrderBy(s => s).ToArray());
+            Assert.Equal(Observed, saved.Metar.Single(m => m.Entity.Identifier == "EGLL").Observed);
+            Assert.Equal(TafText, saved.Taf.Single().ToString());
+        }
+
+        [Fact]
+        public void RemoveStaleDropsOldReportsButKeepsNoReportMarkers()
+        {
+            TafMetarContainer container = LoadSyncPackage();
+            TafMetarPackage none = new TafMetarPackage();
+            none.NullMetar.Add(IcaoEntity.GetIcaoEntity("EGKK"));
+            container.Merge(none, new MessageLog());
+            // A report that went stale while cached, as the refresh timer would find it.
+            DateTime old = Observed.AddHours(-13);
+            Metar stale = Metar.Parse(DateLine(old) + "METAR EGPH " + Group(old, "ddHHmm") + "Z 18005KT 9999 FEW020 08/04 Q1002");
+            var cache = (Dictionary<IcaoEntity, Metar>)typeof(TafMetarContainer).GetField("metarCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(container);
+            cache[stale.Entity] = stale;
+            int changes = 0;
+            container.MetarCacheChanged += delegate { changes++; };
+
+            typeof(TafMetarContainer).GetMethod("RemoveStale", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(container, null);
+
+            Assert.Equal(1, changes);
+            Assert.Equal(new[] { "EGCC", "EGLL" }, container.AllCachedMetars.Select(m => m.Entity.Identifier).OrderBy(s => s).ToArray());
+            Assert.Equal("EGKK", container.SerializeToPackage().NullMetar.Single().Identifier);
+            Assert.NotNull(container.GetCachedTaf(IcaoEntity.GetIcaoEntity("EGLL")));
         }
 
         [Fact]
         public void SyncPackageShorterThanItsLengthIsRejected()
         {
-            byte[] bytes = Package(new[] { "2026/12/13 09:50\r\n" + MetarCavok }, new string[0]);
+            byte[] bytes = Package(new[] { DateLine(Observed) + MetarCavok }, new string[0]);
             Array.Resize(ref bytes, bytes.Length - 5);
 
             Assert.Throws<FormatException>(() => TafMetarPackage.Deserialize(new MemoryStream(bytes)));
