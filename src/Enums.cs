@@ -91,10 +91,10 @@ namespace Garvelix.PelroZo
     internal enum PelroZoSound
     {
         None = 0,
-        ExitAirspaceNormal,
-        EnterAirspaceNormal,
-        ExitAirspaceDanger,
-        EnterAirspaceDanger,
+        AirspaceExited,
+        AirspaceEntered,
+        DangerExited,
+        DangerEntered,
         AlarmUrgent,
         AlarmNonUrgent,
         Information,

@@ -189,7 +189,7 @@ namespace Garvelix.PelroZo
 			// Any key with an assigned function is consumed here, and the base handler never sees
 			// it.
 			PelroZoKeyFunction function = HardwareKeyFunctions.GetKeyFunction(e.KeyCode);
-            if (function != PelroZoKeyFunction.Unassigned)
+            if (function != PelroZoKeyFunction.None)
             {
 				this.ExecuteFunction(function);
                 e.Handled = true;
