@@ -269,7 +269,7 @@ namespace Garvelix.PelroZo.Navigation
 			for (int i = 4; i < words.Length; i += 4)
 			{
 				// Requires the fields i to i+3 to exist. A truncated final group is skipped.
-				if (words.Length >= i + 3)
+				if (words.Length >= i + 4)
 				{
 					int identifier = words[i].Length != 0 ? Int32.Parse(words[i], CultureInfo.InvariantCulture) : 0;
 					int elevation = words[i + 1].Length != 0 ? Int32.Parse(words[i + 1], CultureInfo.InvariantCulture) : 0;
@@ -400,8 +400,8 @@ namespace Garvelix.PelroZo.Navigation
 					int minute = Int32.Parse(words[1].Substring(2, 2), CultureInfo.InvariantCulture);
 					int second = Int32.Parse(words[1].Substring(4, 2), CultureInfo.InvariantCulture);
 					// Fractional seconds after the dot at index 6 are read as milliseconds:
-					// "123519.50" gives 50. Two digits are taken as a count, not as hundredths.
-					int millisecond = words[1].Length >= 8 ? Int32.Parse(words[1].Substring(7)) : 0;
+					// "123519.50" gives 500, "123519.125" gives 125.
+					int millisecond = words[1].Length >= 8 ? Int32.Parse(words[1].Substring(7).PadRight(3, '0').Substring(0, 3), CultureInfo.InvariantCulture) : 0;
 					int day = Int32.Parse(words[9].Substring(0, 2), CultureInfo.InvariantCulture);
 					int month = Int32.Parse(words[9].Substring(2, 2), CultureInfo.InvariantCulture);
 					// The two-digit year is assumed to fall in 2000 to 2099.
