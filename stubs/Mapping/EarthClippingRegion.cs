@@ -9,6 +9,12 @@ namespace Garvelix.Mapping
         public EarthClippingRegion(EarthPosition position)
             : this(position.LongitudeInDegrees, position.LatitudeInDegrees, position.LongitudeInDegrees, position.LatitudeInDegrees) { }
 
+        /// <summary>The region just covering the positions.</summary>
+        public EarthClippingRegion(EarthPosition[] positions) : this(positions[0])
+        {
+            for (int i = 1; i < positions.Length; i++) this.AddRangePoint(positions[i]);
+        }
+
         public EarthClippingRegion(double furthestWest, double furthestNorth, double furthestEast, double furthestSouth)
         {
             this.FurthestWest = furthestWest;

@@ -28,8 +28,8 @@ namespace Garvelix.Mapping
         /// <summary>Length in nautical miles.</summary>
         public abstract double Distance { get; }
 
-        /// <summary>Initial true track in degrees.</summary>
-        public abstract double Track { get; }
+        /// <summary>Initial true heading in degrees (for a rhumb line, the heading all the way).</summary>
+        public abstract double Heading { get; }
 
         /// <summary>The position the given distance (nm) along the course from Start.</summary>
         protected abstract EarthPosition GetPositionAlong(double distance);
@@ -76,11 +76,11 @@ namespace Garvelix.Mapping
         public GreatCircle(EarthPosition start, EarthPosition finish) : base(start, finish) { }
 
         public override double Distance { get { return CalculateDistance(this.Start, this.Finish); } }
-        public override double Track { get { return CalculateHeading(this.Start, this.Finish); } }
+        public override double Heading { get { return CalculateHeading(this.Start, this.Finish); } }
 
         protected override EarthPosition GetPositionAlong(double distance)
         {
-            return CalculatePosition(this.Start, this.Track, distance);
+            return CalculatePosition(this.Start, this.Heading, distance);
         }
 
         /// <summary>Great circle distance in nautical miles (haversine).</summary>
@@ -147,11 +147,11 @@ namespace Garvelix.Mapping
         public RhumbLine(EarthPosition start, EarthPosition finish) : base(start, finish) { }
 
         public override double Distance { get { return CalculateDistance(this.Start, this.Finish); } }
-        public override double Track { get { return CalculateHeading(this.Start, this.Finish); } }
+        public override double Heading { get { return CalculateHeading(this.Start, this.Finish); } }
 
         protected override EarthPosition GetPositionAlong(double distance)
         {
-            return CalculatePosition(this.Start, this.Track, distance);
+            return CalculatePosition(this.Start, this.Heading, distance);
         }
 
         static double StretchedLatitudeDifference(double lat1, double lat2)
