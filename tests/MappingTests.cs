@@ -40,6 +40,21 @@ namespace Garvelix.PelroZo.Tests
         }
 
         [Fact]
+        public void CentreIsPlacedInTheMiddleOfBoundsNotAtTheOrigin()
+        {
+            EarthPosition centre = new EarthPosition(-1.5, 52.0);
+            MercatorProjection projection = new MercatorProjection(96);
+            projection.ClientBounds = new RectangleF(100, 50, 640, 480);
+
+            projection.CentrePoint = centre;
+
+            PointF middle = projection.WorldToLocal(centre);
+            Assert.Equal(420, middle.X, 0);
+            Assert.Equal(290, middle.Y, 0);
+            Assert.True(GreatCircle.CalculateDistance(centre, projection.CentrePoint) < 0.1);
+        }
+
+        [Fact]
         public void RotatingTheMapKeepsItsCentreAndTurnsTheView()
         {
             EarthPosition centre = new EarthPosition(-1.5, 52.0);

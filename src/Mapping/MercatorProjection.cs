@@ -562,7 +562,7 @@ namespace Garvelix.PelroZo.Mapping
 				// Chooses the offset that puts the given position at the client centre. Rounding
 				// to whole pixels keeps map drawing on integer pixels. The offset is cleared first
 				// so that WorldToLocal above measures the position with no pan applied.
-				pixelOffset = new PointF((float)(this.ClientBounds.Width/2 - this.ClientBounds.X - (int)Math.Round((double)current.X)), (float)this.ClientBounds.Height/2 - this.ClientBounds.Y - (int)Math.Round((double)current.Y));
+				pixelOffset = new PointF((float)(this.ClientBounds.Width/2 + this.ClientBounds.X - (int)Math.Round((double)current.X)), (float)this.ClientBounds.Height/2 + this.ClientBounds.Y - (int)Math.Round((double)current.Y));
 				pixelOffset = GetValidPixelOffset(pixelOffset);
 				cachedCentrePoint = EarthPosition.Unknown;
 			}
