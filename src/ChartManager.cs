@@ -8,7 +8,6 @@ using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Briefing;
 using System.Threading;
 using System.Collections;
-using Garvelix.Performance;
 
 namespace Garvelix.PelroZo
 {

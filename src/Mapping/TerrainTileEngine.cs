@@ -6,8 +6,6 @@ using Garvelix.PelroZo.IO;
 using Garvelix.Aviation.Managers;
 using Garvelix.Aviation;
 using System.Threading;
-using Garvelix.Aviation.Airfields;
-using Garvelix.Aviation.Airspaces;
 using Garvelix.PelroZo.Drawing;
 using System.IO;
 using System.Globalization;
