@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Garvelix.Aviation;
+using Garvelix.Aviation.Loaders;
+using Garvelix.Mapping;
+using Garvelix.PelroZo.Mapping;
+using Xunit;
+
+namespace Garvelix.PelroZo.Tests
+{
+    public class AviationDataTests : IDisposable
+    {
+        // A host that runs queued work at once and lets every chart and file load.
+        private class Host : IDataManagerHost
+        {
+            public bool CanLoadData(MessageLog messageLog, SkyDataPackedFile file) { return true; }
+            public bool CanLoadChart(MessageLog messageLog, SkyDataHeaders headers) { return true; }
+            public void EnqueueOperation(PelroZoAction operation, bool immediate) { operation(); }
+            public bool RunOnUIThread(PelroZoAction operation) { operation(); return true; }
+        }
+
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "avdata-" + Guid.NewGuid().ToString("N"));
+
+        public AviationDataTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        // Chart files in the documented format (README, "Chart file format"): header, then
+        // name, length and bytes of each packed file.
+        private static void WriteChart(string path, string name, DateTime validFrom, DateTime validTo, DateTime produced,
+            params KeyValuePair<string, byte[]>[] files)
+        {
+            using (BinaryWriter writer = new BinaryWriter(File.Create(path), Encoding.UTF8))
+            {
+                writer.Write(Encoding.ASCII.GetBytes("SKYD"));
+                writer.Write(7);
+                writer.Write(name);
+                writer.Write(validFrom.Ticks);
+                writer.Write(validTo.Ticks);
+                writer.Write(produced.Ticks);
+                foreach (KeyValuePair<string, byte[]> file in files)
+                {
+                    writer.Write(file.Key);
+                    writer.Write(file.Value.Length);
+                    writer.Write(file.Value);
+                }
+            }
+        }
+
+        private static KeyValuePair<string, byte[]> Packed(string name, bool brotli, Action<BinaryWriter> write)
+        {
+            MemoryStream ms = new MemoryStream();
+            using (BinaryWriter writer = new BinaryWriter(ms, Encoding.UTF8))
+                write(writer);
+            byte[] bytes = ms.ToArray();
+            if (brotli)
+                bytes = BrotliSharpLib.Brotli.CompressBuffer(bytes, 0, bytes.Length, 5, 22, null);
+            return new KeyValuePair<string, byte[]>(name, bytes);
+        }
+
+        // One airspace record with a rectangular boundary, from the surface to 2500 ft.
+        private static void WriteAirspace(BinaryWriter w, string identifier, double south, double west, double north, double east)
+        {
+            w.Write(identifier);
+            w.Write(identifier + " Zone");
+            w.Write((int)AirspaceType.ControlZone);
+            w.Write(string.Empty);
+            w.Write((int)AirspaceClassification.D);
+            w.Write((int)AirspaceActive.Yes);
+            w.Write((int)VerticalPositionType.Reference); w.Write(0);
+            w.Write((int)VerticalPositionType.Altitude); w.Write(2500);
+            w.Write(4);
+            foreach (double[] p in new[] { new[] { south, west }, new[] { north, west }, new[] { north, east }, new[] { south, east } })
+            {
+                w.Write(p[0]);
+                w.Write(p[1]);
+            }
+            w.Write(string.Empty);
+        }
+
+        // A terrain grid: 0.1 degree spacing from 50N 1W, heights in feet, row by row from the south.
+        private static void WriteTerrain(string path, short[,] heights)
+        {
+            using (BinaryWriter writer = new BinaryWriter(File.Create(path)))
+            {
+                writer.Write(Encoding.ASCII.GetBytes("SKTR"));
+                writer.Write(-1.0);
+                writer.Write(50.0);
+                writer.Write(0.1);
+                writer.Write(heights.GetLength(1));
+                writer.Write(heights.GetLength(0));
+                for (int row = 0; row < heights.GetLength(0); row++)
+                    for (int column = 0; column < heights.GetLength(1); column++)
+                        writer.Write(heights[row, column]);
+            }
+        }
+
+        private static void LoadInitially(DataManager dataManager)
+        {
+            using (ManualResetEvent finished = new ManualResetEvent(false))
+            {
+                dataManager.BackgroundLoadingStatusChanged += delegate { if (!dataManager.IsBackgroundLoading) finished.Set(); };
+                dataManager.PerformInitialChartLoad();
+                Assert.True(finished.WaitOne(20000), "initial load did not finish");
+            }
+        }
+
+        [Fact]
+        public void AirspaceCullingCacheTakesTheHighestTerrainUnderAnAirspaceFromTheTerrainFile()
+        {
+            WriteChart(Path.Combine(folder, "south.skydata"), "South", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(27), DateTime.UtcNow.AddDays(-2),
+                Packed("south.chartairspace", true, w => { w.Write(1); WriteAirspace(w, "EGXX", 50.05, -0.95, 50.25, -0.75); }));
+            short[,] heights = new short[6, 6];
+            heights[1, 1] = 400;   // 50.1N 0.9W, under the airspace
+            heights[2, 3] = 1200;  // 50.2N 0.7W, in the grid cell its north-east corner cuts
+            heights[5, 5] = 3000;  // 50.5N 0.5W, well away from it
+            WriteTerrain(Path.Combine(folder, "south.terrain"), heights);
+
+            DataManager dataManager = new DataManager(new Host(), new MessageLog(), folder, folder, Path.Combine(folder, "custom"));
+            AirspaceTerrainElevationCache cache = new AirspaceTerrainElevationCache(dataManager.TerrainElevation);
+            bool redrawNeeded = false;
+            cache.RedrawNeeded += delegate { redrawNeeded = true; };
+
+            LoadInitially(dataManager);
+
+            AirspaceEntity airspace = Assert.Single(dataManager.AirspaceManager);
+            Assert.True(redrawNeeded);
+            Assert.Equal(1200, cache.GetMaximumTerrainElevationUnderAirspace(airspace));
+        }
+    }
+}
