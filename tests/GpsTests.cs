@@ -93,5 +93,39 @@ namespace Garvelix.PelroZo.Tests
             Assert.Equal(545.4f, p.AltitudeMetres);
             Assert.True(p.AltitudeNeedsCorrection);
         }
+        [Fact]
+        public void SatellitesInViewSkipATruncatedGroup()
+        {
+            // The second satellite has lost its signal-to-noise field.
+            List<NativeGpsPosition> positions = ReadPort("$GPGSV,1,1,02,07,40,083,46,12,17,308*53\r\n", 1);
+
+            Assert.Single(positions);
+            Assert.True(positions[0].SatellitesInViewValid);
+            Assert.Equal(2, positions[0].SatellitesInView.Length);
+            NativeGpsSatellite s = positions[0].SatellitesInView[0];
+            Assert.Equal(new[] { 7, 40, 83, 46 }, new[] { s.Identifier, s.Elevation, s.Azimuth, s.SignalNoiseRatio });
+            Assert.Equal(0, positions[0].SatellitesInView[1].Identifier);
+        }
+
+        [Fact]
+        public void TenSilentSecondsReportTheConnectionLostOnce()
+        {
+            int lost = 0;
+            OpenPortGps port = null;
+            ReadPort(Rmc, 1, gps =>
+            {
+                port = gps;
+                gps.ConnectionLost += (s, e) => lost++;
+            });
+            // Closed now, so nothing more arrives: the second after the data resets the count.
+            port.OneSecondTimer();
+            for (int i = 0; i < 9; i++)
+                port.OneSecondTimer();
+            Assert.Equal(0, lost);
+            port.OneSecondTimer();
+            Assert.Equal(1, lost);
+            port.OneSecondTimer();
+            Assert.Equal(1, lost);
+        }
     }
 }
