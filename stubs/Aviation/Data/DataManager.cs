@@ -71,6 +71,7 @@ namespace Garvelix.Aviation
 			mapData.AddSource(() => waypointManager.AerodromeManager);
 			mapData.AddSource(() => waypointManager.RadioAidManager);
 			mapData.AddSource(() => waypointManager.VisualReportingPointManager);
+			mapData.AddSource(() => waypointManager.InstrumentReportingPointManager);
 			mapData.AddSource(() => waypointManager.UserWaypointManager);
 			EventHandler changed = delegate { mapData.NotifyChanged(); };
 			airspaceManager.EntitiesChanged += changed;
@@ -264,6 +265,9 @@ namespace Garvelix.Aviation
 			else if (EndsWith(name, ".reportingpoints"))
 				using (Stream s = SkyDataManager.ReadFileFromStream(stream, file, PackedFileStreamType.Brotli))
 					package.ReportingPoints.Add(ChartRecords.ReadAll<VisualReportingPoint>(s, ChartRecords.ReadVisualReportingPoint));
+			else if (EndsWith(name, ".instrumentpoints"))
+				using (Stream s = SkyDataManager.ReadFileFromStream(stream, file, PackedFileStreamType.Brotli))
+					package.InstrumentPoints.Add(ChartRecords.ReadAll<InstrumentReportingPoint>(s, ChartRecords.ReadInstrumentReportingPoint));
 			else if (EndsWith(name, ".towns"))
 				using (Stream s = SkyDataManager.ReadFileFromStream(stream, file, PackedFileStreamType.Binary))
 					package.Towns.Add(TownLoader.LoadTowns(s));
@@ -291,6 +295,7 @@ namespace Garvelix.Aviation
 			foreach (EntityPackage<Aerodrome> p in package.Aerodromes) waypointManager.AerodromeManager.AddPackage(p);
 			foreach (EntityPackage<RadioAid> p in package.RadioAids) waypointManager.RadioAidManager.AddPackage(p);
 			foreach (EntityPackage<VisualReportingPoint> p in package.ReportingPoints) waypointManager.VisualReportingPointManager.AddPackage(p);
+			foreach (EntityPackage<InstrumentReportingPoint> p in package.InstrumentPoints) waypointManager.InstrumentReportingPointManager.AddPackage(p);
 			foreach (EntityPackage<Town> p in package.Towns) waypointManager.TownManager.AddPackage(p);
 			foreach (EntityPackage<GeographyEntity> p in package.Geography) geographyManager.AddPackage(p);
 			foreach (EntityPackage<PointGeography> p in package.PointGeography) pointGeographyManager.AddPackage(p);
@@ -316,6 +321,7 @@ namespace Garvelix.Aviation
 				foreach (EntityPackage<Aerodrome> p in package.Aerodromes) waypointManager.AerodromeManager.RemovePackage(p);
 				foreach (EntityPackage<RadioAid> p in package.RadioAids) waypointManager.RadioAidManager.RemovePackage(p);
 				foreach (EntityPackage<VisualReportingPoint> p in package.ReportingPoints) waypointManager.VisualReportingPointManager.RemovePackage(p);
+				foreach (EntityPackage<InstrumentReportingPoint> p in package.InstrumentPoints) waypointManager.InstrumentReportingPointManager.RemovePackage(p);
 				foreach (EntityPackage<Town> p in package.Towns) waypointManager.TownManager.RemovePackage(p);
 				foreach (EntityPackage<GeographyEntity> p in package.Geography) geographyManager.RemovePackage(p);
 				foreach (EntityPackage<PointGeography> p in package.PointGeography) pointGeographyManager.RemovePackage(p);

@@ -73,6 +73,28 @@ namespace Garvelix.Aviation.Managers
 			return all;
 		}
 
+		/// <summary>How many entities the manager holds.</summary>
+		public int Count
+		{
+			get
+			{
+				int count = 0;
+				lock (sync)
+				{
+					foreach (EntityPackage<T> package in packages)
+						count += package.Entities.Count;
+					count += looseItems.Count;
+				}
+				return count;
+			}
+		}
+
+		/// <summary>A copy of the current contents.</summary>
+		public T[] ToArray()
+		{
+			return GetSnapshot().ToArray();
+		}
+
 		public IEnumerator<T> GetEnumerator()
 		{
 			return GetSnapshot().GetEnumerator();

@@ -99,6 +99,13 @@ namespace Garvelix.Aviation.Loaders
 			return new VisualReportingPoint(position, identifier, name, type, flags, associatedEntity);
 		}
 
+		/// <summary>Instrument reporting points: identifier, position.</summary>
+		public static InstrumentReportingPoint ReadInstrumentReportingPoint(BinaryReader reader)
+		{
+			string identifier = reader.ReadString();
+			return new InstrumentReportingPoint(identifier, ReadPosition(reader));
+		}
+
 		/// <summary>
 		/// The control rectangle of a packed file name, "x.c(west,south,width,height).y" in whole
 		/// degrees, or null when the name has none.

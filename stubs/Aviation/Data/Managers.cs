@@ -38,6 +38,18 @@ namespace Garvelix.Aviation.Managers
 	{
 	}
 
+	public class InstrumentReportingPointManager : EntityManager<InstrumentReportingPoint>
+	{
+		/// <summary>The instrument reporting point at exactly this position, or null.</summary>
+		public InstrumentReportingPoint Find(EarthPosition position)
+		{
+			foreach (InstrumentReportingPoint point in this)
+				if (point.Position == position)
+					return point;
+			return null;
+		}
+	}
+
 	public class TownManager : EntityManager<Town>
 	{
 	}

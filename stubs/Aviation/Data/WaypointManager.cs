@@ -15,6 +15,7 @@ namespace Garvelix.Aviation.Managers
 		AerodromeManager aerodromeManager = new AerodromeManager();
 		RadioAidManager radioAidManager = new RadioAidManager();
 		VisualReportingPointManager visualReportingPointManager = new VisualReportingPointManager();
+		InstrumentReportingPointManager instrumentReportingPointManager = new InstrumentReportingPointManager();
 		TownManager townManager = new TownManager();
 		UserWaypointManager userWaypointManager = new UserWaypointManager();
 
@@ -29,6 +30,7 @@ namespace Garvelix.Aviation.Managers
 			aerodromeManager.EntitiesChanged += OnWaypointsChanged;
 			radioAidManager.EntitiesChanged += OnWaypointsChanged;
 			visualReportingPointManager.EntitiesChanged += OnWaypointsChanged;
+			instrumentReportingPointManager.EntitiesChanged += OnWaypointsChanged;
 			userWaypointManager.EntitiesChanged += OnWaypointsChanged;
 		}
 
@@ -46,11 +48,13 @@ namespace Garvelix.Aviation.Managers
 
 		public VisualReportingPointManager VisualReportingPointManager { get { return visualReportingPointManager; } }
 
+		public InstrumentReportingPointManager InstrumentReportingPointManager { get { return instrumentReportingPointManager; } }
+
 		public TownManager TownManager { get { return townManager; } }
 
 		public UserWaypointManager UserWaypointManager { get { return userWaypointManager; } }
 
-		/// <summary>Aerodromes, radio aids, visual reporting points and user waypoints.</summary>
+		/// <summary>Aerodromes, radio aids, reporting points and user waypoints.</summary>
 		public IEnumerable<Waypoint> AllWaypoints
 		{
 			get
@@ -60,6 +64,8 @@ namespace Garvelix.Aviation.Managers
 				foreach (RadioAid radioAid in radioAidManager)
 					yield return radioAid;
 				foreach (VisualReportingPoint point in visualReportingPointManager)
+					yield return point;
+				foreach (InstrumentReportingPoint point in instrumentReportingPointManager)
 					yield return point;
 				foreach (UserWaypoint waypoint in userWaypointManager)
 					yield return waypoint;
@@ -87,6 +93,16 @@ namespace Garvelix.Aviation.Managers
 			return found;
 		}
 
+		/// <summary>The waypoints whose identifier is the text, case ignored.</summary>
+		public IEnumerable<Waypoint> SearchByIdentifier(string identifier)
+		{
+			List<Waypoint> found = new List<Waypoint>();
+			foreach (Waypoint waypoint in AllWaypoints)
+				if (StringComparer.InvariantCultureIgnoreCase.Compare(waypoint.Identifier, identifier) == 0)
+					found.Add(waypoint);
+			return found;
+		}
+
 		/// <summary>The waypoint at the position, or null; answers are kept as hints.</summary>
 		public Waypoint ResolveWaypoint(EarthPosition position)
 		{
@@ -97,7 +113,7 @@ namespace Garvelix.Aviation.Managers
 					return hint;
 			}
 
-			Waypoint found = FindNearest(position, EntityManager<Aerodrome>.AtDistance);
+			Waypoint found = FindNearest(AllWaypoints, position, EntityManager<Aerodrome>.AtDistance);
 			lock (hints)
 				hints[position] = found;
 			return found;
@@ -111,17 +127,18 @@ namespace Garvelix.Aviation.Managers
 		{
 			Waypoint waypoint = ResolveWaypoint(position);
 			if (waypoint == null)
-				waypoint = FindNearest(position, CloseDistance);
+				waypoint = FindNearest(AllWaypoints, position, CloseDistance);
 			return waypoint;
 		}
 
-		Waypoint FindNearest(EarthPosition position, double radius)
+		/// <summary>The nearest of the waypoints within the radius (nautical miles), or null.</summary>
+		public Waypoint FindNearest(IEnumerable<Waypoint> waypoints, EarthPosition position, double radius)
 		{
 			Waypoint nearest = null;
 			double nearestDistance = double.MaxValue;
 			if (!EarthPosition.IsValid(position))
 				return null;
-			foreach (Waypoint waypoint in AllWaypoints)
+			foreach (Waypoint waypoint in waypoints)
 			{
 				if (!EarthPosition.IsValid(waypoint.Position))
 					continue;
@@ -133,6 +150,41 @@ namespace Garvelix.Aviation.Managers
 				}
 			}
 			return nearest;
+		}
+
+		/// <summary>Distance, in nautical miles, within which a waypoint is used for a position report.</summary>
+		public const double ReportDistance = 50.0;
+
+		/// <summary>
+		/// Finds the waypoint to give a position against: the nearest within
+		/// <see cref="ReportDistance"/> of the aerodromes, visual reporting points and radio aids,
+		/// or for IFR of the radio aids and, when allowed, the instrument reporting points. Gives
+		/// its distance (nm) and the bearing from it to the position; false when there is none.
+		/// </summary>
+		public bool PositionReport(EarthPosition position, bool ifr, bool allowIrps, out Waypoint nearestWaypoint, out double distance, out double bearing)
+		{
+			List<Waypoint> candidates = new List<Waypoint>();
+			if (!ifr)
+			{
+				foreach (Aerodrome aerodrome in aerodromeManager)
+					candidates.Add(aerodrome);
+				foreach (VisualReportingPoint point in visualReportingPointManager)
+					candidates.Add(point);
+			}
+			foreach (RadioAid radioAid in radioAidManager)
+				candidates.Add(radioAid);
+			if (ifr && allowIrps)
+				foreach (InstrumentReportingPoint point in instrumentReportingPointManager)
+					candidates.Add(point);
+
+			nearestWaypoint = FindNearest(candidates, position, ReportDistance);
+			distance = double.NaN;
+			bearing = double.NaN;
+			if (nearestWaypoint == null)
+				return false;
+			distance = GreatCircle.CalculateDistance(position, nearestWaypoint.Position);
+			bearing = GreatCircle.CalculateHeading(nearestWaypoint.Position, position);
+			return true;
 		}
 
 		/// <summary>The identifier of the waypoint at the position, or else the position written out.</summary>
