@@ -235,8 +235,7 @@ namespace Garvelix.Aviation
 					}
 					catch (Exception ex)
 					{
-						if (!(ex is IOException || ex is InvalidDataException || ex is ArgumentException))
-							throw;
+						// Damaged packed files (bad records, bad Brotli data) are reported and left out.
 						messageLog.ShowMessage(new Message("\"" + file.Filename + "\" in the chart \"" + headers.Name + "\" could not be read: " + ex.Message, MessageSeverity.Error));
 					}
 				}

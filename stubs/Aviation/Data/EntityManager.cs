@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Garvelix.Mapping;
 
 namespace Garvelix.Aviation.Managers
@@ -122,26 +123,8 @@ namespace Garvelix.Aviation.Managers
 				if (distance <= radius)
 					found.Add(new KeyValuePair<double, T>(distance, entity));
 			}
-			// A stable sort keeps the order of entities at equal distances.
-			List<T> result = new List<T>(found.Count);
-			foreach (KeyValuePair<double, T> kvp in StableSortByDistance(found))
-				result.Add(kvp.Value);
-			return result;
-		}
-
-		static IEnumerable<KeyValuePair<double, T>> StableSortByDistance(List<KeyValuePair<double, T>> items)
-		{
-			KeyValuePair<double, T>[] array = items.ToArray();
-			int[] order = new int[array.Length];
-			double[] keys = new double[array.Length];
-			for (int i = 0; i < array.Length; i++)
-			{
-				order[i] = i;
-				keys[i] = array[i].Key;
-			}
-			Array.Sort(order, (a, b) => keys[a] != keys[b] ? keys[a].CompareTo(keys[b]) : a.CompareTo(b));
-			foreach (int i in order)
-				yield return array[i];
+			// OrderBy is a stable sort: entities at equal distances keep their order.
+			return found.OrderBy(kvp => kvp.Key).Select(kvp => kvp.Value).ToList();
 		}
 
 		/// <summary>The nearest entity within the radius (nautical miles), or null.</summary>

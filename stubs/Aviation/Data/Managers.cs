@@ -58,7 +58,11 @@ namespace Garvelix.Aviation.Managers
 	{
 	}
 
-	public class AirspaceManager : EntityManager<AirspaceEntity>
+	/// <summary>
+	/// Airspace. Partial, so that the NOTAM part of the library can add how NOTAM references to
+	/// airspace are resolved.
+	/// </summary>
+	public partial class AirspaceManager : EntityManager<AirspaceEntity>
 	{
 		/// <summary>
 		/// The flight information region holding the point, as its ICAO entity, or null when the
