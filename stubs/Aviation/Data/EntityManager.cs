@@ -136,7 +136,7 @@ namespace Garvelix.Aviation.Managers
 		}
 
 		/// <summary>Distance, in nautical miles, within which an entity counts as at a position.</summary>
-		public const double AtDistance = 0.01;
+		internal const double AtDistance = 0.01;
 
 		/// <summary>The entity at the position (within <see cref="AtDistance"/>), or null.</summary>
 		public T FindAt(EarthPosition position)

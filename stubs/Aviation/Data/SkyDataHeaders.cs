@@ -47,10 +47,5 @@ namespace Garvelix.Aviation.Loaders
 
 		/// <summary>Bytes from the start of the file to the first packed file entry.</summary>
 		public long HeaderSize { get { return headerSize; } }
-
-		public override string ToString()
-		{
-			return name;
-		}
 	}
 }

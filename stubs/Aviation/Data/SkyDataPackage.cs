@@ -30,10 +30,5 @@ namespace Garvelix.Aviation.Loaders
 		{
 			get { return headers; }
 		}
-
-		public override string ToString()
-		{
-			return headers.Name;
-		}
 	}
 }

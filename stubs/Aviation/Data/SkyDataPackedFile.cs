@@ -33,14 +33,9 @@ namespace Garvelix.Aviation.Loaders
 		public string Filename { get { return filename; } }
 
 		/// <summary>Position of the first byte of the file in the chart stream.</summary>
-		public long Offset { get { return offset; } }
+		internal long Offset { get { return offset; } }
 
 		/// <summary>Number of bytes stored.</summary>
-		public int Length { get { return length; } }
-
-		public override string ToString()
-		{
-			return filename;
-		}
+		internal int Length { get { return length; } }
 	}
 }

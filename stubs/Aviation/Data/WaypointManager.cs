@@ -10,7 +10,7 @@ namespace Garvelix.Aviation.Managers
 	public class WaypointManager
 	{
 		/// <summary>Distance, in nautical miles, within which a waypoint counts as close to a position.</summary>
-		public const double CloseDistance = 0.5;
+		internal const double CloseDistance = 0.5;
 
 		AerodromeManager aerodromeManager = new AerodromeManager();
 		RadioAidManager radioAidManager = new RadioAidManager();
@@ -153,7 +153,7 @@ namespace Garvelix.Aviation.Managers
 		}
 
 		/// <summary>Distance, in nautical miles, within which a waypoint is used for a position report.</summary>
-		public const double ReportDistance = 50.0;
+		internal const double ReportDistance = 50.0;
 
 		/// <summary>
 		/// Finds the waypoint to give a position against: the nearest within
