@@ -28,8 +28,8 @@ namespace Garvelix.Mapping
         /// <summary>Length in nautical miles.</summary>
         public abstract double Distance { get; }
 
-        /// <summary>Initial true track in degrees.</summary>
-        public abstract double Track { get; }
+        /// <summary>Initial true heading in degrees (for a rhumb line, the heading all the way).</summary>
+        public abstract double Heading { get; }
 
         /// <summary>The position the given distance (nm) along the course from Start.</summary>
         protected abstract EarthPosition GetPositionAlong(double distance);
@@ -76,11 +76,11 @@ namespace Garvelix.Mapping
         public GreatCircle(EarthPosition start, EarthPosition finish) : base(start, finish) { }
 
         public override double Distance { get { return CalculateDistance(this.Start, this.Finish); } }
-        public override double Track { get { return CalculateHeading(this.Start, this.Finish); } }
+        public override double Heading { get { return CalculateHeading(this.Start, this.Finish); } }
 
         protected override EarthPosition GetPositionAlong(double distance)
         {
-            return CalculatePosition(this.Start, this.Track, distance);
+            return CalculatePosition(this.Start, this.Heading, distance);
         }
 
         /// <summary>Great circle distance in nautical miles (haversine).</summary>
@@ -147,11 +147,11 @@ namespace Garvelix.Mapping
         public RhumbLine(EarthPosition start, EarthPosition finish) : base(start, finish) { }
 
         public override double Distance { get { return CalculateDistance(this.Start, this.Finish); } }
-        public override double Track { get { return CalculateHeading(this.Start, this.Finish); } }
+        public override double Heading { get { return CalculateHeading(this.Start, this.Finish); } }
 
         protected override EarthPosition GetPositionAlong(double distance)
         {
-            return CalculatePosition(this.Start, this.Track, distance);
+            return CalculatePosition(this.Start, this.Heading, distance);
         }
 
         static double StretchedLatitudeDifference(double lat1, double lat2)
@@ -248,7 +248,7 @@ namespace Garvelix.Mapping
     /// </summary>
     public struct Velocity
     {
-        private readonly double direction;
+        private double direction;
         private readonly double speed;
 
         public Velocity(double direction, double speed)
@@ -259,7 +259,7 @@ namespace Garvelix.Mapping
 
         public static readonly Velocity Invalid = new Velocity(double.NaN, double.NaN);
 
-        public double Direction { get { return this.direction; } }
+        public double Direction { get { return this.direction; } set { this.direction = value; } }
         public double Speed { get { return this.speed; } }
 
         public static bool operator ==(Velocity a, Velocity b) { return a.direction.Equals(b.direction) && a.speed.Equals(b.speed); }
