@@ -4,7 +4,7 @@ using Garvelix.Mapping;
 
 namespace Garvelix.PelroZo.Drawing
 {
-	internal class IndependentText
+	internal static class IndependentText
 	{
 		public static Size DrawRotatedLabel(DrawingContext context, Font font, string text, PointF basePoint, double angle, TextVAlign verticalAlignment, Color color, bool makeReadable)
 		{
@@ -19,7 +19,7 @@ namespace Garvelix.PelroZo.Drawing
 			return DrawRotatedLabel(context, font, text, basePoint, angle, verticalAlignment, color);
 		}
 
-		public static Size DrawRotatedLabel(DrawingContext context, Font font, string text, PointF basePoint, double angle, TextVAlign vAlign, Color color)
+		public static Size DrawRotatedLabel(this DrawingContext context, Font font, string text, PointF basePoint, double angle, TextVAlign vAlign, Color color)
 		{
 			// The rotated font takes the angle in the opposite sense, normalised, so 30 becomes
 			// 330.
@@ -83,7 +83,7 @@ namespace Garvelix.PelroZo.Drawing
 			return CreateFontToFitHeight(context.Graphics, fontName, FontStyle.Regular, height, text);
 		}
 
-		public static Font CreateFontToFitHeight(Graphics graphics, string fontName, FontStyle style, float height, string text)
+		public static Font CreateFontToFitHeight(this Graphics graphics, string fontName, FontStyle style, float height, string text)
 		{
 			int length;
 			try

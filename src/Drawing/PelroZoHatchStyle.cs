@@ -25,5 +25,17 @@ namespace Garvelix.PelroZo.Drawing
         /// A hatch style that displays a series of small dots
         /// </summary>
         Dots,
+        /// <summary>
+        /// A hatch style that displays a large checkerboard.
+        /// </summary>
+        LargeCheckerBoard,
+        /// <summary>
+        /// A hatch style that displays forward diagonal lines.
+        /// </summary>
+        ForwardDiagonal,
+        /// <summary>
+        /// A hatch style that displays backward diagonal lines.
+        /// </summary>
+        BackwardDiagonal,
     }
 }

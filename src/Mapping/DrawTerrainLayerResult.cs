@@ -7,6 +7,7 @@ namespace Garvelix.PelroZo.Mapping
     {
         Cancelled,
         Completed,
-        CompletedWithAllTiles
+        CompletedWithAllTiles,
+        NoTiles
     }
 }

@@ -1,4 +1,3 @@
-using Garvelix.PelroZo.Map;
 using Garvelix.Aviation.Managers;
 
 namespace Garvelix.PelroZo.Mapping

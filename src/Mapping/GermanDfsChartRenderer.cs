@@ -183,7 +183,7 @@ namespace Garvelix.PelroZo.Mapping
 			Town town = entity as Town;
 			if (town != null)
 			{
-				return new PelroZoLabel(entity.Name, ColorUtility.Black, 30, town.Importance == TownImportance.Primary ? PelroZoFontStyle.MediumBold : PelroZoFontStyle.XSmallBold);
+				return new PelroZoLabel(entity.Name, ColorUtility.Black, 30, town.Importance == TownImportance.Primary ? PelroZoFontStyle.MediumBold : PelroZoFontStyle.Small);
 			}
 
 			if (entity is UserWaypoint)

@@ -803,7 +803,7 @@ namespace Garvelix.PelroZo.Mapping
 			for (int y = -1; y < pixelHeight + 1; y++)
 			{
 				float python = tileY + y * TerrainTileEngine.boxSize + TerrainTileEngine.boxSize * 0.5f;
-				float kungfuhsion = projection.LocalToWorldCore(new PointF(tileX, python)).LatitudeInDegrees;
+				float kungfuhsion = (float)projection.LocalToWorldCore(new PointF(tileX, python)).LatitudeInDegrees;
 
 				// This is an optimization for slow terrain data access; it doesn't stop the rendering,
 				// just makes it a little faster

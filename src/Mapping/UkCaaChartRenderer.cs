@@ -127,7 +127,7 @@ namespace Garvelix.PelroZo.Mapping
 
 			Town t = entity as Town;
 			if (t != null)
-				return new PelroZoLabel(entity.Name, TownLabelColor, 30, t.Importance == TownImportance.Capital ? PelroZoFontStyle.Bold : PelroZoFontStyle.Regular);
+				return new PelroZoLabel(entity.Name, TownLabelColor, 30, t.Importance == TownImportance.Capital ? PelroZoFontStyle.MediumBold : PelroZoFontStyle.Medium);
 
 			if (entity is UserWaypoint)
 				return new PelroZoLabel(entity.Name, UserWaypointLabelColor, 15, PelroZoFontStyle.Small) { ShadowColor = ColorUtility.White };
