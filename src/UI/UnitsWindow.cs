@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Garvelix.Aviation;
-using Garvelix.PelroZo.Briefing.WeatherBriefing;
+using static Garvelix.PelroZo.Briefing.WeatherBriefing;
 using Garvelix.PelroZo.Drawing;
 
 
