@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using Garvelix.Aviation;
 using Garvelix.CFSupport;
 using Garvelix.Mapping;
-using Garvelix.Mapping.Cartography;
 
 namespace Garvelix.PelroZo
 {

@@ -7,7 +7,6 @@ using System.ComponentModel;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
-using Garvelix.PelroZo.Plugins;
 
 namespace Garvelix.PelroZo
 {
@@ -154,8 +153,9 @@ namespace Garvelix.PelroZo
 			// This gets the attributes of the actual runtime type for extensibility!! :D
 			foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(options))
 			{
-				// Read-only properties are skipped because loading could not set them back.
-				if (property.IsReadOnly)
+				// Read-only properties are skipped because loading could not set them back, and
+				// [DoNotSerialize] ones because they start from their default on every run.
+				if (property.IsReadOnly || property.Attributes[typeof(DoNotSerializeAttribute)] != null)
 					continue;
 					
 				object element = property.GetValue(options);

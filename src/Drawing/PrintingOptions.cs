@@ -5,7 +5,6 @@ using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
 using System;
 using System.Drawing.Text;
-using Garvelix.Performance;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.Mapping;
 

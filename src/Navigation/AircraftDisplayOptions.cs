@@ -5,7 +5,6 @@ using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Resources;
-using Garvelix.PelroZo.Settings;
 
 namespace Garvelix.PelroZo.Navigation
 {
