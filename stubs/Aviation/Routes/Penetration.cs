@@ -81,6 +81,7 @@ namespace Garvelix.Aviation
 		protected PenetrationCalculationParameters()
 		{
 			Routes = new CourseBase[0];
+			ExpandTerrainElevations = true;
 		}
 
 		public PenetrationCalculationParameters(CourseBase[] routes, IEnumerable<AirspaceEntity> airspace, DataManager dataManager, GetAltitudeDelegate getAltitude)
@@ -89,6 +90,7 @@ namespace Garvelix.Aviation
 			Airspace = airspace;
 			DataManager = dataManager;
 			GetAltitude = getAltitude;
+			ExpandTerrainElevations = true;
 		}
 
 		/// <summary>The courses, each starting where the one before finishes.</summary>
@@ -104,6 +106,12 @@ namespace Garvelix.Aviation
 		public GetAltitudeDelegate GetAltitude { get; set; }
 
 		public PenetrationCalculationCancellationToken CancellationToken { get; set; }
+
+		/// <summary>
+		/// True (the default) to take the terrain across the whole clearance width either side of
+		/// the routes; false for the terrain under the track only.
+		/// </summary>
+		public bool ExpandTerrainElevations { get; set; }
 
 		/// <summary>Length (nm) of all the routes.</summary>
 		public double TotalDistance
@@ -370,7 +378,7 @@ namespace Garvelix.Aviation
 				return;
 
 			WarningThresholdOptions thresholds = dataSupply.ThresholdOptions;
-			double width = thresholds != null ? thresholds.HorizontalTerrainClearance : 5;
+			double width = !parameters.ExpandTerrainElevations ? 0 : thresholds != null ? thresholds.HorizontalTerrainClearance : 5;
 			int clearance = thresholds != null ? thresholds.VerticalTerrainClearance : 1000;
 			CourseBase[] routes = parameters.Routes;
 			results.EnrouteElevations = new EnrouteElevationEntry[routes.Length][];
@@ -623,7 +631,7 @@ namespace Garvelix.Aviation
 		{
 			double length = course.Distance;
 			int steps = Math.Max(1, (int)Math.Ceiling(length));
-			int across = Math.Max(1, (int)Math.Ceiling(width / 0.5));
+			int across = width > 0 ? (int)Math.Ceiling(width / 0.5) : 0;
 			EnrouteElevationEntry[] entries = new EnrouteElevationEntry[steps + 1];
 			double heading = course.Heading;
 			for (int i = 0; i <= steps; i++)
