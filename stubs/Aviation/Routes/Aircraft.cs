@@ -1,9 +1,11 @@
 // Stand-in for the aircraft performance and weight, balance and fuel model of the outside route
 // library, written from the callers in src/ (Aircraft in namespace Garvelix, as every user sees
-// it): climb, cruise and descent figures, glide, fuel units, loading points and the CG envelope.
+// it): climb, cruise and descent figures, glide, fuel units, loading points and the CG envelope,
+// and the aircraft's XML form (one element, the figures as attributes).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Xml;
 using Garvelix.Aviation;
 
 namespace Garvelix.Aviation
@@ -273,6 +275,84 @@ namespace Garvelix.Aviation
 	}
 }
 
+namespace Garvelix.Aviation
+{
+	/// <summary>Writes an aircraft as one XML element with its figures as attributes, and reads it back.</summary>
+	public static class AircraftSerializationServices
+	{
+		public static void SerializeAircraft(Aircraft aircraft, XmlWriter writer, string elementName)
+		{
+			writer.WriteStartElement(elementName);
+			writer.WriteAttributeString("Name", aircraft.Name ?? string.Empty);
+			writer.WriteAttributeString("AirspeedType", aircraft.CruiseProfile.AirspeedType.ToString());
+			Write(writer, "CruiseSpeed", aircraft.CruiseProfile.Airspeed);
+			Write(writer, "FuelFlow", aircraft.CruiseProfile.FuelFlow);
+			Write(writer, "ClimbRate", aircraft.ClimbProfile.SeaLevelFpm);
+			Write(writer, "Ceiling", aircraft.ClimbProfile.Ceiling);
+			Write(writer, "ClimbSpeed", aircraft.ClimbProfile.Airspeed);
+			Write(writer, "DescentRate", aircraft.DescentProfile.Fpm);
+			Write(writer, "DescentSpeed", aircraft.DescentProfile.Airspeed);
+			Write(writer, "GlideAirspeed", aircraft.GlideAirspeed);
+			Write(writer, "GlideRatio", aircraft.GlideRatio);
+			Write(writer, "TaxiFuel", aircraft.TaxiFuel);
+			Write(writer, "ReserveMinutes", aircraft.ReserveMinutes);
+			Write(writer, "EmptyWeight", aircraft.EmptyWeight);
+			Write(writer, "EmptyArm", aircraft.EmptyArm);
+			Write(writer, "CrewWeight", aircraft.CrewWeight);
+			Write(writer, "CrewArm", aircraft.CrewArm);
+			Write(writer, "FuelDensity", aircraft.FuelDensity);
+			Write(writer, "MaximumTakeoffWeight", aircraft.MaximumTakeoffWeight);
+			Write(writer, "ForwardCgLimit", aircraft.ForwardCgLimit);
+			Write(writer, "AftCgLimit", aircraft.AftCgLimit);
+			Write(writer, "FuelArm", aircraft.FuelLoadingPoints[0].Arm);
+			Write(writer, "FuelCapacity", aircraft.FuelLoadingPoints[0].Capacity);
+			writer.WriteEndElement();
+		}
+
+		/// <summary>Reads the figures from the element the reader is on; missing ones keep their values.</summary>
+		public static void DeserializeAircraft(Aircraft aircraft, XmlReader reader)
+		{
+			aircraft.Name = reader.GetAttribute("Name") ?? aircraft.Name;
+			AirspeedType airspeedType = aircraft.CruiseProfile.AirspeedType;
+			string type = reader.GetAttribute("AirspeedType");
+			if (type != null)
+				airspeedType = (AirspeedType)Enum.Parse(typeof(AirspeedType), type);
+			aircraft.CruiseProfile = new CruiseProfile(airspeedType,
+				Read(reader, "CruiseSpeed", aircraft.CruiseProfile.Airspeed), Read(reader, "FuelFlow", aircraft.CruiseProfile.FuelFlow));
+			aircraft.ClimbProfile = new ClimbProfile(Read(reader, "ClimbRate", aircraft.ClimbProfile.SeaLevelFpm),
+				Read(reader, "Ceiling", aircraft.ClimbProfile.Ceiling), Read(reader, "ClimbSpeed", aircraft.ClimbProfile.Airspeed));
+			aircraft.DescentProfile = new DescentProfile(Read(reader, "DescentRate", aircraft.DescentProfile.Fpm),
+				Read(reader, "DescentSpeed", aircraft.DescentProfile.Airspeed));
+			aircraft.GlideAirspeed = Read(reader, "GlideAirspeed", aircraft.GlideAirspeed);
+			aircraft.GlideRatio = Read(reader, "GlideRatio", aircraft.GlideRatio);
+			aircraft.TaxiFuel = Read(reader, "TaxiFuel", aircraft.TaxiFuel);
+			aircraft.ReserveMinutes = Read(reader, "ReserveMinutes", aircraft.ReserveMinutes);
+			aircraft.EmptyWeight = Read(reader, "EmptyWeight", aircraft.EmptyWeight);
+			aircraft.EmptyArm = Read(reader, "EmptyArm", aircraft.EmptyArm);
+			aircraft.CrewWeight = Read(reader, "CrewWeight", aircraft.CrewWeight);
+			aircraft.CrewArm = Read(reader, "CrewArm", aircraft.CrewArm);
+			aircraft.FuelDensity = Read(reader, "FuelDensity", aircraft.FuelDensity);
+			aircraft.MaximumTakeoffWeight = Read(reader, "MaximumTakeoffWeight", aircraft.MaximumTakeoffWeight);
+			aircraft.ForwardCgLimit = Read(reader, "ForwardCgLimit", aircraft.ForwardCgLimit);
+			aircraft.AftCgLimit = Read(reader, "AftCgLimit", aircraft.AftCgLimit);
+			FuelLoadingPoint tank = aircraft.FuelLoadingPoints[0];
+			aircraft.FuelLoadingPoints = new FuelLoadingPoint[] { new FuelLoadingPoint(tank.Name,
+				Read(reader, "FuelArm", tank.Arm), Read(reader, "FuelCapacity", tank.Capacity)) };
+		}
+
+		static void Write(XmlWriter writer, string name, double value)
+		{
+			writer.WriteAttributeString(name, value.ToString("R", CultureInfo.InvariantCulture));
+		}
+
+		static double Read(XmlReader reader, string name, double fallback)
+		{
+			string text = reader.GetAttribute(name);
+			return text == null ? fallback : double.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
+		}
+	}
+}
+
 namespace Garvelix
 {
 	/// <summary>An aircraft type's performance, fuel and loading figures.</summary>
@@ -299,28 +379,28 @@ namespace Garvelix
 			FuelLoadingPoints = new FuelLoadingPoint[] { new FuelLoadingPoint("Fuel", 48, 40) };
 		}
 
-		public string Name { get; private set; }
+		public string Name { get; internal set; }
 
-		public CruiseProfile CruiseProfile { get; private set; }
-		public ClimbProfile ClimbProfile { get; private set; }
-		public DescentProfile DescentProfile { get; private set; }
+		public CruiseProfile CruiseProfile { get; internal set; }
+		public ClimbProfile ClimbProfile { get; internal set; }
+		public DescentProfile DescentProfile { get; internal set; }
 
 		/// <summary>Best glide speed, knots (indicated).</summary>
-		public double GlideAirspeed { get; private set; }
+		public double GlideAirspeed { get; internal set; }
 		/// <summary>Distance gained per height lost.</summary>
-		public double GlideRatio { get; private set; }
+		public double GlideRatio { get; internal set; }
 
-		internal double TaxiFuel { get; private set; }
-		internal double ReserveMinutes { get; private set; }
-		internal double EmptyWeight { get; private set; }
-		internal double EmptyArm { get; private set; }
-		internal double CrewWeight { get; private set; }
-		internal double CrewArm { get; private set; }
-		internal double FuelDensity { get; private set; }
-		internal double MaximumTakeoffWeight { get; private set; }
-		internal double ForwardCgLimit { get; private set; }
-		internal double AftCgLimit { get; private set; }
-		internal IList<FuelLoadingPoint> FuelLoadingPoints { get; private set; }
+		internal double TaxiFuel { get; set; }
+		internal double ReserveMinutes { get; set; }
+		internal double EmptyWeight { get; set; }
+		internal double EmptyArm { get; set; }
+		internal double CrewWeight { get; set; }
+		internal double CrewArm { get; set; }
+		internal double FuelDensity { get; set; }
+		internal double MaximumTakeoffWeight { get; set; }
+		internal double ForwardCgLimit { get; set; }
+		internal double AftCgLimit { get; set; }
+		internal IList<FuelLoadingPoint> FuelLoadingPoints { get; set; }
 
 		/// <summary>The fuel units: US gallons.</summary>
 		public string GetFuelUnits()

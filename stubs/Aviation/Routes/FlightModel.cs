@@ -100,6 +100,9 @@ namespace Garvelix.Aviation
 		/// <summary>Profile points on the leg, in rising distance, both ends included.</summary>
 		public FlightModelPositionEntry[] Entries { get; internal set; }
 
+		/// <summary>True when no wind was supplied for the leg (calm assumed).</summary>
+		internal bool WithoutWind { get; private set; }
+
 		/// <summary>Works out the wind triangle for the leg started at the time (supply may be null: calm, no variation).</summary>
 		internal static RhumbLineLegFlightModel Create(RhumbLineLeg leg, IFlightModelDataSupply supply, DateTime startTime)
 		{
@@ -114,7 +117,10 @@ namespace Garvelix.Aviation
 
 			Velocity wind = supply != null ? supply.GetWind(startTime, middle, altitude, leg) : leg.OverrideWind;
 			if (wind == Velocity.Invalid || double.IsNaN(wind.Direction) || double.IsNaN(wind.Speed))
+			{
 				wind = new Velocity(0, 0);
+				model.WithoutWind = true;
+			}
 
 			double variation = 0;
 			if (supply != null && supply.CourseType == CourseType.Magnetic)
@@ -164,6 +170,9 @@ namespace Garvelix.Aviation
 		/// <summary>All profile points of the journey in rising distance.</summary>
 		public FlightModelPositionEntry[] LinearEntries { get; private set; }
 
+		/// <summary>True when no wind was to be had for some leg (calm was assumed there).</summary>
+		public bool DataBroken { get; private set; }
+
 		internal static FlightModel Create(Journey journey, IFlightModelDataSupply supply)
 		{
 			supply.BeginSession();
@@ -195,6 +204,11 @@ namespace Garvelix.Aviation
 				legStart[i + 1] = legStart[i] + legs[i].Distance;
 			}
 			double total = legStart[count];
+
+			// The model fails when a leg's level is beyond the aircraft's climb (at or above its ceiling).
+			for (int i = 0; i < count; i++)
+				if (aircraft.ClimbProfile.GetClimbFpm(legs[i].EffectiveLevel.GetAltitude(0)) <= 0)
+					return null;
 
 			double startElevation = GroundElevation(supply, journey.Start.Position);
 			double finishElevation = GroundElevation(supply, journey.FinishPosition);
@@ -289,6 +303,8 @@ namespace Garvelix.Aviation
 			FlightModel model = new FlightModel();
 			model.RhumbLineVerticalNavigation = legModels;
 			model.LinearEntries = entries.ToArray();
+			foreach (RhumbLineLegFlightModel legModel in legModels)
+				model.DataBroken |= legModel.WithoutWind;
 			return model;
 		}
 

@@ -29,6 +29,7 @@ namespace Garvelix
 
 		// Worked out on demand, dropped on every change.
 		FlightModel model;
+		bool modelWorkedOut;
 		Dictionary<RhumbLineLeg, RhumbLineLegFlightModel> legModels;
 
 		public Journey()
@@ -222,15 +223,19 @@ namespace Garvelix
 		}
 
 		/// <summary>
-		/// The vertical profile over the main legs (climb, cruise, descent); null without legs or
-		/// without a trip to supply wind and elevation.
+		/// The vertical profile over the main legs (climb, cruise, descent); null without legs,
+		/// without a trip to supply wind and elevation, or when a leg's level is beyond the
+		/// aircraft's climb.
 		/// </summary>
 		public FlightModel Model
 		{
 			get
 			{
-				if (model == null && legs.Count > 0 && Trip != null && start.Position != EarthPosition.Unknown)
+				if (!modelWorkedOut && legs.Count > 0 && Trip != null && start.Position != EarthPosition.Unknown)
+				{
 					model = FlightModel.Create(this, Trip.DataSupply);
+					modelWorkedOut = true;
+				}
 				return model;
 			}
 		}
@@ -440,6 +445,7 @@ namespace Garvelix
 		internal void InvalidateModel()
 		{
 			model = null;
+			modelWorkedOut = false;
 			legModels = null;
 		}
 
@@ -458,9 +464,42 @@ namespace Garvelix
 				Trip.OnJourneyChanged(this, type);
 		}
 
+		/// <summary>The position the distance (nm) along the legs (with the alternate) from the start.</summary>
+		public EarthPosition GetPosition(double distance)
+		{
+			EarthPosition position = start.Position;
+			double along = 0;
+			foreach (RhumbLineLeg leg in AllLegs)
+			{
+				double length = leg.Distance;
+				if (distance <= along + length)
+				{
+					double into = Math.Max(0, distance - along);
+					return RhumbLine.CalculatePosition(leg.Start.Position, leg.Track, into);
+				}
+				along += length;
+				position = leg.Finish.Position;
+			}
+			return position;
+		}
+
+		/// <summary>"FROM - TO": the start and the finish, named by the waypoints found there.</summary>
+		public string ToString(WaypointManager waypointManager)
+		{
+			return Describe(start.Position, waypointManager) + " - " + Describe(FinishPosition, waypointManager);
+		}
+
+		static string Describe(EarthPosition position, WaypointManager waypointManager)
+		{
+			if (position == EarthPosition.Unknown)
+				return "?";
+			Waypoint waypoint = waypointManager != null ? waypointManager.ResolveOrFindCloseWaypoint(position) : null;
+			return waypoint != null && !string.IsNullOrEmpty(waypoint.Identifier) ? waypoint.Identifier : position.ToString();
+		}
+
 		public override string ToString()
 		{
-			return start.Position == EarthPosition.Unknown ? "(empty journey)" : start + " +" + legs.Count + " legs";
+			return ToString(null);
 		}
 
 		/// <summary>The main legs, each told which journey holds it and its finish point.</summary>

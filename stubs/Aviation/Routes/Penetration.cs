@@ -147,9 +147,10 @@ namespace Garvelix.Aviation
 	}
 
 	/// <summary>
-	/// The routes of a planned journey: a lead-in of StartBufferDistance on to the start, the legs
-	/// (with the alternate), and a lead-out of FinishBufferDistance beyond the finish; the altitude
-	/// comes from the journey's flight model (else the leg levels).
+	/// The routes of a planned journey: a zero-length route at the start, the legs (with the
+	/// alternate), and a zero-length route at the finish, so that distances along the routes are
+	/// distances along the journey and the first and last MSA are those about the aerodromes. The
+	/// altitude comes from the journey's flight model (else the leg levels).
 	/// </summary>
 	public class PlannedRouteParameters : PenetrationCalculationParameters
 	{
@@ -178,10 +179,10 @@ namespace Garvelix.Aviation
 			{
 				RhumbLineLeg first = legs[0], last = legs[legs.Count - 1];
 				EarthPosition start = first.Start.Position, finish = last.Finish.Position;
-				routes.Add(new RhumbLine(RhumbLine.CalculatePosition(start, first.Track + 180, StartBufferDistance), start));
+				routes.Add(new RhumbLine(start, start));
 				foreach (RhumbLineLeg leg in legs)
 					routes.Add(leg.CreateCourse());
-				routes.Add(new RhumbLine(finish, RhumbLine.CalculatePosition(finish, last.Track, FinishBufferDistance)));
+				routes.Add(new RhumbLine(finish, finish));
 			}
 			Routes = routes.ToArray();
 			legStarts = new double[Routes.Length + 1];
@@ -190,18 +191,18 @@ namespace Garvelix.Aviation
 			GetAltitude = GetPlannedAltitude;
 		}
 
-		/// <summary>Length (nm) of the lead-in before the start.</summary>
+		/// <summary>Distance (nm) after the start within which the departure aerodrome's surroundings lie.</summary>
 		public double StartBufferDistance { get; private set; }
 
-		/// <summary>Length (nm) of the lead-out beyond the finish.</summary>
+		/// <summary>Distance (nm) before the finish within which the destination's surroundings lie.</summary>
 		public double FinishBufferDistance { get; private set; }
 
 		float GetPlannedAltitude(PenetrationCalculationParameters parameters, EarthPosition position, double distance)
 		{
 			FlightModel model = journey.Model;
-			double alongJourney = distance - StartBufferDistance;
+			double alongJourney = distance;
 			int mainLegs = journey.Legs.Count;
-			bool onMainLegs = alongJourney <= legStarts[mainLegs + 1] - StartBufferDistance;
+			bool onMainLegs = alongJourney <= legStarts[mainLegs + 1];
 			if (model != null && onMainLegs)
 			{
 				FlightModelPositionEntry[] entries = model.LinearEntries;
@@ -220,8 +221,8 @@ namespace Garvelix.Aviation
 				return (float)entries[entries.Length - 1].Altitude;
 			}
 
-			// Without a model: the level of the leg at the distance (the lead-in and lead-out take
-			// the first and last leg's).
+			// Without a model: the level of the leg at the distance (the start and finish routes
+			// take the first and last leg's).
 			List<RhumbLineLeg> legs = new List<RhumbLineLeg>(journey.AllLegs);
 			if (legs.Count == 0)
 				return 0;
