@@ -156,7 +156,10 @@ namespace Garvelix.Aviation
 	{
 		const double BufferDistance = 2;
 
-		readonly Journey journey;
+		// Taken when the parameters are made, as the calculation runs on another thread.
+		readonly FlightModel model;
+		readonly int mainLegs;
+		readonly int[] legAltitudes;
 		readonly double[] legStarts;
 
 		/// <summary>No route.</summary>
@@ -167,7 +170,6 @@ namespace Garvelix.Aviation
 
 		public PlannedRouteParameters(Journey journey, IEnumerable<AirspaceEntity> airspace, DataManager dataManager)
 		{
-			this.journey = journey;
 			Airspace = airspace;
 			DataManager = dataManager;
 			StartBufferDistance = BufferDistance;
@@ -175,6 +177,11 @@ namespace Garvelix.Aviation
 
 			List<CourseBase> routes = new List<CourseBase>();
 			List<RhumbLineLeg> legs = new List<RhumbLineLeg>(journey.AllLegs);
+			model = journey.Model;
+			mainLegs = journey.Legs.Count;
+			legAltitudes = new int[legs.Count];
+			for (int i = 0; i < legs.Count; i++)
+				legAltitudes[i] = legs[i].EffectiveLevel.GetAltitude(0);
 			if (legs.Count > 0)
 			{
 				RhumbLineLeg first = legs[0], last = legs[legs.Count - 1];
@@ -199,9 +206,7 @@ namespace Garvelix.Aviation
 
 		float GetPlannedAltitude(PenetrationCalculationParameters parameters, EarthPosition position, double distance)
 		{
-			FlightModel model = journey.Model;
 			double alongJourney = distance;
-			int mainLegs = journey.Legs.Count;
 			bool onMainLegs = alongJourney <= legStarts[mainLegs + 1];
 			if (model != null && onMainLegs)
 			{
@@ -223,15 +228,14 @@ namespace Garvelix.Aviation
 
 			// Without a model: the level of the leg at the distance (the start and finish routes
 			// take the first and last leg's).
-			List<RhumbLineLeg> legs = new List<RhumbLineLeg>(journey.AllLegs);
-			if (legs.Count == 0)
+			if (legAltitudes.Length == 0)
 				return 0;
 			int index = 0;
 			for (int i = 1; i < Routes.Length; i++)
 				if (distance >= legStarts[i])
 					index = i - 1;
-			index = Math.Max(0, Math.Min(legs.Count - 1, index));
-			return legs[index].EffectiveLevel.GetAltitude(0);
+			index = Math.Max(0, Math.Min(legAltitudes.Length - 1, index));
+			return legAltitudes[index];
 		}
 	}
 
