@@ -80,7 +80,7 @@ namespace Garvelix
 				if (value == alternate)
 					return;
 				if (alternate != null)
-					alternate.Journey = null;
+					Detach(alternate);
 				alternate = value;
 				if (alternate != null)
 				{
@@ -442,6 +442,14 @@ namespace Garvelix
 			}
 		}
 
+		/// <summary>Takes a leg, and its finish, out of the journey.</summary>
+		static void Detach(RhumbLineLeg leg)
+		{
+			if (leg.Finish != null && leg.Finish.Journey == leg.Journey)
+				leg.Finish.Journey = null;
+			leg.Journey = null;
+		}
+
 		internal void InvalidateModel()
 		{
 			model = null;
@@ -526,7 +534,7 @@ namespace Garvelix
 			{
 				if (item == null)
 					throw new ArgumentNullException("item");
-				this[index].Journey = null;
+				Detach(this[index]);
 				Attach(item);
 				base.SetItem(index, item);
 				journey.OnChanged(RouteChangeType.Modified);
@@ -534,7 +542,7 @@ namespace Garvelix
 
 			protected override void RemoveItem(int index)
 			{
-				this[index].Journey = null;
+				Detach(this[index]);
 				base.RemoveItem(index);
 				journey.OnChanged(RouteChangeType.ItemRemoved);
 			}
@@ -544,7 +552,7 @@ namespace Garvelix
 				if (Count == 0)
 					return;
 				foreach (RhumbLineLeg leg in this)
-					leg.Journey = null;
+					Detach(leg);
 				base.ClearItems();
 				journey.OnChanged(RouteChangeType.ItemRemoved);
 			}
