@@ -107,7 +107,7 @@ namespace Garvelix.Aviation
 			Capacity = capacity;
 		}
 
-		public string Name { get; private set; }
+		internal string Name { get; private set; }
 		/// <summary>Longitudinal arm (inches aft of datum).</summary>
 		internal double Arm { get; private set; }
 		/// <summary>Usable capacity in the aircraft's fuel units.</summary>
@@ -379,7 +379,7 @@ namespace Garvelix
 			FuelLoadingPoints = new FuelLoadingPoint[] { new FuelLoadingPoint("Fuel", 48, 40) };
 		}
 
-		public string Name { get; internal set; }
+		internal string Name { get; set; }
 
 		public CruiseProfile CruiseProfile { get; internal set; }
 		public ClimbProfile ClimbProfile { get; internal set; }

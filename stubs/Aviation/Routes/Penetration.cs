@@ -500,10 +500,10 @@ namespace Garvelix.Aviation
 		}
 
 		/// <summary>The distance of the polygon's edge between two samples, one inside and one not.</summary>
-		double FindEdge(EarthPosition[] polygon, EarthClippingRegion region, double outsideOrInside, double other, bool firstInside)
+		double FindEdge(EarthPosition[] polygon, EarthClippingRegion region, double first, double second, bool firstInside)
 		{
-			double inside = firstInside ? outsideOrInside : other;
-			double outside = firstInside ? other : outsideOrInside;
+			double inside = firstInside ? first : second;
+			double outside = firstInside ? second : first;
 			for (int i = 0; i < 20; i++)
 			{
 				double middle = (inside + outside) / 2;
