@@ -25,7 +25,7 @@ namespace Garvelix
 		readonly ReferencedAirfields referencedAirfields = new ReferencedAirfields();
 		WeightBalanceFuel weightBalanceFuel;
 		int bulkDepth;
-		RouteChangeType? pendingChange;
+		bool pendingChange;
 
 		// Worked out on demand, dropped on every change.
 		FlightModel model;
@@ -87,7 +87,7 @@ namespace Garvelix
 					alternate.Journey = this;
 					alternate.Finish.Journey = this;
 				}
-				OnChanged(RouteChangeType.Modified);
+				OnChanged();
 			}
 		}
 
@@ -111,7 +111,7 @@ namespace Garvelix
 				if (value != level)
 				{
 					level = value;
-					OnChanged(RouteChangeType.Modified);
+					OnChanged();
 				}
 			}
 		}
@@ -130,7 +130,7 @@ namespace Garvelix
 				if (value != takeoffTime)
 				{
 					takeoffTime = value;
-					OnChanged(RouteChangeType.Modified);
+					OnChanged();
 				}
 			}
 		}
@@ -381,7 +381,7 @@ namespace Garvelix
 				// The leg from point i+1 back to point i keeps the settings of the leg it replaces.
 				for (int i = oldLegs.Count - 1; i >= 0; i--)
 					legs.Add(new RhumbLineLeg(new Turningpoint(points[i]), oldLegs[i]));
-				OnChanged(RouteChangeType.Replaced);
+				OnChanged();
 			}
 			finally
 			{
@@ -415,7 +415,7 @@ namespace Garvelix
 				Alternate = null;
 				legs.Clear();
 				start.Position = EarthPosition.Unknown;
-				OnChanged(RouteChangeType.Replaced);
+				OnChanged();
 			}
 			finally
 			{
@@ -434,11 +434,10 @@ namespace Garvelix
 		{
 			if (bulkDepth == 0)
 				return;
-			if (--bulkDepth == 0 && pendingChange.HasValue)
+			if (--bulkDepth == 0 && pendingChange)
 			{
-				RouteChangeType type = pendingChange.Value;
-				pendingChange = null;
-				OnChanged(type);
+				pendingChange = false;
+				OnChanged();
 			}
 		}
 
@@ -457,19 +456,19 @@ namespace Garvelix
 			legModels = null;
 		}
 
-		internal void OnChanged(RouteChangeType type)
+		/// <summary>Something in the journey changed: its model goes, and the trip is told (an Insertion).</summary>
+		internal void OnChanged()
 		{
 			InvalidateModel();
 			if (bulkDepth > 0)
 			{
-				// Different kinds of change held back together count as a replacement.
-				pendingChange = pendingChange.HasValue && pendingChange.Value != type ? RouteChangeType.Replaced : type;
+				pendingChange = true;
 				return;
 			}
 			if (weightBalanceFuel != null)
 				weightBalanceFuel.OnJourneyChanged();
 			if (Trip != null)
-				Trip.OnJourneyChanged(this, type);
+				Trip.OnJourneyChanged(this);
 		}
 
 		/// <summary>The position the distance (nm) along the legs (with the alternate) from the start.</summary>
@@ -524,10 +523,9 @@ namespace Garvelix
 			{
 				if (item == null)
 					throw new ArgumentNullException("item");
-				bool atEnd = index == Count;
 				Attach(item);
 				base.InsertItem(index, item);
-				journey.OnChanged(atEnd ? RouteChangeType.ItemAdded : RouteChangeType.Insertion);
+				journey.OnChanged();
 			}
 
 			protected override void SetItem(int index, RhumbLineLeg item)
@@ -537,14 +535,14 @@ namespace Garvelix
 				Detach(this[index]);
 				Attach(item);
 				base.SetItem(index, item);
-				journey.OnChanged(RouteChangeType.Modified);
+				journey.OnChanged();
 			}
 
 			protected override void RemoveItem(int index)
 			{
 				Detach(this[index]);
 				base.RemoveItem(index);
-				journey.OnChanged(RouteChangeType.ItemRemoved);
+				journey.OnChanged();
 			}
 
 			protected override void ClearItems()
@@ -554,7 +552,7 @@ namespace Garvelix
 				foreach (RhumbLineLeg leg in this)
 					Detach(leg);
 				base.ClearItems();
-				journey.OnChanged(RouteChangeType.ItemRemoved);
+				journey.OnChanged();
 			}
 
 			void Attach(RhumbLineLeg item)

@@ -34,7 +34,7 @@ namespace Garvelix.Aviation
 				{
 					position = value;
 					if (Journey != null)
-						Journey.OnChanged(RouteChangeType.Modified);
+						Journey.OnChanged();
 				}
 			}
 		}
@@ -142,7 +142,7 @@ namespace Garvelix.Aviation
 					if (Journey != null)
 					{
 						finish.Journey = Journey;
-						Journey.OnChanged(RouteChangeType.Modified);
+						Journey.OnChanged();
 					}
 				}
 			}
@@ -181,7 +181,7 @@ namespace Garvelix.Aviation
 				{
 					level = value;
 					if (Journey != null)
-						Journey.OnChanged(RouteChangeType.Modified);
+						Journey.OnChanged();
 				}
 			}
 		}
@@ -219,7 +219,7 @@ namespace Garvelix.Aviation
 				{
 					overrideWind = value;
 					if (Journey != null)
-						Journey.OnChanged(RouteChangeType.Modified);
+						Journey.OnChanged();
 				}
 			}
 		}
@@ -234,7 +234,7 @@ namespace Garvelix.Aviation
 				{
 					extraTimeAtStart = value;
 					if (Journey != null)
-						Journey.OnChanged(RouteChangeType.Modified);
+						Journey.OnChanged();
 				}
 			}
 		}

@@ -11,15 +11,16 @@ namespace Garvelix.Aviation
 	/// <summary>What a route change did.</summary>
 	public enum RouteChangeType
 	{
-		/// <summary>A leg was added at the end of the journey.</summary>
-		ItemAdded,
-		/// <summary>A leg was inserted before the end of the journey.</summary>
+		/// <summary>
+		/// The journey's route or what its model rests on changed: legs or points inserted,
+		/// added, moved or removed, levels, times, the aircraft, the supplied data.
+		/// </summary>
 		Insertion,
-		/// <summary>A leg or point was removed.</summary>
+		/// <summary>A journey was added to the trip.</summary>
+		ItemAdded,
+		/// <summary>A journey was removed from the trip.</summary>
 		ItemRemoved,
-		/// <summary>A point, leg or journey setting was changed.</summary>
-		Modified,
-		/// <summary>The route was replaced as a whole (cleared, reversed, another journey selected, new data).</summary>
+		/// <summary>Another journey was selected.</summary>
 		Replaced,
 	}
 
@@ -47,8 +48,9 @@ namespace Garvelix
 		Journey selectedJourney;
 		Aircraft aircraft = Aircraft.Default;
 		int bulkDepth;
-		RouteChangeType? pendingChange;
+		readonly List<RouteChangeType> pendingChanges = new List<RouteChangeType>();
 		bool pendingSelectedChange;
+		bool constructed;
 
 		public Trip(IFlightModelDataSupply dataSupply)
 		{
@@ -56,12 +58,13 @@ namespace Garvelix
 			journeys = new JourneyList(this);
 			journeys.Add(new Journey());
 			selectedJourney = journeys[0];
+			constructed = true;
 		}
 
-		/// <summary>Raised when the selected journey changes, or another one is selected.</summary>
+		/// <summary>Raised when the selected journey changes (Insertion) or another one is selected (Replaced).</summary>
 		public event EventHandler<RouteChangeEventArgs> SelectedJourneyChanged;
 
-		/// <summary>Raised when any journey changes.</summary>
+		/// <summary>Raised when any journey changes, or journeys are added or removed.</summary>
 		public event EventHandler AnyJourneyChanged;
 
 		public event EventHandler AircraftChanged;
@@ -107,20 +110,25 @@ namespace Garvelix
 						journey.InvalidateModel();
 					if (AircraftChanged != null)
 						AircraftChanged(this, EventArgs.Empty);
-					RaiseChanged(RouteChangeType.Replaced, true);
+					RaiseChanged(RouteChangeType.Insertion, true);
 				}
 			}
 		}
 
-		/// <summary>Leaves one empty journey, selected.</summary>
+		/// <summary>Leaves only the first journey, emptied and selected.</summary>
 		public void Clear()
 		{
 			BeginBulkChanges();
-			journeys.Clear();
-			journeys.Add(new Journey());
-			selectedJourney = journeys[0];
-			RaiseChanged(RouteChangeType.Replaced, true);
-			EndBulkChanges();
+			try
+			{
+				while (journeys.Count > 1)
+					journeys.RemoveAt(journeys.Count - 1);
+				journeys[0].Clear();
+			}
+			finally
+			{
+				EndBulkChanges();
+			}
 		}
 
 		/// <summary>Removes the journey; the last one left is cleared instead.</summary>
@@ -134,11 +142,15 @@ namespace Garvelix
 				journey.Clear();
 				return;
 			}
-			journeys.RemoveAt(index);
-			bool wasSelected = journey == selectedJourney;
-			if (wasSelected)
-				selectedJourney = journeys[Math.Min(index, journeys.Count - 1)];
-			RaiseChanged(RouteChangeType.ItemRemoved, wasSelected);
+			BeginBulkChanges();
+			try
+			{
+				journeys.RemoveAt(index);
+			}
+			finally
+			{
+				EndBulkChanges();
+			}
 		}
 
 		/// <summary>Holds back change events until the matching EndBulkChanges. Calls nest.</summary>
@@ -152,11 +164,18 @@ namespace Garvelix
 		{
 			if (bulkDepth == 0)
 				return;
-			if (--bulkDepth == 0 && pendingChange.HasValue)
+			if (--bulkDepth == 0 && pendingChanges.Count > 0)
 			{
-				RouteChangeType type = pendingChange.Value;
+				// A batch that changed the selected route at all counts as an Insertion (so a
+				// route loaded in one batch is taken up by everything watching for route edits);
+				// otherwise one kind stands for itself, and several count as Replaced.
+				RouteChangeType type = pendingChanges[0];
+				if (pendingChanges.Contains(RouteChangeType.Insertion))
+					type = RouteChangeType.Insertion;
+				else if (pendingChanges.Exists(delegate(RouteChangeType t) { return t != pendingChanges[0]; }))
+					type = RouteChangeType.Replaced;
 				bool selected = pendingSelectedChange;
-				pendingChange = null;
+				pendingChanges.Clear();
 				pendingSelectedChange = false;
 				RaiseChanged(type, selected);
 			}
@@ -170,20 +189,32 @@ namespace Garvelix
 		{
 			foreach (Journey journey in journeys)
 				journey.InvalidateModel();
+			RaiseChanged(RouteChangeType.Insertion, true);
+		}
+
+		/// <summary>
+		/// After the journeys changed: a selected journey no longer in the trip gives way to the
+		/// one now at the index (or the last). With no journeys left, the old one stays selected
+		/// until one is added.
+		/// </summary>
+		void KeepSelection(int index)
+		{
+			if (!constructed || journeys.Count == 0 || journeys.Contains(selectedJourney))
+				return;
+			selectedJourney = journeys[Math.Min(index, journeys.Count - 1)];
 			RaiseChanged(RouteChangeType.Replaced, true);
 		}
 
-		internal void OnJourneyChanged(Journey journey, RouteChangeType type)
+		internal void OnJourneyChanged(Journey journey)
 		{
-			RaiseChanged(type, journey == selectedJourney);
+			RaiseChanged(RouteChangeType.Insertion, journey == selectedJourney);
 		}
 
 		void RaiseChanged(RouteChangeType type, bool selected)
 		{
 			if (bulkDepth > 0)
 			{
-				// Different kinds of change held back together count as a replacement.
-				pendingChange = pendingChange.HasValue && pendingChange.Value != type ? RouteChangeType.Replaced : type;
+				pendingChanges.Add(type);
 				pendingSelectedChange |= selected;
 				return;
 			}
@@ -209,6 +240,9 @@ namespace Garvelix
 					throw new ArgumentNullException("item");
 				item.Trip = trip;
 				base.InsertItem(index, item);
+				if (trip.constructed)
+					trip.RaiseChanged(RouteChangeType.ItemAdded, false);
+				trip.KeepSelection(index);
 			}
 
 			protected override void SetItem(int index, Journey item)
@@ -218,12 +252,16 @@ namespace Garvelix
 				this[index].Trip = null;
 				item.Trip = trip;
 				base.SetItem(index, item);
+				trip.RaiseChanged(RouteChangeType.ItemAdded, false);
+				trip.KeepSelection(index);
 			}
 
 			protected override void RemoveItem(int index)
 			{
 				this[index].Trip = null;
 				base.RemoveItem(index);
+				trip.RaiseChanged(RouteChangeType.ItemRemoved, false);
+				trip.KeepSelection(index);
 			}
 
 			protected override void ClearItems()
@@ -231,6 +269,7 @@ namespace Garvelix
 				foreach (Journey journey in this)
 					journey.Trip = null;
 				base.ClearItems();
+				trip.RaiseChanged(RouteChangeType.ItemRemoved, false);
 			}
 		}
 	}
