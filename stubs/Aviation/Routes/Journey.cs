@@ -231,7 +231,7 @@ namespace Garvelix
 		{
 			get
 			{
-				if (!modelWorkedOut && legs.Count > 0 && Trip != null && start.Position != EarthPosition.Unknown)
+				if (!modelWorkedOut && legs.Count > 0 && Trip != null && Trip.DataSupply != null && start.Position != EarthPosition.Unknown)
 				{
 					model = FlightModel.Create(this, Trip.DataSupply);
 					modelWorkedOut = true;
