@@ -76,6 +76,12 @@ namespace Garvelix.Aviation.Managers
 			}
 			return null;
 		}
+
+		/// <summary>Looks up the airspaces a NOTAM names among the loaded airspace.</summary>
+		public void ResolveAirspaceReference(NotamAirspaceReferenceRepresentation reference)
+		{
+			reference.Resolve(this);
+		}
 	}
 
 	public class AirwayManager
