@@ -1,5 +1,4 @@
 using System;
-using Garvelix.PelroZo.Managers;
 using Garvelix.Aviation.Managers;
 
 namespace Garvelix.PelroZo.Briefing
