@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Garvelix.Aviation;
+using Garvelix.Aviation.Managers;
 
 namespace Garvelix
 {
@@ -16,7 +17,7 @@ namespace Garvelix
         const int SerializationVersion = 1;
 
         readonly object sync = new object();
-        readonly IEnumerable<AirspaceEntity> airspace;
+        readonly AirspaceManager airspace;
         readonly NotamMappingOptions mappingOptions = new NotamMappingOptions();
         readonly List<FirBriefing> packages = new List<FirBriefing>();
         readonly Dictionary<Notam, NotamRepresentation> representations = new Dictionary<Notam, NotamRepresentation>();
@@ -25,11 +26,16 @@ namespace Garvelix
         /// <summary>Raised after the packages or the date window change what passes.</summary>
         public event EventHandler NotamsChanged;
 
-        /// <summary>airspace is where whole-FIR NOTAMs find their FIR (may be null).</summary>
-        public NotamManager(IEnumerable<AirspaceEntity> airspace)
+        /// <summary>
+        /// airspace is where whole-FIR NOTAMs find their FIR and named airspace is looked up (may
+        /// be null); when it changes, representations are worked out afresh.
+        /// </summary>
+        public NotamManager(AirspaceManager airspace)
         {
             this.airspace = airspace;
             this.mappingOptions.OptionsChanged += delegate { Refilter(); };
+            if (airspace != null)
+                airspace.EntitiesChanged += delegate { lock (sync) representations.Clear(); };
         }
 
         public NotamMappingOptions MappingOptions { get { return mappingOptions; } }

@@ -9,7 +9,7 @@ namespace Garvelix
     /// The NOTAM filter: NOTAMs valid at any time from MinDate to MaxDate (UTC) pass. Changes
     /// raise OptionsChanged (held back between BeginChanges and EndChanges).
     /// </summary>
-    public class NotamMappingOptions : BufferedOptions
+    public partial class NotamMappingOptions : BufferedOptions
     {
         DateTime minDate;
         DateTime maxDate;
