@@ -13,10 +13,8 @@ using Microsoft.WindowsCE.Forms;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.IO;
-using Garvelix.PelroZo.Objects;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
-using Garvelix.UINativeServices;
 
 namespace Garvelix.PelroZo {
 	static class Program {

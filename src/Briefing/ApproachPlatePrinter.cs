@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Text;
 using Garvelix.Mapping;
-using Garvelix.Mapping.Rendering;
 using Garvelix.PelroZo;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.PelroZo.Drawing.Printing;
 using System.Drawing.Printing;
 
 namespace Garvelix.PelroZo.Briefing

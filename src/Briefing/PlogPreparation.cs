@@ -4,7 +4,6 @@ using System.Text;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.Aviation.Managers;
-using Garvelix.Aviation.Mapping;
 using System.Globalization;
 using System.Drawing;
 using Garvelix.PelroZo.Drawing;

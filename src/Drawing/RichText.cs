@@ -4,7 +4,6 @@ using System;
 using Garvelix.Mapping;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Navigation;
-using Garvelix.Aviation.Services;
 using System.Windows.Forms;
 using Garvelix.PelroZo.Briefing;
 

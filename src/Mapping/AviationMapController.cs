@@ -2,23 +2,15 @@ using System;
 using System.Collections.Generic; 
 using System.Drawing; 
 using Garvelix.Mapping;
-using Garvelix.Mapping.Rendering;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Navigation.Instruments;
 using Garvelix.PelroZo.Planning;
-using Garvelix.PelroZo.Weather;
 using Garvelix.Aviation;
-using Garvelix.PelroZo.Settings;
-using Garvelix.PelroZo.Printing;
 using Garvelix.Mapping.Managers;
-using Garvelix.PelroZo.Documents;
 using System.Drawing.Imaging;
-using Garvelix.PelroZo.Query;
 using Garvelix.Aviation.Managers;
 using Garvelix.PelroZo.IO;
-using Garvelix.PelroZo.Controls;
-using Garvelix.PelroZo.Drawing.Rendering;
 
 namespace Garvelix.PelroZo.Mapping
 {

@@ -2,11 +2,9 @@ using System;
 
 using Garvelix.PelroZo.Drawing;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.Mapping.Tiling;
 using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Weather;
 using Garvelix.Aviation;
-using Garvelix.Other;
 
 namespace Garvelix.PelroZo.Mapping
 {

@@ -8,7 +8,6 @@ using StringMetricsFunction=System.Func<System.Drawing.Size,float,float,float,fl
 
 using System.Globalization;
 using Garvelix.PelroZo.Properties;
-using AviationResources=Garvelix.Aviation.Properties;
 using Garvelix.Aviation.Managers;
 
 

@@ -2,17 +2,12 @@ using System;
 using Garvelix.PelroZo.UI;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Properties;
-using Garvelix.Mapping.Indexing;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.Mapping.Managers;
-using Garvelix.Aviation.Serialisation;
-using Garvelix.Configuration;
 using System.Runtime.CompilerServices;
 using Garvelix.PelroZo.Navigation;
-using Garvelix.PelroZo.Display;
 using Garvelix.Aviation.Managers;
-using Garvelix.Collections;
 
 namespace Garvelix.PelroZo.Mapping
 {

@@ -4,9 +4,6 @@ using Garvelix.Mapping;
 
 using System.Drawing;
 using Garvelix.Mapping.Managers;
-using Garvelix.Mapping.Processors;
-using Garvelix.Mapping.Satellites;
-using Garvelix.Satellites;
 using System.Threading;
 using Garvelix.PelroZo.Mapping;
 

@@ -4,7 +4,6 @@
  using Garvelix.PelroZo.Drawing;
  using System.Drawing;
  using Garvelix.PelroZo.Mapping;
- using Garvelix.Aviation.Charting;
  using Garvelix.Aviation;
  
  namespace Garvelix.PelroZo.Mapping

@@ -1,6 +1,5 @@
 using Garvelix.Aviation;
 using Garvelix.Mapping;
-using Garvelix.Mapping.Processors;
 
 using System.Drawing;
 

@@ -3,17 +3,14 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.Assistance;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.IO;
-using Garvelix.PelroZo.Logbook;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 using System.Drawing;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
-using Garvelix.ReportGenerator;
 
 namespace Garvelix.PelroZo.Navigation
 {

@@ -2,7 +2,6 @@ using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.IO;
-using Garvelix.PelroZo.OSInterface;
 using Garvelix.PelroZo.Properties;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Garvelix.Mapping;
-using Garvelix.Mapping.ExtensionMethods;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
-using Garvelix.PelroZo.ExtensionMethods;
 using Garvelix.PelroZo.Briefing;
 
 namespace Garvelix.PelroZo.Navigation

@@ -8,7 +8,6 @@ namespace Garvelix.PelroZo.Navigation
 	using Garvelix.Aviation;
 	using Garvelix.Aviation.Managers;
 	using Garvelix.Mapping;
-	using Garvelix.Mapping.Geodesy;
 	using Garvelix.Mapping.Managers;
 	using Garvelix.PelroZo.Briefing;
 	using Garvelix.PelroZo.Mapping;

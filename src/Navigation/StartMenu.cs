@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Garvelix.PelroZo.Analysis;
 using Garvelix.PelroZo.Briefing;
-using Garvelix.PelroZo.Parser;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;

@@ -5,7 +5,6 @@ using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.Aviation.Managers;
 using Garvelix.PelroZo.Briefing;
-using Garvelix.PelroZo.Navigation.Settings;
 using Garvelix.Mapping;
 using Garvelix.CFSupport;
 using Garvelix.PelroZo.Properties;

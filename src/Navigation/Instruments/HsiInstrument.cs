@@ -4,7 +4,6 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 	using System.Drawing;
 	using Garvelix.Aviation.Managers;
 	using Garvelix.PelroZo.Drawing;
-	using Garvelix.PelroZo.Guidance;
 	using Garvelix.Mapping;
 	using Garvelix.Aviation;
 

@@ -5,9 +5,7 @@ using Garvelix.Mapping;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.PelroZo.Mapping;
-using Garvelix.Aviation.Routes;
 using Garvelix.PelroZo.Properties;
-using Garvelix.PelroZo.Database;
 
 namespace Garvelix.PelroZo.Navigation.Instruments
 {

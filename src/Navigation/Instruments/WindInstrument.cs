@@ -5,12 +5,10 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 
 	using Garvelix.Aviation;
 	using Garvelix.Mapping;
-	using Garvelix.Mapping.Geodesy;
 	using Garvelix.PelroZo.Briefing;
 	using Garvelix.PelroZo.Drawing;
 	using Garvelix.PelroZo.Mapping;
 	using Garvelix.PelroZo.Properties;
-    using Garvelix.Compatibility;
 
 	/// <summary>
 	/// Shows the forecast wind at the aircraft's current position and altitude, either as
