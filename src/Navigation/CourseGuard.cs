@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
+using Garvelix.Mapping.ExtensionMethods;
 
 
 namespace Garvelix.PelroZo.Navigation {

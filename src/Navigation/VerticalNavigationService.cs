@@ -1,5 +1,6 @@
 using System;
 using Garvelix.Aviation;
+using Garvelix.Mapping.Cartography;
 using Garvelix.Mapping;
 using Garvelix.CFSupport;
 using Garvelix.PelroZo.Briefing;
