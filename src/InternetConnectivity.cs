@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using Garvelix.PelroZo.Library;
 using Garvelix.PelroZo.IO;
 using System.IO;
 using System.IO.Compression;

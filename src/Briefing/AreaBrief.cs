@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Library;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.Planning;
 using Garvelix.Aviation.Managers;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.Library;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Properties;

@@ -7,10 +7,7 @@ using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Mapping.Renderers;
-using Garvelix.PelroZo.Storage;
 using System.Drawing;
-using Garvelix.PelroZo.Licensing;
 using Garvelix.PelroZo.Planning;
 
 namespace Garvelix.PelroZo.Briefing

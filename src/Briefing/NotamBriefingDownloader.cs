@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Properties;
 using Garvelix.Aviation.Managers;
-using Properties = Garvelix.Aviation.Properties; // to avoid name collision with PelroZo.Properties
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;

@@ -4,10 +4,8 @@ using System.Text;
 using System.Globalization;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
-using Properties = Garvelix.Aviation.Properties; // to avoid name collision with PelroZo.Properties
 using Garvelix.PelroZo.Properties;
 using Garvelix.Mapping;
-using Garvelix.PelroZo.Managers;
 
 namespace Garvelix.PelroZo.Briefing
 {
