@@ -68,7 +68,7 @@ namespace Garvelix.Aviation
         }
 
         /// <summary>Writes the briefing body that Deserialize reads.</summary>
-        public void Serialize(BinaryWriter writer)
+        internal void Serialize(BinaryWriter writer)
         {
             writer.Write(validAt.Ticks);
             writer.Write(notams.Count);

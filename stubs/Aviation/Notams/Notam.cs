@@ -123,24 +123,24 @@ namespace Garvelix.Aviation
             return new VerticalGeometry(bottom, top);
         }
 
-        public IcaoEntity Fir { get { return fir; } }
+        internal IcaoEntity Fir { get { return fir; } }
         public string Code1 { get { return code1; } }
         public string Code2 { get { return code2; } }
         public NotamTraffic2 Traffic2 { get { return traffic; } }
-        public NotamPurpose Purpose { get { return purpose; } }
+        internal NotamPurpose Purpose { get { return purpose; } }
         public NotamScope2 Scope2 { get { return scope; } }
-        public int LowerLimit { get { return lowerLimit; } }
-        public int UpperLimit { get { return upperLimit; } }
+        internal int LowerLimit { get { return lowerLimit; } }
+        internal int UpperLimit { get { return upperLimit; } }
         public override EarthPosition Position { get { return position; } }
         public int Radius { get { return radius; } }
         public List<IcaoEntity> ItemA { get { return itemA; } }
-        public DateTime ValidFrom { get { return validFrom; } }
+        internal DateTime ValidFrom { get { return validFrom; } }
         /// <summary>DateTime.MaxValue for a permanent notice.</summary>
-        public DateTime ValidTo { get { return validTo; } }
-        public bool EstimatedEnd { get { return estimatedEnd; } }
-        public string Schedule { get { return schedule; } }
+        internal DateTime ValidTo { get { return validTo; } }
+        internal bool EstimatedEnd { get { return estimatedEnd; } }
+        internal string Schedule { get { return schedule; } }
         public string ItemE { get { return itemE; } }
-        public string LimitsText { get { return limitsText; } }
+        internal string LimitsText { get { return limitsText; } }
 
         /// <summary>A notice about aerodromes: its Item A names them.</summary>
         public bool IsAerodrome { get { return scope == NotamScope2.Aerodrome; } }
@@ -170,7 +170,7 @@ namespace Garvelix.Aviation
         }
 
         /// <summary>True if any part of the validity lies between from and to (inclusive).</summary>
-        public bool IsValidBetween(DateTime from, DateTime to)
+        internal bool IsValidBetween(DateTime from, DateTime to)
         {
             return validFrom <= to && validTo >= from;
         }

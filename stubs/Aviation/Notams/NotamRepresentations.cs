@@ -30,7 +30,7 @@ namespace Garvelix
         /// airspaces, and coordinates in Item E give an alternate geometry (points for obstacles,
         /// a line for two points, an area for more). Any other notice is shown as itself.
         /// </summary>
-        public static NotamRepresentation Create(Notam notam, IEnumerable<AirspaceEntity> airspace)
+        internal static NotamRepresentation Create(Notam notam, IEnumerable<AirspaceEntity> airspace)
         {
             if (notam.Radius >= 999 && airspace != null && notam.Fir != null)
             {
@@ -71,7 +71,7 @@ namespace Garvelix
     {
         readonly List<AirspaceEntity> airspace;
 
-        public NotamAirspaceRepresentation(List<AirspaceEntity> airspace)
+        internal NotamAirspaceRepresentation(List<AirspaceEntity> airspace)
         {
             this.airspace = airspace;
         }
@@ -84,7 +84,7 @@ namespace Garvelix
     {
         readonly GraphicalNotamOriginalAction originalAction;
 
-        protected NotamGraphicalRepresentation(GraphicalNotamOriginalAction originalAction)
+        internal NotamGraphicalRepresentation(GraphicalNotamOriginalAction originalAction)
         {
             this.originalAction = originalAction;
         }
@@ -105,7 +105,7 @@ namespace Garvelix
     {
         readonly TwoDimensionalGeometry alternateGeometry;
 
-        public NotamAlternateGeometryRepresentation(TwoDimensionalGeometry alternateGeometry, GraphicalNotamOriginalAction originalAction)
+        internal NotamAlternateGeometryRepresentation(TwoDimensionalGeometry alternateGeometry, GraphicalNotamOriginalAction originalAction)
             : base(originalAction)
         {
             this.alternateGeometry = alternateGeometry;
@@ -126,14 +126,14 @@ namespace Garvelix
         List<AirspaceEntity> airspace;
         bool resolved;
 
-        public NotamAirspaceReferenceRepresentation(string[] designators)
+        internal NotamAirspaceReferenceRepresentation(string[] designators)
             : base(GraphicalNotamOriginalAction.Pass)
         {
             this.designators = designators;
         }
 
         /// <summary>The designators written in the text, without spaces ("EGD323A").</summary>
-        public static string[] FindDesignators(string text)
+        internal static string[] FindDesignators(string text)
         {
             List<string> found = new List<string>();
             foreach (Match m in designator.Matches(text ?? string.Empty))
@@ -144,7 +144,6 @@ namespace Garvelix
             return found.ToArray();
         }
 
-        public string[] Designators { get { return designators; } }
         public bool Resolved { get { return resolved; } }
         public List<AirspaceEntity> Airspace { get { return airspace; } }
 
@@ -152,7 +151,7 @@ namespace Garvelix
         /// Finds the airspaces whose identifier, without spaces, is a designator, or is one with
         /// its two-letter country prefix left off ("D323A" for "EGD323A").
         /// </summary>
-        public void Resolve(IEnumerable<AirspaceEntity> candidates)
+        internal void Resolve(IEnumerable<AirspaceEntity> candidates)
         {
             List<AirspaceEntity> matches = new List<AirspaceEntity>();
             foreach (AirspaceEntity a in candidates)
