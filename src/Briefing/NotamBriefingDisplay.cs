@@ -8,7 +8,6 @@ using Garvelix.Mapping;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Drawing;
 using System.Drawing;
-using Garvelix.PelroZo.Licensing;
 using Garvelix.PelroZo.Planning;
 
 namespace Garvelix.PelroZo.Briefing
