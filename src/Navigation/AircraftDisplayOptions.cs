@@ -4,7 +4,6 @@ using System.Drawing;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
-using Garvelix.PelroZo.Resources;
 
 namespace Garvelix.PelroZo.Navigation
 {
