@@ -7,6 +7,7 @@ using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Analysis;
 using Garvelix.PelroZo.Briefing;
 using Microsoft.WindowsCE.Forms;
+using ScreenOrientation = Microsoft.WindowsCE.Forms.ScreenOrientation;
 using System.Xml.Serialization;
 using Garvelix.PelroZo.IO;
 using System.Windows.Forms;

@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Win32;
 using Microsoft.WindowsCE.Forms;
+using ScreenOrientation = Microsoft.WindowsCE.Forms.ScreenOrientation;
 using Garvelix.Aviation;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.IO;

@@ -15,6 +15,7 @@ using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.UI;
 using Microsoft.WindowsCE.Forms;
+using ScreenOrientation = Microsoft.WindowsCE.Forms.ScreenOrientation;
 using Garvelix.PelroZo.Properties;
 
 namespace Garvelix.PelroZo

@@ -173,7 +173,7 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			Rectangle followBounds = GetFollowBoundsM();
 
-			if (options.MapFollowMode == MapFollowMode.NorthUpAlwaysFollow || options.MapFollowMode == MapFollowMode.FollowCourseUp)
+			if (options.MapFollowMode == MapFollowMode.FollowNorthUp || options.MapFollowMode == MapFollowMode.FollowCourseUp)
 			{
 				if (Math.Abs(originalPosition.X - newPosition.X) >= followBounds.Width / 4
 					|| Math.Abs(originalPosition.Y - newPosition.Y) >= followBounds.Height / 4)
@@ -220,7 +220,7 @@ namespace Garvelix.PelroZo.Mapping
 				&& !AircraftHasMovedSufficiently(this.followPosition, WorldToLocalCore(this.navigationData.Position));
 
 			Boolean rotationOk;
-			if (this.FollowMode == MapFollowMode.NorthUpAlwaysFollow)
+			if (this.FollowMode == MapFollowMode.FollowNorthUp)
 				rotationOk = !Single.IsNaN(this.followRotation)
 					&& BearingUtilities.AreAnglesClose(this.followRotation, this.navigationData.Heading, options.UpdateHeadingChangeDegrees);
 			else if (this.FollowMode == MapFollowMode.FollowHeadingUp)
@@ -234,7 +234,7 @@ namespace Garvelix.PelroZo.Mapping
 			Rectangle clientBounds = this.GetClientRectangle();
 			Rectangle followBounds = this.GetFollowBoundsM();
 
-			if (this.FollowMode == MapFollowMode.NorthUpAlwaysFollow)
+			if (this.FollowMode == MapFollowMode.FollowNorthUp)
 				this.ConfigureProjectionForNorthUp(scale);
 			else if (this.FollowMode == MapFollowMode.FollowHeadingUp || this.FollowMode == MapFollowMode.FollowCourseUp)
 			{

@@ -218,7 +218,7 @@ namespace Garvelix.PelroZo.Navigation {
 				if (HitTestAircraft(location)) {
 					return true;
 				}
-			} else if (type == MapGestureType.TouchPanStarted) {
+			} else if (type == MapGestureType.Pan) {
 				// this is purely for dragging the simulators aircraft presently!
 				if (gpsServices.GpsProvider is GpsSimulator) {
 

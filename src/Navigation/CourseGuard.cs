@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using Garvelix.Aviation;
 using Garvelix.Mapping;
-using Garvelix.Mapping.ExtensionMethods;
 
 
 namespace Garvelix.PelroZo.Navigation {

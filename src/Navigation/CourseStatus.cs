@@ -8,6 +8,8 @@ namespace Garvelix.PelroZo.Navigation
 		NoCourse,
 		OnCourse,
 		OffCourseDiverging,
-		OffCourseConverging
+		OffCourseConverging,
+		OnDirectBack,
+		OffDirectBack
 	}
 }

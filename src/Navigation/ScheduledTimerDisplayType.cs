@@ -6,6 +6,7 @@ namespace Garvelix.PelroZo.Navigation
 	public enum ScheduledTimerDisplayType
 	{
 		Warning,
-		Alert
+		Alert,
+		STW
 	}
 }

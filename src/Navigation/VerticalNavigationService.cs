@@ -1,6 +1,5 @@
 using System;
 using Garvelix.Aviation;
-using Garvelix.Mapping.Cartography;
 using Garvelix.Mapping;
 using Garvelix.CFSupport;
 using Garvelix.PelroZo.Briefing;

@@ -789,7 +789,7 @@ namespace Garvelix.PelroZo.Planning
 
 		public override bool WouldLikeGesture(MapGestureType type, PointF location, object data)
 		{
-			if (type == MapGestureType.TouchPanStarted)
+			if (type == MapGestureType.Pan)
 			{
 				if (!startInformationBounds.IsEmpty && startInformationBounds.Contains(location))
 				{

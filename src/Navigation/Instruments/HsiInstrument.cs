@@ -558,7 +558,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			else if (courseGuard.Course != null && navigationData.Position != EarthPosition.Unknown && !float.IsNaN (heading))
 			{
 				#region Set up bug values
-				if (courseGuard.Course.CourseType == CourseType.RhumbLineCourse)
+				if (courseGuard.Course.CourseType == CourseType.RhumbLine)
 					bug = (float)RhumbLine.CalculateHeading (navigationData.Position, courseGuard.Course.Finish.Position);
 				else
 					bug = (float)GreatCircle.CalculateHeading (navigationData.Position, courseGuard.Course.Finish.Position);
