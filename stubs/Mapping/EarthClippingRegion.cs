@@ -9,6 +9,12 @@ namespace Garvelix.Mapping
         public EarthClippingRegion(EarthPosition position)
             : this(position.LongitudeInDegrees, position.LatitudeInDegrees, position.LongitudeInDegrees, position.LatitudeInDegrees) { }
 
+        /// <summary>The region just covering the positions.</summary>
+        public EarthClippingRegion(EarthPosition[] positions) : this(positions[0])
+        {
+            for (int i = 1; i < positions.Length; i++) this.AddRangePoint(positions[i]);
+        }
+
         public EarthClippingRegion(double furthestWest, double furthestNorth, double furthestEast, double furthestSouth)
         {
             this.FurthestWest = furthestWest;
@@ -17,10 +23,10 @@ namespace Garvelix.Mapping
             this.FurthestSouth = furthestSouth;
         }
 
-        public double FurthestWest { get; private set; }
-        public double FurthestNorth { get; private set; }
-        public double FurthestEast { get; private set; }
-        public double FurthestSouth { get; private set; }
+        public double FurthestWest { get; set; }
+        public double FurthestNorth { get; set; }
+        public double FurthestEast { get; set; }
+        public double FurthestSouth { get; set; }
 
         /// <summary>Width in degrees of longitude.</summary>
         public double Width { get { return this.FurthestEast - this.FurthestWest; } }
