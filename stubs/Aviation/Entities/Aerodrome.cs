@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 
 namespace Garvelix.Aviation
@@ -361,6 +362,17 @@ namespace Garvelix.Aviation
 
         public float Elevation { get { return elevation; } }
         public bool HasElevation { get { return !float.IsNaN(elevation); } }
+
+        /// <summary>
+        /// The aerodrome's elevation in feet: the published one, otherwise the terrain at its
+        /// reference point, otherwise (no terrain data) sea level.
+        /// </summary>
+        public double GetElevation(TerrainElevationProvider terrainElevation)
+        {
+            if (HasElevation) return elevation;
+            float terrain = terrainElevation != null ? terrainElevation.GetPreciseElevationFeet(Position) : float.NaN;
+            return float.IsNaN(terrain) ? 0 : terrain;
+        }
 
         public string GetFriendlyElevation()
         {

@@ -58,6 +58,22 @@ namespace Garvelix.Aviation
             return CreateText().Format(format);
         }
 
+        /// <summary>
+        /// As ToString(format), with what the loaded data adds: a reporting point that belongs to
+        /// an aerodrome is described with that aerodrome's name.
+        /// </summary>
+        public string ToString(EntityInformationFormattingType format, DataManager dataManager)
+        {
+            EntityText text = CreateText();
+            VisualReportingPoint vrp = this as VisualReportingPoint;
+            if (vrp != null && dataManager != null && IcaoEntity.IsValidIdentifier(vrp.AssociatedEntity))
+            {
+                Aerodrome aerodrome = dataManager.WaypointManager.AerodromeManager.FindByIcao(IcaoEntity.GetIcaoEntity(vrp.AssociatedEntity));
+                if (aerodrome != null) text.Add("Aerodrome", aerodrome.NameWithIdentifierPrefix);
+            }
+            return text.Format(format);
+        }
+
         public override string ToString()
         {
             return NameWithIdentifierPrefix;
