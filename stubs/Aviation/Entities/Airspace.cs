@@ -8,14 +8,18 @@ using Garvelix.Mapping;
 
 namespace Garvelix.Aviation
 {
+    /// <summary>
+    /// The kind of an airspace. The chart styles and briefings spell some kinds differently;
+    /// those spellings share one value (Fir, Atz, Matz, Ctr, Tma, Cta).
+    /// </summary>
     public enum AirspaceType
     {
         Unknown,
         A, B, C, D, E, P,
         Class, Class_A, Class_B, ClassC, ClassD,
-        Controlled, Control, ControlArea, ControlZone, CTA, Cta, Cta1, CTR, Ctr, TMA, Tma, TerminalArea,
-        ATZ, Atz, ATZCTR, ATZMandatoryRadio, MATZ, Matz,
-        Fir, FlightInformationRegion, FIRClass, Firnza, UIR, FlightInformationCentre, BasicServiceArea,
+        Controlled, Control, ControlArea, ControlZone, CTA, Cta = CTA, Cta1, CTR, Ctr = CTR, TMA, Tma = TMA, TerminalArea,
+        ATZ, Atz = ATZ, ATZCTR, ATZMandatoryRadio, MATZ, Matz = MATZ,
+        FlightInformationRegion, Fir = FlightInformationRegion, FIRClass, Firnza, UIR, FlightInformationCentre, BasicServiceArea,
         ControllableInformationArea, ControllableInformationZone,
         Awy, HighAirway, Ads, ADIZ, NTF, GSEC,
         Danger, DangerArea, TemporaryDangerArea, Prohibited, ProhibitedArea, Restricted, Restrictions, Warning, Alert,
@@ -31,13 +35,13 @@ namespace Garvelix.Aviation
         Unknown,
         None,
         A, B, C, D, E, F, G,
-        Class_A,
         ATZ,
         MATZ,
         RMZ,
         NotClassified,
         Unclassified,
-        Uncontrolled
+        Uncontrolled,
+        Class_A = A
     }
 
     /// <summary>When an airspace is active.</summary>
@@ -128,8 +132,7 @@ namespace Garvelix.Aviation
         {
             switch (classification)
             {
-                case AirspaceClassification.A:
-                case AirspaceClassification.Class_A: return "A";
+                case AirspaceClassification.A: return "A";
                 case AirspaceClassification.B: return "B";
                 case AirspaceClassification.C: return "C";
                 case AirspaceClassification.D: return "D";
