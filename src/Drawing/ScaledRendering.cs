@@ -157,7 +157,7 @@ namespace Garvelix.PelroZo.Drawing
 		/// Grows a rectangle about its centre so that each side is at least HitTestSize; larger
 		/// sides are kept.
 		/// </summary>
-		public static RectangleF EnsureHitTestSize(RectangleF rect)
+		public static RectangleF EnsureHitTestSize(this RectangleF rect)
 		{
 			float size = HitTestSize;
 			float width = Math.Max(rect.Width, size);

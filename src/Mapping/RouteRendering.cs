@@ -265,6 +265,42 @@ namespace Garvelix.PelroZo.Mapping
 			return result;
 		}
 
+		/// <summary>
+		/// Folds the coincident segments into the one being drawn: their identifiers are joined
+		/// ("A1/B2"), the limits widen to the lowest minimum and highest maximum, and the direction
+		/// stays one-way only if every segment allows the same way along this one. The coincident
+		/// segments are added to skipSegments so that they are not drawn again. The pen is this
+		/// segment's.
+		/// </summary>
+		private static void MergeCoincidentSegments(AirwaySegmentGroup segmentGroup, AirwayRawSegment airwaySegment, ref string identifier,
+			ref VerticalPosition minimumAltitude, ref VerticalPosition maximumAltitude, ref AirwayDirection airwayDirection, ref PelroZoPen segmentLinePen,
+			List<CoincidentSegment> coincidentSegments, List<AirwayRawSegment> skipSegments)
+		{
+			foreach (CoincidentSegment coincident in coincidentSegments)
+			{
+				string otherIdentifier = coincident.SegmentGroup.Airway.Identifier;
+				if (Array.IndexOf(identifier.Split('/'), otherIdentifier) < 0)
+					identifier += "/" + otherIdentifier;
+				if (coincident.Segment.MinimumAltitude.GetAltitude(0) < minimumAltitude.GetAltitude(0))
+					minimumAltitude = coincident.Segment.MinimumAltitude;
+				if (coincident.Segment.MaximumAltitude.GetAltitude(0) > maximumAltitude.GetAltitude(0))
+					maximumAltitude = coincident.Segment.MaximumAltitude;
+				// A segment laid the other way round allows the opposite way along this one.
+				AirwayDirection otherDirection = coincident.Segment.Direction;
+				if (coincident.Segment.StartPosition != airwaySegment.StartPosition)
+				{
+					if (otherDirection == AirwayDirection.Forwards)
+						otherDirection = AirwayDirection.Backwards;
+					else if (otherDirection == AirwayDirection.Backwards)
+						otherDirection = AirwayDirection.Forwards;
+				}
+				if (otherDirection != airwayDirection)
+					airwayDirection = AirwayDirection.Both;
+				if (skipSegments != null && !skipSegments.Contains(coincident.Segment))
+					skipSegments.Add(coincident.Segment);
+			}
+		}
+
         private static Waypoint ResolveRouteWaypoint(Aviation.Managers.WaypointManager waypointManager, EarthPosition position)
         {
             // We can't just use FindAt because it uses a fixed geographical value.

@@ -731,7 +731,7 @@ namespace Garvelix.PelroZo.Planning
                 }
             }
 
-            return airspace.Geometry;
+            return (TwoDimensionalGeometry)airspace.Geometry;
         }
         #endregion
 
