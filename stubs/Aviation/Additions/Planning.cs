@@ -1,8 +1,6 @@
 // Part of the stand-in for the outside Garvelix.Aviation library, written from the planning and
-// chart-loading callers in src/: the flight plan text helpers (FlightPlan) and the waypoint
-// description the route editor shows.
+// chart-loading callers in src/: the flight plan text helpers (FlightPlan).
 using System.Globalization;
-using Garvelix.Mapping;
 
 namespace Garvelix.Aviation
 {
@@ -14,18 +12,6 @@ namespace Garvelix.Aviation
 		{
 			return int.TryParse(text, NumberStyles.AllowLeadingSign | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite,
 				CultureInfo.InvariantCulture, out value);
-		}
-	}
-
-	public abstract partial class Waypoint
-	{
-		/// <summary>
-		/// The waypoint's description in the form asked for. The data manager is where the full
-		/// library adds what it holds about the point; the stand-in's description is the entity's own.
-		/// </summary>
-		public string ToString(EntityInformationFormattingType format, DataManager dataManager)
-		{
-			return ToString(format);
 		}
 	}
 }
