@@ -84,11 +84,11 @@ namespace Garvelix.PelroZo.Mapping
 
 			bool didAddWaypointItem = false;
 
-			foreach (Entity e in entities)
+			foreach (Entity entity in entities)
 			{
-				if (e is Waypoint)
+				if (entity is Waypoint)
 				{
-					EntityMenuItem menuItem = new EntityMenuItem(environment, e, e.Position);
+					EntityMenuItem menuItem = new EntityMenuItem(environment, entity, entity.Position);
 
 					// A waypoint menu is added only when it has actions to offer.
 					if (menuItem.SubItems.Count > 0)
@@ -98,9 +98,9 @@ namespace Garvelix.PelroZo.Mapping
 					}
 				}
 
-				else if (!(e is SpotElevation))
+				else if (!(entity is SpotElevation))
 				{
-					InspectMenuItem menuItem = new InspectMenuItem(environment, e);
+					InspectMenuItem menuItem = new InspectMenuItem(environment, entity);
 					inspectMenus.Add(menuItem);
 				}
 			}

@@ -37,6 +37,8 @@ namespace Garvelix.PelroZo.Navigation
         [DllImport("coredll.dll")]
         private static extern int ShowWindow(IntPtr hWnd, int nCmdShow);
 
+        static class NativeMethods { internal enum ShowWindowFlags { Minimize = 6 } }
+
         /// <summary>
         /// Builds the full menu tree once. Items whose text or state changes at popup time are kept
         /// in fields, while the rest are anonymous and only wired to handlers.
@@ -195,9 +197,9 @@ namespace Garvelix.PelroZo.Navigation
             // The map's parent is cast to FlightDisplay; if the map is ever hosted in another
             // control this cast throws on every opening of the main menu.
             FlightDisplay display = (FlightDisplay)environment.Interface.Map.Parent;
-            // Only the FlightDisplayType.Chart state is tested here, so any other display type is
+            // Only the FlightDisplayType.Maps state is tested here, so any other display type is
             // offered Chart View.
-            menuSwitchView.Text = (display.DisplayType == FlightDisplayType.Chart) ? "Instrument View" : "Chart View";
+            menuSwitchView.Text = (display.DisplayType == FlightDisplayType.Maps) ? "Instrument View" : "Chart View";
         }
 
         private void OnSwitchView(object sender, EventArgs e)

@@ -1,0 +1,350 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+using Garvelix.PelroZo.Drawing;
+using Garvelix.PelroZo.Mapping;
+using Garvelix.PelroZo.Navigation.Instruments;
+using Garvelix.PelroZo.Planning;
+using Garvelix.PelroZo.UI;
+
+namespace Garvelix.PelroZo.Navigation
+{
+	/// <summary>
+	/// The main flight screen: the warning bar across the top, and below it either the moving map
+	/// or the instruments view, with the start button over the lower left corner. Switch View
+	/// slides between the two views, the map being the upper one and the instruments the lower.
+	/// Dismissable messages are shown centred over both.
+	/// </summary>
+	internal class FlightDisplay : Control
+	{
+		private ApplicationEnvironment environment;
+		private AviationMapController mapController;
+		private MapControl map;
+		private StartButton startButton;
+		private StartMenu startMenu;
+		private WarningInterface warningInterface;
+		private Panel instrumentsPanel;
+		private List<InstrumentHostControl> instrumentHosts = new List<InstrumentHostControl>();
+		private ApproachingFeaturesOrthographicRoute approachingFeatures;
+		private FlightDisplayType displayType = FlightDisplayType.Maps;
+
+		/// <summary>
+		/// Builds the map, the instruments, the warning bar and the start button, and gives the
+		/// document management its undo manager, so route edits made from this screen can be
+		/// undone and a changed route is offered for saving.
+		/// </summary>
+		public FlightDisplay(ApplicationEnvironment environment)
+		{
+			this.environment = environment;
+			this.BackColor = Color.Black;
+
+			// The map's parent must be this control: the start menu and the map's context menu
+			// both find the display through Map.Parent.
+			this.mapController = new AviationMapController(environment, environment.Interface);
+			this.map = this.mapController.MapView;
+			this.Controls.Add(this.map);
+
+			this.instrumentsPanel = new Panel();
+			this.instrumentsPanel.BackColor = Color.Black;
+			this.instrumentsPanel.Visible = false;
+			this.Controls.Add(this.instrumentsPanel);
+
+			this.warningInterface = new WarningInterface(this, environment.InFlightServices.WarningService, environment.InFlightServices.NavigationData);
+			this.warningInterface.MeasureNeeded += new EventHandler(this.OnWarningMeasureNeeded);
+			this.Controls.Add(this.warningInterface);
+
+			this.startMenu = new StartMenu(environment);
+			this.startButton = new StartButton();
+			this.startButton.Click += new EventHandler(this.OnStartButtonClick);
+			this.Controls.Add(this.startButton);
+			this.startButton.BringToFront();
+
+			this.CreateInstruments();
+			environment.Options.InstrumentOptions.OptionsChanged += new EventHandler(this.OnInstrumentOptionsChanged);
+
+			if (environment.DocumentManagement.UndoManager == null)
+			{
+				UndoManager undoManager = new UndoManager(environment.Trip, environment.DataManager, environment.AircraftLibrary);
+				environment.DocumentManagement.UndoManager = undoManager;
+				undoManager.StartUndoStack();
+			}
+		}
+
+		#region Properties
+
+		public MapControl Map
+		{
+			get { return this.map; }
+		}
+
+		public AviationMapController MapController
+		{
+			get { return this.mapController; }
+		}
+
+		/// <summary>
+		/// Which of the two views is on screen.
+		/// </summary>
+		public FlightDisplayType DisplayType
+		{
+			get { return this.displayType; }
+		}
+
+		#endregion
+
+		#region View switching
+
+		/// <summary>
+		/// Switches between the map and the instruments, sliding the new view in: down to the
+		/// instruments, up back to the map.
+		/// </summary>
+		public void AnimateViewTransition()
+		{
+			FlightDisplayType target = this.displayType == FlightDisplayType.Maps ? FlightDisplayType.Instruments : FlightDisplayType.Maps;
+
+			if (!this.IsHandleCreated || !this.Visible || this.ClientSize.Width <= 0 || this.ClientSize.Height <= 0)
+			{
+				this.SetDisplayType(target);
+				return;
+			}
+
+			Bitmap before = BitmapAnimationTools.TakeScreenshot(this);
+			try
+			{
+				this.SetDisplayType(target);
+				this.Refresh();
+				Bitmap after = BitmapAnimationTools.TakeScreenshot(this);
+				try
+				{
+					bool down = target == FlightDisplayType.Instruments;
+					BitmapAnimationTools.AnimateBitmaps(this, down ? before : after, down ? after : before, down, 300);
+				}
+				finally
+				{
+					after.Dispose();
+				}
+			}
+			finally
+			{
+				before.Dispose();
+			}
+		}
+
+		private void SetDisplayType(FlightDisplayType type)
+		{
+			this.displayType = type;
+			this.map.Visible = type == FlightDisplayType.Maps;
+			this.instrumentsPanel.Visible = type == FlightDisplayType.Instruments;
+			this.LayoutControls();
+
+			if (type == FlightDisplayType.Maps)
+				this.map.Focus();
+		}
+
+		#endregion
+
+		#region Messages
+
+		/// <summary>
+		/// Shows a message over the display until it is tapped.
+		/// </summary>
+		public void ShowDismissableMessage(string header, string message)
+		{
+			this.ShowDismissableMessage(header, message, Color.DeepSkyBlue, Color.White);
+		}
+
+		/// <summary>
+		/// Shows a message over the display in the given colours until it is tapped.
+		/// </summary>
+		public void ShowDismissableMessage(string header, string message, Color backgroundColor, Color foregroundColor)
+		{
+			MessageControl messageControl = new MessageControl(header, message, backgroundColor, foregroundColor);
+			this.Controls.Add(messageControl);
+			messageControl.BringToFront();
+			MessageControl.LayoutMessageControls(this);
+		}
+
+		#endregion
+
+		#region Instruments
+
+		/// <summary>
+		/// Builds one host per instrument the options show, the status always, and the side view
+		/// of approaching features when it is switched on.
+		/// </summary>
+		private void CreateInstruments()
+		{
+			NavigationServices services = this.environment.InFlightServices;
+			InstrumentOptions options = this.environment.Options.InstrumentOptions;
+			List<InstrumentBase> instruments = new List<InstrumentBase>();
+
+			instruments.Add(new StatusInstrument(this.environment.DataManager, services.GpsServices, services.NavigationData,
+				services.WarningService, this.environment.MessageLog, this, options));
+			if (options.ShowDirectionIndicator)
+				instruments.Add(new HsiInstrument(services, options, this.environment.DataManager.MagneticDeclination));
+			if (options.ShowGroundspeed)
+				instruments.Add(new GroundSpeedInstrument(services.NavigationData, options));
+			if (options.ShowAltitude)
+				instruments.Add(new AltitudeInstrument(services.NavigationData, services.GpsServices, this.environment.DataManager.TerrainElevation, options));
+			if (options.ShowTrack)
+				instruments.Add(new TrackInstrument(services.NavigationData, this.environment.DataManager.MagneticDeclination, options));
+			if (options.ShowDistanceNext)
+				instruments.Add(new DistanceInstrument(this.environment.Trip, services.CourseGuard, services.NavigationData, services.ExtendedCentrelinePlotter, options));
+			if (options.ShowTimeNext)
+				instruments.Add(new TimeInstrument(this.environment.Trip, services.CourseGuard, services.JourneyLogger, services.NavigationData, services.ExtendedCentrelinePlotter, options));
+			if (options.ShowWind)
+				instruments.Add(new WindInstrument(services.NavigationData, this.environment.AtmosphericModelManager, options));
+
+			foreach (InstrumentBase instrument in instruments)
+			{
+				InstrumentHostControl host = new InstrumentHostControl(instrument);
+				// A flick on an instrument goes back to the map.
+				host.Gesture += new EventHandler<GestureEventArgs>(this.OnInstrumentGesture);
+				this.instrumentHosts.Add(host);
+				this.instrumentsPanel.Controls.Add(host);
+			}
+
+			if (options.ShowEnrouteFeatures)
+			{
+				this.approachingFeatures = new ApproachingFeaturesOrthographicRoute(this.environment);
+				this.instrumentsPanel.Controls.Add(this.approachingFeatures);
+			}
+		}
+
+		private void DisposeInstruments()
+		{
+			foreach (InstrumentHostControl host in this.instrumentHosts)
+				host.Dispose();
+			this.instrumentHosts.Clear();
+
+			if (this.approachingFeatures != null)
+			{
+				this.approachingFeatures.Dispose();
+				this.approachingFeatures = null;
+			}
+		}
+
+		private void OnInstrumentOptionsChanged(object sender, EventArgs e)
+		{
+			this.DisposeInstruments();
+			this.CreateInstruments();
+			this.LayoutControls();
+		}
+
+		private void OnInstrumentGesture(object sender, GestureEventArgs e)
+		{
+			if (this.displayType == FlightDisplayType.Instruments)
+				this.AnimateViewTransition();
+		}
+
+		/// <summary>
+		/// Rows of instruments at their measured sizes, as many to a row as fit; the side view
+		/// takes whatever height is left below them.
+		/// </summary>
+		private void LayoutInstruments()
+		{
+			Rectangle area = this.instrumentsPanel.ClientRectangle;
+			int margin = ScaledRendering.ScaleInt(2);
+			int x = area.X, y = area.Y, rowHeight = 0;
+
+			using (Graphics graphics = this.instrumentsPanel.CreateGraphics())
+			{
+				foreach (InstrumentHostControl host in this.instrumentHosts)
+				{
+					Size size = host.GetRequiredSize(graphics);
+					size.Width = Math.Min(size.Width, area.Width);
+
+					if (x > area.X && x + size.Width > area.Right)
+					{
+						x = area.X;
+						y += rowHeight + margin;
+						rowHeight = 0;
+					}
+
+					Rectangle bounds = new Rectangle(x, y, size.Width, size.Height);
+					if (host.Bounds != bounds)
+						host.Bounds = bounds;
+
+					x += size.Width + margin;
+					rowHeight = Math.Max(rowHeight, size.Height);
+				}
+			}
+
+			if (this.approachingFeatures != null)
+			{
+				int top = y + rowHeight + margin;
+				this.approachingFeatures.Bounds = new Rectangle(area.X, top, area.Width, Math.Max(0, area.Bottom - top));
+			}
+		}
+
+		#endregion
+
+		#region Layout
+
+		private void OnWarningMeasureNeeded(object sender, EventArgs e)
+		{
+			this.LayoutControls();
+		}
+
+		protected override void OnResize(EventArgs e)
+		{
+			base.OnResize(e);
+			this.LayoutControls();
+		}
+
+		/// <summary>
+		/// The warning bar takes the height it asks for at the top, the view fills the rest, the
+		/// start button sits in the view's lower left corner and messages are centred.
+		/// </summary>
+		private void LayoutControls()
+		{
+			if (this.warningInterface == null)
+				return;
+
+			Rectangle client = this.ClientRectangle;
+			Size warningSize;
+			using (Graphics graphics = this.CreateGraphics())
+				warningSize = this.warningInterface.GetRequiredSize(graphics, client.Width);
+
+			this.warningInterface.Visible = warningSize.Height > 0;
+			this.warningInterface.Bounds = new Rectangle(client.X, client.Y, client.Width, warningSize.Height);
+
+			Rectangle viewBounds = new Rectangle(client.X, client.Y + warningSize.Height, client.Width, Math.Max(0, client.Height - warningSize.Height));
+			if (this.map.Bounds != viewBounds)
+				this.map.Bounds = viewBounds;
+			if (this.instrumentsPanel.Bounds != viewBounds)
+				this.instrumentsPanel.Bounds = viewBounds;
+			if (this.instrumentsPanel.Visible)
+				this.LayoutInstruments();
+
+			int buttonSize = SkdColorButton.MinimumButtonSize.Height;
+			this.startButton.Bounds = new Rectangle(viewBounds.X, viewBounds.Bottom - buttonSize, buttonSize, buttonSize);
+
+			MessageControl.LayoutMessageControls(this);
+		}
+
+		#endregion
+
+		#region Start menu
+
+		private void OnStartButtonClick(object sender, EventArgs e)
+		{
+			MenuLooper looper = new MenuLooper(this);
+			looper.StartPresentation(this.startMenu, this.startButton.PointToScreen(new Point(0, 0)));
+		}
+
+		#endregion
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				this.environment.Options.InstrumentOptions.OptionsChanged -= new EventHandler(this.OnInstrumentOptionsChanged);
+				this.DisposeInstruments();
+			}
+			base.Dispose(disposing);
+		}
+	}
+}
