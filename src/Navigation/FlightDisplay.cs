@@ -118,12 +118,17 @@ namespace Garvelix.PelroZo.Navigation
 				Bitmap after = BitmapAnimationTools.TakeScreenshot(this);
 				try
 				{
+					// The animation draws on this control, so the views, which would cover it,
+					// are hidden while it runs.
+					this.map.Visible = false;
+					this.instrumentsPanel.Visible = false;
 					bool down = target == FlightDisplayType.Instruments;
 					BitmapAnimationTools.AnimateBitmaps(this, down ? before : after, down ? after : before, down, 300);
 				}
 				finally
 				{
 					after.Dispose();
+					this.SetDisplayType(target);
 				}
 			}
 			finally
