@@ -89,8 +89,8 @@ namespace Garvelix.PelroZo.Drawing
 
 		public static unsafe Bitmap CreateLinearGradientBitmap(int size, bool horizontal, Color startColor, Color endColor)
 		{
-			Bitmap bmp = new Bitmap(horizontal ? size : 1, horizontal ? 1 : size, PixelFormat.Format16bppRgb565);
-			BitmapData data = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
+			Bitmap bmp = new Bitmap(horizontal ? size : 1, horizontal ? 1 : size, NativeSupport.DisplayPixelFormat);
+			BitmapData data = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, NativeSupport.DisplayPixelFormat);
 
 			// Pixels per unit of channel change. When both ends share a channel value, the divisor
 			// is zero and the double result is infinity, so i/delta is 0 and that channel stays
@@ -101,27 +101,22 @@ namespace Garvelix.PelroZo.Drawing
 			double deltaBlue = (double)size / (double)(endColor.B - startColor.B);
 			if (horizontal)
 			{
-				ushort* ptr = (ushort*)data.Scan0;
 				for (int i = 0; i < size; i++)
 				{
 					int red = Math.Max(Math.Min(startColor.R + (int)((double)i / deltaRed), 255), 0);
 					int green = Math.Max(Math.Min(startColor.G + (int)((double)i / deltaGreen), 255), 0);
 					int blue = Math.Max(Math.Min(startColor.B + (int)((double)i / deltaBlue), 255), 0);
-					ptr[i] = NativeSupport.CreateShortColor(red, green, blue);
+					NativeSupport.WriteDisplayPixel(data, i, 0, red, green, blue);
 				}
 			}
 			else
 			{
-				ushort* ptr = (ushort*)data.Scan0;
 				for (int i = 0; i < size; i++)
 				{
 					int red = Math.Max(Math.Min(startColor.R + (int)((double)i / deltaRed), 255), 0);
 					int green = Math.Max(Math.Min(startColor.G + (int)((double)i / deltaGreen), 255), 0);
 					int blue = Math.Max(Math.Min(startColor.B + (int)((double)i / deltaBlue), 255), 0);
-					*ptr = NativeSupport.CreateShortColor(red, green, blue);
-					// Stride is in bytes and each RGB565 pixel is one ushort, so half the stride
-					// steps down exactly one row.
-					ptr += data.Stride/2;
+					NativeSupport.WriteDisplayPixel(data, 0, i, red, green, blue);
 				}
 			}
 

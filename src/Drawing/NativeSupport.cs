@@ -546,6 +546,26 @@ namespace Garvelix.PelroZo.Drawing
             return (ushort)((((ushort)r >> 3) << 11) | (((ushort)g >> 2) << 5) | ((ushort)b >> 3));
         }
 
+        /// <summary>
+        /// The display's pixel format, used for the bitmaps that are locked and written pixel by
+        /// pixel: 16 bpp RGB565 on Windows CE. Elsewhere 32 bpp RGB, because Mono's libgdiplus
+        /// can neither lock nor draw into 16 bpp bitmaps.
+        /// </summary>
+        public static readonly PixelFormat DisplayPixelFormat = Environment.OSVersion.Platform == PlatformID.WinCE
+            ? PixelFormat.Format16bppRgb565 : PixelFormat.Format32bppRgb;
+
+        /// <summary>
+        /// Writes pixel (x, y) of bitmap data locked in DisplayPixelFormat.
+        /// </summary>
+        public static unsafe void WriteDisplayPixel(BitmapData data, int x, int y, int r, int g, int b)
+        {
+            byte* row = (byte*)data.Scan0 + y * data.Stride;
+            if (DisplayPixelFormat == PixelFormat.Format16bppRgb565)
+                ((ushort*)row)[x] = CreateShortColor(r, g, b);
+            else
+                ((uint*)row)[x] = 0xFF000000u | (uint)((r << 16) | (g << 8) | b);
+        }
+
         #region Line and Polygon drawing calls
         /// <summary>
         /// Draws a series of (unclosed) lines.
@@ -559,9 +579,10 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            // The bitmap is locked as 16 bpp RGB565, but the pixels are passed as an int pointer
-            // together with the stride in bytes. The colour goes over as 32-bit ARGB.
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
+            // The bitmap is locked in the display format (16 bpp RGB565 on the device), but the
+            // pixels are passed as an int pointer together with the stride in bytes. The colour
+            // goes over as 32-bit ARGB.
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
             NativeSupportCore.DrawLines((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height,
                 points, points.Length, thickness, 0, color.ToArgb());
             bitmap.UnlockBits(bitmapData1);
@@ -575,7 +596,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
 
             NativeSupportCore.DrawPolygon((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height,
                 points, points.Length, thickness, 0, color.ToArgb());
@@ -599,8 +620,8 @@ namespace Garvelix.PelroZo.Drawing
                 throw new InvalidOperationException();
             }
 
-            BitmapData bitmapData1 = targetBitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
-            BitmapData bitmapData2 = sourceBitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format16bppRgb565);
+            BitmapData bitmapData1 = targetBitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
+            BitmapData bitmapData2 = sourceBitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, DisplayPixelFormat);
             int* destinationArray = (int*)bitmapData1.Scan0;
             int* sourceArray = (int*)bitmapData2.Scan0;
 
@@ -637,7 +658,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
             NativeSupportCore.FillRectangleSolid((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height, bounds.X, bounds.Y, bounds.Width, bounds.Height, color.ToArgb());
             bitmap.UnlockBits(bitmapData1);
         }
@@ -650,7 +671,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
             NativeSupportCore.FillRectangleHatched((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height, bounds.X, bounds.Y, bounds.Width, bounds.Height, foregroundColor.ToArgb(), backgroundColor.ToArgb());
             bitmap.UnlockBits(bitmapData1);
         }
@@ -697,7 +718,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
             NativeSupportCore.FillPolygonSolid((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height,
                 poly, poly.Length, IntPtr.Zero, 0, color.ToArgb());
             bitmap.UnlockBits(bitmapData1);
@@ -711,7 +732,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
             // The start indices mark where each sub-polygon begins in poly, so a single call fills
             // several shapes.
             NativeSupportCore.FillPolygonSolid((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height, 
@@ -727,7 +748,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
             NativeSupportCore.FillPolygonHatched((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height, poly, poly.Length, IntPtr.Zero, 0, foregroundColor.ToArgb(), backgroundColor.ToArgb());
             bitmap.UnlockBits(bitmapData1);
         }
@@ -740,7 +761,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
             NativeSupportCore.FillPolygonHatched((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height,
                 poly, poly.Length, startIndices, startIndices.Length, foregroundColor.ToArgb(), backgroundColor.ToArgb());
             bitmap.UnlockBits(bitmapData1);
@@ -792,8 +813,9 @@ namespace Garvelix.PelroZo.Drawing
                 yStepH[i] = (int)(sin / 2 - sin * step + destinationOrigin.X);
             }
 
-            // The source is locked as 32 bpp, while the other routines in this class lock 16 bpp
-            // RGB565. The destination data must already be locked by the caller.
+            // The source is locked as 32 bpp, while the other routines in this class lock the
+            // display format (16 bpp RGB565 on the device). The destination data must already be
+            // locked by the caller.
             BitmapData sourceBitmapData = sourceBitmap.LockBits(
                 new Rectangle(0, 0, bitmapSize, bitmapSize), ImageLockMode.ReadOnly, PixelFormat.Format32bppRgb);
 

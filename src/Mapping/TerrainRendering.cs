@@ -237,13 +237,13 @@ namespace Garvelix.PelroZo.Mapping
 				// Create the new layer and brush.
 				DrawTerrainLayerResult result;
 				// Rotated drawing writes through LockBits as 32bpp in DrawTerrainLayer, so the
-				// layer must use that format when rotated; unrotated layers use 16bpp 565, which
-				// needs half the memory. The size is rounded up so a fractional client size is
-				// still fully covered.
+				// layer must use that format when rotated; unrotated layers use the display format
+				// (16bpp 565 on the device), which needs half the memory. The size is rounded up so
+				// a fractional client size is still fully covered.
 				using (Bitmap layerBitmap = new Bitmap(
 					(int)Math.Ceiling(this.projection.ClientBounds.Width),
 					(int)Math.Ceiling(this.projection.ClientBounds.Height)
-					, (this.projection.Rotation != 0 ? PixelFormat.Format32bppRgb : PixelFormat.Format16bppRgb565)))
+					, (this.projection.Rotation != 0 ? PixelFormat.Format32bppRgb : NativeSupport.DisplayPixelFormat)))
 				{
 					result = this.DrawTerrainLayer(layerBitmap);
 

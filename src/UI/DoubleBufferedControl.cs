@@ -129,7 +129,7 @@ namespace Garvelix.PelroZo.UI
 
 		protected virtual PixelFormat PixelFormat
 		{
-			get { return PixelFormat.Format16bppRgb565; }
+			get { return NativeSupport.DisplayPixelFormat; }
 		}
 
 		protected sealed override void OnPaint(PaintEventArgs e)
