@@ -129,7 +129,7 @@ namespace Garvelix.PelroZo.Drawing
 			return MeasureText(graphics, text, font, TextFormattingInformation.CentreCentreTextFormat);
 		}
 
-		public static Size MeasureText(Graphics graphics, string text, Font font, TextFormattingInformation textFormat)
+		public static Size MeasureText(this Graphics graphics, string text, Font font, TextFormattingInformation textFormat)
 		{
 			// Empty text returns Size.Empty without measuring. The format argument has no effect
 			// on the result.
@@ -209,7 +209,7 @@ namespace Garvelix.PelroZo.Drawing
 			DrawText(graphics, text, font, bounds, textFormat, foreColor, Color.Empty);
 		}
 
-		public static void DrawText(Graphics graphics, string text, Font font, Rectangle bounds, TextFormattingInformation textFormat, Color foreColor, Color shadowColor)
+		public static void DrawText(this Graphics graphics, string text, Font font, Rectangle bounds, TextFormattingInformation textFormat, Color foreColor, Color shadowColor)
 		{
 			if (shadowColor != Color.Empty)
 			{

@@ -90,6 +90,7 @@ namespace Garvelix.PelroZo.Navigation
 			glideSafe = new GlideSafe(navigationData, dataManager.TerrainElevation, atmosphericModel, trip, environment.Options.GlideSafeOptions);
 			climbDescentService = new ClimbDescentService(navigationData, trip, courseGuard);
 			otherAircraftService = new OtherAircraftService(navigationData, situationService);
+			new TrafficWarningService(otherAircraftService, navigationData, situationService, warningService);
 
 			// The geoid table is optional; without the file, gpsServices.Geoid is left unset.
 			string filename = Path.Combine(dataManager.PackagedResourcesPath, "WW15MGH.DAC");
