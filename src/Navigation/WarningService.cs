@@ -132,6 +132,9 @@ namespace Garvelix.PelroZo.Navigation
 				if (value != ifr)
 				{
 					ifr = value;
+					// The airspace counted as entered changes with the mode, which is no flight
+					// into or out of it.
+					insideAirspace = null;
 					UpdateApproachingFeatureWarnings();
 				}
 			}
@@ -351,6 +354,8 @@ namespace Garvelix.PelroZo.Navigation
 
 			if (!valid)
 			{
+				// Without a position nothing is entered or left; the next fix starts afresh.
+				insideAirspace = null;
 				airspaceWarning = null;
 				obstructionWarning = null;
 				terrainWarning = null;
