@@ -157,7 +157,6 @@ namespace Garvelix.PelroZo.Mapping
 			{
 				case AirspaceType.Fir:
 				case AirspaceType.Firnza:
-				case AirspaceType.FlightInformationRegion:
 					return new PelroZoPen(firColor, eighthMile * 1.5f) { DashStyle = PelroZoDashStyle.DashDot };
 
 				case AirspaceType.A:
@@ -169,9 +168,7 @@ namespace Garvelix.PelroZo.Mapping
 				case AirspaceType.D:
 				case AirspaceType.Cta:
 				case AirspaceType.Cta1:
-				case AirspaceType.CTA:
 				case AirspaceType.Tma:
-				case AirspaceType.TMA:
 				case AirspaceType.ControlArea:
 					return new PelroZoPen(GetControlledAirspaceColor(airspace.Classification), eighthMile * 1.33f);
 
@@ -179,17 +176,14 @@ namespace Garvelix.PelroZo.Mapping
 					return new PelroZoPen(classEColor, eighthMile) { DashStyle = PelroZoDashStyle.Dash };
 
 				case AirspaceType.Ctr:
-				case AirspaceType.CTR:
 				case AirspaceType.ControlZone:
 					// Control zones are dashed so they stand apart from the areas above them.
 					return new PelroZoPen(GetControlledAirspaceColor(airspace.Classification), eighthMile * 1.33f) { DashStyle = PelroZoDashStyle.LongDash1 };
 
 				case AirspaceType.Atz:
-				case AirspaceType.ATZ:
 					return new PelroZoPen(atzColor, eighthMile);
 
 				case AirspaceType.Matz:
-				case AirspaceType.MATZ:
 					return new PelroZoPen(matzColor, eighthMile) { DashStyle = PelroZoDashStyle.Dot };
 
 				case AirspaceType.P:
@@ -247,7 +241,6 @@ namespace Garvelix.PelroZo.Mapping
 			switch (classification)
 			{
 				case AirspaceClassification.A:
-				case AirspaceClassification.Class_A:
 					return classAColor;
 				case AirspaceClassification.E:
 				case AirspaceClassification.F:
@@ -279,13 +272,11 @@ namespace Garvelix.PelroZo.Mapping
 					return new PelroZoSolidBrush(ColorUtility.FromArgb((int)(40 * alpha), suaColor));
 
 				case AirspaceType.Ctr:
-				case AirspaceType.CTR:
 				case AirspaceType.ControlZone:
 					// Control zones reach the ground, so they are tinted wherever they are drawn.
 					return new PelroZoSolidBrush(ColorUtility.FromArgb(40, GetControlledAirspaceColor(airspace.Classification)));
 
 				case AirspaceType.Atz:
-				case AirspaceType.ATZ:
 					return new PelroZoSolidBrush(ColorUtility.FromArgb(40, atzColor));
 
 				case AirspaceType.Training:
@@ -320,9 +311,7 @@ namespace Garvelix.PelroZo.Mapping
 				case AirspaceType.D:
 				case AirspaceType.Cta:
 				case AirspaceType.Cta1:
-				case AirspaceType.CTA:
 				case AirspaceType.Tma:
-				case AirspaceType.TMA:
 				case AirspaceType.ControlArea:
 					return true;
 			}

@@ -582,7 +582,6 @@ namespace Garvelix.PelroZo.Navigation
 					switch (airspace.Classification)
 					{
 						case AirspaceClassification.A:
-						case AirspaceClassification.Class_A:
 							return navigationOptions.WarnAboutClassA;
 						case AirspaceClassification.B:
 						case AirspaceClassification.C:
@@ -595,11 +594,9 @@ namespace Garvelix.PelroZo.Navigation
 					return false;
 
 				case AirspaceType.ATZ:
-				case AirspaceType.Atz:
 					return navigationOptions.WarnAboutAtz;
 
 				case AirspaceType.MATZ:
-				case AirspaceType.Matz:
 				case AirspaceType.Match:
 					return navigationOptions.WarnAboutMatz;
 

@@ -367,7 +367,7 @@ namespace Garvelix.Aviation
         /// The aerodrome's elevation in feet: the published one, otherwise the terrain at its
         /// reference point, otherwise (no terrain data) sea level.
         /// </summary>
-        public double GetElevation(TerrainElevationProvider terrainElevation)
+        public float GetElevation(TerrainElevationProvider terrainElevation)
         {
             if (HasElevation) return elevation;
             float terrain = terrainElevation != null ? terrainElevation.GetPreciseElevationFeet(Position) : float.NaN;

@@ -73,6 +73,12 @@ namespace Garvelix.Aviation
         {
         }
 
+        /// <summary>The feature's outline, as the map's area and line drawing takes it.</summary>
+        public new TwoDimensionalGeometry Geometry
+        {
+            get { return (TwoDimensionalGeometry)base.Geometry; }
+        }
+
         protected abstract string KindName { get; }
 
         public override string ToString(EntityInformationFormattingType format)

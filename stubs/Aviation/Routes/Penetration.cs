@@ -317,11 +317,11 @@ namespace Garvelix.Aviation
 	{
 		internal EnrouteElevationEntry(double distance, float maximumElevation)
 		{
-			Distance = distance;
+			Distance = (float)distance;
 			MaximumElevation = maximumElevation;
 		}
 
-		public double Distance { get; private set; }
+		public float Distance { get; private set; }
 
 		public float MaximumElevation { get; private set; }
 	}
