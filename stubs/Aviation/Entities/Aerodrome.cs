@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 
 namespace Garvelix.Aviation
@@ -362,6 +363,17 @@ namespace Garvelix.Aviation
         public float Elevation { get { return elevation; } }
         public bool HasElevation { get { return !float.IsNaN(elevation); } }
 
+        /// <summary>
+        /// The aerodrome's elevation in feet: the published one, otherwise the terrain at its
+        /// reference point, otherwise (no terrain data) sea level.
+        /// </summary>
+        public double GetElevation(TerrainElevationProvider terrainElevation)
+        {
+            if (HasElevation) return elevation;
+            float terrain = terrainElevation != null ? terrainElevation.GetPreciseElevationFeet(Position) : float.NaN;
+            return float.IsNaN(terrain) ? 0 : terrain;
+        }
+
         public string GetFriendlyElevation()
         {
             return HasElevation ? elevation.ToString("n0", CultureInfo.CurrentCulture) + " ft" : "Unknown";
@@ -436,11 +448,8 @@ namespace Garvelix.Aviation
                         }
                     }
                     EarthClippingRegion region = new EarthClippingRegion(Position);
-                    foreach (EarthPosition point in points)
-                    {
-                        for (int bearing = 0; bearing < 360; bearing += 90)
-                            region.AddRangePoint(GreatCircle.CalculatePosition(point, bearing, 0.5));
-                    }
+                    foreach (EarthPosition point in points) region.AddRangePoint(point);
+                    region.Inflate(0.5);
                     groundClippingRegion = region;
                 }
                 return groundClippingRegion;

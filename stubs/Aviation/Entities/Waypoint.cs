@@ -17,18 +17,14 @@ namespace Garvelix.Aviation
     public abstract partial class Waypoint : Entity
     {
         readonly string identifier;
-        readonly EarthPosition position;
 
         protected Waypoint(string identifier, string name, EarthPosition position)
             : base(name ?? string.Empty, new PositionGeometry(position))
         {
             this.identifier = identifier ?? string.Empty;
-            this.position = position;
         }
 
         public string Identifier { get { return identifier; } }
-
-        public override EarthPosition Position { get { return position; } }
 
         /// <summary>A readable name for lists and text: the identifier and name together.</summary>
         public string NameWithIdentifierPrefix
@@ -53,13 +49,29 @@ namespace Garvelix.Aviation
         {
             EntityText text = new EntityText(KindName, Name, identifier);
             Describe(text);
-            text.AddPosition(position);
+            text.AddPosition(Position);
             return text;
         }
 
         public override string ToString(EntityInformationFormattingType format)
         {
             return CreateText().Format(format);
+        }
+
+        /// <summary>
+        /// As ToString(format), with what the loaded data adds: a reporting point that belongs to
+        /// an aerodrome is described with that aerodrome's name.
+        /// </summary>
+        public string ToString(EntityInformationFormattingType format, DataManager dataManager)
+        {
+            EntityText text = CreateText();
+            VisualReportingPoint vrp = this as VisualReportingPoint;
+            if (vrp != null && dataManager != null && IcaoEntity.IsValidIdentifier(vrp.AssociatedEntity))
+            {
+                Aerodrome aerodrome = dataManager.WaypointManager.AerodromeManager.FindByIcao(IcaoEntity.GetIcaoEntity(vrp.AssociatedEntity));
+                if (aerodrome != null) text.Add("Aerodrome", aerodrome.NameWithIdentifierPrefix);
+            }
+            return text.Format(format);
         }
 
         public override string ToString()
