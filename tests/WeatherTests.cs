@@ -136,8 +136,8 @@ namespace Garvelix.PelroZo.Tests
             Assert.Throws<FormatException>(() => TafMetarPackage.Deserialize(new MemoryStream(bytes)));
         }
 
-        // One wind everywhere on a 1-degree grid over 0..1 E, 50..51 N.
-        static WindGrid UniformGrid(int direction, int speed)
+        // Grid bytes with one wind at all four corners of a 1-degree cell.
+        static byte[] Grid(int direction, int speed)
         {
             byte[] data = new byte[4 * 4];
             for (int i = 0; i < 4; i++)
@@ -146,7 +146,12 @@ namespace Garvelix.PelroZo.Tests
                 data[i * 4 + 1] = (byte)(direction >> 8);
                 data[i * 4 + 2] = (byte)speed;
             }
-            return new WindGrid(0, 50, 1, 1, 1, 1, data);
+            return data;
+        }
+
+        static WindGrid UniformGrid(int direction, int speed)
+        {
+            return new WindGrid(0, 50, 1, 1, 1, 1, Grid(direction, speed));
         }
 
         [Fact]
@@ -164,6 +169,68 @@ namespace Garvelix.PelroZo.Tests
             // Without the 9000' grid, the lower half of the gap uses 6000' and the upper half has none.
             Assert.Equal(40, model.GetWind(position, new VerticalPosition(7000)).Speed, 6);
             Assert.True(model.GetWind(position, new VerticalPosition(8000)) == Velocity.Invalid);
+        }
+
+        // A wind forecast as AtmosphericModelManager.LoadForecastData reads it: identifier, region,
+        // then epochs of 3000' wind grids over 0..1 E, 50..51 N.
+        static byte[] Forecast(params object[] epochs)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
+                writer.Write(7689292743L);
+                writer.Write(0.0); writer.Write(51.0); writer.Write(1.0); writer.Write(50.0);
+                for (int i = 0; i < epochs.Length; i += 2)
+                {
+                    writer.Write("StartEpoch");
+                    writer.Write(((DateTime)epochs[i]).ToFileTimeUtc());
+                    writer.Write(3);
+                    writer.Write("WindData");
+                    writer.Write("A");
+                    writer.Write("3000");
+                    writer.Write(1.0); writer.Write(1.0);
+                    byte[] grid = (byte[])epochs[i + 1];
+                    writer.Write((long)grid.Length);
+                    writer.Write(grid);
+                    writer.Write("EndEpoch");
+                }
+                writer.Write("EndData");
+                return stream.ToArray();
+            }
+        }
+
+        [Fact]
+        public void ForecastWindBlendsBetweenEpochs()
+        {
+            DateTime epoch = new DateTime(2026, 12, 13, 12, 0, 0, DateTimeKind.Utc);
+            AtmosphericModelManager manager = new AtmosphericModelManager(new WeatherTimeService());
+            manager.LoadForecastData(Forecast(epoch, Grid(270, 20), epoch.AddHours(3), Grid(360, 20)), new MessageLog());
+
+            EarthPosition position = new EarthPosition(0.5, 50.5);
+            Velocity wind = manager.GetWind(epoch.AddMinutes(90), position, VerticalPosition.Altitude(3000));
+            // Half way from 270/20 to 360/20, blended as vectors.
+            Assert.Equal(315, wind.Direction, 6);
+            Assert.Equal(20 * Math.Sqrt(0.5), wind.Speed, 6);
+            Assert.Equal(20, manager.GetWind(epoch, position, VerticalPosition.Altitude(3000)).Speed, 6);
+            // Before the first epoch its wind stands for the whole three hours, and no further.
+            Assert.Equal(270, manager.GetWind(epoch.AddMinutes(-90), position, VerticalPosition.Altitude(3000)).Direction, 6);
+            Assert.True(manager.GetWind(epoch.AddMinutes(-190), position, VerticalPosition.Altitude(3000)) == Velocity.Invalid);
+        }
+
+        [Fact]
+        public void CorruptForecastIsDroppedAndReported()
+        {
+            DateTime epoch = new DateTime(2026, 12, 13, 12, 0, 0, DateTimeKind.Utc);
+            AtmosphericModelManager manager = new AtmosphericModelManager(new WeatherTimeService());
+            MessageLog log = new MessageLog();
+            manager.LoadForecastData(Forecast(epoch, Grid(270, 20)), log);
+            Assert.True(manager.IsEpochLoaded(epoch));
+
+            // A grid one byte short of its cells.
+            manager.LoadForecastData(Forecast(epoch, new byte[15]), log);
+
+            Assert.False(manager.IsEpochLoaded(epoch));
+            Assert.Equal(MessageSeverity.Warning, log.GetMessagesSynchronized().Single().Severity);
         }
     }
 }
