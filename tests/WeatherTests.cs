@@ -128,6 +128,18 @@ namespace Garvelix.PelroZo.Tests
         }
 
         [Fact]
+        public void DecodedMetarsRateVfrConditions()
+        {
+            TafMetarContainer container = LoadSyncPackage();
+            WeatherWarningOptions options = new WeatherWarningOptions();
+
+            Assert.Equal(VfrConditionsType.Good, WeatherWarningOptions.GetVfrConditions(container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGLL")), options));
+            Assert.Equal(VfrConditionsType.Bad, WeatherWarningOptions.GetVfrConditions(container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGCC")), options));
+            Metar closed = Metar.Parse(DateLine(Observed) + "METAR EGPH " + Group(Observed, "ddHHmm") + "Z 18005KT CAVOK 01/M03 Q1002 R/SNOCLO");
+            Assert.Equal(VfrConditionsType.Bad, WeatherWarningOptions.GetVfrConditions(closed, options));
+        }
+
+        [Fact]
         public void SyncPackageShorterThanItsLengthIsRejected()
         {
             byte[] bytes = Package(new[] { DateLine(Observed) + MetarCavok }, new string[0]);
