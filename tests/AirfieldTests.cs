@@ -38,5 +38,25 @@ namespace Garvelix.PelroZo.Tests
                 Assert.InRange(high[i].Distance, low[i].Distance * 1.9, low[i].Distance * 2.1);
             }
         }
+
+        // Plate list: with no licences held, a plate of a product shows only while unpurchased
+        // plates are allowed; a free plate follows its type's switch even when withdrawn.
+        [Fact]
+        public void PlateFilteringHidesUnpurchasedAndFollowsTypeSwitches()
+        {
+            PelroZoLicenseContainer licences = PelroZoLicenseContainer.InitializeEmptyDevice();
+            PlateFilteringOptions options = new PlateFilteringOptions();
+            DocumentPublisher publisher = new DocumentPublisher("AIP");
+            AirfieldPlate bought = new AirfieldPlate("Approach", AirfieldDocumentType.VisualApproach, publisher, Guid.NewGuid(), false, DateTime.MaxValue);
+            AirfieldPlate ils = new AirfieldPlate("ILS 26", AirfieldDocumentType.ILSApproach, publisher, Guid.Empty, true, DateTime.MaxValue);
+
+            Assert.True(options.DocumentPassesFiltering(bought, licences));
+            Assert.False(options.DocumentPassesFiltering(ils, licences));
+            options.ShowUnpurchasedDocuments = false;
+            options.ShowWithdrawnDocuments = false;
+            options.ShowInstrumentApproachCharts = true;
+            Assert.False(options.DocumentPassesFiltering(bought, licences));
+            Assert.True(options.DocumentPassesFiltering(ils, licences));
+        }
     }
 }
