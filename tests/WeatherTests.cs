@@ -6,10 +6,12 @@ using System.Reflection;
 using System.Linq;
 using System.Text;
 using Garvelix.Aviation;
+using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Weather;
 using Garvelix.Aviation.Weather.Forecasts;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
+using Garvelix.PelroZo.UI;
 using Xunit;
 
 namespace Garvelix.PelroZo.Tests
@@ -102,6 +104,33 @@ namespace Garvelix.PelroZo.Tests
             Assert.Equal(new[] { MetarFog, MetarCavok }, saved.Metar.Select(m => m.ToString()).OrderBy(s => s).ToArray());
             Assert.Equal(Observed, saved.Metar.Single(m => m.Entity.Identifier == "EGLL").Observed);
             Assert.Equal(TafText, saved.Taf.Single().ToString());
+        }
+
+        [Fact]
+        public void BriefingListsDecodedLinesOfMetarAndTafParts()
+        {
+            TafMetarContainer container = LoadSyncPackage();
+            IcaoEntity egll = IcaoEntity.GetIcaoEntity("EGLL");
+            WaypointManager waypoints = new WaypointManager();
+            List<SimpleListItem> items = new List<SimpleListItem>();
+
+            WeatherBriefing.AddDecodedMetarItems(items, container.GetCachedMetar(egll), waypoints);
+            WeatherBriefing.AddDecodedTafItems(items, container.GetCachedTaf(egll), waypoints);
+
+            Assert.Equal(new[] {
+                "MetarTafTitleItem", "AirItem", "VisibilityItem", "CloudItem",
+                "MetarTafTitleItem", "AirItem", "VisibilityItem", "CloudItem",
+                "HeaderItem", "AirItem",
+                "HeaderItem", "VisibilityItem", "CloudItem", "WeatherItem",
+                "HeaderItem", "AirItem", "VisibilityItem", "CloudItem" }, items.Select(i => i.GetType().Name).ToArray());
+            FieldInfo text = typeof(WeatherBriefing.HeaderItem).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance);
+            string[] headers = items.OfType<WeatherBriefing.HeaderItem>().Select(h => (string)text.GetValue(h)).ToArray();
+            Assert.StartsWith("Becoming ", headers[0]);
+            Assert.Contains(" - ", headers[0]);
+            Assert.StartsWith("Occasional ", headers[1]);
+            Assert.EndsWith(" (30% chance)", headers[1]);
+            // An FM part lasts until replaced, so its heading has no end.
+            Assert.DoesNotContain(" - ", headers[2]);
         }
 
         [Fact]
