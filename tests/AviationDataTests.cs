@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Mapping;
+using Garvelix.PelroZo.UI;
 using Xunit;
 
 namespace Garvelix.PelroZo.Tests
@@ -111,6 +114,43 @@ namespace Garvelix.PelroZo.Tests
                 dataManager.BackgroundLoadingStatusChanged += delegate { if (!dataManager.IsBackgroundLoading) finished.Set(); };
                 dataManager.PerformInitialChartLoad();
                 Assert.True(finished.WaitOne(20000), "initial load did not finish");
+            }
+        }
+
+        private static void WriteAerodrome(BinaryWriter w, string identifier, string name, double latitude, double longitude)
+        {
+            w.Write(identifier);
+            w.Write(string.Empty);
+            w.Write(name);
+            w.Write(latitude);
+            w.Write(longitude);
+            w.Write(36f);
+            w.Write(0); w.Write(0); w.Write(0);
+        }
+
+        // Go To Waypoint: the finder lists the aerodrome whose identifier is typed, and choosing it
+        // gives its position.
+        [Fact]
+        public void WaypointFinderFindsAnAerodromeByIdentifier()
+        {
+            string chart = Path.Combine(folder, "south.skydata");
+            WriteChart(chart, "South", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(27), DateTime.UtcNow.AddDays(-2),
+                Packed("south.aerodromes", true, w => { w.Write(2); WriteAerodrome(w, "EGHH", "Bournemouth", 50.78, -1.84); WriteAerodrome(w, "EGHI", "Southampton", 50.95, -1.36); }));
+            DataManager dataManager = new DataManager(new Host(), new MessageLog(), folder, folder, Path.Combine(folder, "custom"));
+            using (Stream stream = File.OpenRead(chart))
+                dataManager.LoadChart(SkyDataManager.GetLatestCharts(new[] { chart }).Single(), stream, false, true);
+
+            using (WaypointFinder finder = new WaypointFinder(dataManager.WaypointManager, new PostCodeSearch(folder)))
+            {
+                finder.SearchText = "egHH";
+                typeof(WaypointFinder).GetMethod("tmrSearch_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(finder, new object[] { null, EventArgs.Empty });
+                SimpleList list = finder.Controls.OfType<SimpleList>().Single();
+                Assert.Single(list.Items);
+                list.SelectedIndex = 0;
+
+                Aerodrome found = Assert.IsType<Aerodrome>(finder.SelectedWaypoint);
+                Assert.Equal("Bournemouth", found.Name);
+                Assert.Equal(new EarthPosition(-1.84, 50.78), finder.SelectedWaypointPosition);
             }
         }
 
