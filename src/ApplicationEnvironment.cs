@@ -77,7 +77,7 @@ namespace Garvelix.PelroZo
 			// executable's own folder. Custom data always goes to CustomData.
 			if(Environment.OSVersion.Platform == PlatformID.WinCE)
 			{
-				codeBase = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+				codeBase = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase.Replace("file://", ""));
 				mixedPath = System.IO.Path.Combine(codeBase, "Data");
 				if(!Directory.Exists(mixedPath))
 				{
@@ -532,7 +532,7 @@ namespace Garvelix.PelroZo
 
 		private void LoadSettings()
 		{
-			string codeBase = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			string codeBase = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase.Replace("file://", ""));
 			bool successfullyLoaded = false;
 			if(File.Exists(Path.Combine(codeBase, "settings.ini")))
 			{
@@ -561,7 +561,7 @@ namespace Garvelix.PelroZo
 
 		public void SaveSettings()
 		{
-			string codeBase = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			string codeBase = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase.Replace("file://", ""));
 			string newIniPath = Path.Combine(codeBase, "settings.ini");
 			// Settings are always written as INI. Any leftover settings.xml is deleted so that
 			// only the INI copy remains.

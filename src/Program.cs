@@ -35,7 +35,7 @@ namespace Garvelix.PelroZo {
 				return;
 			}
 
-			string exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			string exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase.Replace("file://", ""));
 			FindKeyboard(exePath);
 			LoadHardwareSettings(exePath);
 			FontSizing.ConfigureFonts(Path.Combine(exePath, "Data"));
@@ -221,8 +221,8 @@ namespace Garvelix.PelroZo {
 
 		private static void OnMainFormIdle(object sender, EventArgs e) {
 			// Creation is deferred until the main form is idle, so the window can appear before
-			// the environment is built. The handler stays attached, so each idle event replaces
-			// the previous environment without disposing it.
+			// the environment is built. The handler is detached first, so it is built only once.
+			((frmMain) sender).Idle -= new EventHandler(OnMainFormIdle);
 			environment = new ApplicationEnvironment();
 			((frmMain) sender).SetEnvironment(environment);
 		}
