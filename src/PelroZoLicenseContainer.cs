@@ -30,12 +30,20 @@ namespace Garvelix.PelroZo
 		}
 
 		/// <summary>
-		/// The licences of a device without a licence file: none.
+		/// The licences of a device without a licence file: none, unless a test has put its own on
+		/// the device (TestDevice).
 		/// </summary>
 		public static PelroZoLicenseContainer InitializeEmptyDevice()
 		{
-			return new PelroZoLicenseContainer();
+			return TestDevice ?? new PelroZoLicenseContainer();
 		}
+
+		/// <summary>
+		/// Licences a test puts on the device while it builds the program's services, which read
+		/// the device's licences as they are made. Only tests set this (like Add); in the program
+		/// it stays null.
+		/// </summary>
+		internal static PelroZoLicenseContainer TestDevice;
 
 		/// <summary>
 		/// Adds a licence to the container. Only tests call this: in the program licences come

@@ -1,8 +1,3 @@
-// The main display and its windows sit in the cycle round ApplicationEnvironment (frmMain,
-// FlightDisplay, ScaledUIControl through DoubleBufferedControl and CrashReporter), which comes into
-// the build only once the warning service, flight plan file and plate types are merged. Until then
-// these tests are left out by this guard; delete the guard when the cycle builds.
-#if FLIGHT_DISPLAY_CYCLE
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -113,9 +108,10 @@ namespace Garvelix.PelroZo.Tests
         [Fact]
         public void DisplayHostsTheMapSwitchesViewAndShowsMessages()
         {
-            ApplicationEnvironment environment = new ApplicationEnvironment();
-            using (FlightDisplay display = new FlightDisplay(environment))
+            using (ProgramStart program = new ProgramStart())
             {
+                ApplicationEnvironment environment = program.Environment;
+                FlightDisplay display = program.Form.FlightDisplay;
                 Assert.Same(display, display.Map.Parent);
                 Assert.NotNull(environment.DocumentManagement.UndoManager);
                 Assert.Equal(FlightDisplayType.Maps, display.DisplayType);
@@ -135,26 +131,29 @@ namespace Garvelix.PelroZo.Tests
         [Fact]
         public void GpsWindowWritesPortBaudRateAndSwitchesOnClose()
         {
-            ApplicationEnvironment environment = new ApplicationEnvironment();
-            LastDisplayOptions options = environment.Options.LastDisplayOptions;
-            options.GpsPort = "COM1";
-            options.GpsBaudRate = 4800;
-            options.UseNativeGps = false;
-
-            using (GpsOptionsWindow window = new GpsOptionsWindow(environment))
+            using (ProgramStart program = new ProgramStart())
             {
-                DisplayWindowTests.ShowAndClose(window, list =>
-                {
-                    SimpleRadioButtonGroup[] groups = list.Items.OfType<SimpleRadioButtonGroup>().ToArray();
-                    groups[0].SelectedOption = groups[0].Options.Single(o => o.Text == "COM4");
-                    groups[1].SelectedOption = groups[1].Options.Single(o => o.Text == "38400");
-                    list.Items.OfType<SimpleCheckBox>().First().IsChecked = true;
-                });
-            }
+                ApplicationEnvironment environment = program.Environment;
+                LastDisplayOptions options = environment.Options.LastDisplayOptions;
+                options.GpsPort = "COM1";
+                options.GpsBaudRate = 4800;
+                options.UseNativeGps = false;
 
-            Assert.Equal("COM4", options.GpsPort);
-            Assert.Equal(38400, options.GpsBaudRate);
-            Assert.True(options.UseNativeGps);
+                using (GpsOptionsWindow window = new GpsOptionsWindow(environment))
+                {
+                    DisplayWindowTests.ShowAndClose(window, list =>
+                    {
+                        SimpleRadioButtonGroup[] groups = list.Items.OfType<SimpleRadioButtonGroup>().ToArray();
+                        groups[0].SelectedOption = groups[0].Options.Single(o => o.Text == "COM4");
+                        groups[1].SelectedOption = groups[1].Options.Single(o => o.Text == "38400");
+                        list.Items.OfType<SimpleCheckBox>().First().IsChecked = true;
+                    });
+                }
+
+                Assert.Equal("COM4", options.GpsPort);
+                Assert.Equal(38400, options.GpsBaudRate);
+                Assert.True(options.UseNativeGps);
+            }
         }
 
         // Warnings window: a cleared airspace class and a new warning time go into the navigation
@@ -162,23 +161,26 @@ namespace Garvelix.PelroZo.Tests
         [Fact]
         public void WarningWindowWritesWhichWarningsAndHowEarly()
         {
-            ApplicationEnvironment environment = new ApplicationEnvironment();
-            NavigationOptions options = environment.Options.NavigationOptions;
-            options.WarnAboutDangerProhibitedRestricted = true;
-            options.AirspaceWarningMinutes = 3;
-
-            using (WarningOptionsWindow window = new WarningOptionsWindow(environment))
+            using (ProgramStart program = new ProgramStart())
             {
-                DisplayWindowTests.ShowAndClose(window, list =>
-                {
-                    list.Items.OfType<SimpleCheckBox>().First().IsChecked = false;
-                    SimpleRadioButtonGroup minutes = list.Items.OfType<SimpleRadioButtonGroup>().First();
-                    minutes.SelectedOption = minutes.Options.Single(o => o.Text == "5 min");
-                });
-            }
+                ApplicationEnvironment environment = program.Environment;
+                NavigationOptions options = environment.Options.NavigationOptions;
+                options.WarnAboutDangerProhibitedRestricted = true;
+                options.AirspaceWarningMinutes = 3;
 
-            Assert.False(options.WarnAboutDangerProhibitedRestricted);
-            Assert.Equal(5, options.AirspaceWarningMinutes);
+                using (WarningOptionsWindow window = new WarningOptionsWindow(environment))
+                {
+                    DisplayWindowTests.ShowAndClose(window, list =>
+                    {
+                        list.Items.OfType<SimpleCheckBox>().First().IsChecked = false;
+                        SimpleRadioButtonGroup minutes = list.Items.OfType<SimpleRadioButtonGroup>().First();
+                        minutes.SelectedOption = minutes.Options.Single(o => o.Text == "5 min");
+                    });
+                }
+
+                Assert.False(options.WarnAboutDangerProhibitedRestricted);
+                Assert.Equal(5, options.AirspaceWarningMinutes);
+            }
         }
 
         // Map context menu: a bare map position is offered, and Add to Route puts it on the end of
@@ -186,14 +188,16 @@ namespace Garvelix.PelroZo.Tests
         [Fact]
         public void PositionMenuAddsThePositionToTheRoute()
         {
-            ApplicationEnvironment environment = new ApplicationEnvironment();
-            EarthPosition position = EarthPosition.Parse("N504649.00 W0015032.00");
-            EntityMenuItem item = new EntityMenuItem(environment, null, position);
+            using (ProgramStart program = new ProgramStart())
+            {
+                ApplicationEnvironment environment = program.Environment;
+                EarthPosition position = EarthPosition.Parse("N504649.00 W0015032.00");
+                EntityMenuItem item = new EntityMenuItem(environment, null, position);
 
-            item.SubItems.Single(i => i.Text == "Add to Route").PerformActivate();
+                item.SubItems.Single(i => i.Text == "Add to Route").PerformActivate();
 
-            Assert.Equal(position, environment.Trip.SelectedJourney.Start.Position);
+                Assert.Equal(position, environment.Trip.SelectedJourney.Start.Position);
+            }
         }
     }
 }
-#endif

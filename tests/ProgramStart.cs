@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.UI;
+
+namespace Garvelix.PelroZo.Tests
+{
+    // The program as Program.Main leaves it after its checks (which stop it off Windows CE): the
+    // data folder (PELROZO_DATA) in a new temporary folder, then what the main window's first idle
+    // does: ApplicationEnvironment built, frmMain given it with SetEnvironment, and the splash's
+    // Continue pressed. The licence is the test's own, added to the environment's licensing service.
+    internal sealed class ProgramStart : IDisposable
+    {
+        public readonly string DataFolder;
+        public readonly ApplicationEnvironment Environment;
+        public readonly frmMain Form;
+        readonly string savedDataFolder;
+
+        public ProgramStart()
+        {
+            savedDataFolder = System.Environment.GetEnvironmentVariable("PELROZO_DATA");
+            DataFolder = Path.Combine(Path.GetTempPath(), "pelrozo-" + Guid.NewGuid().ToString("N"));
+            System.Environment.SetEnvironmentVariable("PELROZO_DATA", DataFolder);
+
+            Environment = Build();
+
+            Form = new frmMain();
+            Form.Show();
+            Form.SetEnvironment(Environment);
+            Application.DoEvents();
+
+            // The splash adds its buttons when it paints with a licence set.
+            Control splash = Form.Controls.OfType<SplashControl>().Single();
+            splash.Refresh();
+            Control agree = splash.Controls.OfType<SkdColorButton>().Single(b => b.Text == LanguageStrings.ButtonIAgree);
+            MouseEventArgs press = new MouseEventArgs(MouseButtons.Left, 1, agree.Width / 2, agree.Height / 2, 0);
+            ClosingNotices(() =>
+            {
+                foreach (string step in new[] { "OnMouseDown", "OnMouseUp" })
+                    typeof(Control).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(agree, new object[] { press });
+                return 0;
+            });
+        }
+
+        // ApplicationEnvironment as the first idle builds it, on a device holding the test's
+        // planning and navigation licences.
+        public static ApplicationEnvironment Build()
+        {
+            PelroZoLicenseContainer.TestDevice = PelroZoLicenseContainer.InitializeEmptyDevice();
+            try
+            {
+                foreach (PelroZoSku sku in new[] { PelroZoSku.Plan, PelroZoSku.Mobile })
+                    PelroZoLicenseContainer.TestDevice.Add(new PelroZoLicense(PelroZoLicenseType.Personal, sku, DateTime.UtcNow.AddYears(1), Guid.NewGuid(), "A. Pilot"));
+                return ClosingNotices(() => new ApplicationEnvironment());
+            }
+            finally
+            {
+                PelroZoLicenseContainer.TestDevice = null;
+            }
+        }
+
+        // Off Windows CE the program shows notices (message boxes) while it starts; each is closed
+        // as soon as it shows.
+        public static T ClosingNotices<T>(Func<T> run)
+        {
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 20;
+                timer.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                        form.Close();
+                };
+                timer.Start();
+                return run();
+            }
+        }
+
+        // Pumps the main window's messages until the condition holds or the time runs out.
+        public bool Until(Func<bool> condition, int seconds)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+            return condition();
+        }
+
+        // The settings file the environment writes beside the program when it is disposed.
+        public static string SettingsFile
+        {
+            get { return Path.Combine(Path.GetDirectoryName(typeof(ApplicationEnvironment).Assembly.Location), "settings.ini"); }
+        }
+
+        // As the program ends: the main window closes, the environment is disposed, then the window.
+        public void Dispose()
+        {
+            Form.Close();
+            Environment.Dispose();
+            Form.Dispose();
+            File.Delete(SettingsFile);
+            System.Environment.SetEnvironmentVariable("PELROZO_DATA", savedDataFolder);
+            try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+        }
+    }
+}
