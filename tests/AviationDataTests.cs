@@ -34,6 +34,7 @@ namespace Garvelix.PelroZo.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("PELROZO_DATA", null);
             Directory.Delete(folder, true);
         }
 
@@ -117,6 +118,26 @@ namespace Garvelix.PelroZo.Tests
             }
         }
 
+        // The environment as the program builds it (with the test's licences), its data folder
+        // (PELROZO_DATA) in the test's folder.
+        private ApplicationEnvironment StartEnvironment()
+        {
+            Environment.SetEnvironmentVariable("PELROZO_DATA", Path.Combine(folder, "data"));
+            return ProgramStart.Build();
+        }
+
+        // The environment decides which charts load (IDataManagerHost); its main window's queue,
+        // which runs the data manager's work, is stood in for by running the work at once.
+        private class EnvironmentHost : IDataManagerHost
+        {
+            private readonly IDataManagerHost environment;
+            public EnvironmentHost(ApplicationEnvironment environment) { this.environment = environment; }
+            public bool CanLoadData(MessageLog messageLog, SkyDataPackedFile file) { return environment.CanLoadData(messageLog, file); }
+            public bool CanLoadChart(MessageLog messageLog, SkyDataHeaders headers) { return environment.CanLoadChart(messageLog, headers); }
+            public void EnqueueOperation(PelroZoAction operation, bool immediate) { operation(); }
+            public bool RunOnUIThread(PelroZoAction operation) { operation(); return true; }
+        }
+
         private static void WriteAerodrome(BinaryWriter w, string identifier, string name, double latitude, double longitude)
         {
             w.Write(identifier);
@@ -126,6 +147,57 @@ namespace Garvelix.PelroZo.Tests
             w.Write(longitude);
             w.Write(36f);
             w.Write(0); w.Write(0); w.Write(0);
+        }
+
+        private static bool Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 1000 && !condition(); i++)
+                Thread.Sleep(10);
+            return condition();
+        }
+
+        // Charts: both chart files are found and listed with their names and dates; forcing one
+        // loads it, releasing it unloads it; the one produced after the licence's data
+        // eligibility date is refused by the environment with a message.
+        [Fact]
+        public void ChartManagerListsLoadsAndUnloadsChartsAndTheLicenceRefusesALaterChart()
+        {
+            ApplicationEnvironment environment = StartEnvironment();
+            Assert.True(environment.Licensing.Licenses.PlanningLicense.DataEligibilityExpiration < DateTime.UtcNow.AddYears(2));
+            DateTime from = DateTime.UtcNow.Date.AddDays(-1), to = from.AddDays(28);
+            WriteChart(Path.Combine(folder, "south.skydata"), "South", from, to, from.AddDays(-7),
+                Packed("south.chartairspace", true, w => { w.Write(1); WriteAirspace(w, "EGTT", 50.0, -2.0, 51.0, 0.0); }),
+                Packed("south.aerodromes", true, w => { w.Write(1); WriteAerodrome(w, "EGHH", "Bournemouth", 50.78, -1.84); }));
+            WriteChart(Path.Combine(folder, "north.skydata"), "North", from, to, DateTime.UtcNow.AddYears(2),
+                Packed("north.chartairspace", true, w => { w.Write(1); WriteAirspace(w, "EGPX", 55.0, -6.0, 60.0, 0.0); }));
+
+            // Off Windows CE the environment's data manager has no folders, so the chart manager is
+            // given one built as the environment builds it, over the test's folder.
+            DataManager dataManager = new DataManager(new EnvironmentHost(environment), environment.MessageLog, folder, folder, Path.Combine(folder, "custom"));
+            typeof(ApplicationEnvironment).GetField("dataManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(environment, dataManager);
+            ChartManager chartManager = new ChartManager(environment, EarthPosition.Unknown);
+            FieldInfo busy = typeof(ChartManager).GetField("weBusy", BindingFlags.NonPublic | BindingFlags.Instance);
+            Func<bool> idle = () => !(bool)busy.GetValue(chartManager);
+
+            Assert.True(chartManager.AutoChartLoadingAvailable);
+            SkyDataHeaders south = chartManager.AvailableCharts.Single(c => c.Name == "South");
+            SkyDataHeaders north = chartManager.AvailableCharts.Single(c => c.Name == "North");
+            Assert.Equal(new[] { from, to }, new[] { south.ValidFrom, south.ValidTo });
+
+            chartManager.AddForcedChart(south);
+            Assert.True(Until(idle));
+            Assert.True(ChartManager.IsChartLoaded(dataManager.GetPackages(), south.Filename));
+            Assert.Equal("Bournemouth", dataManager.WaypointManager.AerodromeManager.Single().Name);
+
+            chartManager.RemoveForcedChart(south);
+            Assert.True(Until(idle));
+            Assert.Empty(dataManager.GetPackages());
+            Assert.Empty(dataManager.WaypointManager.AerodromeManager);
+
+            chartManager.AddForcedChart(north);
+            Assert.True(Until(idle));
+            Assert.Empty(dataManager.GetPackages());
+            Assert.Contains(environment.MessageLog.GetMessagesSynchronized(), m => m.Text == "The file \"north.skydata\" cannot be loaded because your license does not cover this chart.");
         }
 
         // Go To Waypoint: the finder lists the aerodrome whose identifier is typed, and choosing it
@@ -152,6 +224,25 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Equal("Bournemouth", found.Name);
                 Assert.Equal(new EarthPosition(-1.84, 50.78), finder.SelectedWaypointPosition);
             }
+        }
+
+        // User waypoints: userwaypoints.xml (GPX) in the documents folder is read as the
+        // environment starts, into the user waypoint manager.
+        [Fact]
+        public void EnvironmentLoadsTheUserWaypointFile()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "data"));
+            File.WriteAllText(Path.Combine(folder, "data", "userwaypoints.xml"),
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<gpx version=\"1.1\" creator=\"test\" xmlns=\"http://www.topografix.com/GPX/1/1\">\n" +
+                "  <wpt lat=\"51.5\" lon=\"-0.25\"><name>FARM</name><desc>Farm strip</desc><sym>Square</sym></wpt>\n</gpx>\n");
+
+            ApplicationEnvironment environment = StartEnvironment();
+
+            UserWaypoint waypoint = environment.DataManager.WaypointManager.UserWaypointManager.Single();
+            Assert.Equal("FARM", waypoint.Identifier);
+            Assert.Equal("Farm strip", waypoint.Name);
+            Assert.Equal(UserWaypointSymbol.Square, waypoint.Symbol);
+            Assert.Equal(new EarthPosition(-0.25, 51.5), waypoint.Position);
         }
 
         [Fact]
