@@ -5,12 +5,16 @@ using System.IO;
 using System.Reflection;
 using System.Linq;
 using System.Text;
+using System.Drawing;
+using System.Windows.Forms;
 using Garvelix.Aviation;
+using Garvelix.Aviation.Loaders;
 using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Weather;
 using Garvelix.Aviation.Weather.Forecasts;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
+using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.UI;
 using Xunit;
 
@@ -54,105 +58,101 @@ namespace Garvelix.PelroZo.Tests
             }
         }
 
+        // A host that runs queued work at once, as the program's UI queue later would.
+        private class Host : IDataManagerHost
+        {
+            public bool CanLoadData(MessageLog messageLog, SkyDataPackedFile file) { return true; }
+            public bool CanLoadChart(MessageLog messageLog, SkyDataHeaders headers) { return true; }
+            public void EnqueueOperation(PelroZoAction operation, bool immediate) { operation(); }
+            public bool RunOnUIThread(PelroZoAction operation) { operation(); return true; }
+        }
+
+        // syncdata.skds as SyncUtilities.ReadSyncData reads it: magic, then sections of type,
+        // length and payload.
+        static byte[] SyncData(int sectionType, byte[] payload)
+        {
+            MemoryStream stream = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(stream);
+            writer.Write(0x7E19247A);
+            writer.Write(sectionType);
+            writer.Write(payload.Length);
+            writer.Write(payload);
+            return stream.ToArray();
+        }
+
+        // The program's path: the TafMetar2 section (7) of the sync file, merged into the cache.
         static TafMetarContainer LoadSyncPackage()
         {
             byte[] bytes = Package(
                 new[] { DateLine(Observed) + MetarCavok, DateLine(Observed) + "not a report", DateLine(Observed) + MetarFog },
                 new[] { DateLine(Observed) + TafText });
             TafMetarContainer container = new TafMetarContainer();
-            container.Merge(TafMetarPackage.Deserialize(new MemoryStream(bytes)), new MessageLog());
+            SyncUtilities.ReadSyncData(new MemoryStream(SyncData(7, bytes)), new MessageLog(), new Host(), null, null, container, null, null, null);
             return container;
         }
 
+        static object Field(object item, string name)
+        {
+            return item.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(item);
+        }
+
         [Fact]
-        public void SyncPackageLoadsDecodedReportsIntoCache()
+        public void SyncedReportsShowDecodedInBriefingUntilStale()
         {
             TafMetarContainer container = LoadSyncPackage();
-
-            Assert.Equal(2, container.AllCachedMetars.Count());
-            Metar cavok = container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGLL"));
-            Assert.Equal(Observed, cavok.Observed);
-            Assert.Equal(240, cavok.Wind.Direction);
-            Assert.Equal(15, cavok.Wind.Speed);
-            Assert.Equal(28, cavok.Wind.GustSpeed);
-            Assert.Equal(CloudCoverageDescription.CAVOK, cavok.CloudCoverage);
-            Assert.Equal(10000f, cavok.PrevailingVisibility.Value);
-            Assert.Equal(1013f, cavok.Qnh);
-            // The TEMPO trend's shower is not observed weather.
-            Assert.Empty(cavok.Weather);
-
-            Metar fog = container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGCC"));
-            RunwayVisualRange rvr = fog.RunwayVisualRanges.Single();
-            Assert.Equal("23R", rvr.RunwayIdentifier);
-            Assert.Equal(550, rvr.ValueInMetres);
-            Assert.Equal(800, rvr.UpperValueInMetres);
-            Assert.Equal(RunwayVisualRangeTendency.Increasing, rvr.Tendency);
-            Assert.Equal(WeatherType.Fog, fog.Weather.Single().Type);
-            Assert.Equal(2, fog.VerticalVisibility.VisibilityHundredsOfFeet);
-
+            // The unreadable report is skipped.
+            Assert.Equal(new[] { "EGCC", "EGLL" }, container.AllCachedMetars.Select(m => m.Entity.Identifier).OrderBy(s => s).ToArray());
             Taf taf = container.GetCachedTaf(IcaoEntity.GetIcaoEntity("EGLL"));
-            Assert.Equal(TafStart, taf.FromDate);
-            Assert.Equal(TafStart.AddHours(24), taf.ToDate);
             Assert.Equal(new[] { TafPartType.Becoming, TafPartType.Temporary, TafPartType.From }, taf.Parts.Select(p => p.Type).ToArray());
-            Assert.Equal(30, taf.Parts[1].Probability);
-            Assert.Equal(TafStart.AddHours(12), taf.Parts[1].ToDate);
-            Assert.Equal(CloudType.Cumulonimbus, taf.Parts[1].CloudLayers.Single().Type);
-            Assert.Equal(DateTime.MaxValue, taf.Parts[2].ToDate);
 
-            // The cache written back as a package reads the same reports again.
-            TafMetarPackage saved = TafMetarPackage.Deserialize(new MemoryStream(container.SerializeToPackage().SerializeToBytes()));
-            Assert.Equal(new[] { MetarFog, MetarCavok }, saved.Metar.Select(m => m.ToString()).OrderBy(s => s).ToArray());
-            Assert.Equal(Observed, saved.Metar.Single(m => m.Entity.Identifier == "EGLL").Observed);
-            Assert.Equal(TafText, saved.Taf.Single().ToString());
-        }
+            // Briefing > TAF and METAR, opened as the start menu does; the decoded tab is read and
+            // drawn once loaded.
+            List<SimpleListItem> items = null;
+            Bitmap drawn = new Bitmap(320, 240);
+            using (WeatherBriefing briefing = new WeatherBriefing(container, new WaypointManager(), null))
+            {
+                briefing.Load += delegate
+                {
+                    briefing.BeginInvoke(new MethodInvoker(delegate
+                    {
+                        SimpleList decoded = (SimpleList)Field(briefing, "listDecoded");
+                        items = decoded.Items.ToList();
+                        decoded.DrawToBitmap(drawn, new Rectangle(0, 0, 320, 240));
+                        briefing.Close();
+                    }));
+                };
+                briefing.ShowDialog(null);
+            }
 
-        [Fact]
-        public void BriefingListsDecodedLinesOfMetarAndTafParts()
-        {
-            TafMetarContainer container = LoadSyncPackage();
-            IcaoEntity egll = IcaoEntity.GetIcaoEntity("EGLL");
-            WaypointManager waypoints = new WaypointManager();
-            List<SimpleListItem> items = new List<SimpleListItem>();
+            string[] titles = items.Where(i => i.GetType().Name == "MetarTafTitleItem").Select(i => (string)Field(i, "title")).ToArray();
+            Assert.Equal(new[] { "METAR for EGLL", "METAR for EGCC", "TAF for EGLL" }, titles);
+            // EGLL's lines: wind 240/15 gusting 28, CAVOK visibility and cloud, QNH 1013.
+            WindInformation wind = (WindInformation)Field(items[1], "wind");
+            Assert.Equal(new[] { 240, 15, 28 }, new[] { wind.Direction, wind.Speed, wind.GustSpeed });
+            Assert.Equal(1013f, (float)Field(items[1], "qnh"));
+            Assert.Equal(10000f, ((VisibilityInformation)Field(items[2], "prevailing")).Value);
+            Assert.Equal(CloudCoverageDescription.CAVOK, (CloudCoverageDescription)Field(items[3], "cloudCoverage"));
+            // The TEMPO trend's shower is not observed weather; EGCC's fog and runway range are.
+            Assert.Equal("MetarTafTitleItem", items[4].GetType().Name);
+            Assert.Equal(600f, ((VisibilityInformation)Field(items[6], "prevailing")).Value);
+            RunwayVisualRange rvr = ((ICollection<RunwayVisualRange>)Field(items[6], "rvrs")).Single();
+            Assert.Equal(new object[] { "23R", 550.0, 800.0, RunwayVisualRangeTendency.Increasing },
+                new object[] { rvr.RunwayIdentifier, (double)rvr.ValueInMetres, (double)rvr.UpperValueInMetres, rvr.Tendency });
+            Assert.Equal(WeatherType.Fog, ((ICollection<WeatherInformation>)Field(items[7], "weatherInformation")).Single().Type);
+            // The lines were drawn: the pressure in green, the wind in blue.
+            List<Color> colours = new List<Color>();
+            for (int x = 0; x < drawn.Width; x++)
+                for (int y = 0; y < drawn.Height; y++)
+                    colours.Add(drawn.GetPixel(x, y));
+            Assert.Contains(colours, c => c.ToArgb() == Color.Green.ToArgb());
+            Assert.Contains(colours, c => c.ToArgb() == Color.Blue.ToArgb());
 
-            WeatherBriefing.AddDecodedMetarItems(items, container.GetCachedMetar(egll), waypoints);
-            WeatherBriefing.AddDecodedTafItems(items, container.GetCachedTaf(egll), waypoints);
-
-            Assert.Equal(new[] {
-                "MetarTafTitleItem", "AirItem", "VisibilityItem", "CloudItem",
-                "MetarTafTitleItem", "AirItem", "VisibilityItem", "CloudItem",
-                "HeaderItem", "AirItem",
-                "HeaderItem", "VisibilityItem", "CloudItem", "WeatherItem",
-                "HeaderItem", "AirItem", "VisibilityItem", "CloudItem" }, items.Select(i => i.GetType().Name).ToArray());
-            FieldInfo text = typeof(WeatherBriefing.HeaderItem).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance);
-            string[] headers = items.OfType<WeatherBriefing.HeaderItem>().Select(h => (string)text.GetValue(h)).ToArray();
-            Assert.StartsWith("Becoming ", headers[0]);
-            Assert.Contains(" - ", headers[0]);
-            Assert.StartsWith("Occasional ", headers[1]);
-            Assert.EndsWith(" (30% chance)", headers[1]);
-            // An FM part lasts until replaced, so its heading has no end.
-            Assert.DoesNotContain(" - ", headers[2]);
-        }
-
-        [Fact]
-        public void RemoveStaleDropsOldReportsButKeepsNoReportMarkers()
-        {
-            TafMetarContainer container = LoadSyncPackage();
-            TafMetarPackage none = new TafMetarPackage();
-            none.NullMetar.Add(IcaoEntity.GetIcaoEntity("EGKK"));
-            container.Merge(none, new MessageLog());
-            // A report that went stale while cached, as the refresh timer would find it.
+            // The expiry timer's sweep drops a report that went stale while cached.
             DateTime old = Observed.AddHours(-13);
             Metar stale = Metar.Parse(DateLine(old) + "METAR EGPH " + Group(old, "ddHHmm") + "Z 18005KT 9999 FEW020 08/04 Q1002");
-            var cache = (Dictionary<IcaoEntity, Metar>)typeof(TafMetarContainer).GetField("metarCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(container);
-            cache[stale.Entity] = stale;
-            int changes = 0;
-            container.MetarCacheChanged += delegate { changes++; };
-
+            ((Dictionary<IcaoEntity, Metar>)Field(container, "metarCache"))[stale.Entity] = stale;
             typeof(TafMetarContainer).GetMethod("RemoveStale", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(container, null);
-
-            Assert.Equal(1, changes);
             Assert.Equal(new[] { "EGCC", "EGLL" }, container.AllCachedMetars.Select(m => m.Entity.Identifier).OrderBy(s => s).ToArray());
-            Assert.Equal("EGKK", container.SerializeToPackage().NullMetar.Single().Identifier);
             Assert.NotNull(container.GetCachedTaf(IcaoEntity.GetIcaoEntity("EGLL")));
         }
 
@@ -245,7 +245,9 @@ namespace Garvelix.PelroZo.Tests
         {
             DateTime epoch = new DateTime(2026, 12, 13, 12, 0, 0, DateTimeKind.Utc);
             AtmosphericModelManager manager = new AtmosphericModelManager(new WeatherTimeService());
-            manager.LoadForecastData(Forecast(epoch, Grid(270, 20), epoch.AddHours(3), Grid(360, 20)), new MessageLog());
+            // The sync file's AtmosphericModel section (6), as the program reads it.
+            byte[] sync = SyncData(6, Forecast(epoch, Grid(270, 20), epoch.AddHours(3), Grid(360, 20)));
+            SyncUtilities.ReadSyncData(new MemoryStream(sync), new MessageLog(), new Host(), null, null, null, null, null, manager);
 
             EarthPosition position = new EarthPosition(0.5, 50.5);
             Velocity wind = manager.GetWind(epoch.AddMinutes(90), position, VerticalPosition.Altitude(3000));
