@@ -147,11 +147,14 @@ namespace Garvelix.PelroZo.Tests
             Assert.Contains(colours, c => c.ToArgb() == Color.Green.ToArgb());
             Assert.Contains(colours, c => c.ToArgb() == Color.Blue.ToArgb());
 
-            // The expiry timer's sweep drops a report that went stale while cached.
+            // A report that went stale while cached is dropped by the expiry timer's sweep, which
+            // runs on a tick once five minutes have passed since the last one.
             DateTime old = Observed.AddHours(-13);
             Metar stale = Metar.Parse(DateLine(old) + "METAR EGPH " + Group(old, "ddHHmm") + "Z 18005KT 9999 FEW020 08/04 Q1002");
             ((Dictionary<IcaoEntity, Metar>)Field(container, "metarCache"))[stale.Entity] = stale;
-            typeof(TafMetarContainer).GetMethod("RemoveStale", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(container, null);
+            typeof(TafMetarContainer).GetField("lastRefreshTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(container, DateTime.UtcNow.AddMinutes(-6));
+            object timer = Field(container, "refreshTimer");
+            timer.GetType().GetMethod("OnTimerTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(timer, new object[] { null, EventArgs.Empty });
             Assert.Equal(new[] { "EGCC", "EGLL" }, container.AllCachedMetars.Select(m => m.Entity.Identifier).OrderBy(s => s).ToArray());
             Assert.NotNull(container.GetCachedTaf(IcaoEntity.GetIcaoEntity("EGLL")));
         }
