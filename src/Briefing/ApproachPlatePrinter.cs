@@ -287,7 +287,7 @@ namespace Garvelix.PelroZo.Briefing
                 // The page set is complete only when info, paragraphs and VRPs are all done.
                 // Otherwise another page is requested.
                 bool printMoreText = (this.printedInfo && this.printedParagraphs && this.printedVrps) == false;
-                return !printMoreText;
+                return printMoreText;
             }
         }
 

@@ -121,7 +121,7 @@ namespace Garvelix.PelroZo.UI
 				// produced and plateImages is never empty afterwards.
 				do
 				{
-					Bitmap newBitmap = new Bitmap(this.ClientRectangle.Width, this.ClientRectangle.Height, PixelFormat.Format24bppRgb);
+					Bitmap newBitmap = new Bitmap(this.ClientRectangle.Width, this.ClientRectangle.Height, NativeSupport.DisplayPixelFormat);
 					using(Graphics newGraphics = Graphics.FromImage(newBitmap))
 					{
 						newGraphics.Clear(Color.White);
