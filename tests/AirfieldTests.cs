@@ -2,6 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
 using Garvelix.Aviation.Managers;
@@ -9,6 +15,7 @@ using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Navigation;
+using Garvelix.PelroZo.UI;
 using Xunit;
 
 namespace Garvelix.PelroZo.Tests
@@ -133,6 +140,65 @@ namespace Garvelix.PelroZo.Tests
             options.ShowInstrumentApproachCharts = true;
             Assert.False(options.DocumentPassesFiltering(bought, licences));
             Assert.True(options.DocumentPassesFiltering(ils, licences));
+        }
+
+        // Airfield info: the approach window lists the aerodrome's name (as its title), its runways
+        // and frequencies and the decoded METAR of the aerodrome, which the weather cache holds.
+        [Fact]
+        public void ApproachInfoWindowListsRunwaysFrequenciesAndDecodedMetar()
+        {
+            Host host = new Host();
+            DataManager dataManager = new DataManager(host, new MessageLog(), ".", ".", ".");
+            Aerodrome airfield = MakeAerodrome(new[] { MakeRunway("09", "27", 90) }, new[] { new RadioStation("TWR", "Testfield Tower", 118.5m, null, double.NaN) });
+            dataManager.WaypointManager.AerodromeManager.AddLooseItems(new[] { airfield });
+
+            DateTime observed = DateTime.UtcNow.AddMinutes(-20);
+            string metar = observed.ToString("yyyy/MM/dd HH:mm", CultureInfo.InvariantCulture) + "\r\nMETAR EGXY " +
+                observed.ToString("ddHHmm", CultureInfo.InvariantCulture) + "Z 24015KT 9999 SCT030 12/08 Q1013";
+            TafMetarContainer weather = new TafMetarContainer();
+            using (MemoryStream stream = new MemoryStream())
+            {
+                // The sync package TafMetarPackage reads: signature, length, two empty null lists,
+                // one METAR, no TAF.
+                BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
+                writer.Write(226435133);
+                writer.Write(0);
+                writer.Write((ushort)0);
+                writer.Write((ushort)0);
+                writer.Write((ushort)1);
+                writer.Write(metar);
+                writer.Write((ushort)0);
+                stream.Seek(4, SeekOrigin.Begin);
+                writer.Write((int)stream.Length - 8);
+                weather.Merge(TafMetarPackage.Deserialize(new MemoryStream(stream.ToArray())), new MessageLog());
+            }
+
+            NavigationData navigation = new NavigationData();
+            GpsServices gps = new GpsServices(navigation, host);
+            SituationService situation = new SituationService(gps, navigation, dataManager);
+            Trip trip = new Trip(null);
+            CourseGuard courseGuard = new CourseGuard(trip, gps, navigation, new NavigationOptions(), situation);
+            ApproachServices approach = new ApproachServices(trip, courseGuard, situation, dataManager.WaypointManager, new ExtendedCentrelineOptions(), navigation);
+            FieldInfo headerText = typeof(HeaderListItem).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance);
+            List<SimpleListItem> items = null;
+
+            using (ApproachInfoWindow window = new ApproachInfoWindow(dataManager, airfield, gps, navigation, approach, new AircraftDisplayOptions(), weather, null))
+            {
+                Assert.Equal("Testfield (EGXY)", window.Title);
+                window.Load += delegate
+                {
+                    window.BeginInvoke(new MethodInvoker(delegate
+                    {
+                        items = window.Controls.OfType<SimpleList>().Single().Items.ToList();
+                        window.Close();
+                    }));
+                };
+                window.ShowDialog(null);
+            }
+
+            Assert.Equal(new[] { "General", "Runways", "Frequencies" }, items.OfType<HeaderListItem>().Select(h => (string)headerText.GetValue(h)).ToArray());
+            Assert.Equal(2, items.OfType<TableListItem>().Count());
+            Assert.Contains(items, i => i.GetType().Name == "MetarTafTitleItem");
         }
     }
 }
