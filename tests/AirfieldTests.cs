@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Windows.Forms;
 using Garvelix.Aviation;
@@ -199,6 +200,52 @@ namespace Garvelix.PelroZo.Tests
             Assert.Equal(new[] { "General", "Runways", "Frequencies" }, items.OfType<HeaderListItem>().Select(h => (string)headerText.GetValue(h)).ToArray());
             Assert.Equal(2, items.OfType<TableListItem>().Count());
             Assert.Contains(items, i => i.GetType().Name == "MetarTafTitleItem");
+        }
+
+        // Radio: the panel lists, under a heading per aerodrome, the frequencies of the aerodromes
+        // in reach, nearest first; an aerodrome too far for its tower is left out. The in-flight
+        // services are otherwise built by ApplicationEnvironment, which needs a licence, so only
+        // the two services the panel reads are put in.
+        [Fact]
+        public void RadioPanelListsNearbyAerodromeFrequenciesNearestFirst()
+        {
+            Host host = new Host();
+            DataManager dataManager = new DataManager(host, new MessageLog(), ".", ".", ".");
+            Func<string, string, double, Aerodrome> aerodrome = (identifier, name, miles) => new Aerodrome(identifier, null, name,
+                GreatCircle.CalculatePosition(Field, 90, miles), 300, AirfieldPrimaryTrafficType.Mixed, AirfieldOwnership.Civilian, AirfieldAvailability.Public,
+                null, new[] { new RadioStation("TWR", name + " Tower", 118.5m, null, double.NaN) }, null, null, null, null, null, null, null, null, null);
+            dataManager.WaypointManager.AerodromeManager.AddLooseItems(new[] { aerodrome("EGXC", "Far", 20), aerodrome("EGXA", "Near", 2), aerodrome("EGXB", "Middle", 8) });
+
+            NavigationData navigation = new NavigationData();
+            GpsServices gps = new GpsServices(navigation, host);
+            SituationService situation = new SituationService(gps, navigation, dataManager);
+            NavigationServices services = (NavigationServices)FormatterServices.GetUninitializedObject(typeof(NavigationServices));
+            typeof(NavigationServices).GetField("navigationData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(services, navigation);
+            typeof(NavigationServices).GetField("approachingFeaturesData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(services,
+                new ApproachingFeaturesData(dataManager, navigation, gps, situation, new WarningThresholdOptions()));
+            navigation.Position = Field;
+            navigation.Altitude = 2000;
+
+            FieldInfo headerText = typeof(HeaderListItem).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance);
+            List<string> headers = null;
+            using (NearbyAts panel = new NearbyAts(dataManager, services, new Trip(null).SelectedJourney))
+            {
+                panel.Load += delegate
+                {
+                    panel.BeginInvoke(new MethodInvoker(delegate
+                    {
+                        List<SimpleListItem> items = panel.Controls.OfType<SimpleList>().Single().Items.ToList();
+                        headers = items.Select(i => i is HeaderListItem ? (string)headerText.GetValue(i) : "-").ToList();
+                        panel.Close();
+                    }));
+                };
+                panel.ShowDialog(null);
+            }
+
+            Assert.Equal(4, headers.Count);
+            Assert.StartsWith("Near (", headers[0]);
+            Assert.Equal("-", headers[1]);
+            Assert.StartsWith("Middle (", headers[2]);
         }
     }
 }
