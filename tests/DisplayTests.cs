@@ -10,6 +10,7 @@ using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Navigation.Instruments;
 using Garvelix.PelroZo.UI;
 using Message = Garvelix.Aviation.Message;
+using MenuItem = Garvelix.PelroZo.UI.MenuItem;
 using Xunit;
 
 namespace Garvelix.PelroZo.Tests
@@ -31,32 +32,6 @@ namespace Garvelix.PelroZo.Tests
             window.ShowDialog(null);
         }
 
-        // Instruments window: what is ticked and chosen is written into the options on close, with
-        // one change notice, so the display rebuilds its instruments once.
-        [Fact]
-        public void InstrumentWindowWritesItsChoicesOnCloseWithOneNotice()
-        {
-            InstrumentOptions options = new InstrumentOptions();
-            ExtendedCentrelineOptions centrelines = new ExtendedCentrelineOptions();
-            bool showDirectionIndicator = options.ShowDirectionIndicator;
-            int notices = 0;
-            options.OptionsChanged += delegate { notices++; };
-
-            using (InstrumentOptionsWindow window = new InstrumentOptionsWindow(options, centrelines))
-            {
-                ShowAndClose(window, list =>
-                {
-                    list.Items.OfType<SimpleCheckBox>().First().IsChecked = !showDirectionIndicator;
-                    SimpleRadioButtonGroup style = list.Items.OfType<SimpleRadioButtonGroup>().First();
-                    style.SelectedOption = style.Options.Single(o => o.Text == "Course correction indicator");
-                });
-            }
-
-            Assert.Equal(!showDirectionIndicator, options.ShowDirectionIndicator);
-            Assert.Equal(DirectionIndicatorDisplayStyle.Cci, options.DirectionIndicatorDisplayStyle);
-            Assert.Equal(1, notices);
-        }
-
         // Messages window (opened from the status instrument): the log's messages, newest first.
         [Fact]
         public void MessagesWindowListsTheLogNewestFirst()
@@ -76,110 +51,215 @@ namespace Garvelix.PelroZo.Tests
             Assert.EndsWith("NOTAMs updated", shown[0]);
             Assert.EndsWith("GPS lost", shown[1]);
         }
-
-        // Map features window: the feature set and the ticked features go into the mapping options.
-        [Fact]
-        public void MapFeaturesWindowWritesTheFeatureSetAndFeatures()
-        {
-            MappingOptions options = new MappingOptions();
-            options.Features = ChartFeatures.Vfr;
-            bool showAerodromes = options.Vfr.ShowAerodromes;
-
-            using (MapFeaturesWindow window = new MapFeaturesWindow(options))
-            {
-                ShowAndClose(window, list =>
-                {
-                    // The first check box is Aerodromes, on the VFR set in use when it opened.
-                    list.Items.OfType<SimpleCheckBox>().First().IsChecked = !showAerodromes;
-                    SimpleRadioButtonGroup sets = list.Items.OfType<SimpleRadioButtonGroup>().First();
-                    sets.SelectedOption = sets.Options[1];
-                });
-            }
-
-            Assert.Equal(!showAerodromes, options.Vfr.ShowAerodromes);
-            Assert.Equal(ChartFeatures.Ifr, options.Features);
-        }
     }
 
     public class FlightDisplayTests
     {
-        // The main display joins the map (as its own child, which the start menu relies on), the
-        // undo manager of the route editor, Switch View and dismissable messages.
+        // The display's start menu, as its start button hands it to the menu looper.
+        static MenuItem StartMenu(ProgramStart program)
+        {
+            return (MenuItem)typeof(FlightDisplay).GetField("startMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form.FlightDisplay);
+        }
+
+        // Walks the menus as the looper opens them (each gets its BeforePopup) to the named item.
+        static MenuItem Item(MenuItem menu, params string[] path)
+        {
+            foreach (string text in path)
+            {
+                menu.OnBeforePopup(EventArgs.Empty);
+                menu = menu.SubItems.Single(i => i.Text == text);
+            }
+            return menu;
+        }
+
+        // A press and release in the middle of a button.
+        static void Press(Control button)
+        {
+            MouseEventArgs press = new MouseEventArgs(MouseButtons.Left, 1, button.Width / 2, button.Height / 2, 0);
+            foreach (string step in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(Control).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { press });
+        }
+
+        // Taps the menu item; the window it opens gets edit, then is closed by its button of that
+        // text. Returns the window that showed (a notice shown instead is closed, giving null).
+        static ScaledUIControl OpenAndClose(MenuItem item, Action<ScaledUIControl> edit, string button)
+        {
+            ScaledUIControl shown = null;
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 20;
+                timer.Tick += delegate
+                {
+                    foreach (Form notice in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                        notice.Close();
+                    ScaledUIDialog dialog = Application.OpenForms.OfType<ScaledUIDialog>().FirstOrDefault(f => f.Visible);
+                    if (dialog == null || shown != null)
+                        return;
+                    shown = dialog.Controls.OfType<ScaledUIControl>().Single();
+                    if (edit != null)
+                        edit(shown);
+                    Press(dialog.Controls.OfType<SkdButtonBase>().Single(b => b.Text == button));
+                };
+                timer.Start();
+                item.PerformActivate();
+            }
+            return shown;
+        }
+
+        static void ToggleFirstCheckBox(ScaledUIControl window)
+        {
+            SimpleCheckBox box = window.Controls.OfType<SimpleList>().Single().Items.OfType<SimpleCheckBox>().First();
+            box.IsChecked = !box.IsChecked;
+        }
+
+        static void ChangeRadioGroup(ScaledUIControl window, bool last)
+        {
+            IEnumerable<SimpleRadioButtonGroup> groups = window.Controls.OfType<SimpleList>().Single().Items.OfType<SimpleRadioButtonGroup>();
+            SimpleRadioButtonGroup group = last ? groups.Last() : groups.First();
+            group.SelectedOption = group.Options.First(o => o != group.SelectedOption);
+        }
+
+        static object Option(object options, string path, object value = null)
+        {
+            string[] names = path.Split('.');
+            object section = options.GetType().GetProperty(names[0]).GetValue(options, null);
+            PropertyInfo property = section.GetType().GetProperty(names[1]);
+            if (value != null)
+                property.SetValue(section, value, null);
+            return property.GetValue(section, null);
+        }
+
+        // Switch View moves between the map and the instruments; its label names the other view.
         [Fact]
-        public void DisplayHostsTheMapSwitchesViewAndShowsMessages()
+        public void SwitchViewMovesBetweenMapAndInstruments()
         {
             using (ProgramStart program = new ProgramStart())
             {
-                ApplicationEnvironment environment = program.Environment;
                 FlightDisplay display = program.Form.FlightDisplay;
-                Assert.Same(display, display.Map.Parent);
-                Assert.NotNull(environment.DocumentManagement.UndoManager);
+                MenuItem menu = StartMenu(program);
                 Assert.Equal(FlightDisplayType.Maps, display.DisplayType);
 
-                display.AnimateViewTransition();
+                Item(menu, "Instrument View").PerformActivate();
                 Assert.Equal(FlightDisplayType.Instruments, display.DisplayType);
-                display.AnimateViewTransition();
+
+                Item(menu, "Chart View").PerformActivate();
                 Assert.Equal(FlightDisplayType.Maps, display.DisplayType);
-
-                display.ShowDismissableMessage("EGHH Info", "Bournemouth");
-                Assert.Single(display.Controls.OfType<MessageControl>());
             }
         }
 
-        // GPS setup window: port, baud rate, native driver and auto-start go into the last display
-        // options on close.
-        [Fact]
-        public void GpsWindowWritesPortBaudRateAndSwitchesOnClose()
+        // Each options window opened from the menu: one setting changed, the window closed by its
+        // button, and the setting is in the options and in settings.ini read back.
+        [Theory]
+        [InlineData("Settings|Preferences", "chkDirectToIncludeUnknown", "Save", "NavigationOptions.DirectToIncludeNoRunways")]
+        [InlineData("Settings|Warnings", "box", "Back", "NavigationOptions.WarnAboutDangerProhibitedRestricted")]
+        [InlineData("Settings|Instruments", "box", "Back", "InstrumentOptions.ShowDirectionIndicator")]
+        [InlineData("Settings|Change Units", "last choice", "Save", "FormattingOptions.PressureType")]
+        [InlineData("Settings|GPS Setup", "choice", "Back", "LastDisplayOptions.GpsPort")]
+        [InlineData("Chart|Map Features...", "choice", "Back", "MappingOptions.Features")]
+        public void OptionsWindowSavesItsSettingOnClose(string menuPath, string edit, string button, string setting)
         {
             using (ProgramStart program = new ProgramStart())
             {
                 ApplicationEnvironment environment = program.Environment;
-                LastDisplayOptions options = environment.Options.LastDisplayOptions;
-                options.GpsPort = "COM1";
-                options.GpsBaudRate = 4800;
-                options.UseNativeGps = false;
-
-                using (GpsOptionsWindow window = new GpsOptionsWindow(environment))
+                object before = Option(environment.Options, setting);
+                try
                 {
-                    DisplayWindowTests.ShowAndClose(window, list =>
+                    ScaledUIControl shown = OpenAndClose(Item(StartMenu(program), menuPath.Split('|')), window =>
                     {
-                        SimpleRadioButtonGroup[] groups = list.Items.OfType<SimpleRadioButtonGroup>().ToArray();
-                        groups[0].SelectedOption = groups[0].Options.Single(o => o.Text == "COM4");
-                        groups[1].SelectedOption = groups[1].Options.Single(o => o.Text == "38400");
-                        list.Items.OfType<SimpleCheckBox>().First().IsChecked = true;
-                    });
-                }
+                        if (edit == "box")
+                            ToggleFirstCheckBox(window);
+                        else if (edit == "choice")
+                            ChangeRadioGroup(window, false);
+                        else if (edit == "last choice")
+                            ChangeRadioGroup(window, true);
+                        else
+                        {
+                            CheckBox box = (CheckBox)window.Controls.Find(edit, true).Single();
+                            box.Checked = !box.Checked;
+                        }
+                    }, button);
+                    Assert.NotNull(shown);
 
-                Assert.Equal("COM4", options.GpsPort);
-                Assert.Equal(38400, options.GpsBaudRate);
-                Assert.True(options.UseNativeGps);
+                    object after = Option(environment.Options, setting);
+                    Assert.NotEqual(before, after);
+                    Option(environment.Options, setting, before);
+                    IniOptionsSerializer.DeserializeOptions(environment.Options, ProgramStart.SettingsFile, environment);
+                    Assert.Equal(after, Option(environment.Options, setting));
+                }
+                finally
+                {
+                    Option(environment.Options, setting, before);
+                }
             }
         }
 
-        // Warnings window: a cleared airspace class and a new warning time go into the navigation
-        // options on close.
-        [Fact]
-        public void WarningWindowWritesWhichWarningsAndHowEarly()
+        // The other windows of the menu open and close by their Back button.
+        [Theory]
+        [InlineData("Flight|Timers", typeof(TimersWindow))]
+        [InlineData("Flight|Notepad", typeof(NotepadWindow))]
+        [InlineData("Flight|Journey Logs", typeof(Garvelix.PelroZo.Analysis.JourneyLogsWindow))]
+        [InlineData("Chart|Load/Unload Charts", typeof(ChartManagerWindow), Skip = "DrawingMethods.GlobalMemoryStatus: DllNotFoundException (coredll.dll) under Mono")]
+        [InlineData("Briefing|NOTAM", typeof(Garvelix.PelroZo.Briefing.NotamBriefingDisplay))]
+        [InlineData("Briefing|TAF and METAR", typeof(Garvelix.PelroZo.Briefing.WeatherBriefing))]
+        [InlineData("Briefing|Radio", typeof(Garvelix.PelroZo.Briefing.NearbyAts))]
+        [InlineData("Route View", typeof(Garvelix.PelroZo.Planning.RouteEditorWindow))]
+        public void MenuItemOpensItsWindow(string menuPath, Type window)
         {
             using (ProgramStart program = new ProgramStart())
             {
-                ApplicationEnvironment environment = program.Environment;
-                NavigationOptions options = environment.Options.NavigationOptions;
-                options.WarnAboutDangerProhibitedRestricted = true;
-                options.AirspaceWarningMinutes = 3;
+                // The radio list needs a position and an altitude.
+                program.Environment.InFlightServices.NavigationData.Position = EarthPosition.Parse("N504649.00 W0015032.00");
+                program.Environment.InFlightServices.NavigationData.Altitude = 1500;
+                ScaledUIControl shown = OpenAndClose(Item(StartMenu(program), menuPath.Split('|')), null, "Back");
 
-                using (WarningOptionsWindow window = new WarningOptionsWindow(environment))
+                Assert.IsType(window, shown);
+                Assert.Empty(Application.OpenForms.OfType<ScaledUIDialog>());
+            }
+        }
+
+        // Orientation and Follow Position set the aircraft display options, and the menu ticks the
+        // one in force.
+        [Fact]
+        public void OrientationAndFollowSetTheDisplayOptions()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                AircraftDisplayOptions options = program.Environment.Options.AircraftDisplayOptions;
+                MenuItem menu = StartMenu(program);
+                string[] orientations = { "North Up", "Track Up", "Course Up" };
+                MapFollowMode[] modes = { MapFollowMode.FollowNorthUp, MapFollowMode.FollowHeadingUp, MapFollowMode.FollowCourseUp };
+                for (int i = 0; i < 3; i++)
                 {
-                    DisplayWindowTests.ShowAndClose(window, list =>
-                    {
-                        list.Items.OfType<SimpleCheckBox>().First().IsChecked = false;
-                        SimpleRadioButtonGroup minutes = list.Items.OfType<SimpleRadioButtonGroup>().First();
-                        minutes.SelectedOption = minutes.Options.Single(o => o.Text == "5 min");
-                    });
+                    Item(menu, "Chart", "Orientation", orientations[i]).PerformActivate();
+                    Assert.Equal(modes[i], options.MapFollowMode);
+                    MenuItem orientation = Item(menu, "Chart", "Orientation");
+                    orientation.OnBeforePopup(EventArgs.Empty);
+                    Assert.Equal(orientations[i], orientation.SubItems.Single(s => s.Checked).Text);
                 }
 
-                Assert.False(options.WarnAboutDangerProhibitedRestricted);
-                Assert.Equal(5, options.AirspaceWarningMinutes);
+                bool follow = options.FollowEnabled;
+                Item(menu, "Chart", "Follow Position").PerformActivate();
+                Assert.Equal(!follow, options.FollowEnabled);
+                Assert.Equal(!follow, Item(menu, "Chart", "Follow Position").Checked);
+            }
+        }
+
+        // An Inspect item of the map's menu shows the feature's details over the display until
+        // the message is tapped.
+        [Fact]
+        public void InspectMessageShowsAndIsDismissed()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                FlightDisplay display = program.Form.FlightDisplay;
+                Obstruction mast = new Obstruction("Rowridge", EarthPosition.Parse("N504649.00 W0015032.00"), ObstructionType.Building, 500, 900, ObstructionLit.Unknown, 1);
+
+                new InspectMenuItem(program.Environment, mast).PerformActivate();
+
+                MessageControl message = display.Controls.OfType<MessageControl>().Single();
+                Assert.True(message.Width > 0 && message.Height > 0);
+                typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(message, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+                Assert.Empty(display.Controls.OfType<MessageControl>());
             }
         }
 

@@ -455,6 +455,8 @@ namespace Garvelix.PelroZo.Navigation
             {
                 window.ShowDialog(environment.Interface);
             }
+
+            environment.SaveSettings();
         }
 
         private void OnChartChartManager(object sender, EventArgs e)
