@@ -119,6 +119,7 @@ namespace Garvelix.PelroZo.Tests
             group.SelectedOption = group.Options.First(o => o != group.SelectedOption);
         }
 
+        // Reads one option named "Section.Property", after setting it when a value is given.
         static object Option(object options, string path, object value = null)
         {
             string[] names = path.Split('.');
