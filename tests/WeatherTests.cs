@@ -6,10 +6,12 @@ using System.Reflection;
 using System.Linq;
 using System.Text;
 using Garvelix.Aviation;
+using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Weather;
 using Garvelix.Aviation.Weather.Forecasts;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
+using Garvelix.PelroZo.UI;
 using Xunit;
 
 namespace Garvelix.PelroZo.Tests
@@ -105,6 +107,33 @@ namespace Garvelix.PelroZo.Tests
         }
 
         [Fact]
+        public void BriefingListsDecodedLinesOfMetarAndTafParts()
+        {
+            TafMetarContainer container = LoadSyncPackage();
+            IcaoEntity egll = IcaoEntity.GetIcaoEntity("EGLL");
+            WaypointManager waypoints = new WaypointManager();
+            List<SimpleListItem> items = new List<SimpleListItem>();
+
+            WeatherBriefing.AddDecodedMetarItems(items, container.GetCachedMetar(egll), waypoints);
+            WeatherBriefing.AddDecodedTafItems(items, container.GetCachedTaf(egll), waypoints);
+
+            Assert.Equal(new[] {
+                "MetarTafTitleItem", "AirItem", "VisibilityItem", "CloudItem",
+                "MetarTafTitleItem", "AirItem", "VisibilityItem", "CloudItem",
+                "HeaderItem", "AirItem",
+                "HeaderItem", "VisibilityItem", "CloudItem", "WeatherItem",
+                "HeaderItem", "AirItem", "VisibilityItem", "CloudItem" }, items.Select(i => i.GetType().Name).ToArray());
+            FieldInfo text = typeof(WeatherBriefing.HeaderItem).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance);
+            string[] headers = items.OfType<WeatherBriefing.HeaderItem>().Select(h => (string)text.GetValue(h)).ToArray();
+            Assert.StartsWith("Becoming ", headers[0]);
+            Assert.Contains(" - ", headers[0]);
+            Assert.StartsWith("Occasional ", headers[1]);
+            Assert.EndsWith(" (30% chance)", headers[1]);
+            // An FM part lasts until replaced, so its heading has no end.
+            Assert.DoesNotContain(" - ", headers[2]);
+        }
+
+        [Fact]
         public void RemoveStaleDropsOldReportsButKeepsNoReportMarkers()
         {
             TafMetarContainer container = LoadSyncPackage();
@@ -128,6 +157,18 @@ namespace Garvelix.PelroZo.Tests
         }
 
         [Fact]
+        public void DecodedMetarsRateVfrConditions()
+        {
+            TafMetarContainer container = LoadSyncPackage();
+            WeatherWarningOptions options = new WeatherWarningOptions();
+
+            Assert.Equal(VfrConditionsType.Good, WeatherWarningOptions.GetVfrConditions(container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGLL")), options));
+            Assert.Equal(VfrConditionsType.Bad, WeatherWarningOptions.GetVfrConditions(container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGCC")), options));
+            Metar closed = Metar.Parse(DateLine(Observed) + "METAR EGPH " + Group(Observed, "ddHHmm") + "Z 18005KT CAVOK 01/M03 Q1002 R/SNOCLO");
+            Assert.Equal(VfrConditionsType.Bad, WeatherWarningOptions.GetVfrConditions(closed, options));
+        }
+
+        [Fact]
         public void SyncPackageShorterThanItsLengthIsRejected()
         {
             byte[] bytes = Package(new[] { DateLine(Observed) + MetarCavok }, new string[0]);
@@ -136,8 +177,8 @@ namespace Garvelix.PelroZo.Tests
             Assert.Throws<FormatException>(() => TafMetarPackage.Deserialize(new MemoryStream(bytes)));
         }
 
-        // One wind everywhere on a 1-degree grid over 0..1 E, 50..51 N.
-        static WindGrid UniformGrid(int direction, int speed)
+        // Grid bytes with one wind at all four corners of a 1-degree cell.
+        static byte[] Grid(int direction, int speed)
         {
             byte[] data = new byte[4 * 4];
             for (int i = 0; i < 4; i++)
@@ -146,7 +187,12 @@ namespace Garvelix.PelroZo.Tests
                 data[i * 4 + 1] = (byte)(direction >> 8);
                 data[i * 4 + 2] = (byte)speed;
             }
-            return new WindGrid(0, 50, 1, 1, 1, 1, data);
+            return data;
+        }
+
+        static WindGrid UniformGrid(int direction, int speed)
+        {
+            return new WindGrid(0, 50, 1, 1, 1, 1, Grid(direction, speed));
         }
 
         [Fact]
@@ -164,6 +210,68 @@ namespace Garvelix.PelroZo.Tests
             // Without the 9000' grid, the lower half of the gap uses 6000' and the upper half has none.
             Assert.Equal(40, model.GetWind(position, new VerticalPosition(7000)).Speed, 6);
             Assert.True(model.GetWind(position, new VerticalPosition(8000)) == Velocity.Invalid);
+        }
+
+        // A wind forecast as AtmosphericModelManager.LoadForecastData reads it: identifier, region,
+        // then epochs of 3000' wind grids over 0..1 E, 50..51 N.
+        static byte[] Forecast(params object[] epochs)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
+                writer.Write(7689292743L);
+                writer.Write(0.0); writer.Write(51.0); writer.Write(1.0); writer.Write(50.0);
+                for (int i = 0; i < epochs.Length; i += 2)
+                {
+                    writer.Write("StartEpoch");
+                    writer.Write(((DateTime)epochs[i]).ToFileTimeUtc());
+                    writer.Write(3);
+                    writer.Write("WindData");
+                    writer.Write("A");
+                    writer.Write("3000");
+                    writer.Write(1.0); writer.Write(1.0);
+                    byte[] grid = (byte[])epochs[i + 1];
+                    writer.Write((long)grid.Length);
+                    writer.Write(grid);
+                    writer.Write("EndEpoch");
+                }
+                writer.Write("EndData");
+                return stream.ToArray();
+            }
+        }
+
+        [Fact]
+        public void ForecastWindBlendsBetweenEpochs()
+        {
+            DateTime epoch = new DateTime(2026, 12, 13, 12, 0, 0, DateTimeKind.Utc);
+            AtmosphericModelManager manager = new AtmosphericModelManager(new WeatherTimeService());
+            manager.LoadForecastData(Forecast(epoch, Grid(270, 20), epoch.AddHours(3), Grid(360, 20)), new MessageLog());
+
+            EarthPosition position = new EarthPosition(0.5, 50.5);
+            Velocity wind = manager.GetWind(epoch.AddMinutes(90), position, VerticalPosition.Altitude(3000));
+            // Half way from 270/20 to 360/20, blended as vectors.
+            Assert.Equal(315, wind.Direction, 6);
+            Assert.Equal(20 * Math.Sqrt(0.5), wind.Speed, 6);
+            Assert.Equal(20, manager.GetWind(epoch, position, VerticalPosition.Altitude(3000)).Speed, 6);
+            // Before the first epoch its wind stands for the whole three hours, and no further.
+            Assert.Equal(270, manager.GetWind(epoch.AddMinutes(-90), position, VerticalPosition.Altitude(3000)).Direction, 6);
+            Assert.True(manager.GetWind(epoch.AddMinutes(-190), position, VerticalPosition.Altitude(3000)) == Velocity.Invalid);
+        }
+
+        [Fact]
+        public void CorruptForecastIsDroppedAndReported()
+        {
+            DateTime epoch = new DateTime(2026, 12, 13, 12, 0, 0, DateTimeKind.Utc);
+            AtmosphericModelManager manager = new AtmosphericModelManager(new WeatherTimeService());
+            MessageLog log = new MessageLog();
+            manager.LoadForecastData(Forecast(epoch, Grid(270, 20)), log);
+            Assert.True(manager.IsEpochLoaded(epoch));
+
+            // A grid one byte short of its cells.
+            manager.LoadForecastData(Forecast(epoch, new byte[15]), log);
+
+            Assert.False(manager.IsEpochLoaded(epoch));
+            Assert.Equal(MessageSeverity.Warning, log.GetMessagesSynchronized().Single().Severity);
         }
     }
 }
