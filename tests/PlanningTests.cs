@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.IO;
 using Garvelix.PelroZo.Planning;
+using Garvelix.PelroZo.UI;
 using Xunit;
 
 namespace Garvelix.PelroZo.Tests
@@ -54,31 +57,90 @@ namespace Garvelix.PelroZo.Tests
             }
         }
 
-        // Saving a route and opening it again, as the route file commands do, gives back the same
-        // journeys, legs, levels, alternate and the library's aircraft.
+        // Route View's Save and Open (DocumentManagement as the program calls them): the trip is
+        // saved under a typed name in the routes folder, a new route clears it without asking, and
+        // opening the file chosen from the list gives back the same journeys, levels and alternate.
         [Fact]
         public void ASavedRouteOpensBackUnchanged()
         {
-            Aircraft aircraft = new Aircraft("G-ABCD");
-            List<Aircraft> library = new List<Aircraft> { new Aircraft("G-WXYZ"), aircraft };
-            byte[] saved = Save(MakeTrip(aircraft));
+            using (ProgramStart program = new ProgramStart())
+            {
+                ApplicationEnvironment environment = program.Environment;
+                DocumentManagement documents = environment.DocumentManagement;
+                Trip trip = environment.Trip;
+                Journey first = trip.SelectedJourney;
+                first.Level = VerticalPosition.FlightLevel(45);
+                first.AddTurningpoint(Oxford);
+                first.AddTurningpoint(Popham);
+                first.AddTurningpoint(Goodwood);
+                first.Legs[0].Level = VerticalPosition.Altitude(2500);
+                first.Alternate = new RhumbLineLeg(new Turningpoint(Popham));
+                byte[] before = Save(trip);
 
-            Trip opened = new Trip(null);
-            opened.SelectedJourney.AddTurningpoint(Popham);
-            FlightplanFile.Open(new MemoryStream(saved), opened, null, library, false);
+                RouteTests.Answer<FileOpenDialog>(dialog =>
+                {
+                    dialog.Controls.OfType<TextBox>().Single().Text = "away";
+                    RouteTests.Press(dialog, "Save");
+                });
+                Assert.True(documents.SaveRoute(true));
+                string file = Path.Combine(StorageServices.Instance.RoutesPath, "away.flightplan");
+                Assert.Equal(before, File.ReadAllBytes(file));
 
-            Assert.Equal(saved, Save(opened));
-            Assert.Same(aircraft, opened.Aircraft);
-            Assert.Equal(2, opened.Journeys.Count);
-            Journey first = opened.Journeys[0];
-            Assert.Equal(VerticalPosition.FlightLevel(45), first.Level);
-            Assert.Equal(Oxford, first.Start.Position);
-            Assert.Equal(Goodwood, first.LastLeg.Finish.Position);
-            Assert.Equal(VerticalPosition.Altitude(2500), first.Legs[0].Level);
-            Assert.Equal(VerticalPosition.FlightLevel(45), first.Legs[1].EffectiveLevel);
-            Assert.Equal(Popham, first.Alternate.Finish.Position);
-            Assert.Equal(Oxford, opened.Journeys[1].FinishPosition);
-            Assert.Throws<FormatException>(() => FlightplanFile.Open(new MemoryStream(new byte[] { (byte)'<', (byte)'x', (byte)'/', (byte)'>' }), opened, null, library, false));
+                Assert.True(documents.NewRoute());
+                Assert.Empty(trip.SelectedJourney.Legs);
+
+                RouteTests.Answer<FileOpenDialog>(dialog =>
+                {
+                    dialog.Controls.OfType<SimpleList>().Single().SelectedIndex = 0;
+                    RouteTests.Press(dialog, "Open");
+                });
+                Assert.True(documents.OpenRoute());
+
+                Assert.Equal(before, Save(trip));
+                Assert.Equal(file, documents.Filename);
+                Journey opened = trip.SelectedJourney;
+                Assert.Equal(VerticalPosition.FlightLevel(45), opened.Level);
+                Assert.Equal(Oxford, opened.Start.Position);
+                Assert.Equal(Goodwood, opened.LastLeg.Finish.Position);
+                Assert.Equal(VerticalPosition.Altitude(2500), opened.Legs[0].Level);
+                Assert.Equal(Popham, opened.Alternate.Finish.Position);
+                // A file that is not a route does not open.
+                File.WriteAllText(file, "<x/>");
+                Assert.False(documents.OpenRoute(file));
+            }
+        }
+
+        // Route View's Clear asks first when the route has changed since it was made (the undo
+        // manager FlightDisplay creates tells): Cancel keeps the route, No clears it.
+        [Fact]
+        public void ClearingAChangedRouteAsksFirst()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                ApplicationEnvironment environment = program.Environment;
+                Journey journey = environment.Trip.SelectedJourney;
+                journey.AddTurningpoint(Oxford);
+                journey.AddTurningpoint(Popham);
+                Assert.True(environment.DocumentManagement.UndoManager.Modified);
+                int kept = 0;
+
+                using (RouteEditorWindow window = new RouteEditorWindow(environment, environment.Trip, environment.DocumentManagement,
+                    environment.DataManager, environment.InFlightServices, environment.TafMetarContainer, environment.NotamDownloadManager, environment.Options))
+                {
+                    DisplayWindowTests.ShowAndClose(window, list =>
+                    {
+                        RouteTests.AnswerNotice("Cancel");
+                        RouteTests.Press(window, "Clear");
+                        kept = journey.Legs.Count;
+                        RouteTests.AnswerNotice("No");
+                        RouteTests.Press(window, "Clear");
+                    });
+                }
+
+                Assert.Equal(1, kept);
+                Assert.Empty(environment.Trip.SelectedJourney.Legs);
+                Assert.False(environment.DocumentManagement.UndoManager.Modified);
+            }
         }
 
         // Undo and redo step through the route as it was saved before and after an edit.

@@ -1,9 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
+using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Navigation;
+using Garvelix.PelroZo.Planning;
+using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.UI;
 using Xunit;
 
 namespace Garvelix.PelroZo.Tests
@@ -18,6 +26,168 @@ namespace Garvelix.PelroZo.Tests
             public TerrainElevationProvider TerrainElevation { get { return null; } }
             public void Invoke(PelroZoAction method) { method(); }
             public WarningThresholdOptions ThresholdOptions { get { return new WarningThresholdOptions(); } }
+        }
+
+        internal static readonly EarthPosition Oxford = new EarthPosition(-1.32, 51.84);
+        internal static readonly EarthPosition Popham = new EarthPosition(-1.23, 51.19);
+        internal static readonly EarthPosition Goodwood = new EarthPosition(-0.76, 50.86);
+
+        // Answers the next window of type T the program shows (modally) from a timer that runs in
+        // that window's message loop.
+        internal static void Answer<T>(Action<T> answer) where T : Control
+        {
+            Timer timer = new Timer();
+            timer.Interval = 50;
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    T window = form.Visible ? form.Controls.OfType<T>().FirstOrDefault() : null;
+                    if (window != null)
+                    {
+                        timer.Dispose();
+                        answer(window);
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+        }
+
+        // Answers the next notice (message box) with the button of that text.
+        internal static void AnswerNotice(string button)
+        {
+            Answer<Button>(b => b.FindForm().Controls.OfType<Button>().Single(c => c.Text.Replace("&", "") == button).PerformClick());
+        }
+
+        // A press of the pen on a control, as ProgramStart presses the splash's button.
+        internal static void Press(Control control, Point point)
+        {
+            MouseEventArgs press = new MouseEventArgs(MouseButtons.Left, 1, point.X, point.Y, 0);
+            foreach (string step in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(Control).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { press });
+        }
+
+        internal static void Press(ScaledUIControl window, string button)
+        {
+            Control control = window.Buttons.Single(b => b.Text == button);
+            Press(control, new Point(control.Width / 2, control.Height / 2));
+        }
+
+        // Taps the right-hand end of a row, where its Insert or Remove button is drawn.
+        static void TapRowButton(SimpleList list, SimpleListItem item)
+        {
+            list.Refresh();
+            Rectangle row = list.BoundsFromItem(item);
+            list.TouchTap(new PointF(row.X + item.Bounds.Right - 6, row.Y + row.Height / 2));
+        }
+
+        static Aerodrome Field(string identifier, EarthPosition position)
+        {
+            return new Aerodrome(identifier, null, identifier, position, 0, default(AirfieldPrimaryTrafficType), default(AirfieldOwnership),
+                default(AirfieldAvailability), null, null, null, null, null, null, null, null, null, null, null);
+        }
+
+        // A leg as a row of the route window shows it when it is looked at.
+        class Shown
+        {
+            public readonly EarthPosition Start, Finish;
+            public readonly double Distance, Track;
+            public Shown(RhumbLineLeg leg) { Start = leg.Start.Position; Finish = leg.Finish.Position; Distance = leg.Distance; Track = leg.Track; }
+        }
+
+        // Route View (start menu): one row per point and per leg with the leg's distance and track,
+        // the total above; Insert, Remove and Reverse edit the route and the rows follow.
+        [Fact]
+        public void RouteViewListsTheLegsAndItsButtonsEditTheRoute()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                ApplicationEnvironment environment = program.Environment;
+                Journey journey = environment.Trip.SelectedJourney;
+                journey.AddTurningpoint(Oxford);
+                journey.AddTurningpoint(Popham);
+                journey.AddTurningpoint(Goodwood);
+                FieldInfo headerText = typeof(WeatherBriefing.HeaderItem).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance);
+                List<string> headers = new List<string>();
+                List<Shown[]> shownLegs = new List<Shown[]>();
+                Func<SimpleList, SimpleListItem[]> legRows = list => list.Items.Where(i => i.GetType().Name == "BetweenTurningpointsItem").ToArray();
+                Action<SimpleList> look = list =>
+                {
+                    headers.Add((string)headerText.GetValue(list.Items.OfType<WeatherBriefing.HeaderItem>().Single()));
+                    shownLegs.Add(legRows(list).Select(i => new Shown((RhumbLineLeg)i.GetType().GetProperty("Leg").GetValue(i, null))).ToArray());
+                };
+
+                using (RouteEditorWindow window = new RouteEditorWindow(environment, environment.Trip, environment.DocumentManagement,
+                    environment.DataManager, environment.InFlightServices, environment.TafMetarContainer, environment.NotamDownloadManager, environment.Options))
+                {
+                    DisplayWindowTests.ShowAndClose(window, list =>
+                    {
+                        look(list);
+                        // Insert on the second leg, answered with a position typed into the finder.
+                        Answer<WaypointFinder>(finder =>
+                        {
+                            finder.Controls.OfType<TextBox>().Single().Text = "N510000.00 W0010000.00";
+                            Press(finder, "OK");
+                        });
+                        TapRowButton(list, legRows(list)[1]);
+                        look(list);
+                        // Remove on the inserted point, then Reverse.
+                        TapRowButton(list, list.Items[list.Items.IndexOf(legRows(list)[1]) + 1]);
+                        look(list);
+                        Press(window, "Reverse");
+                        look(list);
+                    });
+                }
+
+                Assert.Equal(new[] { 2, 3, 2, 2 }, shownLegs.Select(l => l.Length));
+                Shown[] legs = shownLegs[0];
+                Assert.Equal(Oxford, legs[0].Start);
+                Assert.Equal(Popham, legs[0].Finish);
+                Assert.Equal(RhumbLine.CalculateDistance(Oxford, Popham), legs[0].Distance, 3);
+                Assert.Equal(RhumbLine.CalculateHeading(Oxford, Popham), legs[0].Track, 3);
+                Assert.Equal(RhumbLine.CalculateHeading(Popham, Goodwood), legs[1].Track, 3);
+                Assert.InRange(legs[0].Track, 170, 180);
+                Assert.Equal("Total Distance: " + FormattingOptions.Default.FormatDistance(legs[0].Distance + legs[1].Distance, true), headers[0]);
+                Assert.Equal(EarthPosition.Parse("N510000.00 W0010000.00"), shownLegs[1][1].Finish);
+                Assert.Equal(Goodwood, shownLegs[1][2].Finish);
+                Assert.Equal(headers[0], headers[2]);
+                Assert.Equal(Goodwood, shownLegs[3][0].Start);
+                Assert.Equal(Oxford, shownLegs[3][1].Finish);
+                Assert.Equal(RhumbLine.CalculateHeading(Goodwood, Popham), shownLegs[3][0].Track, 3);
+            }
+        }
+
+        // Direct To (start menu): the airfields within 50 nm of the aircraft, nearest first; OK on
+        // the one chosen replaces the route with one leg from the aircraft to it.
+        [Fact]
+        public void DirectToListsNearbyAirfieldsAndRoutesToTheChosenOne()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                ApplicationEnvironment environment = program.Environment;
+                Aerodrome oxford = Field("EGTK", Oxford), popham = Field("EGHP", Popham), goodwood = Field("EGHR", Goodwood);
+                environment.DataManager.WaypointManager.AerodromeManager.AddLooseItems(new[] { goodwood, oxford, popham, Field("EGPH", new EarthPosition(-3.37, 55.95)) });
+                environment.Options.NavigationOptions.DirectToIncludeNoRunways = true;
+                EarthPosition here = new EarthPosition(-1.25, 51.55);
+                environment.InFlightServices.NavigationData.Position = here;
+                List<Aerodrome> listed = null;
+
+                Answer<DirectToWindow>(window =>
+                {
+                    SimpleList list = window.Controls.OfType<SimpleList>().Single();
+                    listed = list.Items.Select(i => (Aerodrome)i.GetType().GetProperty("Airfield").GetValue(i, null)).ToList();
+                    list.SelectedIndex = 1;
+                    Press(window, LanguageStrings.ButtonOK);
+                });
+                DirectToWindow.ShowShell(environment);
+
+                Assert.Equal(new[] { oxford, popham, goodwood }, listed);
+                Journey journey = environment.Trip.SelectedJourney;
+                Assert.Single(journey.Legs);
+                Assert.Equal(here, journey.Start.Position);
+                Assert.Equal(Popham, journey.FinishPosition);
+            }
         }
 
         private static readonly EarthPosition Origin = new EarthPosition(-1.0, 52.0);
