@@ -8,6 +8,7 @@ using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
+using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Planning;
 using Garvelix.PelroZo.Properties;
@@ -186,6 +187,35 @@ namespace Garvelix.PelroZo.Tests
                 Journey journey = environment.Trip.SelectedJourney;
                 Assert.Single(journey.Legs);
                 Assert.Equal(here, journey.Start.Position);
+                Assert.Equal(Popham, journey.FinishPosition);
+            }
+        }
+
+        // Building a route on the map: a tap on one airfield starts the route there (through the
+        // route overlay AviationMapController puts on the map), a tap on a second adds the leg.
+        [Fact]
+        public void TappingTwoAirfieldsOnTheMapMakesALegBetweenThem()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                ApplicationEnvironment environment = program.Environment;
+                environment.DataManager.WaypointManager.AerodromeManager.AddLooseItems(new[] { Field("EGTK", Oxford), Field("EGHP", Popham) });
+                MapControl map = program.Form.FlightDisplay.Map;
+                map.Projection.CentrePoint = new EarthPosition(-1.27, 51.5);
+                map.Projection.PixelsPerMile = 4;
+                map.InvalidateMap();
+                Assert.True(program.Until(() => map.PrimaryMap != null && map.PrimaryMap.EntityRenderResults.Keys.OfType<Aerodrome>().Count() == 2, 10));
+
+                foreach (EarthPosition airfield in new[] { Oxford, Popham })
+                {
+                    PointF point = map.Projection.WorldToLocal(airfield);
+                    Press(map, Point.Round(point));
+                    System.Threading.Thread.Sleep(SystemInformation.DoubleClickTime + 50);
+                }
+
+                Journey journey = environment.Trip.SelectedJourney;
+                Assert.Single(journey.Legs);
+                Assert.Equal(Oxford, journey.Start.Position);
                 Assert.Equal(Popham, journey.FinishPosition);
             }
         }

@@ -818,6 +818,7 @@ namespace Garvelix.PelroZo.Planning
 
 			if (type == MapGestureType.Tap)
 			{
+				return true;
 			}
 			else if (type == MapGestureType.DoubleTap)
 			{
