@@ -168,7 +168,7 @@ namespace Garvelix.PelroZo.Tests
             {
                 ApplicationEnvironment environment = program.Environment;
                 Aerodrome oxford = Field("EGTK", Oxford), popham = Field("EGHP", Popham), goodwood = Field("EGHR", Goodwood);
-                environment.DataManager.WaypointManager.AerodromeManager.AddLooseItems(new[] { goodwood, oxford, popham, Field("EGPH", new EarthPosition(-3.37, 55.95)) });
+                environment.DataManager.WaypointManager.AerodromeManager.AddLooseItems(new[] { goodwood, oxford, popham, Field("EGKA", new EarthPosition(-0.30, 50.83)) });
                 environment.Options.NavigationOptions.DirectToIncludeNoRunways = true;
                 EarthPosition here = new EarthPosition(-1.25, 51.55);
                 environment.InFlightServices.NavigationData.Position = here;
