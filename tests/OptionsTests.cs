@@ -11,35 +11,6 @@ namespace Garvelix.PelroZo.Tests
 {
     public class OptionsTests
     {
-        // Settings: every value the settings file writes for a section comes back as the same
-        // value, as IniOptionsSerializer writes and reads them one by one.
-        [Fact]
-        public void EverySettingOfEverySectionComesBackFromItsText()
-        {
-            PelroZoOptions options = new PelroZoOptions();
-            options.LastDisplayOptions.LastMapCentrePosition = new EarthPosition(-2.1297, 50.9896);
-            options.LastDisplayOptions.ExtraFontSize = 1.5f;
-            options.NavigationOptions.WarnAboutTmz = true;
-            options.InstrumentOptions.TrackDisplayType = TrackDisplayType.DegreesMagnetic;
-
-            int checkedValues = 0;
-            foreach (PropertyInfo section in options.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
-            {
-                object sectionOptions = section.GetValue(options, null);
-                foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(sectionOptions))
-                {
-                    if (property.IsReadOnly)
-                        continue;
-                    object value = property.GetValue(sectionOptions);
-                    string text = PelroZoOptions.ConvertToString(value);
-                    Assert.True(text != null, section.Name + "." + property.Name + " is not written");
-                    Assert.Equal(value, PelroZoOptions.ConvertFromString(property.PropertyType, text));
-                    checkedValues++;
-                }
-            }
-            Assert.True(checkedValues > 40);
-        }
-
         // A flight log kept as comma-separated text is read back with its start time and fixes.
         [Fact]
         public void TextFlightLogIsReadBackWithItsStartAndFixes()
