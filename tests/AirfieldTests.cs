@@ -15,6 +15,7 @@ using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
+using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.UI;
 using Xunit;
@@ -143,109 +144,151 @@ namespace Garvelix.PelroZo.Tests
             Assert.True(options.DocumentPassesFiltering(ils, licences));
         }
 
-        // Airfield info: the approach window lists the aerodrome's name (as its title), its runways
-        // and frequencies and the decoded METAR of the aerodrome, which the weather cache holds.
-        [Fact]
-        public void ApproachInfoWindowListsRunwaysFrequenciesAndDecodedMetar()
+        // Flies the program's GPS simulator as frmMain does on an emulator: 2000 ft, 100 kt.
+        private static void Fly(ApplicationEnvironment environment, EarthPosition start, float heading)
         {
-            Host host = new Host();
-            DataManager dataManager = new DataManager(host, new MessageLog(), ".", ".", ".");
-            Aerodrome airfield = MakeAerodrome(new[] { MakeRunway("09", "27", 90) }, new[] { new RadioStation("TWR", "Testfield Tower", 118.5m, null, double.NaN) });
-            dataManager.WaypointManager.AerodromeManager.AddLooseItems(new[] { airfield });
-
-            DateTime observed = DateTime.UtcNow.AddMinutes(-20);
-            string metar = observed.ToString("yyyy/MM/dd HH:mm", CultureInfo.InvariantCulture) + "\r\nMETAR EGXY " +
-                observed.ToString("ddHHmm", CultureInfo.InvariantCulture) + "Z 24015KT 9999 SCT030 12/08 Q1013";
-            TafMetarContainer weather = new TafMetarContainer();
-            using (MemoryStream stream = new MemoryStream())
-            {
-                // The sync package TafMetarPackage reads: signature, length, two empty null lists,
-                // one METAR, no TAF.
-                BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
-                writer.Write(226435133);
-                writer.Write(0);
-                writer.Write((ushort)0);
-                writer.Write((ushort)0);
-                writer.Write((ushort)1);
-                writer.Write(metar);
-                writer.Write((ushort)0);
-                stream.Seek(4, SeekOrigin.Begin);
-                writer.Write((int)stream.Length - 8);
-                weather.Merge(TafMetarPackage.Deserialize(new MemoryStream(stream.ToArray())), new MessageLog());
-            }
-
-            NavigationData navigation = new NavigationData();
-            GpsServices gps = new GpsServices(navigation, host);
-            SituationService situation = new SituationService(gps, navigation, dataManager);
-            Trip trip = new Trip(null);
-            CourseGuard courseGuard = new CourseGuard(trip, gps, navigation, new NavigationOptions(), situation);
-            ApproachServices approach = new ApproachServices(trip, courseGuard, situation, dataManager.WaypointManager, new ExtendedCentrelineOptions(), navigation);
-            FieldInfo headerText = typeof(HeaderListItem).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance);
-            List<SimpleListItem> items = null;
-
-            using (ApproachInfoWindow window = new ApproachInfoWindow(dataManager, airfield, gps, navigation, approach, new AircraftDisplayOptions(), weather, null))
-            {
-                Assert.Equal("Testfield (EGXY)", window.Title);
-                window.Load += delegate
-                {
-                    window.BeginInvoke(new MethodInvoker(delegate
-                    {
-                        items = window.Controls.OfType<SimpleList>().Single().Items.ToList();
-                        window.Close();
-                    }));
-                };
-                window.ShowDialog(null);
-            }
-
-            Assert.Equal(new[] { "General", "Runways", "Frequencies" }, items.OfType<HeaderListItem>().Select(h => (string)headerText.GetValue(h)).ToArray());
-            Assert.Equal(2, items.OfType<TableListItem>().Count());
-            Assert.Contains(items, i => i.GetType().Name == "MetarTafTitleItem");
+            GpsSimulator simulator = new GpsSimulator(environment.InFlightServices.OtherAircraftService, environment.DataManager.TerrainElevation,
+                environment.AtmosphericModelManager, start, 2000, 100, heading);
+            simulator.Aircraft.Start();
+            environment.InFlightServices.GpsServices.Open(simulator);
         }
 
-        // Radio: the panel lists, under a heading per aerodrome, the frequencies of the aerodromes
-        // in reach, nearest first; an aerodrome too far for its tower is left out. The in-flight
-        // services are otherwise built by ApplicationEnvironment, which needs a licence, so only
-        // the two services the panel reads are put in.
-        [Fact]
-        public void RadioPanelListsNearbyAerodromeFrequenciesNearestFirst()
+        // Shows a window the program opens as a dialog, reads its list once filled, and closes it.
+        private static List<SimpleListItem> ReadDialog<T>(Action show, out T window) where T : ScaledUIControl
         {
-            Host host = new Host();
-            DataManager dataManager = new DataManager(host, new MessageLog(), ".", ".", ".");
-            Func<string, string, double, Aerodrome> aerodrome = (identifier, name, miles) => new Aerodrome(identifier, null, name,
-                GreatCircle.CalculatePosition(Field, 90, miles), 300, AirfieldPrimaryTrafficType.Mixed, AirfieldOwnership.Civilian, AirfieldAvailability.Public,
-                null, new[] { new RadioStation("TWR", name + " Tower", 118.5m, null, double.NaN) }, null, null, null, null, null, null, null, null, null);
-            dataManager.WaypointManager.AerodromeManager.AddLooseItems(new[] { aerodrome("EGXC", "Far", 20), aerodrome("EGXA", "Near", 2), aerodrome("EGXB", "Middle", 8) });
-
-            NavigationData navigation = new NavigationData();
-            GpsServices gps = new GpsServices(navigation, host);
-            SituationService situation = new SituationService(gps, navigation, dataManager);
-            NavigationServices services = (NavigationServices)FormatterServices.GetUninitializedObject(typeof(NavigationServices));
-            typeof(NavigationServices).GetField("navigationData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(services, navigation);
-            typeof(NavigationServices).GetField("approachingFeaturesData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(services,
-                new ApproachingFeaturesData(dataManager, navigation, gps, situation, new WarningThresholdOptions()));
-            navigation.Position = Field;
-            navigation.Altitude = 2000;
-
-            FieldInfo headerText = typeof(HeaderListItem).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance);
-            List<string> headers = null;
-            using (NearbyAts panel = new NearbyAts(dataManager, services, new Trip(null).SelectedJourney))
+            List<SimpleListItem> items = null;
+            T shown = null;
+            using (Timer timer = new Timer())
             {
-                panel.Load += delegate
+                timer.Interval = 50;
+                timer.Tick += delegate
                 {
-                    panel.BeginInvoke(new MethodInvoker(delegate
+                    shown = Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.OfType<T>()).FirstOrDefault();
+                    if (shown != null && items == null && shown.Controls.OfType<SimpleList>().Single().Items.Any())
                     {
-                        List<SimpleListItem> items = panel.Controls.OfType<SimpleList>().Single().Items.ToList();
-                        headers = items.Select(i => i is HeaderListItem ? (string)headerText.GetValue(i) : "-").ToList();
-                        panel.Close();
-                    }));
+                        items = shown.Controls.OfType<SimpleList>().Single().Items.ToList();
+                        shown.Close();
+                    }
                 };
-                panel.ShowDialog(null);
+                timer.Start();
+                show();
             }
+            window = shown;
+            return items;
+        }
 
-            Assert.Equal(4, headers.Count);
-            Assert.StartsWith("Near (", headers[0]);
-            Assert.Equal("-", headers[1]);
-            Assert.StartsWith("Middle (", headers[2]);
+        private static readonly FieldInfo HeaderText = typeof(HeaderListItem).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        // Airfield info: flying a course to a two-runway aerodrome whose METAR the weather cache
+        // holds, tapping the position instrument opens the approach window with its name, runways
+        // and decoded METAR. On the map, the approach overlay labels the four runway ends; tapping
+        // one makes it the chosen approach, and only its centreline is plotted after that.
+        [Fact]
+        public void ApproachInfoOpensFromThePositionAndARunwayLabelChoosesTheCentreline()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                ApplicationEnvironment environment = program.Environment;
+                Aerodrome airfield = MakeAerodrome(new[] { MakeRunway("09", "27", 90), MakeRunway("03", "21", 30) },
+                    new[] { new RadioStation("TWR", "Testfield Tower", 118.5m, null, double.NaN) });
+                environment.DataManager.WaypointManager.AerodromeManager.AddLooseItems(new[] { airfield });
+
+                DateTime observed = DateTime.UtcNow.AddMinutes(-20);
+                string metar = observed.ToString("yyyy/MM/dd HH:mm", CultureInfo.InvariantCulture) + "\r\nMETAR EGXY " +
+                    observed.ToString("ddHHmm", CultureInfo.InvariantCulture) + "Z 24015KT 9999 SCT030 12/08 Q1013";
+                using (MemoryStream stream = new MemoryStream())
+                {
+                    // The sync package TafMetarPackage reads: signature, length, two empty null
+                    // lists, one METAR, no TAF.
+                    BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
+                    writer.Write(226435133);
+                    writer.Write(0);
+                    writer.Write((ushort)0);
+                    writer.Write((ushort)0);
+                    writer.Write((ushort)1);
+                    writer.Write(metar);
+                    writer.Write((ushort)0);
+                    stream.Seek(4, SeekOrigin.Begin);
+                    writer.Write((int)stream.Length - 8);
+                    environment.TafMetarContainer.Merge(TafMetarPackage.Deserialize(new MemoryStream(stream.ToArray())), new MessageLog());
+                }
+
+                EarthPosition start = GreatCircle.CalculatePosition(Field, 270, 6);
+                environment.Trip.SelectedJourney.AddTurningpoint(start);
+                environment.Trip.SelectedJourney.AddTurningpoint(Field);
+                Fly(environment, start, 90);
+                ApproachServices approach = environment.InFlightServices.ExtendedCentrelinePlotter;
+                Assert.True(program.Until(() => approach.ImplicitAirfield == airfield, 10));
+
+                ApproachInfoWindow window;
+                List<SimpleListItem> items = ReadDialog(() => program.Form.ShowShortcutMenu(null, Point.Empty), out window);
+                Assert.Equal("Testfield (EGXY)", window.Title);
+                Assert.Equal(new[] { "General", "Runways", "Frequencies" }, items.OfType<HeaderListItem>().Select(h => (string)HeaderText.GetValue(h)).ToArray());
+                Assert.Contains(items, i => i.GetType().Name == "MetarTafTitleItem");
+
+                MapControl map = program.Form.FlightDisplay.Map;
+                ApproachServicesOverlay overlay = map.Overlays.OfType<ApproachServicesOverlay>().Single();
+                map.Projection.CentrePoint = Field;
+                map.Projection.Scale = 250000;
+                FieldInfo labels = typeof(ApproachServicesOverlay).GetField("runwayLabels", BindingFlags.NonPublic | BindingFlags.Instance);
+                Func<List<KeyValuePair<PointF[], RunwayEnd>>> draw = () =>
+                {
+                    using (Bitmap bitmap = new Bitmap(map.ClientSize.Width, map.ClientSize.Height))
+                    using (Graphics graphics = Graphics.FromImage(bitmap))
+                    using (MapFonts fonts = new MapFonts())
+                        overlay.Draw(new DrawingContext(graphics, bitmap), map.Projection, fonts, false);
+                    return ((List<KeyValuePair<PointF[], RunwayEnd>>)labels.GetValue(overlay)).ToList();
+                };
+
+                List<KeyValuePair<PointF[], RunwayEnd>> drawn = draw();
+                Assert.Equal(new[] { "09", "27", "03", "21" }, drawn.Select(l => l.Value.Identifier).ToArray());
+                KeyValuePair<PointF[], RunwayEnd> label21 = drawn[3];
+                overlay.TouchTap(new PointF(label21.Key.Average(p => p.X), label21.Key.Average(p => p.Y)));
+
+                Assert.True(approach.IsExplicitApproach);
+                Assert.Same(label21.Value, approach.SelectedApproach.Runway);
+                Assert.Equal(new[] { "21" }, draw().Select(l => l.Value.Identifier).ToArray());
+                environment.InFlightServices.GpsServices.CloseDevice();
+            }
+        }
+
+        // Radio: flying inside an information service area, the panel lists its frequency first
+        // (Now), then under a heading per aerodrome the frequencies of the aerodromes in reach,
+        // nearest first; an aerodrome too far for its tower is left out.
+        [Fact]
+        public void RadioPanelListsTheAirspaceThenNearbyAerodromesNearestFirst()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                ApplicationEnvironment environment = program.Environment;
+                Func<string, string, double, Aerodrome> aerodrome = (identifier, name, miles) => new Aerodrome(identifier, null, name,
+                    GreatCircle.CalculatePosition(Field, 90, miles), 300, AirfieldPrimaryTrafficType.Mixed, AirfieldOwnership.Civilian, AirfieldAvailability.Public,
+                    null, new[] { new RadioStation("TWR", name + " Tower", 118.5m, null, double.NaN) }, null, null, null, null, null, null, null, null, null);
+                environment.DataManager.WaypointManager.AerodromeManager.AddLooseItems(new[] { aerodrome("EGXC", "Far", 20), aerodrome("EGXA", "Near", 2), aerodrome("EGXB", "Middle", 8) });
+                AirspaceEntity fis = new AirspaceEntity("FIS1", "Testland", AirspaceType.FlightInformationCentre, "FIS", AirspaceClassification.None, AirspaceActive.Yes,
+                    new PolygonGeometry(new[] { new EarthPosition(-1.5, 51.7), new EarthPosition(-1.5, 52.3), new EarthPosition(-0.5, 52.3), new EarthPosition(-0.5, 51.7) }),
+                    new VerticalGeometry(VerticalPosition.Surface, VerticalPosition.FlightLevel(50)),
+                    new[] { new RadioStation("FIS", "Testland Information", 124.6m, null, double.NaN) }, string.Empty);
+                environment.DataManager.AirspaceManager.AddLooseItems(new[] { fis });
+
+                Fly(environment, Field, 90);
+                Assert.True(program.Until(() => environment.InFlightServices.ApproachingFeaturesData.PassedAirspace.Any(p => p.Airspace == fis), 10));
+
+                NearbyAts panel;
+                List<SimpleListItem> items = ReadDialog(() =>
+                {
+                    using (NearbyAts shown = new NearbyAts(environment.DataManager, environment.InFlightServices, environment.Trip.SelectedJourney))
+                        shown.ShowDialog(program.Form);
+                }, out panel);
+                environment.InFlightServices.GpsServices.CloseDevice();
+
+                List<string> headers = items.Select(i => i is HeaderListItem ? (string)HeaderText.GetValue(i) : "-").ToList();
+                Assert.Equal(6, headers.Count);
+                Assert.Equal("Flight Information and Clearances (Now)", headers[0]);
+                Assert.Equal("Testland Information", items[1].GetType().GetField("callsign", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(items[1]));
+                Assert.StartsWith("Near (", headers[2]);
+                Assert.StartsWith("Middle (", headers[4]);
+            }
         }
     }
 }
