@@ -582,7 +582,7 @@ namespace Garvelix.PelroZo.Drawing
             // The bitmap is locked in the display format (16 bpp RGB565 on the device), but the
             // pixels are passed as an int pointer together with the stride in bytes. The colour
             // goes over as 32-bit ARGB.
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, DisplayPixelFormat);
             NativeSupportCore.DrawLines((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height,
                 points, points.Length, thickness, 0, color.ToArgb());
             bitmap.UnlockBits(bitmapData1);
@@ -596,7 +596,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, DisplayPixelFormat);
 
             NativeSupportCore.DrawPolygon((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height,
                 points, points.Length, thickness, 0, color.ToArgb());
@@ -620,7 +620,7 @@ namespace Garvelix.PelroZo.Drawing
                 throw new InvalidOperationException();
             }
 
-            BitmapData bitmapData1 = targetBitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
+            BitmapData bitmapData1 = targetBitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, DisplayPixelFormat);
             BitmapData bitmapData2 = sourceBitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, DisplayPixelFormat);
             int* destinationArray = (int*)bitmapData1.Scan0;
             int* sourceArray = (int*)bitmapData2.Scan0;
@@ -658,7 +658,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, DisplayPixelFormat);
             NativeSupportCore.FillRectangleSolid((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height, bounds.X, bounds.Y, bounds.Width, bounds.Height, color.ToArgb());
             bitmap.UnlockBits(bitmapData1);
         }
@@ -671,7 +671,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, DisplayPixelFormat);
             NativeSupportCore.FillRectangleHatched((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height, bounds.X, bounds.Y, bounds.Width, bounds.Height, foregroundColor.ToArgb(), backgroundColor.ToArgb());
             bitmap.UnlockBits(bitmapData1);
         }
@@ -718,7 +718,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, DisplayPixelFormat);
             NativeSupportCore.FillPolygonSolid((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height,
                 poly, poly.Length, IntPtr.Zero, 0, color.ToArgb());
             bitmap.UnlockBits(bitmapData1);
@@ -732,7 +732,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, DisplayPixelFormat);
             // The start indices mark where each sub-polygon begins in poly, so a single call fills
             // several shapes.
             NativeSupportCore.FillPolygonSolid((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height, 
@@ -748,7 +748,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, DisplayPixelFormat);
             NativeSupportCore.FillPolygonHatched((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height, poly, poly.Length, IntPtr.Zero, 0, foregroundColor.ToArgb(), backgroundColor.ToArgb());
             bitmap.UnlockBits(bitmapData1);
         }
@@ -761,7 +761,7 @@ namespace Garvelix.PelroZo.Drawing
             int width = bitmap.Width;
             int height = bitmap.Height;
 
-            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, DisplayPixelFormat);
+            BitmapData bitmapData1 = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, DisplayPixelFormat);
             NativeSupportCore.FillPolygonHatched((int*)bitmapData1.Scan0, bitmapData1.Stride, (UInt32)width, (UInt32)height,
                 poly, poly.Length, startIndices, startIndices.Length, foregroundColor.ToArgb(), backgroundColor.ToArgb());
             bitmap.UnlockBits(bitmapData1);
