@@ -11,7 +11,8 @@ namespace Garvelix.PelroZo.Tests
     // The program as Program.Main leaves it after its checks (which stop it off Windows CE): the
     // data folder (PELROZO_DATA) in a new temporary folder, then what the main window's first idle
     // does: ApplicationEnvironment built, frmMain given it with SetEnvironment, and the splash's
-    // Continue pressed. The licence is the test's own, added to the environment's licensing service.
+    // Continue pressed. The licences are the test's own, on the device (PelroZoLicenseContainer's
+    // TestDevice) while the environment reads them; the notices shown off Windows CE are closed.
     internal sealed class ProgramStart : IDisposable
     {
         public readonly string DataFolder;
