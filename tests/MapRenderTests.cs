@@ -193,7 +193,10 @@ namespace Garvelix.PelroZo.Tests
                 MapControl map = ShowChart(program, 250000, Aerodrome(), around);
                 Point at = Point.Round(map.Projection.WorldToLocal(Field));
 
-                map.DetermineGestureRecipient(MapGestureType.LongPress, at, null).TouchLongPress(at);
+                // The finger goes down and stays (GestureAwareControl.LongPressDelay).
+                typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(map, new object[] { new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0) });
+                Assert.True(program.Until(() => program.Form.FlightDisplay.Controls.OfType<MenuPresenter>().Any(), 3));
 
                 MenuPresenter menu = program.Form.FlightDisplay.Controls.OfType<MenuPresenter>().Single();
                 Garvelix.PelroZo.UI.MenuItem[] items = menu.Item.SubItems.ToArray();
