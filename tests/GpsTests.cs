@@ -1,7 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
+using Garvelix.Mapping;
+using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.Navigation;
 using Xunit;
 
@@ -107,25 +112,86 @@ namespace Garvelix.PelroZo.Tests
             Assert.Equal(0, positions[0].SatellitesInView[1].Identifier);
         }
 
-        [Fact]
-        public void TenSilentSecondsReportTheConnectionLostOnce()
+        // Text handed to the program's parser in the pieces the port's reads return, as
+        // SerialPortGps hands it on, with the parser joined to the environment's GpsServices as
+        // frmMain.OpenGpsDevice joins it.
+        static SerialPortGps OpenSerial(ProgramStart program, params string[] reads)
         {
-            int lost = 0;
-            OpenPortGps port = null;
-            ReadPort(Rmc, 1, gps =>
+            SerialPortGps port = new SerialPortGps();
+            program.Environment.InFlightServices.GpsServices.Open(port);
+            Feed(port, reads);
+            return port;
+        }
+
+        static void Feed(SerialPortGps port, params string[] reads)
+        {
+            foreach (string read in reads)
+                typeof(NmeaSentenceParser).GetMethod("AppendBuffer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(port, new object[] { read });
+        }
+
+        [Fact]
+        public void SerialSentencesMoveTheNavigationData()
+        {
+            using (ProgramStart program = new ProgramStart())
             {
-                port = gps;
-                gps.ConnectionLost += (s, e) => lost++;
-            });
-            // Closed now, so nothing more arrives: the second after the data resets the count.
-            port.OneSecondTimer();
-            for (int i = 0; i < 9; i++)
+                NavigationData data = program.Environment.NavigationData;
+                SerialPortGps port = OpenSerial(program, Rmc.Substring(0, 30), Rmc.Substring(30) + Gga.Substring(0, 9), Gga.Substring(9));
+                Assert.True(program.Until(() => data.Position != EarthPosition.Unknown && data.GpsFixState == GpsFixState.Excellent, 5));
+                Assert.Equal(48.1173, data.Position.LatitudeInDegrees, 6);
+                Assert.Equal(-11.516667, data.Position.LongitudeInDegrees, 6);
+                Assert.Equal(22.4f, data.Speed);
+                Assert.Equal(84.4f, data.Heading);
+
+                Feed(port, "$GPRMC,123521.00,A,4808.038,N,01130.000,W,040.0,030.0,230324,003.1,W*53\r\n");
+                Assert.True(program.Until(() => data.Speed == 40f, 5));
+                Assert.Equal(30f, data.Heading);
+                Assert.Equal(48.133967, data.Position.LatitudeInDegrees, 6);
+                Assert.Equal(-11.5, data.Position.LongitudeInDegrees, 6);
+            }
+        }
+
+        // Ten one-second ticks without data: the user is told the connection is lost, once, and
+        // the device is closed.
+        [Fact]
+        public void TenSilentSecondsTellTheUserTheConnectionIsLost()
+        {
+            UserInterfaceServices.Instance = new UserInterfaceServices();
+            using (ProgramStart program = new ProgramStart())
+            {
+                NavigationData data = program.Environment.NavigationData;
+                GpsServices gps = program.Environment.InFlightServices.GpsServices;
+                SerialPortGps port = OpenSerial(program, Rmc);
+                Assert.True(program.Until(() => data.Position != EarthPosition.Unknown, 5));
+                int lost = 0;
+                port.ConnectionLost += (s, e) => lost++;
+                // The first tick after data (here or from the service's own timer) resets the count.
+                for (int i = 0; i < 9; i++)
+                    port.OneSecondTimer();
+                Assert.Equal(0, lost);
                 port.OneSecondTimer();
-            Assert.Equal(0, lost);
-            port.OneSecondTimer();
-            Assert.Equal(1, lost);
-            port.OneSecondTimer();
-            Assert.Equal(1, lost);
+                port.OneSecondTimer();
+                Assert.Equal(1, lost);
+
+                List<string> shown = new List<string>();
+                using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer())
+                {
+                    closer.Interval = 20;
+                    closer.Tick += delegate
+                    {
+                        foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                        {
+                            shown.AddRange(box.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+                                .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box)));
+                            box.Close();
+                        }
+                    };
+                    closer.Start();
+                    Assert.True(program.Until(() => !gps.IsDeviceOpen && shown.Count > 0, 5));
+                }
+                Assert.Contains(LanguageStrings.NoticeGpsConnectionLost, shown);
+                Assert.Equal(EarthPosition.Unknown, data.Position);
+                Assert.Null(gps.GpsProvider);
+            }
         }
     }
 }

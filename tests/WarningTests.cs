@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Reflection;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -8,6 +10,7 @@ using Garvelix.Aviation.Loaders;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Analysis;
+using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Xunit;
@@ -191,63 +194,98 @@ namespace Garvelix.PelroZo.Tests
             Assert.False(fuel.Due());
         }
 
-        // The simulated aircraft moves along its heading at its speed.
-        [Fact]
-        public void SimulatorFliesAtItsHeadingAndSpeed()
+        // The simulator as frmMain starts it on the emulator.
+        private static GpsSimulator StartSimulator(ApplicationEnvironment environment, float speed)
         {
-            Services services = new Services();
-            try
-            {
-                services.Fly(Start, 3000, 360, 45);
-                Assert.True(services.Until(() => services.NavigationData.Position != EarthPosition.Unknown, 5));
-                EarthPosition first = services.NavigationData.Position;
-                DateTime firstTime = DateTime.UtcNow;
-                services.Until(() => false, 3);
-                EarthPosition second = services.NavigationData.Position;
-                double hours = (DateTime.UtcNow - firstTime).TotalHours;
+            GpsSimulator simulator = new GpsSimulator(environment.InFlightServices.OtherAircraftService, environment.DataManager.TerrainElevation, environment.AtmosphericModelManager, EarthPosition.Parse("N505922.75 W0020750.80"), 1700, speed, 10);
+            simulator.Aircraft.Start();
+            environment.InFlightServices.GpsServices.Open(simulator);
+            return simulator;
+        }
 
-                Assert.InRange(GreatCircle.CalculateHeading(first, second), 43, 47);
-                Assert.InRange(GreatCircle.CalculateDistance(first, second) / hours, 250, 420);
-                Assert.InRange(services.NavigationData.Altitude, 2990, 3010);
-            }
-            finally
+        private static void Press(ProgramStart program, Keys key)
+        {
+            typeof(frmMain).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(program.Form, new object[] { new KeyEventArgs(key) });
+        }
+
+        // The simulated aircraft moves along its heading at its speed; the arrow keys turn it and
+        // change its speed, and Q moves it a mile along its heading.
+        [Fact]
+        public void SimulatorFliesAtItsHeadingAndSpeedAndTheKeysSteerIt()
+        {
+            using (ProgramStart program = new ProgramStart())
             {
-                services.Close();
+                GpsSimulator simulator = StartSimulator(program.Environment, 100);
+                NavigationData data = program.Environment.NavigationData;
+                Assert.True(program.Until(() => data.Position != EarthPosition.Unknown, 5));
+                EarthPosition first = data.Position;
+                DateTime firstTime = DateTime.UtcNow;
+                program.Until(() => false, 3);
+                Assert.InRange(GreatCircle.CalculateHeading(first, data.Position), 8, 12);
+                Assert.InRange(GreatCircle.CalculateDistance(first, data.Position) / (DateTime.UtcNow - firstTime).TotalHours, 60, 130);
+                Assert.Equal(100f, data.Speed);
+                Assert.Equal(10f, data.Heading);
+                Assert.InRange(data.Altitude, 1699, 1701);
+
+                foreach (Keys key in new[] { Keys.Right, Keys.Left, Keys.Left, Keys.Up, Keys.Down, Keys.Down })
+                    Press(program, key);
+                Assert.True(program.Until(() => data.Heading == 8f && data.Speed == 95f, 3));
+
+                EarthPosition before = simulator.Aircraft.Position;
+                Press(program, Keys.Q);
+                EarthPosition after = simulator.Aircraft.Position;
+                Assert.Equal(1, GreatCircle.CalculateDistance(before, after), 3);
+                Assert.Equal(8, GreatCircle.CalculateHeading(before, after), 1);
+                Assert.True(program.Until(() => GreatCircle.CalculateDistance(before, data.Position) >= 1, 3));
             }
         }
 
         // A log started by hand while flying is written to the logs folder and reads back with
-        // the positions flown.
+        // the positions flown; the map's breadcrumb trail draws through them.
         [Fact]
-        public void JourneyLogIsWrittenAndReadBack()
+        public void JourneyLogIsWrittenReadBackAndDrawnAsBreadcrumbs()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "warntests-" + Guid.NewGuid().ToString("N"));
-            string saved = Environment.GetEnvironmentVariable("PELROZO_DATA");
-            Environment.SetEnvironmentVariable("PELROZO_DATA", folder);
-            Services services = new Services();
-            try
+            using (ProgramStart program = new ProgramStart())
             {
-                services.Fly(Start, 2500, 7200, 0);
-                Assert.True(services.Until(() => services.NavigationData.Position != EarthPosition.Unknown, 5));
-                EarthPosition first = services.NavigationData.Position;
+                NavigationServices services = program.Environment.InFlightServices;
+                GpsSimulator simulator = StartSimulator(program.Environment, 7200);
+                program.Environment.Options.AircraftDisplayOptions.FollowEnabled = false;
+                NavigationData data = program.Environment.NavigationData;
+                Assert.True(program.Until(() => data.Position != EarthPosition.Unknown, 5));
+                EarthPosition first = data.Position;
                 Assert.True(services.JourneyLogger.StartLogging());
-                services.Until(() => false, 3);
-                EarthPosition last = services.NavigationData.Position;
+                program.Until(() => false, 3);
+                simulator.SuspendUpdates = true;
+                program.Until(() => false, 1);
+                EarthPosition last = data.Position;
                 Assert.True(services.JourneyLogger.StopLogging());
 
-                string[] logs = Directory.GetFiles(Path.Combine(folder, "Logs"), "*.flightlog");
+                string[] logs = Directory.GetFiles(Path.Combine(program.DataFolder, "Logs"), "*.flightlog");
                 Assert.Single(logs);
                 FlightLog log = FlightLog.Deserialize(logs[0]);
                 Assert.True(log.Snapshots.Count >= 3);
                 Assert.InRange(GreatCircle.CalculateDistance(log.StartPosition, first), 0, 0.1);
                 Assert.InRange(GreatCircle.CalculateDistance(log.FinishPosition, last), 0, 0.1);
-                Assert.InRange(log.FinishPosition.LatitudeInDegrees, 50.05, 51);
-            }
-            finally
-            {
-                services.Close();
-                Environment.SetEnvironmentVariable("PELROZO_DATA", saved);
-                Directory.Delete(folder, true);
+                Assert.InRange(GreatCircle.CalculateDistance(first, last), 3, 9);
+
+                MapControl map = program.Form.Map;
+                map.Projection.CentrePoint = GreatCircle.CalculatePosition(first, 10, GreatCircle.CalculateDistance(first, last) / 2);
+                map.Projection.Scale = 500000;
+                MapOverlay breadcrumbs = (MapOverlay)typeof(AviationMapController).GetField("breadcrumbOverlay", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form.MapController);
+                using (Bitmap bitmap = new Bitmap(map.ClientSize.Width, map.ClientSize.Height))
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                {
+                    breadcrumbs.Draw(new DrawingContext(graphics, bitmap), map.Projection, null, false);
+                    // The points flown between the trail's ends lie on the drawn line.
+                    List<EarthPosition> between = services.JourneyLogger.LastFlight.Positions.FindAll(p =>
+                        GreatCircle.CalculateDistance(p, first) > 0.2 && GreatCircle.CalculateDistance(p, last) > 0.2);
+                    Assert.NotEmpty(between);
+                    foreach (EarthPosition position in between)
+                    {
+                        PointF point = map.Projection.WorldToLocalPlatform(position);
+                        Assert.Equal(PelroZoColorTable.BreadcrumbTrailFillColor.ToArgb(), bitmap.GetPixel((int)Math.Round(point.X), (int)Math.Round(point.Y)).ToArgb());
+                    }
+                }
             }
         }
     }
