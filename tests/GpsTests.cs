@@ -14,7 +14,7 @@ namespace Garvelix.PelroZo.Tests
 {
     public class GpsTests
     {
-        const string Rmc = "$GPRMC,123519.50,A,4807.038,N,01131.000,W,022.4,084.4,230324,003.1,W*58\r\n";
+        internal const string Rmc = "$GPRMC,123519.50,A,4807.038,N,01131.000,W,022.4,084.4,230324,003.1,W*58\r\n";
         const string Gga = "$GPGGA,123520,4807.038,N,01131.000,W,1,08,0.9,545.4,M,46.9,M,,*5F\r\n";
         const string GgaWithoutGeoidSeparation = "$GPGGA,123520,4807.038,N,01131.000,W,2,08,0.9,545.4,M,,M,,*49\r\n";
 
@@ -115,7 +115,7 @@ namespace Garvelix.PelroZo.Tests
         // Text handed to the program's parser in the pieces the port's reads return, as
         // SerialPortGps hands it on, with the parser joined to the environment's GpsServices as
         // frmMain.OpenGpsDevice joins it.
-        static SerialPortGps OpenSerial(ProgramStart program, params string[] reads)
+        internal static SerialPortGps OpenSerial(ProgramStart program, params string[] reads)
         {
             SerialPortGps port = new SerialPortGps();
             program.Environment.InFlightServices.GpsServices.Open(port);
@@ -147,6 +147,7 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Equal(30f, data.Heading);
                 Assert.Equal(48.133967, data.Position.LatitudeInDegrees, 6);
                 Assert.Equal(-11.5, data.Position.LongitudeInDegrees, 6);
+                WarningTests.Land(program);
             }
         }
 
@@ -191,6 +192,7 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Contains(LanguageStrings.NoticeGpsConnectionLost, shown);
                 Assert.Equal(EarthPosition.Unknown, data.Position);
                 Assert.Null(gps.GpsProvider);
+                WarningTests.Land(program);
             }
         }
     }

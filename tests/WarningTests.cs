@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
-using System.IO;
 using System.Threading;
+using System.IO;
 using System.Windows.Forms;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Loaders;
-using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Analysis;
 using Garvelix.PelroZo.Drawing;
@@ -17,90 +15,19 @@ using Xunit;
 
 namespace Garvelix.PelroZo.Tests
 {
-    // The in-flight services built the way NavigationServices builds them, flown by the program's
-    // GPS simulator.
+    // The in-flight services of the environment the program builds, flown by its GPS simulator.
     public class WarningTests
     {
-        // Work handed to the UI thread waits until the test pumps messages, as on the device.
-        private class Host : IDataManagerHost
-        {
-            public readonly Queue<PelroZoAction> Pending = new Queue<PelroZoAction>();
-            public bool CanLoadData(MessageLog messageLog, SkyDataPackedFile file) { return true; }
-            public bool CanLoadChart(MessageLog messageLog, SkyDataHeaders headers) { return true; }
-            public void EnqueueOperation(PelroZoAction operation, bool immediate) { RunOnUIThread(operation); }
-            public bool RunOnUIThread(PelroZoAction operation) { lock (Pending) Pending.Enqueue(operation); return true; }
-        }
-
-        private class Services
-        {
-            public Host Host = new Host();
-            public DataManager DataManager;
-            public NavigationData NavigationData = new NavigationData();
-            public NavigationOptions NavigationOptions = new NavigationOptions();
-            public GpsServices GpsServices;
-            public SituationService SituationService;
-            public TimerService TimerService;
-            public CourseGuard CourseGuard;
-            public WarningService WarningService;
-            public JourneyLogger JourneyLogger;
-            public GpsSimulator Simulator;
-
-            public Services()
-            {
-                DataManager = new DataManager(Host, new MessageLog(), ".", ".", ".");
-                WarningThresholdOptions thresholds = new WarningThresholdOptions();
-                GpsServices = new GpsServices(NavigationData, Host);
-                SituationService = new SituationService(GpsServices, NavigationData, DataManager);
-                TimerService = new TimerService(SituationService);
-                ApproachingFeaturesData approaching = new ApproachingFeaturesData(DataManager, NavigationData, GpsServices, SituationService, thresholds);
-                CourseGuard = new CourseGuard(new Trip(null), GpsServices, NavigationData, NavigationOptions, SituationService);
-                WarningService = new WarningService(GpsServices, SituationService, approaching, NavigationData, NavigationOptions, thresholds, CourseGuard, TimerService);
-                JourneyLogger = new JourneyLogger(new MessageLog(), GpsServices, NavigationData, DataManager.WaypointManager, WarningService, SituationService);
-            }
-
-            public void Fly(EarthPosition start, float altitude, float speed, float heading)
-            {
-                Simulator = new GpsSimulator(new OtherAircraftService(NavigationData, SituationService), DataManager.TerrainElevation,
-                    null, start, altitude, speed, heading);
-                GpsServices.Open(Simulator);
-                Simulator.Aircraft.Start();
-            }
-
-            // Pumps messages until the condition holds or the time runs out.
-            public bool Until(Func<bool> condition, int seconds)
-            {
-                DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-                while (!condition() && DateTime.UtcNow < end)
-                {
-                    Application.DoEvents();
-                    while (true)
-                    {
-                        PelroZoAction action;
-                        lock (Host.Pending)
-                        {
-                            if (Host.Pending.Count == 0) break;
-                            action = Host.Pending.Dequeue();
-                        }
-                        action();
-                    }
-                    Thread.Sleep(20);
-                }
-                return condition();
-            }
-
-            public void Close()
-            {
-                GpsServices.CloseDevice();
-            }
-        }
-
-        private static readonly EarthPosition Start = new EarthPosition(-3.0, 50.0);
+        // Where frmMain starts the simulator on the emulator.
+        private static readonly EarthPosition Home = EarthPosition.Parse("N505922.75 W0020750.80");
 
         private static AirspaceEntity Danger(string name, double fromEast, double toEast)
         {
-            double west = -3.0 + fromEast / 60 / Math.Cos(50.0 * Math.PI / 180), east = -3.0 + toEast / 60 / Math.Cos(50.0 * Math.PI / 180);
+            double factor = 60 * Math.Cos(Home.LatitudeInDegrees * Math.PI / 180);
+            double west = Home.LongitudeInDegrees + fromEast / factor, east = Home.LongitudeInDegrees + toEast / factor;
+            double south = Home.LatitudeInDegrees - 0.1, north = Home.LatitudeInDegrees + 0.1;
             return new AirspaceEntity(name, name, AirspaceType.Danger, string.Empty, AirspaceClassification.None, AirspaceActive.Yes,
-                new PolygonGeometry(new[] { new EarthPosition(west, 49.9), new EarthPosition(west, 50.1), new EarthPosition(east, 50.1), new EarthPosition(east, 49.9) }),
+                new PolygonGeometry(new[] { new EarthPosition(west, south), new EarthPosition(west, north), new EarthPosition(east, north), new EarthPosition(east, south) }),
                 new VerticalGeometry(VerticalPosition.Surface, VerticalPosition.FlightLevel(50)), null, string.Empty);
         }
 
@@ -109,24 +36,24 @@ namespace Garvelix.PelroZo.Tests
         [Fact]
         public void FlyingIntoAnAirspaceWarnsThenAlertsEntry()
         {
-            Services services = new Services();
-            AirspaceEntity danger = Danger("EGD999 TESTRANGE", 2, 40);
-            services.DataManager.AirspaceManager.AddLooseItems(new[] { danger });
-            new WarningsMapOverlay(services.WarningService, new MappingOptions());
-            List<Alert> alerts = new List<Alert>();
-            services.WarningService.AlertActivated += (s, e) => { if (e.Alert != null) alerts.Add(e.Alert); };
-            int changes = 0;
-            services.WarningService.WarningChanged += (s, e) => changes++;
-            try
+            using (ProgramStart program = new ProgramStart())
             {
-                services.Fly(Start, 2000, 3600, 90);
+                NavigationServices services = program.Environment.InFlightServices;
+                AirspaceEntity danger = Danger("EGD999 TESTRANGE", 2, 40);
+                program.Environment.DataManager.AirspaceManager.AddLooseItems(new[] { danger });
+                List<Alert> alerts = new List<Alert>();
+                services.WarningService.AlertActivated += (s, e) => { if (e.Alert != null) alerts.Add(e.Alert); };
+                int changes = 0;
+                services.WarningService.WarningChanged += (s, e) => changes++;
 
-                Assert.True(services.Until(() => services.WarningService.Warning is AirspaceWarning, 10));
+                StartSimulator(program.Environment, 3600, 90);
+
+                Assert.True(program.Until(() => services.WarningService.Warning is AirspaceWarning, 10));
                 AirspaceWarning warning = (AirspaceWarning)services.WarningService.Warning;
                 Assert.Same(danger, warning.PassedAirspace.Airspace);
                 Assert.InRange(warning.Distance, 0, 2.5);
                 string header, detail;
-                Drawing.PelroZoWarningColors colors;
+                PelroZoWarningColors colors;
                 bool dismiss, information;
                 WarningService.GetWarningParameters(warning, services.NavigationData, out header, out detail, out colors, out dismiss, out information);
                 Assert.Contains("EGD999", header);
@@ -136,43 +63,37 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Null(services.WarningService.Warning);
                 Assert.Equal(2, changes);
 
-                Assert.True(services.Until(() => alerts.Exists(a => a.Header == "Entered Airspace"), 15));
+                Assert.True(program.Until(() => alerts.Exists(a => a.Header == "Entered Airspace"), 15));
                 Alert entered = alerts.Find(a => a.Header == "Entered Airspace");
                 Assert.Contains("EGD999", entered.Detail);
                 Assert.True(entered.Flash);
                 Assert.Equal(PelroZoSound.DangerEntered, entered.Sound);
                 Assert.Null(services.WarningService.Warning);
-            }
-            finally
-            {
-                services.Close();
+                Land(program);
             }
         }
 
-        // The report names the nearest waypoint, the distance and compass point from it.
+        // The report (the main window's position report) names the nearest waypoint, the
+        // distance and compass point from it.
         [Fact]
         public void PositionReportDescribesThePositionAgainstTheNearestWaypoint()
         {
-            Services services = new Services();
-            services.DataManager.WaypointManager.VisualReportingPointManager.AddLooseItems(new[] {
-                new VisualReportingPoint(new EarthPosition(-3.0, 49.9), "CSTL", "Castle Hill", VisualReportingPointType.Visual, WaypointFlags.None, null) });
-            try
+            using (ProgramStart program = new ProgramStart())
             {
-                services.Fly(Start, 2300, 90, 0);
-                Assert.True(services.Until(() => services.NavigationData.Position != EarthPosition.Unknown, 5));
-                services.Simulator.SuspendUpdates = true;
+                // The receiver's position is 6 nm north of the point.
+                program.Environment.DataManager.WaypointManager.VisualReportingPointManager.AddLooseItems(new[] {
+                    new VisualReportingPoint(new EarthPosition(-11.516667, 48.0173), "CSTL", "Castle Hill", VisualReportingPointType.Visual, WaypointFlags.None, null) });
+                GpsTests.OpenSerial(program, GpsTests.Rmc);
+                Assert.True(program.Until(() => program.Environment.NavigationData.Position != EarthPosition.Unknown, 5));
 
-                services.WarningService.ProducePositionReport(services.DataManager.WaypointManager, new MappingOptions());
+                program.Form.PositionReport();
 
-                Alert report = services.WarningService.CurrentAlert;
+                Alert report = program.Environment.InFlightServices.WarningService.CurrentAlert;
                 Assert.Equal("Position Report", report.Header);
                 Assert.Contains("Castle Hill", report.Detail);
                 Assert.Contains("N", report.Detail);
                 Assert.Contains("6", report.Detail);
-            }
-            finally
-            {
-                services.Close();
+                Land(program);
             }
         }
 
@@ -181,23 +102,45 @@ namespace Garvelix.PelroZo.Tests
         [Fact]
         public void ReminderTimerAlertsWhenItRunsOut()
         {
-            Services services = new Services();
-            ScheduledTimer fuel = new ScheduledTimer("Change fuel tanks", 1, ScheduledTimerDisplayType.Alert);
-            services.TimerService.AddTimer(fuel);
-            services.Until(() => false, 2);
-            Assert.Null(services.WarningService.CurrentAlert);
+            using (ProgramStart program = new ProgramStart())
+            {
+                NavigationServices services = program.Environment.InFlightServices;
+                ScheduledTimer fuel = new ScheduledTimer("Change fuel tanks", 1, ScheduledTimerDisplayType.Alert);
+                services.TimerService.AddTimer(fuel);
+                program.Until(() => false, 2);
+                Assert.Null(services.WarningService.CurrentAlert);
 
-            fuel.IncrementCounter();
+                fuel.IncrementCounter();
 
-            Assert.True(services.Until(() => services.WarningService.CurrentAlert != null, 3));
-            Assert.Equal("Change fuel tanks", services.WarningService.CurrentAlert.Detail);
-            Assert.False(fuel.Due());
+                Assert.True(program.Until(() => services.WarningService.CurrentAlert != null, 3));
+                Assert.Equal("Change fuel tanks", services.WarningService.CurrentAlert.Detail);
+                Assert.False(fuel.Due());
+            }
         }
 
-        // The simulator as frmMain starts it on the emulator.
-        private static GpsSimulator StartSimulator(ApplicationEnvironment environment, float speed)
+        // The map renders on its own thread and hands each result to the window: before the
+        // window goes, the GPS is closed and the map left to finish its renders.
+        internal static void Land(ProgramStart program)
         {
-            GpsSimulator simulator = new GpsSimulator(environment.InFlightServices.OtherAircraftService, environment.DataManager.TerrainElevation, environment.AtmosphericModelManager, EarthPosition.Parse("N505922.75 W0020750.80"), 1700, speed, 10);
+            program.Environment.InFlightServices.GpsServices.CloseDevice();
+            MapRenderer renderer = (MapRenderer)typeof(MapControl).GetField("renderer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form.Map);
+            int renders = 0, seen;
+            EventHandler counted = (s, e) => Interlocked.Increment(ref renders);
+            renderer.RenderCompleted += counted;
+            for (int i = 0; i < 10; i++)
+            {
+                seen = renders;
+                program.Until(() => false, 1);
+                if (seen == renders && !renderer.Busy)
+                    break;
+            }
+            renderer.RenderCompleted -= counted;
+        }
+
+        // The simulator as frmMain starts it on the emulator (at its speed and heading unless given).
+        private static GpsSimulator StartSimulator(ApplicationEnvironment environment, float speed, float heading = 10)
+        {
+            GpsSimulator simulator = new GpsSimulator(environment.InFlightServices.OtherAircraftService, environment.DataManager.TerrainElevation, environment.AtmosphericModelManager, Home, 1700, speed, heading);
             simulator.Aircraft.Start();
             environment.InFlightServices.GpsServices.Open(simulator);
             return simulator;
@@ -237,6 +180,7 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Equal(1, GreatCircle.CalculateDistance(before, after), 3);
                 Assert.Equal(8, GreatCircle.CalculateHeading(before, after), 1);
                 Assert.True(program.Until(() => GreatCircle.CalculateDistance(before, data.Position) >= 1, 3));
+                Land(program);
             }
         }
 
@@ -286,6 +230,7 @@ namespace Garvelix.PelroZo.Tests
                         Assert.Equal(PelroZoColorTable.BreadcrumbTrailFillColor.ToArgb(), bitmap.GetPixel((int)Math.Round(point.X), (int)Math.Round(point.Y)).ToArgb());
                     }
                 }
+                Land(program);
             }
         }
     }
