@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
@@ -56,6 +58,23 @@ namespace Garvelix.PelroZo.Tests
             }
         }
 
+        // A chart (README, "Chart file format") of one Brotli packed file, loaded as ChartManager loads charts.
+        static void LoadChart(DataManager data, string file, Action<BinaryWriter> write)
+        {
+            MemoryStream records = new MemoryStream();
+            using (BinaryWriter w = new BinaryWriter(records, Encoding.UTF8))
+                write(w);
+            byte[] packed = records.ToArray();
+            packed = BrotliSharpLib.Brotli.CompressBuffer(packed, 0, packed.Length, 5, 22, null);
+            MemoryStream chart = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(chart, Encoding.UTF8);
+            writer.Write(Encoding.ASCII.GetBytes("SKYD")); writer.Write(7); writer.Write("Test");
+            writer.Write(0L); writer.Write(DateTime.MaxValue.Ticks); writer.Write(0L);
+            writer.Write(file); writer.Write(packed.Length); writer.Write(packed);
+            chart.Position = 0;
+            data.LoadChart(SkyDataManager.ReadHeadersOrNullFromStream("test.skydata", chart), chart, true, true);
+        }
+
         // Pixels within the box that are (nearly) the colour.
         static int Count(Bitmap bitmap, Rectangle box, Color color, int tolerance = 40)
         {
@@ -81,8 +100,10 @@ namespace Garvelix.PelroZo.Tests
             AirspaceEntity danger = Danger();
             data.WaypointManager.AerodromeManager.AddLooseItems(new[] { field });
             data.AirspaceManager.AddLooseItems(new[] { danger });
-            Obstruction mast = new Obstruction("Mast", new EarthPosition(-1.05, 51.97), ObstructionType.Mast, 800, 1200, ObstructionLit.Lit, 1);
-            data.MapData.AddSource(() => new Entity[] { mast });
+            // The mast comes in with a chart, as ChartManager loads one.
+            EarthPosition mast = new EarthPosition(-1.05, 51.97);
+            LoadChart(data, "test.obstructions", w => { w.Write(1); w.Write("Mast"); w.Write(51.97); w.Write(-1.05);
+                w.Write((int)ObstructionType.Mast); w.Write(800); w.Write(1200); w.Write((int)ObstructionLit.Lit); w.Write(1); w.Write(-1); });
             MappingOptions options = new MappingOptions();
             ChartRenderer saved = ChartRenderer.Current;
             try
@@ -98,7 +119,7 @@ namespace Garvelix.PelroZo.Tests
                     // The area's west side runs down the chart, in the style's outline colour.
                     Point west = Point.Round(projection.WorldToLocal(new EarthPosition(-0.9, 52.0)));
                     Assert.True(Count(chart, new Rectangle(west.X - 4, west.Y - 40, 8, 80), outline) >= 80);
-                    Point foot = Point.Round(projection.WorldToLocal(mast.Position));
+                    Point foot = Point.Round(projection.WorldToLocal(mast));
                     Assert.True(Count(chart, new Rectangle(foot.X - 10, foot.Y - 40, 20, 40), ChartRenderer.Current.ObstructionColor) >= 20);
                     // Away from them the chart is plain sea.
                     Assert.Equal(900, Count(chart, new Rectangle(at.X - 15, at.Y + 80, 30, 30), ChartRenderer.Current.SeaColor));

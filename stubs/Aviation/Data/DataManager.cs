@@ -30,6 +30,7 @@ namespace Garvelix.Aviation
 		AirwayManager airwayManager = new AirwayManager();
 		GeographyManager geographyManager = new GeographyManager();
 		PointGeographyManager pointGeographyManager = new PointGeographyManager();
+		EntityManager<Obstruction> obstructionManager = new EntityManager<Obstruction>();
 		MapDataManager mapData = new MapDataManager();
 		TerrainElevationProvider terrainElevation = new TerrainElevationProvider();
 		MagneticDeclination magneticDeclination = new MagneticDeclination();
@@ -67,6 +68,7 @@ namespace Garvelix.Aviation
 			mapData.AddSource(() => airspaceManager);
 			mapData.AddSource(() => geographyManager);
 			mapData.AddSource(() => pointGeographyManager);
+			mapData.AddSource(() => obstructionManager);
 			mapData.AddSource(() => waypointManager.TownManager);
 			mapData.AddSource(() => waypointManager.AerodromeManager);
 			mapData.AddSource(() => waypointManager.RadioAidManager);
@@ -77,6 +79,7 @@ namespace Garvelix.Aviation
 			airspaceManager.EntitiesChanged += changed;
 			geographyManager.EntitiesChanged += changed;
 			pointGeographyManager.EntitiesChanged += changed;
+			obstructionManager.EntitiesChanged += changed;
 			waypointManager.TownManager.EntitiesChanged += changed;
 			waypointManager.WaypointsChanged += changed;
 		}
@@ -267,6 +270,9 @@ namespace Garvelix.Aviation
 			else if (EndsWith(name, ".instrumentpoints"))
 				using (Stream s = SkyDataManager.ReadFileFromStream(stream, file, PackedFileStreamType.Brotli))
 					package.InstrumentPoints.Add(ChartRecords.ReadAll<InstrumentReportingPoint>(s, ChartRecords.ReadInstrumentReportingPoint));
+			else if (EndsWith(name, ".obstructions"))
+				using (Stream s = SkyDataManager.ReadFileFromStream(stream, file, PackedFileStreamType.Brotli))
+					package.Obstructions.Add(ObstructionLoader.LoadObstructions(s));
 			else if (EndsWith(name, ".towns"))
 				using (Stream s = SkyDataManager.ReadFileFromStream(stream, file, PackedFileStreamType.Binary))
 					package.Towns.Add(TownLoader.LoadTowns(s));
@@ -295,6 +301,7 @@ namespace Garvelix.Aviation
 			foreach (EntityPackage<RadioAid> p in package.RadioAids) waypointManager.RadioAidManager.AddPackage(p);
 			foreach (EntityPackage<VisualReportingPoint> p in package.ReportingPoints) waypointManager.VisualReportingPointManager.AddPackage(p);
 			foreach (EntityPackage<InstrumentReportingPoint> p in package.InstrumentPoints) waypointManager.InstrumentReportingPointManager.AddPackage(p);
+			foreach (EntityPackage<Obstruction> p in package.Obstructions) obstructionManager.AddPackage(p);
 			foreach (EntityPackage<Town> p in package.Towns) waypointManager.TownManager.AddPackage(p);
 			foreach (EntityPackage<GeographyEntity> p in package.Geography) geographyManager.AddPackage(p);
 			foreach (EntityPackage<PointGeography> p in package.PointGeography) pointGeographyManager.AddPackage(p);
@@ -321,6 +328,7 @@ namespace Garvelix.Aviation
 				foreach (EntityPackage<RadioAid> p in package.RadioAids) waypointManager.RadioAidManager.RemovePackage(p);
 				foreach (EntityPackage<VisualReportingPoint> p in package.ReportingPoints) waypointManager.VisualReportingPointManager.RemovePackage(p);
 				foreach (EntityPackage<InstrumentReportingPoint> p in package.InstrumentPoints) waypointManager.InstrumentReportingPointManager.RemovePackage(p);
+				foreach (EntityPackage<Obstruction> p in package.Obstructions) obstructionManager.RemovePackage(p);
 				foreach (EntityPackage<Town> p in package.Towns) waypointManager.TownManager.RemovePackage(p);
 				foreach (EntityPackage<GeographyEntity> p in package.Geography) geographyManager.RemovePackage(p);
 				foreach (EntityPackage<PointGeography> p in package.PointGeography) pointGeographyManager.RemovePackage(p);

@@ -155,6 +155,40 @@ namespace Garvelix.Aviation.Loaders
 		}
 	}
 
+	public static class ObstructionLoader
+	{
+		/// <summary>
+		/// Reads obstruction records: name, position, type, height (feet above ground), altitude
+		/// (feet above sea level), lighting, count, and the index in the file of the obstruction a
+		/// cable runs to (-1 when none).
+		/// </summary>
+		public static EntityPackage<Obstruction> LoadObstructions(Stream stream)
+		{
+			List<int> links = new List<int>();
+			EntityPackage<Obstruction> package = ChartRecords.ReadAll(stream, delegate(BinaryReader reader)
+			{
+				string name = reader.ReadString();
+				EarthPosition position = ChartRecords.ReadPosition(reader);
+				ObstructionType type = (ObstructionType)reader.ReadInt32();
+				int height = reader.ReadInt32();
+				int altitude = reader.ReadInt32();
+				ObstructionLit lit = (ObstructionLit)reader.ReadInt32();
+				int count = reader.ReadInt32();
+				links.Add(reader.ReadInt32());
+				return new Obstruction(name, position, type, height, altitude, lit, count);
+			});
+			List<Obstruction> obstructions = package.Entities;
+			for (int i = 0; i < links.Count; i++)
+			{
+				if (links[i] < -1 || links[i] >= obstructions.Count)
+					throw new InvalidDataException("Obstruction " + i + " is linked to a record the file does not hold.");
+				if (links[i] != -1)
+					obstructions[i].ConnectedTo = obstructions[links[i]];
+			}
+			return package;
+		}
+	}
+
 	public static class TownLoader
 	{
 		/// <summary>Reads town records: name, position, importance.</summary>

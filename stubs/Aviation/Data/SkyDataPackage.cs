@@ -17,6 +17,7 @@ namespace Garvelix.Aviation.Loaders
 		internal readonly List<EntityPackage<RadioAid>> RadioAids = new List<EntityPackage<RadioAid>>();
 		internal readonly List<EntityPackage<VisualReportingPoint>> ReportingPoints = new List<EntityPackage<VisualReportingPoint>>();
 		internal readonly List<EntityPackage<InstrumentReportingPoint>> InstrumentPoints = new List<EntityPackage<InstrumentReportingPoint>>();
+		internal readonly List<EntityPackage<Obstruction>> Obstructions = new List<EntityPackage<Obstruction>>();
 		internal readonly List<EntityPackage<Town>> Towns = new List<EntityPackage<Town>>();
 		internal readonly List<EntityPackage<GeographyEntity>> Geography = new List<EntityPackage<GeographyEntity>>();
 		internal readonly List<EntityPackage<PointGeography>> PointGeography = new List<EntityPackage<PointGeography>>();
