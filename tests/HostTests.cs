@@ -1,6 +1,13 @@
+using System;
 using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using Garvelix.PelroZo.Navigation;
+using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
+using MenuItem = Garvelix.PelroZo.UI.MenuItem;
 using Xunit;
 
 namespace Garvelix.PelroZo.Tests
@@ -51,6 +58,40 @@ namespace Garvelix.PelroZo.Tests
                     }
                 }
                 window.Close();
+            }
+        }
+    
+
+        // Chart > Load/Unload Charts in the start menu opens the chart manager, whose label shows
+        // the host's free and total memory (GlobalMemoryStatus, in whole megabytes, capped at the
+        // 32-bit range as the device's call gives them).
+        [Fact]
+        public void ChartManagerShowsTheHostsMemory()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                ulong totalKb = ulong.Parse(File.ReadLines("/proc/meminfo").First(l => l.StartsWith("MemTotal:")).Split(' ').Where(w => w != "").ElementAt(1));
+                uint total = (uint)Math.Min(totalKb * 1024, uint.MaxValue);
+                MenuItem startMenu = (MenuItem)typeof(FlightDisplay).GetField("startMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form.FlightDisplay);
+                MenuItem chartMenu = startMenu.SubItems.Single(i => i.Text == LanguageStrings.MenuChart);
+
+                string shown = null;
+                using (Timer timer = new Timer())
+                {
+                    timer.Interval = 50;
+                    timer.Tick += delegate
+                    {
+                        ChartManagerWindow window = Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.OfType<ChartManagerWindow>()).SingleOrDefault();
+                        if (window == null)
+                            return;
+                        shown = window.Controls.OfType<Label>().Single().Text;
+                        window.Close();
+                    };
+                    timer.Start();
+                    chartMenu.SubItems.Single(i => i.Text == "Load/Unload Charts").PerformActivate();
+                }
+
+                Assert.Matches(@"^Memory Status: [0-9,.]+mb / " + (total / 1024 / 1024).ToString("n0") + "mb free$", shown);
             }
         }
     }
