@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Properties;
@@ -14,6 +15,15 @@ namespace Garvelix.PelroZo.Tests
 {
     public class HostTests
     {
+        // An item of the main window's start menu, by the texts of the items leading to it.
+        private static MenuItem StartMenuItem(ProgramStart program, params string[] texts)
+        {
+            MenuItem item = (MenuItem)typeof(FlightDisplay).GetField("startMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form.FlightDisplay);
+            foreach (string text in texts)
+                item = item.SubItems.Single(i => i.Text == text);
+            return item;
+        }
+
         // Row y of the old page is (255, y, 0), of the new page (0, y, 255).
         private static Bitmap Page(bool newPage, int size)
         {
@@ -72,8 +82,6 @@ namespace Garvelix.PelroZo.Tests
             {
                 ulong totalKb = ulong.Parse(File.ReadLines("/proc/meminfo").First(l => l.StartsWith("MemTotal:")).Split(' ').Where(w => w != "").ElementAt(1));
                 uint total = (uint)Math.Min(totalKb * 1024, uint.MaxValue);
-                MenuItem startMenu = (MenuItem)typeof(FlightDisplay).GetField("startMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form.FlightDisplay);
-                MenuItem chartMenu = startMenu.SubItems.Single(i => i.Text == LanguageStrings.MenuChart);
 
                 string shown = null;
                 using (Timer timer = new Timer())
@@ -88,10 +96,53 @@ namespace Garvelix.PelroZo.Tests
                         window.Close();
                     };
                     timer.Start();
-                    chartMenu.SubItems.Single(i => i.Text == "Load/Unload Charts").PerformActivate();
+                    StartMenuItem(program, LanguageStrings.MenuChart, "Load/Unload Charts").PerformActivate();
                 }
 
                 Assert.Matches(@"^Memory Status: [0-9,.]+mb / " + (total / 1024 / 1024).ToString("n0") + "mb free$", shown);
+            }
+        }
+
+        [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(string name);
+        [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
+        [DllImport("libX11.so.6")] static extern IntPtr XDefaultRootWindow(IntPtr display);
+        [DllImport("libX11.so.6")] static extern int XSelectInput(IntPtr display, IntPtr window, long mask);
+        [DllImport("libX11.so.6")] static extern int XSync(IntPtr display, bool discard);
+        [DllImport("libX11.so.6")] static extern int XPending(IntPtr display);
+        [DllImport("libX11.so.6")] static extern int XNextEvent(IntPtr display, long[] xevent);
+        [DllImport("libX11.so.6")] static extern long XInternAtom(IntPtr display, string name, bool onlyIfExists);
+
+        // System > Minimize Window asks the display's window manager to iconify the main window
+        // (WM_CHANGE_STATE to IconicState, sent to the root window, where this test listens).
+        [Fact]
+        public void MinimizeWindowAsksTheDisplayToIconifyTheMainWindow()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                IntPtr display = XOpenDisplay(null);
+                try
+                {
+                    XSelectInput(display, XDefaultRootWindow(display), 1L << 19); // SubstructureNotifyMask
+                    XSync(display, false);
+
+                    StartMenuItem(program, "System", "Minimize Window").PerformActivate();
+
+                    XSync(display, false);
+                    long[] xevent = new long[24];
+                    bool asked = false;
+                    while (XPending(display) > 0)
+                    {
+                        XNextEvent(display, xevent);
+                        // ClientMessage: type, serial, send_event, display, window, message_type, format, data.
+                        if ((int)xevent[0] == 33 && xevent[4] == (long)program.Form.Handle && xevent[5] == XInternAtom(display, "WM_CHANGE_STATE", false) && xevent[7] == 3)
+                            asked = true;
+                    }
+                    Assert.True(asked);
+                }
+                finally
+                {
+                    XCloseDisplay(display);
+                }
             }
         }
     }
