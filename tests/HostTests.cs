@@ -5,6 +5,9 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Garvelix.Aviation;
+using Garvelix.Mapping;
+using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
@@ -142,6 +145,34 @@ namespace Garvelix.PelroZo.Tests
                 finally
                 {
                     XCloseDisplay(display);
+                }
+            }
+        }
+
+        // The map over a coast: the sea half shows the sea colour; the land half shows the terrain
+        // layer, drawn with GDI on the render thread (a pattern brush of the layer filled into the
+        // land polygon). With no elevation tiles the layer is the placeholder: squares of the land
+        // colour and of a shade 10 darker.
+        [Fact]
+        public void MapFillsLandWithTheTerrainLayer()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                EarthPosition[] south = { new EarthPosition(-20, 40), new EarthPosition(-20, 52), new EarthPosition(20, 52), new EarthPosition(20, 40) };
+                program.Environment.DataManager.GeographyManager.AddPackage(new EntityPackage<GeographyEntity>(new GeographyEntity[] { new TerrainGeography(new PolygonGeometry(south)) }));
+                MapControl map = program.Form.FlightDisplay.Map;
+                map.Projection.CentrePoint = new EarthPosition(-1, 52);
+                map.Projection.Scale = 500000;
+                map.Invalidate();
+
+                Color sea = ChartRenderer.Current.SeaColor;
+                Func<Bitmap> screen = () => BitmapAnimationTools.TakeScreenshot(program.Form);
+                Assert.True(program.Until(() => { using (Bitmap shot = screen()) return shot.GetPixel(shot.Width / 2, shot.Height / 4) == sea && shot.GetPixel(shot.Width / 2, shot.Height * 3 / 4) != sea; }, 20));
+                using (Bitmap shot = screen())
+                {
+                    Color[] land = Enumerable.Range(shot.Width / 4, shot.Width * 3 / 4).Select(x => shot.GetPixel(x, shot.Height * 3 / 4)).Distinct().OrderBy(c => c.R).ToArray();
+                    Assert.Equal(2, land.Length);
+                    Assert.Equal(new[] { 10, 10, 10 }, new[] { land[1].R - land[0].R, land[1].G - land[0].G, land[1].B - land[0].B });
                 }
             }
         }
