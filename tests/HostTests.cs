@@ -152,7 +152,8 @@ namespace Garvelix.PelroZo.Tests
         // The map over a coast: the sea half shows the sea colour; the land half shows the terrain
         // layer, drawn with GDI on the render thread (a pattern brush of the layer filled into the
         // land polygon). With no elevation tiles the layer is the placeholder: squares of the land
-        // colour and of a shade 10 darker.
+        // colour and of a shade 10 darker. Off Windows CE the environment loads no charts, so the
+        // land is handed to its geography manager as a loaded chart's would be.
         [Fact]
         public void MapFillsLandWithTheTerrainLayer()
         {
