@@ -160,7 +160,8 @@ namespace Garvelix.PelroZo.Tests
             using (ProgramStart program = new ProgramStart())
             {
                 EarthPosition[] south = { new EarthPosition(-20, 40), new EarthPosition(-20, 52), new EarthPosition(20, 52), new EarthPosition(20, 40) };
-                program.Environment.DataManager.GeographyManager.AddPackage(new EntityPackage<GeographyEntity>(new GeographyEntity[] { new TerrainGeography(new PolygonGeometry(south)) }));
+                EntityPackage<GeographyEntity> chart = new EntityPackage<GeographyEntity>(new GeographyEntity[] { new TerrainGeography(new PolygonGeometry(south)) });
+                program.Environment.DataManager.GeographyManager.AddPackage(chart);
                 MapControl map = program.Form.FlightDisplay.Map;
                 map.Projection.CentrePoint = new EarthPosition(-1, 52);
                 map.Projection.Scale = 500000;
@@ -175,6 +176,8 @@ namespace Garvelix.PelroZo.Tests
                     Assert.Equal(2, land.Length);
                     Assert.Equal(new[] { 10, 10, 10 }, new[] { land[1].R - land[0].R, land[1].G - land[0].G, land[1].B - land[0].B });
                 }
+                // The land regions are kept for all geography managers; the next test's map has none.
+                program.Environment.DataManager.GeographyManager.RemovePackage(chart);
             }
         }
     }
