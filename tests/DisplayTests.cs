@@ -199,7 +199,7 @@ namespace Garvelix.PelroZo.Tests
         [InlineData("Flight|Timers", typeof(TimersWindow))]
         [InlineData("Flight|Notepad", typeof(NotepadWindow))]
         [InlineData("Flight|Journey Logs", typeof(Garvelix.PelroZo.Analysis.JourneyLogsWindow))]
-        [InlineData("Chart|Load/Unload Charts", typeof(ChartManagerWindow), Skip = "DrawingMethods.GlobalMemoryStatus: DllNotFoundException (coredll.dll) under Mono")]
+        [InlineData("Chart|Load/Unload Charts", typeof(ChartManagerWindow))]
         [InlineData("Briefing|NOTAM", typeof(Garvelix.PelroZo.Briefing.NotamBriefingDisplay))]
         [InlineData("Briefing|TAF and METAR", typeof(Garvelix.PelroZo.Briefing.WeatherBriefing))]
         [InlineData("Briefing|Radio", typeof(Garvelix.PelroZo.Briefing.NearbyAts))]
