@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Globalization;
 using System.Windows.Forms;
 
 using Garvelix.PelroZo.Navigation.Instruments;
@@ -72,18 +71,18 @@ namespace Garvelix.PelroZo.Navigation
 
 			items.Add(new HeaderListItem("Approaching features"));
 			items.Add(chkEnrouteFeatures = new SimpleCheckBox("Show approaching features", instrumentOptions.ShowEnrouteFeatures));
-			items.Add(rdoEnrouteMinutes = CreateChoices(new double[] { 5, 10, 15 }, instrumentOptions.EnrouteFeaturesShowMinutesAhead, "{0} minutes ahead"));
+			items.Add(rdoEnrouteMinutes = WarningOptionsWindow.CreateChoices(new double[] { 5, 10, 15 }, instrumentOptions.EnrouteFeaturesShowMinutesAhead, "{0} minutes ahead", choiceValues));
 
 			items.Add(new HeaderListItem("Text size"));
-			items.Add(rdoFontSize = CreateChoices(new double[] { 0.8, 1, 1.2, 1.5 }, Math.Round(instrumentOptions.FontSizeMultiplier, 2), "x{0}"));
+			items.Add(rdoFontSize = WarningOptionsWindow.CreateChoices(new double[] { 0.8, 1, 1.2, 1.5 }, Math.Round(instrumentOptions.FontSizeMultiplier, 2), "x{0}", choiceValues));
 
 			items.Add(new HeaderListItem("Approach"));
 			items.Add(chkExtendedCentrelines = new SimpleCheckBox("Extended centrelines", centrelineOptions.EnableExtendedCentrelines));
 			items.Add(chkVerticalIls = new SimpleCheckBox("Vertical guidance", instrumentOptions.EnableVerticalIls));
 			items.Add(new HeaderListItem("Approach tools distance"));
-			items.Add(rdoApproachDistance = CreateChoices(new double[] { 5, 10, 20, 40 }, centrelineOptions.ApproachToolsDistance, "{0} nm"));
+			items.Add(rdoApproachDistance = WarningOptionsWindow.CreateChoices(new double[] { 5, 10, 20, 40 }, centrelineOptions.ApproachToolsDistance, "{0} nm", choiceValues));
 			items.Add(new HeaderListItem("Glideslope"));
-			items.Add(rdoGlideslope = CreateChoices(new double[] { 3, 3.5, 4, 5 }, centrelineOptions.Glideslope, "{0}\u00b0"));
+			items.Add(rdoGlideslope = WarningOptionsWindow.CreateChoices(new double[] { 3, 3.5, 4, 5 }, centrelineOptions.Glideslope, "{0}\u00b0", choiceValues));
 
 			list.SetItems(items);
 			loaded = true;
@@ -116,35 +115,6 @@ namespace Garvelix.PelroZo.Navigation
 			centrelineOptions.ApproachToolsDistance = choiceValues[rdoApproachDistance.SelectedOption];
 			centrelineOptions.Glideslope = choiceValues[rdoGlideslope.SelectedOption];
 			centrelineOptions.EndChanges();
-		}
-
-		/// <summary>
-		/// One option per value, the current value added in order when it is not among them, so
-		/// that closing the window keeps it.
-		/// </summary>
-		SimpleRadioButtonGroup CreateChoices(double[] values, double current, string format)
-		{
-			List<double> shown = new List<double>(values);
-			if (!shown.Contains(current))
-			{
-				shown.Add(current);
-				shown.Sort();
-			}
-
-			List<SimpleRadioOption> options = new List<SimpleRadioOption>();
-			SimpleRadioOption selected = null;
-			foreach (double value in shown)
-			{
-				SimpleRadioOption option = new SimpleRadioOption(string.Format(CultureInfo.InvariantCulture, format, value));
-				choiceValues[option] = value;
-				options.Add(option);
-				if (value == current)
-					selected = option;
-			}
-
-			SimpleRadioButtonGroup group = new SimpleRadioButtonGroup(options);
-			group.SelectedOption = selected;
-			return group;
 		}
 	}
 }

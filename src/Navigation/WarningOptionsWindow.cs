@@ -57,23 +57,23 @@ namespace Garvelix.PelroZo.Navigation
 			items.Add(chkSporting = new SimpleCheckBox("Sporting areas", options.WarnAboutSporting));
 			items.Add(chkSuppressOnCourse = new SimpleCheckBox("No airspace warnings while on course", options.SuppressAirspaceWarningsWhenOnCourse));
 			items.Add(new HeaderListItem("Airspace warning time"));
-			items.Add(rdoAirspaceMinutes = CreateChoices(new double[] { 1, 2, 3, 5, 10 }, options.AirspaceWarningMinutes, "{0} min"));
+			items.Add(rdoAirspaceMinutes = CreateChoices(new double[] { 1, 2, 3, 5, 10 }, options.AirspaceWarningMinutes, "{0} min", choiceValues));
 
 			items.Add(new HeaderListItem("Obstructions and Terrain"));
 			items.Add(chkObstructions = new SimpleCheckBox("Obstructions", options.WarnAboutObstructions));
 			items.Add(chkTerrain = new SimpleCheckBox("Terrain", options.WarnAboutTerrain));
 			items.Add(new HeaderListItem("Obstruction warning time"));
-			items.Add(rdoObstructionMinutes = CreateChoices(new double[] { 1, 2, 3, 5, 10 }, options.ObstructionWarningMinutes, "{0} min"));
+			items.Add(rdoObstructionMinutes = CreateChoices(new double[] { 1, 2, 3, 5, 10 }, options.ObstructionWarningMinutes, "{0} min", choiceValues));
 			items.Add(new HeaderListItem("Obstacle clearance"));
-			items.Add(rdoObstacleClearance = CreateChoices(new double[] { 0.5, 1, 2, 3 }, thresholds.HorizontalObstacleClearance, "{0} nm"));
+			items.Add(rdoObstacleClearance = CreateChoices(new double[] { 0.5, 1, 2, 3 }, thresholds.HorizontalObstacleClearance, "{0} nm", choiceValues));
 			items.Add(new HeaderListItem("Terrain clearance"));
-			items.Add(rdoTerrainClearance = CreateChoices(new double[] { 1, 2, 5, 10 }, thresholds.HorizontalTerrainClearance, "{0} nm"));
-			items.Add(rdoVerticalClearance = CreateChoices(new double[] { 500, 1000, 1500, 2000 }, thresholds.VerticalTerrainClearance, "{0} ft"));
+			items.Add(rdoTerrainClearance = CreateChoices(new double[] { 1, 2, 5, 10 }, thresholds.HorizontalTerrainClearance, "{0} nm", choiceValues));
+			items.Add(rdoVerticalClearance = CreateChoices(new double[] { 500, 1000, 1500, 2000 }, thresholds.VerticalTerrainClearance, "{0} ft", choiceValues));
 
 			items.Add(new HeaderListItem("Course"));
 			items.Add(chkOffCourse = new SimpleCheckBox("Flying off course", options.WarnAboutFlyingOffCourse));
 			items.Add(new HeaderListItem("Off course distance"));
-			items.Add(rdoOffCourse = CreateChoices(new double[] { 1, 2, 3, 4, 5 }, options.OffCourseThreshold, "{0} nm"));
+			items.Add(rdoOffCourse = CreateChoices(new double[] { 1, 2, 3, 4, 5 }, options.OffCourseThreshold, "{0} nm", choiceValues));
 
 			items.Add(new HeaderListItem("Sounds"));
 			items.Add(chkAlertTurning = new SimpleCheckBox("Sound before turning points", options.AlertForTurning));
@@ -124,7 +124,7 @@ namespace Garvelix.PelroZo.Navigation
 		/// One option per value, the current value added in order when it is not among them, so
 		/// that closing the window keeps it.
 		/// </summary>
-		SimpleRadioButtonGroup CreateChoices(double[] values, double current, string format)
+		internal static SimpleRadioButtonGroup CreateChoices(double[] values, double current, string format, Dictionary<SimpleRadioOption, double> choiceValues)
 		{
 			List<double> shown = new List<double>(values);
 			if (!shown.Contains(current))
