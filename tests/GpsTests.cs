@@ -147,7 +147,6 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Equal(30f, data.Heading);
                 Assert.Equal(48.133967, data.Position.LatitudeInDegrees, 6);
                 Assert.Equal(-11.5, data.Position.LongitudeInDegrees, 6);
-                WarningTests.Land(program);
             }
         }
 
@@ -192,7 +191,6 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Contains(LanguageStrings.NoticeGpsConnectionLost, shown);
                 Assert.Equal(EarthPosition.Unknown, data.Position);
                 Assert.Null(gps.GpsProvider);
-                WarningTests.Land(program);
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Garvelix.PelroZo.Properties;
+using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.UI;
 
 namespace Garvelix.PelroZo.Tests
@@ -99,8 +100,28 @@ namespace Garvelix.PelroZo.Tests
         }
 
         // As the program ends: the main window closes, the environment is disposed, then the window.
+        // The map renders on its own thread and hands each result to the window: before the
+        // window goes, the GPS is closed and the map left to finish its renders.
+        void Land()
+        {
+            Environment.InFlightServices.GpsServices.CloseDevice();
+            MapRenderer renderer = (MapRenderer)typeof(MapControl).GetField("renderer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form.Map);
+            int renders = 0, seen;
+            EventHandler counted = (s, e) => System.Threading.Interlocked.Increment(ref renders);
+            renderer.RenderCompleted += counted;
+            for (int i = 0; i < 10; i++)
+            {
+                seen = renders;
+                Until(() => false, 1);
+                if (seen == renders && !renderer.Busy)
+                    break;
+            }
+            renderer.RenderCompleted -= counted;
+        }
+
         public void Dispose()
         {
+            Land();
             Form.Close();
             Environment.Dispose();
             Form.Dispose();

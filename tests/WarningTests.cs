@@ -69,7 +69,6 @@ namespace Garvelix.PelroZo.Tests
                 Assert.True(entered.Flash);
                 Assert.Equal(PelroZoSound.DangerEntered, entered.Sound);
                 Assert.Null(services.WarningService.Warning);
-                Land(program);
             }
         }
 
@@ -93,7 +92,6 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Contains("Castle Hill", report.Detail);
                 Assert.Contains("N", report.Detail);
                 Assert.Contains("6", report.Detail);
-                Land(program);
             }
         }
 
@@ -116,25 +114,6 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Equal("Change fuel tanks", services.WarningService.CurrentAlert.Detail);
                 Assert.False(fuel.Due());
             }
-        }
-
-        // The map renders on its own thread and hands each result to the window: before the
-        // window goes, the GPS is closed and the map left to finish its renders.
-        internal static void Land(ProgramStart program)
-        {
-            program.Environment.InFlightServices.GpsServices.CloseDevice();
-            MapRenderer renderer = (MapRenderer)typeof(MapControl).GetField("renderer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form.Map);
-            int renders = 0, seen;
-            EventHandler counted = (s, e) => Interlocked.Increment(ref renders);
-            renderer.RenderCompleted += counted;
-            for (int i = 0; i < 10; i++)
-            {
-                seen = renders;
-                program.Until(() => false, 1);
-                if (seen == renders && !renderer.Busy)
-                    break;
-            }
-            renderer.RenderCompleted -= counted;
         }
 
         // The simulator as frmMain starts it on the emulator (at its speed and heading unless given).
@@ -180,7 +159,6 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Equal(1, GreatCircle.CalculateDistance(before, after), 3);
                 Assert.Equal(8, GreatCircle.CalculateHeading(before, after), 1);
                 Assert.True(program.Until(() => GreatCircle.CalculateDistance(before, data.Position) >= 1, 3));
-                Land(program);
             }
         }
 
@@ -230,7 +208,6 @@ namespace Garvelix.PelroZo.Tests
                         Assert.Equal(PelroZoColorTable.BreadcrumbTrailFillColor.ToArgb(), bitmap.GetPixel((int)Math.Round(point.X), (int)Math.Round(point.Y)).ToArgb());
                     }
                 }
-                Land(program);
             }
         }
     }
