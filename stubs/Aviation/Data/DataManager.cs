@@ -293,19 +293,34 @@ namespace Garvelix.Aviation
 			return name.EndsWith(ending, StringComparison.InvariantCultureIgnoreCase);
 		}
 
-		void Install(SkyDataPackage package)
+		/// <summary>Adds the chart's entities to their managers, or takes them out, as one map change.</summary>
+		void ChangeManagers(SkyDataPackage package, bool add)
 		{
 			mapData.BeginChanges();
-			foreach (EntityPackage<AirspaceEntity> p in package.Airspace) airspaceManager.AddPackage(p);
-			foreach (EntityPackage<Aerodrome> p in package.Aerodromes) waypointManager.AerodromeManager.AddPackage(p);
-			foreach (EntityPackage<RadioAid> p in package.RadioAids) waypointManager.RadioAidManager.AddPackage(p);
-			foreach (EntityPackage<VisualReportingPoint> p in package.ReportingPoints) waypointManager.VisualReportingPointManager.AddPackage(p);
-			foreach (EntityPackage<InstrumentReportingPoint> p in package.InstrumentPoints) waypointManager.InstrumentReportingPointManager.AddPackage(p);
-			foreach (EntityPackage<Obstruction> p in package.Obstructions) obstructionManager.AddPackage(p);
-			foreach (EntityPackage<Town> p in package.Towns) waypointManager.TownManager.AddPackage(p);
-			foreach (EntityPackage<GeographyEntity> p in package.Geography) geographyManager.AddPackage(p);
-			foreach (EntityPackage<PointGeography> p in package.PointGeography) pointGeographyManager.AddPackage(p);
+			Change(package.Airspace, airspaceManager, add);
+			Change(package.Aerodromes, waypointManager.AerodromeManager, add);
+			Change(package.RadioAids, waypointManager.RadioAidManager, add);
+			Change(package.ReportingPoints, waypointManager.VisualReportingPointManager, add);
+			Change(package.InstrumentPoints, waypointManager.InstrumentReportingPointManager, add);
+			Change(package.Obstructions, obstructionManager, add);
+			Change(package.Towns, waypointManager.TownManager, add);
+			Change(package.Geography, geographyManager, add);
+			Change(package.PointGeography, pointGeographyManager, add);
 			mapData.EndChanges();
+		}
+
+		static void Change<T>(IEnumerable<EntityPackage<T>> packages, EntityManager<T> manager, bool add) where T : Entity
+		{
+			foreach (EntityPackage<T> p in packages)
+			{
+				if (add) manager.AddPackage(p);
+				else manager.RemovePackage(p);
+			}
+		}
+
+		void Install(SkyDataPackage package)
+		{
+			ChangeManagers(package, true);
 			lock (packages)
 				packages.Add(package);
 			OnPackagesChanged();
@@ -322,17 +337,7 @@ namespace Garvelix.Aviation
 				lock (packages)
 					if (!packages.Remove(package))
 						return;
-				mapData.BeginChanges();
-				foreach (EntityPackage<AirspaceEntity> p in package.Airspace) airspaceManager.RemovePackage(p);
-				foreach (EntityPackage<Aerodrome> p in package.Aerodromes) waypointManager.AerodromeManager.RemovePackage(p);
-				foreach (EntityPackage<RadioAid> p in package.RadioAids) waypointManager.RadioAidManager.RemovePackage(p);
-				foreach (EntityPackage<VisualReportingPoint> p in package.ReportingPoints) waypointManager.VisualReportingPointManager.RemovePackage(p);
-				foreach (EntityPackage<InstrumentReportingPoint> p in package.InstrumentPoints) waypointManager.InstrumentReportingPointManager.RemovePackage(p);
-				foreach (EntityPackage<Obstruction> p in package.Obstructions) obstructionManager.RemovePackage(p);
-				foreach (EntityPackage<Town> p in package.Towns) waypointManager.TownManager.RemovePackage(p);
-				foreach (EntityPackage<GeographyEntity> p in package.Geography) geographyManager.RemovePackage(p);
-				foreach (EntityPackage<PointGeography> p in package.PointGeography) pointGeographyManager.RemovePackage(p);
-				mapData.EndChanges();
+				ChangeManagers(package, false);
 				OnPackagesChanged();
 			}, background);
 		}
