@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Linq;
@@ -9,6 +11,7 @@ using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Mapping;
+using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 using Xunit;
 
@@ -126,18 +129,6 @@ namespace Garvelix.PelroZo.Tests
             return ProgramStart.Build();
         }
 
-        // The environment decides which charts load (IDataManagerHost); its main window's queue,
-        // which runs the data manager's work, is stood in for by running the work at once.
-        private class EnvironmentHost : IDataManagerHost
-        {
-            private readonly IDataManagerHost environment;
-            public EnvironmentHost(ApplicationEnvironment environment) { this.environment = environment; }
-            public bool CanLoadData(MessageLog messageLog, SkyDataPackedFile file) { return environment.CanLoadData(messageLog, file); }
-            public bool CanLoadChart(MessageLog messageLog, SkyDataHeaders headers) { return environment.CanLoadChart(messageLog, headers); }
-            public void EnqueueOperation(PelroZoAction operation, bool immediate) { operation(); }
-            public bool RunOnUIThread(PelroZoAction operation) { operation(); return true; }
-        }
-
         private static void WriteAerodrome(BinaryWriter w, string identifier, string name, double latitude, double longitude)
         {
             w.Write(identifier);
@@ -149,55 +140,96 @@ namespace Garvelix.PelroZo.Tests
             w.Write(0); w.Write(0); w.Write(0);
         }
 
-        private static bool Until(Func<bool> condition)
+        // The Load or Unload button of the chart's row in the Load/Unload Charts window, tapped
+        // as the list hands a tap to its row.
+        private static void TapChartButton(SimpleList list, string chartName)
         {
-            for (int i = 0; i < 1000 && !condition(); i++)
-                Thread.Sleep(10);
-            return condition();
+            list.Refresh();
+            SimpleListItem row = list.Items.Single(i => i.GetType().Name == "ChartItem" && ((SkyDataHeaders)i.GetType().GetField("chart", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(i)).Name == chartName);
+            Rectangle button = (Rectangle)row.GetType().GetField("hyperlinkBounds", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(row);
+            Assert.False(button.IsEmpty);
+            list.TouchTap(new PointF(button.X + button.Width / 2, button.Y + button.Height / 2));
         }
 
-        // Charts: both chart files are found and listed with their names and dates; forcing one
-        // loads it, releasing it unloads it; the one produced after the licence's data
-        // eligibility date is refused by the environment with a message.
+        // Charts, from the program's start with the charts in the program folder's Data and the
+        // last map position in South's FIR: South loads once; in Load/Unload Charts, Load brings
+        // North in once and Unload takes it out; a chart produced after the licence's data
+        // eligibility date is refused with a message. The main window's queue drains each time.
         [Fact]
-        public void ChartManagerListsLoadsAndUnloadsChartsAndTheLicenceRefusesALaterChart()
+        public void ChartsLoadOnceFromTheStartAndTheChartWindowLoadsAndUnloadsAnother()
         {
-            ApplicationEnvironment environment = StartEnvironment();
-            Assert.True(environment.Licensing.Licenses.PlanningLicense.DataEligibilityExpiration < DateTime.UtcNow.AddYears(2));
+            string charts = Path.Combine(Path.GetDirectoryName(typeof(ApplicationEnvironment).Assembly.Location), "Data");
+            Directory.CreateDirectory(charts);
             DateTime from = DateTime.UtcNow.Date.AddDays(-1), to = from.AddDays(28);
-            WriteChart(Path.Combine(folder, "south.skydata"), "South", from, to, from.AddDays(-7),
+            WriteChart(Path.Combine(charts, "south.skydata"), "South", from, to, from.AddDays(-7),
                 Packed("south.chartairspace", true, w => { w.Write(1); WriteAirspace(w, "EGTT", 50.0, -2.0, 51.0, 0.0); }),
-                Packed("south.aerodromes", true, w => { w.Write(1); WriteAerodrome(w, "EGHH", "Bournemouth", 50.78, -1.84); }));
-            WriteChart(Path.Combine(folder, "north.skydata"), "North", from, to, DateTime.UtcNow.AddYears(2),
-                Packed("north.chartairspace", true, w => { w.Write(1); WriteAirspace(w, "EGPX", 55.0, -6.0, 60.0, 0.0); }));
+                Packed("south.aerodromes", true, w => { w.Write(2); WriteAerodrome(w, "EGHH", "Bournemouth", 50.78, -1.84); WriteAerodrome(w, "EGHI", "Southampton", 50.95, -1.36); }));
+            WriteChart(Path.Combine(charts, "north.skydata"), "North", from, to, from.AddDays(-7),
+                Packed("north.chartairspace", true, w => { w.Write(1); WriteAirspace(w, "EGPX", 55.0, -6.0, 60.0, 0.0); }),
+                Packed("north.aerodromes", true, w => { w.Write(1); WriteAerodrome(w, "EGPH", "Edinburgh", 55.95, -3.37); }));
+            WriteChart(Path.Combine(charts, "later.skydata"), "Later", from, to, DateTime.UtcNow.AddYears(2),
+                Packed("later.chartairspace", true, w => { w.Write(1); WriteAirspace(w, "LFRR", 45.0, -6.0, 48.0, 0.0); }));
+            File.WriteAllText(ProgramStart.SettingsFile, "[LastDisplayOptions]\nLastMapCentrePosition=50.5 -1\n");
+            try
+            {
+                using (ProgramStart program = new ProgramStart(charts))
+                {
+                    DataManager data = program.Environment.DataManager;
+                    ChartManager chartManager = program.Environment.ChartManager;
+                    IList queue = (IList)typeof(frmMain).GetField("pendingOperations", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form);
+                    FieldInfo busy = typeof(ChartManager).GetField("weBusy", BindingFlags.NonPublic | BindingFlags.Instance);
+                    Func<bool> settled = () => queue.Count == 0 && !data.IsBackgroundLoading && !(bool)busy.GetValue(chartManager);
+                    Func<string[]> aerodromes = () => data.WaypointManager.AerodromeManager.Select(a => a.Identifier).OrderBy(i => i).ToArray();
 
-            // Off Windows CE the environment's data manager has no folders, so the chart manager is
-            // given one built as the environment builds it, over the test's folder.
-            DataManager dataManager = new DataManager(new EnvironmentHost(environment), environment.MessageLog, folder, folder, Path.Combine(folder, "custom"));
-            typeof(ApplicationEnvironment).GetField("dataManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(environment, dataManager);
-            ChartManager chartManager = new ChartManager(environment, EarthPosition.Unknown);
-            FieldInfo busy = typeof(ChartManager).GetField("weBusy", BindingFlags.NonPublic | BindingFlags.Instance);
-            Func<bool> idle = () => !(bool)busy.GetValue(chartManager);
+                    Assert.True(chartManager.AutoChartLoadingAvailable);
+                    Assert.True(program.Until(() => data.GetPackages().Length > 0 && settled(), 30));
+                    Assert.Equal(new[] { "South" }, data.GetPackages().Select(p => p.Headers.Name));
+                    Assert.Equal(new[] { "EGHH", "EGHI" }, aerodromes());
 
-            Assert.True(chartManager.AutoChartLoadingAvailable);
-            SkyDataHeaders south = chartManager.AvailableCharts.Single(c => c.Name == "South");
-            SkyDataHeaders north = chartManager.AvailableCharts.Single(c => c.Name == "North");
-            Assert.Equal(new[] { from, to }, new[] { south.ValidFrom, south.ValidTo });
+                    string[] withNorth = null, afterUnload = null, packagesWithNorth = null;
+                    using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+                    {
+                        int step = 0;
+                        timer.Interval = 50;
+                        timer.Tick += delegate
+                        {
+                            ChartManagerWindow window = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().SelectMany(f => f.Controls.OfType<ChartManagerWindow>()).SingleOrDefault();
+                            if (window == null || !settled())
+                                return;
+                            SimpleList list = window.Controls.OfType<SimpleList>().Single();
+                            if (step == 0)
+                                TapChartButton(list, "North");
+                            else if (step == 1)
+                            {
+                                withNorth = aerodromes();
+                                packagesWithNorth = data.GetPackages().Select(p => p.Headers.Name).ToArray();
+                                TapChartButton(list, "North");
+                            }
+                            else if (step == 2)
+                            {
+                                afterUnload = aerodromes();
+                                TapChartButton(list, "Later");
+                            }
+                            else
+                                window.Close();
+                            step++;
+                        };
+                        timer.Start();
+                        HostTests.StartMenuItem(program, LanguageStrings.MenuChart, "Load/Unload Charts").PerformActivate();
+                    }
 
-            chartManager.AddForcedChart(south);
-            Assert.True(Until(idle));
-            Assert.True(ChartManager.IsChartLoaded(dataManager.GetPackages(), south.Filename));
-            Assert.Equal("Bournemouth", dataManager.WaypointManager.AerodromeManager.Single().Name);
-
-            chartManager.RemoveForcedChart(south);
-            Assert.True(Until(idle));
-            Assert.Empty(dataManager.GetPackages());
-            Assert.Empty(dataManager.WaypointManager.AerodromeManager);
-
-            chartManager.AddForcedChart(north);
-            Assert.True(Until(idle));
-            Assert.Empty(dataManager.GetPackages());
-            Assert.Contains(environment.MessageLog.GetMessagesSynchronized(), m => m.Text == "The file \"north.skydata\" cannot be loaded because your license does not cover this chart.");
+                    Assert.Equal(new[] { "South", "North" }, packagesWithNorth);
+                    Assert.Equal(new[] { "EGHH", "EGHI", "EGPH" }, withNorth);
+                    Assert.Equal(new[] { "EGHH", "EGHI" }, afterUnload);
+                    Assert.Equal(new[] { "South" }, data.GetPackages().Select(p => p.Headers.Name));
+                    Assert.Contains(program.Environment.MessageLog.GetMessagesSynchronized(), m => m.Text == "The file \"later.skydata\" cannot be loaded because your license does not cover this chart.");
+                    Assert.True(program.Until(settled, 10));
+                }
+            }
+            finally
+            {
+                Directory.Delete(charts, true);
+            }
         }
 
         // Go To Waypoint: the finder lists the aerodrome whose identifier is typed, and choosing it

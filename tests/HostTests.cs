@@ -19,7 +19,7 @@ namespace Garvelix.PelroZo.Tests
     public class HostTests
     {
         // An item of the main window's start menu, by the texts of the items leading to it.
-        private static MenuItem StartMenuItem(ProgramStart program, params string[] texts)
+        internal static MenuItem StartMenuItem(ProgramStart program, params string[] texts)
         {
             MenuItem item = (MenuItem)typeof(FlightDisplay).GetField("startMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form.FlightDisplay);
             foreach (string text in texts)

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Garvelix.Aviation;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.UI;
@@ -21,13 +22,15 @@ namespace Garvelix.PelroZo.Tests
         public readonly frmMain Form;
         readonly string savedDataFolder;
 
-        public ProgramStart()
+        public ProgramStart(string chartsFolder = null)
         {
             savedDataFolder = System.Environment.GetEnvironmentVariable("PELROZO_DATA");
             DataFolder = Path.Combine(Path.GetTempPath(), "pelrozo-" + Guid.NewGuid().ToString("N"));
             System.Environment.SetEnvironmentVariable("PELROZO_DATA", DataFolder);
 
             Environment = Build();
+            if (chartsFolder != null)
+                UseChartsFolder(Environment, chartsFolder);
 
             Form = new frmMain();
             Form.Show();
@@ -62,6 +65,16 @@ namespace Garvelix.PelroZo.Tests
             {
                 PelroZoLicenseContainer.TestDevice = null;
             }
+        }
+
+        // The charts folder, which only ApplicationEnvironment's Windows CE branch sets (the
+        // program folder's Data), given to the data manager; the chart manager then reads the
+        // charts there as the environment's construction has it do.
+        static void UseChartsFolder(ApplicationEnvironment environment, string folder)
+        {
+            typeof(DataManager).GetField("chartsTerrainPath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(environment.DataManager, folder);
+            typeof(ChartManager).GetMethod("ReadChartMetadata", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(environment.ChartManager, null);
+            environment.DataManager.LoadAllChartsOnStartup = !environment.ChartManager.AutoChartLoadingAvailable;
         }
 
         // Off Windows CE the program shows notices (message boxes) while it starts; each is closed

@@ -137,30 +137,44 @@ namespace Garvelix.Aviation
 				work();
 		}
 
-		void RaiseBackgroundLoadingStatusChanged()
+		/// <summary>
+		/// Sets the background load status and hands the change to the host's user interface
+		/// thread, after the work queued before it. The background thread that changes it waits
+		/// until listeners have seen it, so they see each status in order while the work that set
+		/// it is still under way; the user interface thread does not wait for itself.
+		/// </summary>
+		void SetBackgroundLoadStatus(string status, bool loading, bool wait)
 		{
+			backgroundLoadStatus = status ?? string.Empty;
+			isBackgroundLoading = loading;
+			ManualResetEvent delivered = new ManualResetEvent(false);
 			Run(delegate
 			{
-				EventHandler handler = BackgroundLoadingStatusChanged;
-				if (handler != null)
-					handler(this, EventArgs.Empty);
+				try
+				{
+					EventHandler handler = BackgroundLoadingStatusChanged;
+					if (handler != null)
+						handler(this, EventArgs.Empty);
+				}
+				finally
+				{
+					delivered.Set();
+				}
 			}, true);
+			if (wait)
+				delivered.WaitOne();
 		}
 
 		/// <summary>Marks a background load as running, with what it is doing now.</summary>
 		public void BackgroundLoadStatusUpdate(string status)
 		{
-			backgroundLoadStatus = status ?? string.Empty;
-			isBackgroundLoading = true;
-			RaiseBackgroundLoadingStatusChanged();
+			SetBackgroundLoadStatus(status, true, true);
 		}
 
 		/// <summary>Marks the background load as finished.</summary>
 		public void BackgroundLoadStatusFinish()
 		{
-			backgroundLoadStatus = string.Empty;
-			isBackgroundLoading = false;
-			RaiseBackgroundLoadingStatusChanged();
+			SetBackgroundLoadStatus(string.Empty, false, true);
 		}
 
 		/// <summary>
@@ -173,7 +187,7 @@ namespace Garvelix.Aviation
 			if (handler != null)
 				handler(this, EventArgs.Empty);
 
-			BackgroundLoadStatusUpdate("Loading terrain");
+			SetBackgroundLoadStatus("Loading terrain", true, false);
 			Thread thread = new Thread(InitialLoad);
 			thread.Name = "Initial Chart Load";
 			thread.IsBackground = true;
@@ -213,10 +227,14 @@ namespace Garvelix.Aviation
 		/// Loads the chart from its stream (read from the start of the file). A background load
 		/// shows its progress and hands the change of managers to the host's user interface
 		/// thread. When the host is consulted, it may refuse the chart and any of its packed files;
-		/// refused or unreadable files are left out, and the rest loaded.
+		/// refused or unreadable files are left out, and the rest loaded. The chart is in
+		/// <see cref="GetPackages"/> once this returns; a chart already loaded is not loaded again.
 		/// </summary>
 		public void LoadChart(SkyDataHeaders headers, Stream stream, bool background, bool consultHost)
 		{
+			lock (packages)
+				if (packages.Exists(delegate(SkyDataPackage p) { return StringComparer.InvariantCultureIgnoreCase.Equals(p.Headers.Filename, headers.Filename); }))
+					return;
 			if (consultHost && !host.CanLoadChart(messageLog, headers))
 				return;
 			if (background)
@@ -249,7 +267,13 @@ namespace Garvelix.Aviation
 				messageLog.ShowMessage(new Message("The chart \"" + headers.Name + "\" is damaged: " + ex.Message, MessageSeverity.Error));
 			}
 
-			Run(delegate { Install(package); }, background);
+			lock (packages)
+				packages.Add(package);
+			Run(delegate
+			{
+				ChangeManagers(package, true);
+				OnPackagesChanged();
+			}, background);
 		}
 
 		void LoadPackedFile(Stream stream, SkyDataPackedFile file, SkyDataPackage package)
@@ -318,25 +342,17 @@ namespace Garvelix.Aviation
 			}
 		}
 
-		void Install(SkyDataPackage package)
-		{
-			ChangeManagers(package, true);
-			lock (packages)
-				packages.Add(package);
-			OnPackagesChanged();
-		}
-
 		/// <summary>
-		/// Takes the chart's entities out of the managers. A background unload hands the change
-		/// to the host's user interface thread.
+		/// Takes the chart out of <see cref="GetPackages"/> and its entities out of the managers. A
+		/// background unload hands the change of managers to the host's user interface thread.
 		/// </summary>
 		public void UnloadChart(SkyDataPackage package, bool background)
 		{
+			lock (packages)
+				if (!packages.Remove(package))
+					return;
 			Run(delegate
 			{
-				lock (packages)
-					if (!packages.Remove(package))
-						return;
 				ChangeManagers(package, false);
 				OnPackagesChanged();
 			}, background);
