@@ -75,6 +75,7 @@ namespace Garvelix.Aviation
 			mapData.AddSource(() => waypointManager.VisualReportingPointManager);
 			mapData.AddSource(() => waypointManager.InstrumentReportingPointManager);
 			mapData.AddSource(() => waypointManager.UserWaypointManager);
+			mapData.AddSource(() => NotamManager.MappedEntities);
 			EventHandler changed = delegate { mapData.NotifyChanged(); };
 			airspaceManager.EntitiesChanged += changed;
 			geographyManager.EntitiesChanged += changed;
@@ -82,6 +83,7 @@ namespace Garvelix.Aviation
 			obstructionManager.EntitiesChanged += changed;
 			waypointManager.TownManager.EntitiesChanged += changed;
 			waypointManager.WaypointsChanged += changed;
+			NotamManager.NotamsChanged += changed;
 		}
 
 		public IDataManagerHost Host { get { return host; } }
