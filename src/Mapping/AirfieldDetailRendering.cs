@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 
+using Garvelix.PelroZo.Briefing;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Weather;
@@ -26,6 +27,21 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			List<EntityRenderResult> textAvoidanceRegions = new List<EntityRenderResult>();
 			List<RunwayDrawingInformation> rdis = DrawRunways(e.Context, e.Projection, airfield, airfield.Runways, true);
+
+			// The wind of a fresh METAR is drawn over the aerodrome, turned with the map as the
+			// wind instrument turns its arrow; labels keep clear of it. A variable wind has no
+			// direction to draw.
+			if (wind != null && wind.DirectionType == WindDirectionType.Values)
+			{
+				PointF centre = e.Projection.WorldToLocalPlatform(airfield.Position);
+				int radius = (int)ScaledRendering.MM(5);
+				WeatherDrawing.DrawWind(e.Context, centre, radius, new Velocity(wind.Direction - e.Projection.Rotation, wind.Speed));
+				textAvoidanceRegions.Add(EntityRenderResult.CreateHitTestRectangle(airfield, new RectangleF(centre.X - radius, centre.Y - radius, radius * 2, radius * 2)));
+			}
+
+			foreach (EntityRenderResult region in textAvoidanceRegions)
+				e.LabelContext.AddAvoidRectangle(region.HitTestBounds);
+			e.Results = textAvoidanceRegions.ToArray();
 
 			return rdis;
 		}
