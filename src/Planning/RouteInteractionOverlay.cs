@@ -389,8 +389,20 @@ namespace Garvelix.PelroZo.Planning
 			legHighlightTimer.Start();
 		}
 
+		/// <summary>
+		/// A tap shows the leg's statistics, which in flight also unlock dragging the leg and its
+		/// points; a tap on the leg showing them takes them away.
+		/// </summary>
 		void ProcessTapOnLeg(RhumbLineLeg leg)
 		{
+			if (highlightLeg == leg && legHighlightType == LegHighlightType.Statistics)
+			{
+				RemoveLegHighlight();
+			}
+			else
+			{
+				ShowLegHighlight(leg, LegHighlightType.Statistics);
+			}
 		}
 
 		void OnLegHighlightTimerTick(object sender, EventArgs e)
@@ -957,8 +969,30 @@ namespace Garvelix.PelroZo.Planning
 			return false;
 		}
 
+		/// <summary>
+		/// Writes the first of the leg's statistics that fits along its centreline, in a font as
+		/// high as the route is wide. In flight they give the heading rather than the time.
+		/// </summary>
 		void DrawRouteStatistics(DrawingContext context, MercatorProjection projection, RhumbLineLeg leg, PointF[] polygon, bool printing)
 		{
+			PointF start = GetIntermediatePoint(polygon[0], polygon[polygon.Length - 1]);
+			PointF finish = GetIntermediatePoint(polygon[polygon.Length / 2 - 1], polygon[polygon.Length / 2]);
+			float thickness = PolygonUtilities.CalculateDistance(polygon[0], polygon[polygon.Length - 1]);
+			bool planning = printing || navigationServices == null || !navigationServices.GpsServices.IsDeviceOpen;
+
+			using (Font font = IndependentText.CreateFontToFitHeight(context.Graphics, FontSizing.ReadingFontFamily, FontStyle.Bold, thickness, "0"))
+			{
+				foreach (string text in GetRouteStatisticsStrings(leg, planning))
+				{
+					if (context.MeasureText(text, font).Width <= PolygonUtilities.CalculateDistance(start, finish))
+					{
+						// Turned a quarter from the leg's direction, the text runs along it.
+						IndependentText.DrawRotatedLabel(context, font, text, GetIntermediatePoint(start, finish),
+							PolygonUtilities.GetAngleBetween(start, finish) - 90, TextVAlign.Middle, PelroZoColorTable.RouteEdgeColor, true);
+						return;
+					}
+				}
+			}
 		}
 
 		IEnumerable<string> GetRouteStatisticsStrings(RhumbLineLeg leg, bool planning)
