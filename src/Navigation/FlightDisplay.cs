@@ -23,6 +23,7 @@ namespace Garvelix.PelroZo.Navigation
 		private AviationMapController mapController;
 		private MapControl map;
 		private StartButton startButton;
+		private SkdImageButton zoomInButton, zoomOutButton;
 		private StartMenu startMenu;
 		private WarningInterface warningInterface;
 		private Panel instrumentsPanel;
@@ -60,6 +61,13 @@ namespace Garvelix.PelroZo.Navigation
 			this.startButton.Click += new EventHandler(this.OnStartButtonClick);
 			this.Controls.Add(this.startButton);
 			this.startButton.BringToFront();
+
+			// Zoom buttons on the map, unless device.xml hides them.
+			if (!Program.HideZoomButtons)
+			{
+				this.zoomInButton = this.CreateMapButton("+", MapCommands.ZoomInFixed);
+				this.zoomOutButton = this.CreateMapButton("-", MapCommands.ZoomOutFixed);
+			}
 
 			this.CreateInstruments();
 			environment.Options.InstrumentOptions.OptionsChanged += new EventHandler(this.OnInstrumentOptionsChanged);
@@ -326,6 +334,12 @@ namespace Garvelix.PelroZo.Navigation
 
 			int buttonSize = SkdColorButton.MinimumButtonSize.Height;
 			this.startButton.Bounds = new Rectangle(viewBounds.X, viewBounds.Bottom - buttonSize, buttonSize, buttonSize);
+			// The zoom buttons stand in the map's lower right corner, zoom in above zoom out.
+			if (this.zoomInButton != null)
+			{
+				this.zoomInButton.Bounds = new Rectangle(viewBounds.Width - buttonSize, viewBounds.Height - 2 * buttonSize, buttonSize, buttonSize);
+				this.zoomOutButton.Bounds = new Rectangle(viewBounds.Width - buttonSize, viewBounds.Height - buttonSize, buttonSize, buttonSize);
+			}
 
 			MessageControl.LayoutMessageControls(this);
 		}
@@ -338,6 +352,30 @@ namespace Garvelix.PelroZo.Navigation
 		{
 			MenuLooper looper = new MenuLooper(this);
 			looper.StartPresentation(this.startMenu, this.startButton.PointToScreen(new Point(0, 0)));
+		}
+
+		#endregion
+
+		#region Map buttons
+
+		private SkdImageButton CreateMapButton(string text, MapCommands command)
+		{
+			SkdImageButton button = new SkdImageButton(text);
+			button.Tag = command;
+			button.Activate += new EventHandler(this.OnMapButtonActivate);
+			this.map.Controls.Add(button);
+			return button;
+		}
+
+		/// <summary>
+		/// The zoom buttons step the map through its fixed scales, as the zoom keys do.
+		/// </summary>
+		private void OnMapButtonActivate(object sender, EventArgs e)
+		{
+			if ((MapCommands)((Control)sender).Tag == MapCommands.ZoomInFixed)
+				PlanningShellFunctions.ZoomInFixed(this.map, this.mapController.MapFollower);
+			else
+				PlanningShellFunctions.ZoomOutFixed(this.map, this.mapController.MapFollower);
 		}
 
 		#endregion
