@@ -145,7 +145,7 @@ namespace Garvelix.PelroZo.Tests
         }
 
         // Flies the program's GPS simulator as frmMain does on an emulator: 2000 ft, 100 kt.
-        private static void Fly(ApplicationEnvironment environment, EarthPosition start, float heading)
+        internal static void Fly(ApplicationEnvironment environment, EarthPosition start, float heading)
         {
             GpsSimulator simulator = new GpsSimulator(environment.InFlightServices.OtherAircraftService, environment.DataManager.TerrainElevation,
                 environment.AtmosphericModelManager, start, 2000, 100, heading);

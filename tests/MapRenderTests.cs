@@ -18,9 +18,9 @@ namespace Garvelix.PelroZo.Tests
 {
     public class MapRenderTests
     {
-        static readonly EarthPosition Field = new EarthPosition(-1.0, 52.0);
+        internal static readonly EarthPosition Field = new EarthPosition(-1.0, 52.0);
 
-        static Aerodrome Aerodrome()
+        internal static Aerodrome Aerodrome()
         {
             return new Aerodrome("EGXX", null, "Testfield", Field, 300, AirfieldPrimaryTrafficType.Mixed, AirfieldOwnership.Civilian,
                 AirfieldAvailability.Public, null, null, null, null, null, null, null, null, null, null, null);
@@ -76,7 +76,7 @@ namespace Garvelix.PelroZo.Tests
         }
 
         // Pixels within the box that are (nearly) the colour.
-        static int Count(Bitmap bitmap, Rectangle box, Color color, int tolerance = 40)
+        internal static int Count(Bitmap bitmap, Rectangle box, Color color, int tolerance = 40)
         {
             int n = 0;
             box.Intersect(new Rectangle(Point.Empty, bitmap.Size));
@@ -132,7 +132,7 @@ namespace Garvelix.PelroZo.Tests
         }
 
         // The map on the flight screen, as the program opens it, centred on the test chart.
-        static MapControl ShowChart(ProgramStart program, double scale, params Entity[] entities)
+        internal static MapControl ShowChart(ProgramStart program, double scale, params Entity[] entities)
         {
             DataManager data = program.Environment.DataManager;
             data.WaypointManager.AerodromeManager.AddLooseItems(entities.OfType<Aerodrome>().ToArray());

@@ -24,9 +24,9 @@ namespace Garvelix.PelroZo.Tests
             public bool RunOnUIThread(PelroZoAction operation) { operation(); return true; }
         }
 
-        private static readonly IcaoEntity London = IcaoEntity.GetIcaoEntity("EGTT");
+        internal static readonly IcaoEntity London = IcaoEntity.GetIcaoEntity("EGTT");
 
-        private static Notam MakeNotam(string number, string code1, string code2, NotamScope2 scope, EarthPosition position, int radius,
+        internal static Notam MakeNotam(string number, string code1, string code2, NotamScope2 scope, EarthPosition position, int radius,
             DateTime from, DateTime to, string itemE)
         {
             return new Notam(London, code1, code2, NotamTraffic2.VFR | NotamTraffic2.IFR, NotamPurpose.OperationallySignificant, scope,

@@ -23,12 +23,12 @@ namespace Garvelix.PelroZo.Tests
     public class WeatherTests
     {
         // Reports are dated from the present, since the cache drops stale ones.
-        static readonly DateTime Observed = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, DateTime.UtcNow.Day,
+        internal static readonly DateTime Observed = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, DateTime.UtcNow.Day,
             DateTime.UtcNow.Hour, DateTime.UtcNow.Minute, 0, DateTimeKind.Utc).AddMinutes(-20);
         static readonly DateTime TafStart = Observed.Date.AddHours(Observed.Hour);
 
-        static string DateLine(DateTime time) { return time.ToString("yyyy/MM/dd HH:mm", CultureInfo.InvariantCulture) + "\r\n"; }
-        static string Group(DateTime time, string format) { return time.ToString(format, CultureInfo.InvariantCulture); }
+        internal static string DateLine(DateTime time) { return time.ToString("yyyy/MM/dd HH:mm", CultureInfo.InvariantCulture) + "\r\n"; }
+        internal static string Group(DateTime time, string format) { return time.ToString(format, CultureInfo.InvariantCulture); }
 
         static readonly string MetarCavok = "METAR EGLL " + Group(Observed, "ddHHmm") + "Z 24015G28KT 210V280 CAVOK 12/08 Q1013 TEMPO 4000 -SHRA";
         static readonly string MetarFog = "METAR EGCC " + Group(Observed, "ddHHmm") + "Z 27008KT 0600 R23R/0550V0800U FG VV002 03/03 Q1020 NOSIG";
@@ -39,7 +39,7 @@ namespace Garvelix.PelroZo.Tests
 
         // The sync package layout TafMetarPackage.Deserialize reads: signature, length, the null
         // lists, then date-lined METAR and TAF strings.
-        static byte[] Package(string[] metars, string[] tafs)
+        internal static byte[] Package(string[] metars, string[] tafs)
         {
             using (MemoryStream stream = new MemoryStream())
             {
@@ -69,7 +69,7 @@ namespace Garvelix.PelroZo.Tests
 
         // syncdata.skds as SyncUtilities.ReadSyncData reads it: magic, then sections of type,
         // length and payload.
-        static byte[] SyncData(int sectionType, byte[] payload)
+        internal static byte[] SyncData(int sectionType, byte[] payload)
         {
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
