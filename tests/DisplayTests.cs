@@ -218,6 +218,42 @@ namespace Garvelix.PelroZo.Tests
             }
         }
 
+        // With device.xml allowing simulation the Flight menu offers Simulator, which asks first
+        // and on Yes flies the simulator; without it the menu has no such item.
+        [Fact]
+        public void SimulatorItemStartsTheSimulatorOnlyWhereAllowed()
+        {
+            bool allowed = Program.AllowSimulation;
+            try
+            {
+                Program.AllowSimulation = false;
+                using (ProgramStart program = new ProgramStart())
+                    Assert.DoesNotContain(Item(StartMenu(program), "Flight").SubItems, i => i.Text == "Simulator");
+
+                Program.AllowSimulation = true;
+                UserInterfaceServices.Instance = new UserInterfaceServices();
+                using (ProgramStart program = new ProgramStart())
+                using (Timer answer = new Timer())
+                {
+                    answer.Interval = 20;
+                    answer.Tick += delegate
+                    {
+                        foreach (Form question in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                            question.Controls.OfType<Button>().Single(b => b.Text.Replace("&", "") == "Yes").PerformClick();
+                    };
+                    answer.Start();
+
+                    Item(StartMenu(program), "Flight", "Simulator").PerformActivate();
+
+                    Assert.IsType<GpsSimulator>(program.Environment.InFlightServices.GpsServices.GpsProvider);
+                }
+            }
+            finally
+            {
+                Program.AllowSimulation = allowed;
+            }
+        }
+
         // Orientation and Follow Position set the aircraft display options, and the menu ticks the
         // one in force.
         [Fact]

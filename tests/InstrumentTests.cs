@@ -1,10 +1,14 @@
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Garvelix.Mapping;
+using Garvelix.PelroZo.Drawing;
+using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Navigation.Instruments;
+using Garvelix.PelroZo.UI;
 using Xunit;
 
 namespace Garvelix.PelroZo.Tests
@@ -17,6 +21,66 @@ namespace Garvelix.PelroZo.Tests
             MouseEventArgs press = new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0);
             foreach (string step in new[] { "OnMouseDown", "OnMouseUp" })
                 typeof(InstrumentHostControl).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host, new object[] { press });
+        }
+
+        // In the instruments view the status tile (and the direction indicator beside it) gets
+        // room, and a tap on the status tile opens the Messages window.
+        [Fact]
+        public void StatusTileHasRoomAndItsTapOpensMessages()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                program.Form.FlightDisplay.AnimateViewTransition();
+                List<InstrumentHostControl> hosts = (List<InstrumentHostControl>)typeof(FlightDisplay)
+                    .GetField("instrumentHosts", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form.FlightDisplay);
+                InstrumentHostControl status = hosts.Single(h => h.Instrument is StatusInstrument);
+                InstrumentHostControl hsi = hosts.Single(h => h.Instrument is HsiInstrument);
+                foreach (InstrumentHostControl host in new[] { status, hsi })
+                    Assert.True(host.Visible && host.Width > 20 && host.Height > 20 && host.Parent.ClientRectangle.Contains(host.Bounds));
+
+                ScaledUIControl shown = null;
+                using (Timer closer = new Timer())
+                {
+                    closer.Interval = 20;
+                    closer.Tick += delegate
+                    {
+                        ScaledUIDialog dialog = Application.OpenForms.OfType<ScaledUIDialog>().FirstOrDefault(f => f.Visible);
+                        if (dialog != null && shown == null)
+                        {
+                            shown = dialog.Controls.OfType<ScaledUIControl>().Single();
+                            shown.Close();
+                        }
+                    };
+                    closer.Start();
+                    Tap(status);
+                }
+                Assert.IsType<MessagesWindow>(shown);
+            }
+        }
+
+        // The side view of the features ahead draws its "no data" cross once the GPS has closed.
+        [Fact]
+        public void ProfileViewShowsNoDataAfterTheGpsCloses()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                program.Form.FlightDisplay.AnimateViewTransition();
+                Control profile = (Control)typeof(FlightDisplay).GetField("approachingFeatures", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form.FlightDisplay);
+                PropertyInfo results = typeof(OrthographicRouteBase).GetProperty("Results", BindingFlags.NonPublic | BindingFlags.Instance);
+                WarningTests.StartSimulator(program.Environment, 120, 90);
+                Assert.True(program.Until(() => results.GetValue(profile, null) != null, 10));
+
+                program.Environment.InFlightServices.GpsServices.CloseDevice();
+
+                Assert.True(program.Until(() => results.GetValue(profile, null) == null, 10));
+                using (Bitmap bitmap = new Bitmap(profile.ClientSize.Width, profile.ClientSize.Height))
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                {
+                    profile.GetType().GetMethod("Paint", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(profile, new object[] { new DrawingContext(graphics, bitmap) });
+                    // The cross's two strokes meet, white on red, in the middle.
+                    Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(bitmap.Width / 2, bitmap.Height / 2).ToArgb());
+                }
+            }
         }
 
         // The flight display's instrument tiles show the navigation data they are given, and a

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.IO;
@@ -11,6 +12,7 @@ using Garvelix.PelroZo.Analysis;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
 using Garvelix.PelroZo.Navigation;
+using Garvelix.PelroZo.Properties;
 using Xunit;
 
 namespace Garvelix.PelroZo.Tests
@@ -95,6 +97,42 @@ namespace Garvelix.PelroZo.Tests
             }
         }
 
+        // With a fix but no waypoint within reach the report gives the position itself, not the
+        // notice that a position is needed.
+        [Fact]
+        public void PositionReportFarFromEveryPointGivesThePosition()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                GpsTests.OpenSerial(program, GpsTests.Rmc);
+                Assert.True(program.Until(() => program.Environment.NavigationData.Position != EarthPosition.Unknown, 5));
+
+                program.Form.PositionReport();
+
+                Alert report = program.Environment.InFlightServices.WarningService.CurrentAlert;
+                Assert.Equal("Position Report", report.Header);
+                Assert.StartsWith(FormattingOptions.Default.FormatPosition(program.Environment.NavigationData.Position), report.Detail);
+            }
+        }
+
+        // An alert (the position report's notice without a fix) shows over the flight display
+        // and goes when it runs out.
+        [Fact]
+        public void AlertShowsOverTheDisplayUntilItRunsOut()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                FlightDisplay display = program.Form.FlightDisplay;
+
+                program.Form.PositionReport();
+
+                MessageControl shown = display.Controls.OfType<MessageControl>().Single();
+                Assert.Equal(LanguageStrings.NoticePositionRequired, typeof(MessageControl).GetField("message", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shown));
+                Assert.True(shown.Visible && shown.Width > 0 && shown.Height > 0);
+                Assert.True(program.Until(() => !display.Controls.OfType<MessageControl>().Any(), 8));
+            }
+        }
+
         // A one-minute reminder set through the timer service alerts with its text once its minute
         // has been counted.
         [Fact]
@@ -117,7 +155,7 @@ namespace Garvelix.PelroZo.Tests
         }
 
         // The simulator as frmMain starts it on the emulator (at its speed and heading unless given).
-        private static GpsSimulator StartSimulator(ApplicationEnvironment environment, float speed, float heading = 10)
+        internal static GpsSimulator StartSimulator(ApplicationEnvironment environment, float speed, float heading = 10)
         {
             GpsSimulator simulator = new GpsSimulator(environment.InFlightServices.OtherAircraftService, environment.DataManager.TerrainElevation, environment.AtmosphericModelManager, Home, 1700, speed, heading);
             simulator.Aircraft.Start();

@@ -25,6 +25,8 @@ namespace Garvelix.PelroZo.Navigation
 		private StartButton startButton;
 		private StartMenu startMenu;
 		private WarningInterface warningInterface;
+		private MessageControl alertMessage;
+		private Timer alertFlashTimer;
 		private Panel instrumentsPanel;
 		private List<InstrumentHostControl> instrumentHosts = new List<InstrumentHostControl>();
 		private ApproachingFeaturesOrthographicRoute approachingFeatures;
@@ -54,6 +56,11 @@ namespace Garvelix.PelroZo.Navigation
 			this.warningInterface = new WarningInterface(this, environment.InFlightServices.WarningService, environment.InFlightServices.NavigationData);
 			this.warningInterface.MeasureNeeded += new EventHandler(this.OnWarningMeasureNeeded);
 			this.Controls.Add(this.warningInterface);
+
+			this.alertFlashTimer = new Timer();
+			this.alertFlashTimer.Interval = 500;
+			this.alertFlashTimer.Tick += new EventHandler(this.OnAlertFlashTimerTick);
+			environment.InFlightServices.WarningService.AlertActivated += new EventHandler<AlertEventArgs>(this.OnAlertActivated);
 
 			this.startMenu = new StartMenu(environment);
 			this.startButton = new StartButton();
@@ -161,14 +168,41 @@ namespace Garvelix.PelroZo.Navigation
 		}
 
 		/// <summary>
-		/// Shows a message over the display in the given colours until it is tapped.
+		/// Shows a message over the display in the given colours until it is tapped, and returns it.
 		/// </summary>
-		public void ShowDismissableMessage(string header, string message, Color backgroundColor, Color foregroundColor)
+		public MessageControl ShowDismissableMessage(string header, string message, Color backgroundColor, Color foregroundColor)
 		{
 			MessageControl messageControl = new MessageControl(header, message, backgroundColor, foregroundColor);
 			this.Controls.Add(messageControl);
 			messageControl.BringToFront();
 			MessageControl.LayoutMessageControls(this);
+			return messageControl;
+		}
+
+		/// <summary>
+		/// Shows the warning service's current alert as a message over the display until the
+		/// service moves on to the next alert or lets it run out; a flashing alert blinks. An
+		/// alert of one text has it as the message, under no heading.
+		/// </summary>
+		private void OnAlertActivated(object sender, AlertEventArgs e)
+		{
+			this.alertFlashTimer.Enabled = false;
+			if (this.alertMessage != null)
+				this.alertMessage.Dispose();
+			this.alertMessage = null;
+
+			if (e.Alert != null)
+			{
+				this.alertMessage = this.ShowDismissableMessage(e.Alert.Header ?? string.Empty, e.Alert.Detail, Color.DeepSkyBlue, Color.White);
+				this.alertFlashTimer.Enabled = e.Alert.Flash;
+			}
+		}
+
+		private void OnAlertFlashTimerTick(object sender, EventArgs e)
+		{
+			// A message tapped away stays gone.
+			if (!this.alertMessage.IsDisposed)
+				this.alertMessage.Visible = !this.alertMessage.Visible;
 		}
 
 		#endregion
@@ -347,6 +381,8 @@ namespace Garvelix.PelroZo.Navigation
 			if (disposing)
 			{
 				this.environment.Options.InstrumentOptions.OptionsChanged -= new EventHandler(this.OnInstrumentOptionsChanged);
+				this.environment.InFlightServices.WarningService.AlertActivated -= new EventHandler<AlertEventArgs>(this.OnAlertActivated);
+				this.alertFlashTimer.Dispose();
 				this.DisposeInstruments();
 			}
 			base.Dispose(disposing);

@@ -23,7 +23,13 @@ namespace Garvelix.PelroZo.Navigation
     #region Constructors (1)
 
     private InFlightParameters()
-    { }
+    {
+      Heading = float.NaN;
+      Speed = float.NaN;
+      Altitude = float.NaN;
+      VerticalSpeed = float.NaN;
+      Position = EarthPosition.Unknown;
+    }
 
     public InFlightParameters(float heading, float speed, float altitude, float verticalSpeed, EarthPosition position,
         RhumbLine[] routes, IEnumerable<AirspaceEntity> airspace, DataManager dataManager, GetAltitudeDelegate getAltitude)

@@ -79,6 +79,13 @@ namespace Garvelix.PelroZo.Navigation
             menuFlight.SubItems.Add(new MenuItem("Notepad"));
             menuFlight.SubItems[menuFlight.SubItems.Count - 1].Activate += OnFlightNotepad;
 
+            // The simulator is offered only where device.xml allows simulation.
+            if (Program.AllowSimulation)
+            {
+                menuFlight.SubItems.Add(new MenuItem("Simulator"));
+                menuFlight.SubItems[menuFlight.SubItems.Count - 1].Activate += OnFlightSimulator;
+            }
+
             menuFlight.BeforePopup += OnFlightBeforePopup;
             this.SubItems.Add(menuFlight);
 
@@ -252,6 +259,11 @@ namespace Garvelix.PelroZo.Navigation
             {
                 window.ShowDialog(environment.Interface);
             }
+        }
+
+        private void OnFlightSimulator(object sender, EventArgs e)
+        {
+            PlanningShellFunctions.LaunchSimulator(environment.Trip, environment.DataManager, environment.AtmosphericModelManager, environment.InFlightServices);
         }
 
         private void OnFlightTimers(object sender, EventArgs e)

@@ -664,18 +664,22 @@ namespace Garvelix.PelroZo.Navigation
 		}
 
 		/// <summary>
-		/// Alerts where the aircraft is, against the nearest waypoint, with its altitude.
+		/// Alerts where the aircraft is, against the nearest waypoint (or, with none in range, as
+		/// a plain position), with its altitude.
 		/// </summary>
 		public void ProducePositionReport(WaypointManager waypointManager, MappingOptions mappingOptions)
 		{
-			string position = PositionInstrument.GetFriendlyPosition(navigationData.Position, waypointManager,
-				mappingOptions.CurrentMappingOptions.EntityLabelling, mappingOptions.Features == ChartFeatures.Ifr,
-				mappingOptions.CurrentMappingOptions.ShowInstrumentReportingPoints);
-			if (position == null)
+			if (navigationData.Position == EarthPosition.Unknown)
 			{
 				AddAlert(new Alert(LanguageStrings.NoticePositionRequired, PelroZoSound.Information));
 				return;
 			}
+
+			string position = PositionInstrument.GetFriendlyPosition(navigationData.Position, waypointManager,
+				mappingOptions.CurrentMappingOptions.EntityLabelling, mappingOptions.Features == ChartFeatures.Ifr,
+				mappingOptions.CurrentMappingOptions.ShowInstrumentReportingPoints);
+			if (position == null)
+				position = FormattingOptions.Default.FormatPosition(navigationData.Position);
 
 			if (!float.IsNaN(navigationData.Altitude))
 				position += ", " + FormattingOptions.Default.FormatVerticalDistance(navigationData.Altitude, true);

@@ -124,6 +124,19 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 
 		#region Drawing
 
+		/// <summary>
+		/// A square in which the rose's numerals, fitted to "88" over 7% of its width, come out at
+		/// the heading font's size.
+		/// </summary>
+		public override Size GetRequiredSize(Graphics graphics)
+		{
+			using (Font headingFont = options.CreateHeadingFont())
+			{
+				int size = (int)Math.Ceiling(IndependentText.MeasureText(graphics, "88", headingFont).Width / 0.07f);
+				return new Size(size, size);
+			}
+		}
+
 		protected override void DrawBackground(DrawingContext context, Rectangle bounds)
 		{
 			// Bitmaps are not rescaled; any change of size disposes the old one and renders a new

@@ -204,6 +204,23 @@ namespace Garvelix.PelroZo.Navigation.Instruments {
       get { return Color.FromArgb(175, 0, 175); }
     }
     /// <summary>
+    /// Measures the instrument as DrawForeground lays it out: the time in the heading font, then
+    /// the GPS and battery icons side by side, each a data line high, inside the border and
+    /// padding.
+    /// </summary>
+    public override Size GetRequiredSize(Graphics graphics) {
+      using (Font timeFont = options.CreateHeadingFont()) {
+        using (Font dataFont = options.CreateDataFont()) {
+          Size timeSize = IndependentText.MeasureText(graphics, FormattingOptions.Default.FormatTime(DateTime.Now), timeFont);
+          int iconSize = IndependentText.MeasureText(graphics, "0", dataFont).Height;
+          int padding = ScaledRendering.ScaleInt(options.TopBottomPadding);
+
+          return new Size(Math.Max(timeSize.Width, iconSize * 2) + 2 + ScaledRendering.ScaleInt(options.LeftRightPadding) * 2,
+                          timeSize.Height + padding + iconSize + 2 + padding * 2);
+        }
+      }
+    }
+    /// <summary>
     /// Draws the instrument background.
     /// </summary>
     protected override void DrawBackground(DrawingContext context, Rectangle bounds) { 
