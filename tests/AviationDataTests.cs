@@ -154,7 +154,8 @@ namespace Garvelix.PelroZo.Tests
         // Charts, from the program's start with the charts in the program folder's Data and the
         // last map position in South's FIR: South loads once; in Load/Unload Charts, Load brings
         // North in once and Unload takes it out; a chart produced after the licence's data
-        // eligibility date is refused with a message. The main window's queue drains each time.
+        // eligibility date is refused with a message; a fix in North's FIR then swaps South for
+        // North. The main window's queue drains each time.
         [Fact]
         public void ChartsLoadOnceFromTheStartAndTheChartWindowLoadsAndUnloadsAnother()
         {
@@ -224,6 +225,12 @@ namespace Garvelix.PelroZo.Tests
                     Assert.Equal(new[] { "South" }, data.GetPackages().Select(p => p.Headers.Name));
                     Assert.Contains(program.Environment.MessageLog.GetMessagesSynchronized(), m => m.Text == "The file \"later.skydata\" cannot be loaded because your license does not cover this chart.");
                     Assert.True(program.Until(settled, 10));
+
+                    // A fix in North's FIR brings North in and takes South out.
+                    program.Environment.InFlightServices.NavigationData.Position = new EarthPosition(-3.37, 55.95);
+                    Assert.True(program.Until(() => data.GetPackages().Any(p => p.Headers.Name == "North") && settled(), 30));
+                    Assert.Equal(new[] { "North" }, data.GetPackages().Select(p => p.Headers.Name));
+                    Assert.Equal(new[] { "EGPH" }, aerodromes());
                 }
             }
             finally
