@@ -10,7 +10,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Windows.Forms;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Loaders;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Briefing;
@@ -24,14 +23,6 @@ namespace Garvelix.PelroZo.Tests
 {
     public class AirfieldTests
     {
-        private class Host : IDataManagerHost
-        {
-            public bool CanLoadData(MessageLog messageLog, SkyDataPackedFile file) { return true; }
-            public bool CanLoadChart(MessageLog messageLog, SkyDataHeaders headers) { return true; }
-            public void EnqueueOperation(PelroZoAction operation, bool immediate) { operation(); }
-            public bool RunOnUIThread(PelroZoAction operation) { operation(); return true; }
-        }
-
         private static readonly EarthPosition Field = new EarthPosition(-1.0, 52.0);
 
         private static Runway MakeRunway(string baseEnd, string farEnd, double bearing)
@@ -85,14 +76,17 @@ namespace Garvelix.PelroZo.Tests
         [Fact]
         public void StaticInfoPageDrawsTheRunwayTable()
         {
-            DataManager dataManager = new DataManager(new Host(), new MessageLog(), ".", ".", ".");
-            int pagesWithout, pagesWith;
-            int without = RenderInk(dataManager, MakeAerodrome(null, null), out pagesWithout);
-            int with = RenderInk(dataManager, MakeAerodrome(new[] { MakeRunway("09", "27", 90), MakeRunway("03", "21", 30) }, null), out pagesWith);
+            using (ProgramStart program = new ProgramStart())
+            {
+                DataManager dataManager = program.Environment.DataManager;
+                int pagesWithout, pagesWith;
+                int without = RenderInk(dataManager, MakeAerodrome(null, null), out pagesWithout);
+                int with = RenderInk(dataManager, MakeAerodrome(new[] { MakeRunway("09", "27", 90), MakeRunway("03", "21", 30) }, null), out pagesWith);
 
-            Assert.Equal(1, pagesWith);
-            Assert.True(without > 0);
-            Assert.True(with > without * 1.1, with + " vs " + without);
+                Assert.Equal(1, pagesWith);
+                Assert.True(without > 0);
+                Assert.True(with > without * 1.1, with + " vs " + without);
+            }
         }
 
         // GlideSafe: with no wind and flat terrain (no terrain data, so sea level), the glide from

@@ -6,7 +6,6 @@ using System.IO;
 using System.Text;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
 using Garvelix.Mapping;
@@ -19,15 +18,6 @@ namespace Garvelix.PelroZo.Tests
 {
     public class AviationDataTests : IDisposable
     {
-        // A host that runs queued work at once and lets every chart and file load.
-        private class Host : IDataManagerHost
-        {
-            public bool CanLoadData(MessageLog messageLog, SkyDataPackedFile file) { return true; }
-            public bool CanLoadChart(MessageLog messageLog, SkyDataHeaders headers) { return true; }
-            public void EnqueueOperation(PelroZoAction operation, bool immediate) { operation(); }
-            public bool RunOnUIThread(PelroZoAction operation) { operation(); return true; }
-        }
-
         private readonly string folder = Path.Combine(Path.GetTempPath(), "avdata-" + Guid.NewGuid().ToString("N"));
 
         public AviationDataTests()
@@ -43,7 +33,7 @@ namespace Garvelix.PelroZo.Tests
 
         // Chart files in the documented format (README, "Chart file format"): header, then
         // name, length and bytes of each packed file.
-        private static void WriteChart(string path, string name, DateTime validFrom, DateTime validTo, DateTime produced,
+        internal static void WriteChart(string path, string name, DateTime validFrom, DateTime validTo, DateTime produced,
             params KeyValuePair<string, byte[]>[] files)
         {
             using (BinaryWriter writer = new BinaryWriter(File.Create(path), Encoding.UTF8))
@@ -63,7 +53,7 @@ namespace Garvelix.PelroZo.Tests
             }
         }
 
-        private static KeyValuePair<string, byte[]> Packed(string name, bool brotli, Action<BinaryWriter> write)
+        internal static KeyValuePair<string, byte[]> Packed(string name, bool brotli, Action<BinaryWriter> write)
         {
             MemoryStream ms = new MemoryStream();
             using (BinaryWriter writer = new BinaryWriter(ms, Encoding.UTF8))
@@ -111,16 +101,6 @@ namespace Garvelix.PelroZo.Tests
             }
         }
 
-        private static void LoadInitially(DataManager dataManager)
-        {
-            using (ManualResetEvent finished = new ManualResetEvent(false))
-            {
-                dataManager.BackgroundLoadingStatusChanged += delegate { if (!dataManager.IsBackgroundLoading) finished.Set(); };
-                dataManager.PerformInitialChartLoad();
-                Assert.True(finished.WaitOne(20000), "initial load did not finish");
-            }
-        }
-
         // The environment as the program builds it (with the test's licences), its data folder
         // (PELROZO_DATA) in the test's folder.
         private ApplicationEnvironment StartEnvironment()
@@ -158,8 +138,7 @@ namespace Garvelix.PelroZo.Tests
         [Fact]
         public void ChartsLoadOnceFromTheStartAndTheChartWindowLoadsAndUnloadsAnother()
         {
-            string charts = Path.Combine(Path.GetDirectoryName(typeof(ApplicationEnvironment).Assembly.Location), "Data");
-            Directory.CreateDirectory(charts);
+            string charts = ProgramStart.NewChartsFolder();
             DateTime from = DateTime.UtcNow.Date.AddDays(-1), to = from.AddDays(28);
             WriteChart(Path.Combine(charts, "south.skydata"), "South", from, to, from.AddDays(-7),
                 Packed("south.chartairspace", true, w => { w.Write(1); WriteAirspace(w, "EGTT", 50.0, -2.0, 51.0, 0.0); }),
@@ -170,65 +149,58 @@ namespace Garvelix.PelroZo.Tests
             WriteChart(Path.Combine(charts, "later.skydata"), "Later", from, to, DateTime.UtcNow.AddYears(2),
                 Packed("later.chartairspace", true, w => { w.Write(1); WriteAirspace(w, "LFRR", 45.0, -6.0, 48.0, 0.0); }));
             File.WriteAllText(ProgramStart.SettingsFile, "[LastDisplayOptions]\nLastMapCentrePosition=50.5 -1\n");
-            try
+            using (ProgramStart program = new ProgramStart(charts))
             {
-                using (ProgramStart program = new ProgramStart(charts))
+                DataManager data = program.Environment.DataManager;
+                ChartManager chartManager = program.Environment.ChartManager;
+                IList queue = (IList)typeof(frmMain).GetField("pendingOperations", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form);
+                FieldInfo busy = typeof(ChartManager).GetField("weBusy", BindingFlags.NonPublic | BindingFlags.Instance);
+                Func<bool> settled = () => queue.Count == 0 && !data.IsBackgroundLoading && !(bool)busy.GetValue(chartManager);
+                Func<string[]> aerodromes = () => data.WaypointManager.AerodromeManager.Select(a => a.Identifier).OrderBy(i => i).ToArray();
+
+                Assert.True(chartManager.AutoChartLoadingAvailable);
+                Assert.True(program.Until(() => data.GetPackages().Length > 0 && settled(), 30));
+                Assert.Equal(new[] { "South" }, data.GetPackages().Select(p => p.Headers.Name));
+                Assert.Equal(new[] { "EGHH", "EGHI" }, aerodromes());
+
+                string[] withNorth = null, afterUnload = null, packagesWithNorth = null;
+                using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
                 {
-                    DataManager data = program.Environment.DataManager;
-                    ChartManager chartManager = program.Environment.ChartManager;
-                    IList queue = (IList)typeof(frmMain).GetField("pendingOperations", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form);
-                    FieldInfo busy = typeof(ChartManager).GetField("weBusy", BindingFlags.NonPublic | BindingFlags.Instance);
-                    Func<bool> settled = () => queue.Count == 0 && !data.IsBackgroundLoading && !(bool)busy.GetValue(chartManager);
-                    Func<string[]> aerodromes = () => data.WaypointManager.AerodromeManager.Select(a => a.Identifier).OrderBy(i => i).ToArray();
-
-                    Assert.True(chartManager.AutoChartLoadingAvailable);
-                    Assert.True(program.Until(() => data.GetPackages().Length > 0 && settled(), 30));
-                    Assert.Equal(new[] { "South" }, data.GetPackages().Select(p => p.Headers.Name));
-                    Assert.Equal(new[] { "EGHH", "EGHI" }, aerodromes());
-
-                    string[] withNorth = null, afterUnload = null, packagesWithNorth = null;
-                    using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+                    int step = 0;
+                    timer.Interval = 50;
+                    timer.Tick += delegate
                     {
-                        int step = 0;
-                        timer.Interval = 50;
-                        timer.Tick += delegate
+                        ChartManagerWindow window = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().SelectMany(f => f.Controls.OfType<ChartManagerWindow>()).SingleOrDefault();
+                        if (window == null || !settled())
+                            return;
+                        SimpleList list = window.Controls.OfType<SimpleList>().Single();
+                        if (step == 0)
+                            TapChartButton(list, "North");
+                        else if (step == 1)
                         {
-                            ChartManagerWindow window = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().SelectMany(f => f.Controls.OfType<ChartManagerWindow>()).SingleOrDefault();
-                            if (window == null || !settled())
-                                return;
-                            SimpleList list = window.Controls.OfType<SimpleList>().Single();
-                            if (step == 0)
-                                TapChartButton(list, "North");
-                            else if (step == 1)
-                            {
-                                withNorth = aerodromes();
-                                packagesWithNorth = data.GetPackages().Select(p => p.Headers.Name).ToArray();
-                                TapChartButton(list, "North");
-                            }
-                            else if (step == 2)
-                            {
-                                afterUnload = aerodromes();
-                                TapChartButton(list, "Later");
-                            }
-                            else
-                                window.Close();
-                            step++;
-                        };
-                        timer.Start();
-                        HostTests.StartMenuItem(program, LanguageStrings.MenuChart, "Load/Unload Charts").PerformActivate();
-                    }
-
-                    Assert.Equal(new[] { "South", "North" }, packagesWithNorth);
-                    Assert.Equal(new[] { "EGHH", "EGHI", "EGPH" }, withNorth);
-                    Assert.Equal(new[] { "EGHH", "EGHI" }, afterUnload);
-                    Assert.Equal(new[] { "South" }, data.GetPackages().Select(p => p.Headers.Name));
-                    Assert.Contains(program.Environment.MessageLog.GetMessagesSynchronized(), m => m.Text == "The file \"later.skydata\" cannot be loaded because your license does not cover this chart.");
-                    Assert.True(program.Until(settled, 10));
+                            withNorth = aerodromes();
+                            packagesWithNorth = data.GetPackages().Select(p => p.Headers.Name).ToArray();
+                            TapChartButton(list, "North");
+                        }
+                        else if (step == 2)
+                        {
+                            afterUnload = aerodromes();
+                            TapChartButton(list, "Later");
+                        }
+                        else
+                            window.Close();
+                        step++;
+                    };
+                    timer.Start();
+                    HostTests.StartMenuItem(program, LanguageStrings.MenuChart, "Load/Unload Charts").PerformActivate();
                 }
-            }
-            finally
-            {
-                Directory.Delete(charts, true);
+
+                Assert.Equal(new[] { "South", "North" }, packagesWithNorth);
+                Assert.Equal(new[] { "EGHH", "EGHI", "EGPH" }, withNorth);
+                Assert.Equal(new[] { "EGHH", "EGHI" }, afterUnload);
+                Assert.Equal(new[] { "South" }, data.GetPackages().Select(p => p.Headers.Name));
+                Assert.Contains(program.Environment.MessageLog.GetMessagesSynchronized(), m => m.Text == "The file \"later.skydata\" cannot be loaded because your license does not cover this chart.");
+                Assert.True(program.Until(settled, 10));
             }
         }
 
@@ -237,15 +209,13 @@ namespace Garvelix.PelroZo.Tests
         [Fact]
         public void WaypointFinderFindsAnAerodromeByIdentifier()
         {
-            string chart = Path.Combine(folder, "south.skydata");
-            WriteChart(chart, "South", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(27), DateTime.UtcNow.AddDays(-2),
+            string charts = ProgramStart.NewChartsFolder();
+            WriteChart(Path.Combine(charts, "south.skydata"), "South", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(27), DateTime.UtcNow.AddDays(-2),
                 Packed("south.aerodromes", true, w => { w.Write(2); WriteAerodrome(w, "EGHH", "Bournemouth", 50.78, -1.84); WriteAerodrome(w, "EGHI", "Southampton", 50.95, -1.36); }));
-            DataManager dataManager = new DataManager(new Host(), new MessageLog(), folder, folder, Path.Combine(folder, "custom"));
-            using (Stream stream = File.OpenRead(chart))
-                dataManager.LoadChart(SkyDataManager.GetLatestCharts(new[] { chart }).Single(), stream, false, true);
-
-            using (WaypointFinder finder = new WaypointFinder(dataManager.WaypointManager, new PostCodeSearch(folder)))
+            using (ProgramStart program = new ProgramStart(charts))
+            using (WaypointFinder finder = new WaypointFinder(program.Environment.DataManager.WaypointManager, program.Environment.PostCodeSearch))
             {
+                Assert.True(program.Until(() => program.Environment.DataManager.WaypointManager.AerodromeManager.Count() == 2, 10));
                 finder.SearchText = "egHH";
                 typeof(WaypointFinder).GetMethod("tmrSearch_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(finder, new object[] { null, EventArgs.Empty });
                 SimpleList list = finder.Controls.OfType<SimpleList>().Single();
@@ -277,27 +247,37 @@ namespace Garvelix.PelroZo.Tests
             Assert.Equal(new EarthPosition(-0.25, 51.5), waypoint.Position);
         }
 
+        // Airspace culling: the cache over the program's terrain, made before the program's first
+        // load reads the chart's terrain file, asks for a redraw when the terrain arrives and
+        // takes the highest terrain in the grid cells the chart's airspace covers.
         [Fact]
         public void AirspaceCullingCacheTakesTheHighestTerrainUnderAnAirspaceFromTheTerrainFile()
         {
-            WriteChart(Path.Combine(folder, "south.skydata"), "South", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(27), DateTime.UtcNow.AddDays(-2),
+            string charts = ProgramStart.NewChartsFolder();
+            WriteChart(Path.Combine(charts, "south.skydata"), "South", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(27), DateTime.UtcNow.AddDays(-2),
                 Packed("south.chartairspace", true, w => { w.Write(1); WriteAirspace(w, "EGXX", 50.05, -0.95, 50.25, -0.75); }));
             short[,] heights = new short[6, 6];
             heights[1, 1] = 400;   // 50.1N 0.9W, under the airspace
             heights[2, 3] = 1200;  // 50.2N 0.7W, in the grid cell its north-east corner cuts
             heights[5, 5] = 3000;  // 50.5N 0.5W, well away from it
-            WriteTerrain(Path.Combine(folder, "south.terrain"), heights);
+            WriteTerrain(Path.Combine(charts, "south.terrain"), heights);
+            File.WriteAllText(ProgramStart.SettingsFile, "[LastDisplayOptions]\nLastMapCentrePosition=50.15 -0.85\n");
 
-            DataManager dataManager = new DataManager(new Host(), new MessageLog(), folder, folder, Path.Combine(folder, "custom"));
-            AirspaceTerrainElevationCache cache = new AirspaceTerrainElevationCache(dataManager.TerrainElevation);
+            AirspaceTerrainElevationCache cache = null;
             bool redrawNeeded = false;
-            cache.RedrawNeeded += delegate { redrawNeeded = true; };
+            using (ProgramStart program = new ProgramStart(charts, environment =>
+            {
+                cache = new AirspaceTerrainElevationCache(environment.DataManager.TerrainElevation);
+                cache.RedrawNeeded += delegate { redrawNeeded = true; };
+            }))
+            {
+                DataManager dataManager = program.Environment.DataManager;
+                Assert.True(program.Until(() => dataManager.AirspaceManager.Any(), 20));
 
-            LoadInitially(dataManager);
-
-            AirspaceEntity airspace = Assert.Single(dataManager.AirspaceManager);
-            Assert.True(redrawNeeded);
-            Assert.Equal(1200, cache.GetMaximumTerrainElevationUnderAirspace(airspace));
+                AirspaceEntity airspace = Assert.Single(dataManager.AirspaceManager);
+                Assert.True(redrawNeeded);
+                Assert.Equal(1200, cache.GetMaximumTerrainElevationUnderAirspace(airspace));
+            }
         }
     }
 }

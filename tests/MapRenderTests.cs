@@ -2,10 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Loaders;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Drawing;
 using Garvelix.PelroZo.Mapping;
@@ -33,48 +31,6 @@ namespace Garvelix.PelroZo.Tests
                 new VerticalGeometry(VerticalPosition.Surface, VerticalPosition.FlightLevel(50)), null, string.Empty);
         }
 
-        // The map as AviationMapController builds it: an asynchronous MapControl drawing the data
-        // manager's entities through an AviationMapRenderer. The chart's bitmap once drawn.
-        static Bitmap Render(DataManager data, MappingOptions options, EarthPosition centre, double scale, out MercatorProjection projection)
-        {
-            using (Form form = new Form { ClientSize = new Size(400, 300) })
-            using (MapControl map = new MapControl(true) { Dock = DockStyle.Fill })
-            {
-                map.MapData = data.MapData;
-                AviationMapRenderer renderer = new AviationMapRenderer(map.Renderer, data, new Host(), options, new NotamMappingOptions());
-                form.Controls.Add(map);
-                form.Show();
-                map.Projection.Scale = scale;
-                map.Projection.CentrePoint = centre;
-                DateTime end = DateTime.UtcNow.AddSeconds(10);
-                while ((map.PrimaryMap == null || map.PrimaryMap.Job.Projection.Scale != map.Projection.Scale) && DateTime.UtcNow < end)
-                {
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(10);
-                }
-                renderer.Dispose();
-                projection = map.PrimaryMap.Job.Projection;
-                return new Bitmap(map.PrimaryMap.Layer);
-            }
-        }
-
-        // A chart (README, "Chart file format") of one Brotli packed file, loaded as ChartManager loads charts.
-        static void LoadChart(DataManager data, string file, Action<BinaryWriter> write)
-        {
-            MemoryStream records = new MemoryStream();
-            using (BinaryWriter w = new BinaryWriter(records, Encoding.UTF8))
-                write(w);
-            byte[] packed = records.ToArray();
-            packed = BrotliSharpLib.Brotli.CompressBuffer(packed, 0, packed.Length, 5, 22, null);
-            MemoryStream chart = new MemoryStream();
-            BinaryWriter writer = new BinaryWriter(chart, Encoding.UTF8);
-            writer.Write(Encoding.ASCII.GetBytes("SKYD")); writer.Write(7); writer.Write("Test");
-            writer.Write(0L); writer.Write(DateTime.MaxValue.Ticks); writer.Write(0L);
-            writer.Write(file); writer.Write(packed.Length); writer.Write(packed);
-            chart.Position = 0;
-            data.LoadChart(SkyDataManager.ReadHeadersOrNullFromStream("test.skydata", chart), chart, true, true);
-        }
-
         // Pixels within the box that are (nearly) the colour.
         internal static int Count(Bitmap bitmap, Rectangle box, Color color, int tolerance = 40)
         {
@@ -95,34 +51,37 @@ namespace Garvelix.PelroZo.Tests
         [InlineData(ChartStyle.UKCaa)]
         public void ChartDrawsTheAerodromeLabelAndAirspaceOutlineInTheStylesColours(ChartStyle style)
         {
-            DataManager data = new DataManager(new Host(), new MessageLog(), ".", ".", ".");
             Aerodrome field = Aerodrome();
             AirspaceEntity danger = Danger();
-            data.WaypointManager.AerodromeManager.AddLooseItems(new[] { field });
-            data.AirspaceManager.AddLooseItems(new[] { danger });
-            // The mast comes in with a chart, as ChartManager loads one.
+            // The mast comes in with a chart in the program's Data folder.
             EarthPosition mast = new EarthPosition(-1.05, 51.97);
-            LoadChart(data, "test.obstructions", w => { w.Write(1); w.Write("Mast"); w.Write(51.97); w.Write(-1.05);
-                w.Write((int)ObstructionType.Mast); w.Write(800); w.Write(1200); w.Write((int)ObstructionLit.Lit); w.Write(1); w.Write(-1); });
-            MappingOptions options = new MappingOptions();
+            string charts = ProgramStart.NewChartsFolder();
+            AviationDataTests.WriteChart(Path.Combine(charts, "test.skydata"), "Test", DateTime.MinValue, DateTime.MaxValue, DateTime.MinValue,
+                AviationDataTests.Packed("test.obstructions", true, w => { w.Write(1); w.Write("Mast"); w.Write(51.97); w.Write(-1.05);
+                w.Write((int)ObstructionType.Mast); w.Write(800); w.Write(1200); w.Write((int)ObstructionLit.Lit); w.Write(1); w.Write(-1); }));
             ChartRenderer saved = ChartRenderer.Current;
             try
             {
-                options.ChartStyle4 = style;
-                MercatorProjection projection;
-                using (Bitmap chart = Render(data, options, Field, 250000, out projection))
+                using (ProgramStart program = new ProgramStart(charts))
                 {
-                    Color label = ChartRenderer.Current.CreateEntityLabel(field).ForeColor;
-                    Color outline = ChartRenderer.Current.CreateAirspaceOutlinePen(danger, (float)projection.PixelsPerMile / 8).Color;
-                    Point at = Point.Round(projection.WorldToLocal(Field));
-                    Assert.InRange(Count(chart, new Rectangle(at.X + 4, at.Y - 15, 90, 35), label), 20, 400);
-                    // The area's west side runs down the chart, in the style's outline colour.
-                    Point west = Point.Round(projection.WorldToLocal(new EarthPosition(-0.9, 52.0)));
-                    Assert.True(Count(chart, new Rectangle(west.X - 4, west.Y - 40, 8, 80), outline) >= 80);
-                    Point foot = Point.Round(projection.WorldToLocal(mast));
-                    Assert.True(Count(chart, new Rectangle(foot.X - 10, foot.Y - 40, 20, 40), ChartRenderer.Current.ObstructionColor) >= 20);
-                    // Away from them the chart is plain sea.
-                    Assert.Equal(900, Count(chart, new Rectangle(at.X - 15, at.Y + 80, 30, 30), ChartRenderer.Current.SeaColor));
+                    Assert.True(program.Until(() => program.Environment.DataManager.MapData.GetEntities().OfType<Obstruction>().Any(), 10));
+                    program.Environment.Options.MappingOptions.ChartStyle4 = style;
+                    MapControl map = ShowChart(program, 250000, field, danger);
+                    MercatorProjection projection = map.PrimaryMap.Job.Projection;
+                    using (Bitmap chart = new Bitmap(map.PrimaryMap.Layer))
+                    {
+                        Color label = ChartRenderer.Current.CreateEntityLabel(field).ForeColor;
+                        Color outline = ChartRenderer.Current.CreateAirspaceOutlinePen(danger, (float)projection.PixelsPerMile / 8).Color;
+                        Point at = Point.Round(projection.WorldToLocal(Field));
+                        Assert.InRange(Count(chart, new Rectangle(at.X + 4, at.Y - 15, 90, 35), label), 20, 400);
+                        // The area's west side runs down the chart, in the style's outline colour.
+                        Point west = Point.Round(projection.WorldToLocal(new EarthPosition(-0.9, 52.0)));
+                        Assert.True(Count(chart, new Rectangle(west.X - 4, west.Y - 40, 8, 80), outline) >= 80);
+                        Point foot = Point.Round(projection.WorldToLocal(mast));
+                        Assert.True(Count(chart, new Rectangle(foot.X - 10, foot.Y - 40, 20, 40), ChartRenderer.Current.ObstructionColor) >= 20);
+                        // Away from them the chart is plain sea.
+                        Assert.Equal(900, Count(chart, new Rectangle(at.X - 15, at.Y + 80, 30, 30), ChartRenderer.Current.SeaColor));
+                    }
                 }
             }
             finally
@@ -262,14 +221,6 @@ namespace Garvelix.PelroZo.Tests
                     Assert.True(Count(screen, new Rectangle(centre.X - ring / 3, centre.Y, 2 * ring / 3, 1), PelroZoColorTable.NotamCoordinateHighlightForegroundColor, 60) >= 15);
                 }
             }
-        }
-
-        private class Host : IDataManagerHost
-        {
-            public bool CanLoadData(MessageLog messageLog, SkyDataPackedFile file) { return true; }
-            public bool CanLoadChart(MessageLog messageLog, SkyDataHeaders headers) { return true; }
-            public void EnqueueOperation(PelroZoAction operation, bool immediate) { operation(); }
-            public bool RunOnUIThread(PelroZoAction operation) { operation(); return true; }
         }
     }
 }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Loaders;
 using Garvelix.Aviation.Managers;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.IO;
@@ -16,23 +15,14 @@ namespace Garvelix.PelroZo.Tests
 {
     public class PlanningTests
     {
-        private class Host : IDataManagerHost
-        {
-            public bool CanLoadData(MessageLog messageLog, SkyDataPackedFile file) { return true; }
-            public bool CanLoadChart(MessageLog messageLog, SkyDataHeaders headers) { return true; }
-            public void EnqueueOperation(PelroZoAction operation, bool immediate) { operation(); }
-            public bool RunOnUIThread(PelroZoAction operation) { operation(); return true; }
-        }
-
         private static readonly EarthPosition Oxford = new EarthPosition(-1.32, 51.84);
         private static readonly EarthPosition Popham = new EarthPosition(-1.23, 51.19);
         private static readonly EarthPosition Goodwood = new EarthPosition(-0.76, 50.86);
 
         // Two journeys: Oxford - Popham - Goodwood at FL45 with a leg at 2500 ft and an alternate,
         // then Goodwood - Oxford; flown with an aircraft from the library.
-        private static Trip MakeTrip(Aircraft aircraft)
+        private static Trip MakeTrip(Trip trip, Aircraft aircraft)
         {
-            Trip trip = new Trip(null);
             Journey first = trip.SelectedJourney;
             first.Level = VerticalPosition.FlightLevel(45);
             first.AddTurningpoint(Oxford);
@@ -147,39 +137,39 @@ namespace Garvelix.PelroZo.Tests
         [Fact]
         public void UndoAndRedoRestoreTheRouteBeforeAndAfterAnEdit()
         {
-            DataManager dataManager = new DataManager(new Host(), new MessageLog(), ".", ".", ".");
-            Aircraft aircraft = new Aircraft("G-ABCD");
-            Trip trip = MakeTrip(aircraft);
-            UndoManager undoManager = new UndoManager(trip, dataManager, new Aircraft[0]);
-            undoManager.StartUndoStack();
-            undoManager.ResetUndoStack();
-            Assert.False(undoManager.CanUndo());
+            using (ProgramStart program = new ProgramStart())
+            {
+                Aircraft aircraft = new Aircraft("G-ABCD");
+                Trip trip = MakeTrip(program.Environment.Trip, aircraft);
+                UndoManager undoManager = program.Environment.DocumentManagement.UndoManager;
+                undoManager.ResetUndoStack();
+                Assert.False(undoManager.CanUndo());
 
-            trip.SelectedJourney.Legs[1].Level = VerticalPosition.FlightLevel(65);
-            Assert.True(undoManager.Modified);
-            undoManager.Undo();
-            Assert.Equal(VerticalPosition.Invalid, trip.SelectedJourney.Legs[1].Level);
-            Assert.Same(aircraft, trip.Aircraft);
-            Assert.False(undoManager.CanUndo());
-            undoManager.Redo();
-            Assert.Equal(VerticalPosition.FlightLevel(65), trip.SelectedJourney.Legs[1].Level);
-            Assert.Equal(Popham, trip.SelectedJourney.Alternate.Finish.Position);
+                trip.SelectedJourney.Legs[1].Level = VerticalPosition.FlightLevel(65);
+                Assert.True(undoManager.Modified);
+                undoManager.Undo();
+                Assert.Equal(VerticalPosition.Invalid, trip.SelectedJourney.Legs[1].Level);
+                Assert.Same(aircraft, trip.Aircraft);
+                Assert.False(undoManager.CanUndo());
+                undoManager.Redo();
+                Assert.Equal(VerticalPosition.FlightLevel(65), trip.SelectedJourney.Legs[1].Level);
+                Assert.Equal(Popham, trip.SelectedJourney.Alternate.Finish.Position);
+            }
         }
 
         // Routes sent in sync data land in the route folder and open as the route that was sent.
         [Fact]
         public void RoutesInSyncDataArriveInTheRouteFolder()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "pelrozo-sync-" + Guid.NewGuid().ToString("N"));
-            string sent = Directory.CreateDirectory(Path.Combine(folder, "sent")).FullName;
-            string received = Directory.CreateDirectory(Path.Combine(folder, "received")).FullName;
-            try
+            using (ProgramStart program = new ProgramStart())
             {
-                byte[] route = Save(MakeTrip(new Aircraft("G-ABCD")));
-                File.WriteAllBytes(Path.Combine(sent, "away.flightplan"), route);
+                byte[] route = Save(MakeTrip(new Trip(null), new Aircraft("G-ABCD")));
+                string sent = Path.Combine(program.DataFolder, "away.flightplan");
+                File.WriteAllBytes(sent, route);
                 MemoryStream pack = new MemoryStream();
                 BinaryWriter packWriter = new BinaryWriter(pack);
-                SyncUtilities.WriteFiles(packWriter, Directory.GetFiles(sent));
+                SyncUtilities.WriteFiles(packWriter, new[] { sent });
+                File.Delete(sent);
                 MemoryStream sync = new MemoryStream();
                 BinaryWriter writer = new BinaryWriter(sync);
                 writer.Write(0x7E19247A);
@@ -188,16 +178,10 @@ namespace Garvelix.PelroZo.Tests
                 writer.Write(pack.ToArray());
                 sync.Position = 0;
 
-                SyncUtilities.ReadSyncData(sync, new MessageLog(), new Host(), received, null, null, null, null, null);
+                SyncUtilities.ReadSyncData(sync, program.Environment.MessageLog, program.Environment, StorageServices.Instance.RoutesPath, null, null, null, null, null);
 
-                Trip opened = new Trip(null);
-                using (Stream stream = File.OpenRead(Path.Combine(received, "away.flightplan")))
-                    FlightplanFile.Open(stream, opened, null, new Aircraft[0], false);
-                Assert.Equal(route, Save(opened));
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
+                Assert.True(program.Environment.DocumentManagement.OpenRoute(Path.Combine(StorageServices.Instance.RoutesPath, "away.flightplan")));
+                Assert.Equal(route, Save(program.Environment.Trip));
             }
         }
     }

@@ -20,10 +20,12 @@ namespace Garvelix.PelroZo.Tests
         public readonly string DataFolder;
         public readonly ApplicationEnvironment Environment;
         public readonly frmMain Form;
-        readonly string savedDataFolder;
+        readonly string savedDataFolder, chartsFolder;
 
-        public ProgramStart(string chartsFolder = null)
+        // built sees the environment before the main window is given it (and starts its first load).
+        public ProgramStart(string chartsFolder = null, Action<ApplicationEnvironment> built = null)
         {
+            this.chartsFolder = chartsFolder;
             savedDataFolder = System.Environment.GetEnvironmentVariable("PELROZO_DATA");
             DataFolder = Path.Combine(Path.GetTempPath(), "pelrozo-" + Guid.NewGuid().ToString("N"));
             System.Environment.SetEnvironmentVariable("PELROZO_DATA", DataFolder);
@@ -31,6 +33,8 @@ namespace Garvelix.PelroZo.Tests
             Environment = Build();
             if (chartsFolder != null)
                 UseChartsFolder(Environment, chartsFolder);
+            if (built != null)
+                built(Environment);
 
             Form = new frmMain();
             Form.Show();
@@ -75,6 +79,16 @@ namespace Garvelix.PelroZo.Tests
             typeof(DataManager).GetField("chartsTerrainPath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(environment.DataManager, folder);
             typeof(ChartManager).GetMethod("ReadChartMetadata", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(environment.ChartManager, null);
             environment.DataManager.LoadAllChartsOnStartup = !environment.ChartManager.AutoChartLoadingAvailable;
+        }
+
+        // The program folder's Data, where the program on Windows CE reads its charts: made empty
+        // for the test's charts, and deleted when the program started with it ends.
+        public static string NewChartsFolder()
+        {
+            string folder = Path.Combine(Path.GetDirectoryName(typeof(ApplicationEnvironment).Assembly.Location), "Data");
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            return Directory.CreateDirectory(folder).FullName;
         }
 
         // Off Windows CE the program shows notices (message boxes) while it starts; each is closed
@@ -141,6 +155,8 @@ namespace Garvelix.PelroZo.Tests
             File.Delete(SettingsFile);
             System.Environment.SetEnvironmentVariable("PELROZO_DATA", savedDataFolder);
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+            if (chartsFolder != null)
+                Directory.Delete(chartsFolder, true);
         }
     }
 }

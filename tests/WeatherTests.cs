@@ -8,7 +8,6 @@ using System.Text;
 using System.Drawing;
 using System.Windows.Forms;
 using Garvelix.Aviation;
-using Garvelix.Aviation.Loaders;
 using Garvelix.Aviation.Managers;
 using Garvelix.Aviation.Weather;
 using Garvelix.Aviation.Weather.Forecasts;
@@ -58,15 +57,6 @@ namespace Garvelix.PelroZo.Tests
             }
         }
 
-        // A host that runs queued work at once, as the program's UI queue later would.
-        private class Host : IDataManagerHost
-        {
-            public bool CanLoadData(MessageLog messageLog, SkyDataPackedFile file) { return true; }
-            public bool CanLoadChart(MessageLog messageLog, SkyDataHeaders headers) { return true; }
-            public void EnqueueOperation(PelroZoAction operation, bool immediate) { operation(); }
-            public bool RunOnUIThread(PelroZoAction operation) { operation(); return true; }
-        }
-
         // syncdata.skds as SyncUtilities.ReadSyncData reads it: magic, then sections of type,
         // length and payload.
         internal static byte[] SyncData(int sectionType, byte[] payload)
@@ -80,14 +70,16 @@ namespace Garvelix.PelroZo.Tests
             return stream.ToArray();
         }
 
-        // The program's path: the TafMetar2 section (7) of the sync file, merged into the cache.
-        static TafMetarContainer LoadSyncPackage()
+        // The program's path: the TafMetar2 section (7) of the sync file, merged into the program's
+        // cache on the main window's queue.
+        static TafMetarContainer LoadSyncPackage(ProgramStart program)
         {
             byte[] bytes = Package(
                 new[] { DateLine(Observed) + MetarCavok, DateLine(Observed) + "not a report", DateLine(Observed) + MetarFog },
                 new[] { DateLine(Observed) + TafText });
-            TafMetarContainer container = new TafMetarContainer();
-            SyncUtilities.ReadSyncData(new MemoryStream(SyncData(7, bytes)), new MessageLog(), new Host(), null, null, container, null, null, null);
+            TafMetarContainer container = program.Environment.TafMetarContainer;
+            SyncUtilities.ReadSyncData(new MemoryStream(SyncData(7, bytes)), program.Environment.MessageLog, program.Environment, null, null, container, null, null, null);
+            Assert.True(program.Until(() => container.AllCachedMetars.Any(), 5));
             return container;
         }
 
@@ -99,76 +91,82 @@ namespace Garvelix.PelroZo.Tests
         [Fact]
         public void SyncedReportsShowDecodedInBriefingUntilStale()
         {
-            TafMetarContainer container = LoadSyncPackage();
-            // The unreadable report is skipped.
-            Assert.Equal(new[] { "EGCC", "EGLL" }, container.AllCachedMetars.Select(m => m.Entity.Identifier).OrderBy(s => s).ToArray());
-            Taf taf = container.GetCachedTaf(IcaoEntity.GetIcaoEntity("EGLL"));
-            Assert.Equal(new[] { TafPartType.Becoming, TafPartType.Temporary, TafPartType.From }, taf.Parts.Select(p => p.Type).ToArray());
-
-            // Briefing > TAF and METAR, opened as the start menu does; the decoded tab is read and
-            // drawn once loaded.
-            List<SimpleListItem> items = null;
-            Bitmap drawn = new Bitmap(320, 240);
-            using (WeatherBriefing briefing = new WeatherBriefing(container, new WaypointManager(), null))
+            using (ProgramStart program = new ProgramStart())
             {
-                briefing.Load += delegate
+                TafMetarContainer container = LoadSyncPackage(program);
+                // The unreadable report is skipped.
+                Assert.Equal(new[] { "EGCC", "EGLL" }, container.AllCachedMetars.Select(m => m.Entity.Identifier).OrderBy(s => s).ToArray());
+                Taf taf = container.GetCachedTaf(IcaoEntity.GetIcaoEntity("EGLL"));
+                Assert.Equal(new[] { TafPartType.Becoming, TafPartType.Temporary, TafPartType.From }, taf.Parts.Select(p => p.Type).ToArray());
+
+                // Briefing > TAF and METAR, opened as the start menu does; the decoded tab is read and
+                // drawn once loaded.
+                List<SimpleListItem> items = null;
+                Bitmap drawn = new Bitmap(320, 240);
+                using (WeatherBriefing briefing = new WeatherBriefing(container, program.Environment.DataManager.WaypointManager, program.Environment))
                 {
-                    briefing.BeginInvoke(new MethodInvoker(delegate
+                    briefing.Load += delegate
                     {
-                        SimpleList decoded = (SimpleList)Field(briefing, "listDecoded");
-                        items = decoded.Items.ToList();
-                        decoded.DrawToBitmap(drawn, new Rectangle(0, 0, 320, 240));
-                        briefing.Close();
-                    }));
-                };
-                briefing.ShowDialog(null);
+                        briefing.BeginInvoke(new MethodInvoker(delegate
+                        {
+                            SimpleList decoded = (SimpleList)Field(briefing, "listDecoded");
+                            items = decoded.Items.ToList();
+                            decoded.DrawToBitmap(drawn, new Rectangle(0, 0, 320, 240));
+                            briefing.Close();
+                        }));
+                    };
+                    briefing.ShowDialog(program.Form);
+                }
+
+                string[] titles = items.Where(i => i.GetType().Name == "MetarTafTitleItem").Select(i => (string)Field(i, "title")).ToArray();
+                Assert.Equal(new[] { "METAR for EGLL", "METAR for EGCC", "TAF for EGLL" }, titles);
+                // EGLL's lines: wind 240/15 gusting 28, CAVOK visibility and cloud, QNH 1013.
+                WindInformation wind = (WindInformation)Field(items[1], "wind");
+                Assert.Equal(new[] { 240, 15, 28 }, new[] { wind.Direction, wind.Speed, wind.GustSpeed });
+                Assert.Equal(1013f, (float)Field(items[1], "qnh"));
+                Assert.Equal(10000f, ((VisibilityInformation)Field(items[2], "prevailing")).Value);
+                Assert.Equal(CloudCoverageDescription.CAVOK, (CloudCoverageDescription)Field(items[3], "cloudCoverage"));
+                // The TEMPO trend's shower is not observed weather; EGCC's fog and runway range are.
+                Assert.Equal("MetarTafTitleItem", items[4].GetType().Name);
+                Assert.Equal(600f, ((VisibilityInformation)Field(items[6], "prevailing")).Value);
+                RunwayVisualRange rvr = ((ICollection<RunwayVisualRange>)Field(items[6], "rvrs")).Single();
+                Assert.Equal(new object[] { "23R", 550.0, 800.0, RunwayVisualRangeTendency.Increasing },
+                    new object[] { rvr.RunwayIdentifier, (double)rvr.ValueInMetres, (double)rvr.UpperValueInMetres, rvr.Tendency });
+                Assert.Equal(WeatherType.Fog, ((ICollection<WeatherInformation>)Field(items[7], "weatherInformation")).Single().Type);
+                // The lines were drawn: the pressure in green, the wind in blue.
+                List<Color> colours = new List<Color>();
+                for (int x = 0; x < drawn.Width; x++)
+                    for (int y = 0; y < drawn.Height; y++)
+                        colours.Add(drawn.GetPixel(x, y));
+                Assert.Contains(colours, c => c.ToArgb() == Color.Green.ToArgb());
+                Assert.Contains(colours, c => c.ToArgb() == Color.Blue.ToArgb());
+
+                // A report that went stale while cached is dropped by the expiry timer's sweep, which
+                // runs on a tick once five minutes have passed since the last one.
+                DateTime old = Observed.AddHours(-13);
+                Metar stale = Metar.Parse(DateLine(old) + "METAR EGPH " + Group(old, "ddHHmm") + "Z 18005KT 9999 FEW020 08/04 Q1002");
+                ((Dictionary<IcaoEntity, Metar>)Field(container, "metarCache"))[stale.Entity] = stale;
+                typeof(TafMetarContainer).GetField("lastRefreshTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(container, DateTime.UtcNow.AddMinutes(-6));
+                object timer = Field(container, "refreshTimer");
+                timer.GetType().GetMethod("OnTimerTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(timer, new object[] { null, EventArgs.Empty });
+                Assert.Equal(new[] { "EGCC", "EGLL" }, container.AllCachedMetars.Select(m => m.Entity.Identifier).OrderBy(s => s).ToArray());
+                Assert.NotNull(container.GetCachedTaf(IcaoEntity.GetIcaoEntity("EGLL")));
             }
-
-            string[] titles = items.Where(i => i.GetType().Name == "MetarTafTitleItem").Select(i => (string)Field(i, "title")).ToArray();
-            Assert.Equal(new[] { "METAR for EGLL", "METAR for EGCC", "TAF for EGLL" }, titles);
-            // EGLL's lines: wind 240/15 gusting 28, CAVOK visibility and cloud, QNH 1013.
-            WindInformation wind = (WindInformation)Field(items[1], "wind");
-            Assert.Equal(new[] { 240, 15, 28 }, new[] { wind.Direction, wind.Speed, wind.GustSpeed });
-            Assert.Equal(1013f, (float)Field(items[1], "qnh"));
-            Assert.Equal(10000f, ((VisibilityInformation)Field(items[2], "prevailing")).Value);
-            Assert.Equal(CloudCoverageDescription.CAVOK, (CloudCoverageDescription)Field(items[3], "cloudCoverage"));
-            // The TEMPO trend's shower is not observed weather; EGCC's fog and runway range are.
-            Assert.Equal("MetarTafTitleItem", items[4].GetType().Name);
-            Assert.Equal(600f, ((VisibilityInformation)Field(items[6], "prevailing")).Value);
-            RunwayVisualRange rvr = ((ICollection<RunwayVisualRange>)Field(items[6], "rvrs")).Single();
-            Assert.Equal(new object[] { "23R", 550.0, 800.0, RunwayVisualRangeTendency.Increasing },
-                new object[] { rvr.RunwayIdentifier, (double)rvr.ValueInMetres, (double)rvr.UpperValueInMetres, rvr.Tendency });
-            Assert.Equal(WeatherType.Fog, ((ICollection<WeatherInformation>)Field(items[7], "weatherInformation")).Single().Type);
-            // The lines were drawn: the pressure in green, the wind in blue.
-            List<Color> colours = new List<Color>();
-            for (int x = 0; x < drawn.Width; x++)
-                for (int y = 0; y < drawn.Height; y++)
-                    colours.Add(drawn.GetPixel(x, y));
-            Assert.Contains(colours, c => c.ToArgb() == Color.Green.ToArgb());
-            Assert.Contains(colours, c => c.ToArgb() == Color.Blue.ToArgb());
-
-            // A report that went stale while cached is dropped by the expiry timer's sweep, which
-            // runs on a tick once five minutes have passed since the last one.
-            DateTime old = Observed.AddHours(-13);
-            Metar stale = Metar.Parse(DateLine(old) + "METAR EGPH " + Group(old, "ddHHmm") + "Z 18005KT 9999 FEW020 08/04 Q1002");
-            ((Dictionary<IcaoEntity, Metar>)Field(container, "metarCache"))[stale.Entity] = stale;
-            typeof(TafMetarContainer).GetField("lastRefreshTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(container, DateTime.UtcNow.AddMinutes(-6));
-            object timer = Field(container, "refreshTimer");
-            timer.GetType().GetMethod("OnTimerTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(timer, new object[] { null, EventArgs.Empty });
-            Assert.Equal(new[] { "EGCC", "EGLL" }, container.AllCachedMetars.Select(m => m.Entity.Identifier).OrderBy(s => s).ToArray());
-            Assert.NotNull(container.GetCachedTaf(IcaoEntity.GetIcaoEntity("EGLL")));
         }
 
         [Fact]
         public void DecodedMetarsRateVfrConditions()
         {
-            TafMetarContainer container = LoadSyncPackage();
-            WeatherWarningOptions options = new WeatherWarningOptions();
+            using (ProgramStart program = new ProgramStart())
+            {
+                TafMetarContainer container = LoadSyncPackage(program);
+                WeatherWarningOptions options = new WeatherWarningOptions();
 
-            Assert.Equal(VfrConditionsType.Good, WeatherWarningOptions.GetVfrConditions(container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGLL")), options));
-            Assert.Equal(VfrConditionsType.Bad, WeatherWarningOptions.GetVfrConditions(container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGCC")), options));
-            Metar closed = Metar.Parse(DateLine(Observed) + "METAR EGPH " + Group(Observed, "ddHHmm") + "Z 18005KT CAVOK 01/M03 Q1002 R/SNOCLO");
-            Assert.Equal(VfrConditionsType.Bad, WeatherWarningOptions.GetVfrConditions(closed, options));
+                Assert.Equal(VfrConditionsType.Good, WeatherWarningOptions.GetVfrConditions(container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGLL")), options));
+                Assert.Equal(VfrConditionsType.Bad, WeatherWarningOptions.GetVfrConditions(container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGCC")), options));
+                Metar closed = Metar.Parse(DateLine(Observed) + "METAR EGPH " + Group(Observed, "ddHHmm") + "Z 18005KT CAVOK 01/M03 Q1002 R/SNOCLO");
+                Assert.Equal(VfrConditionsType.Bad, WeatherWarningOptions.GetVfrConditions(closed, options));
+            }
         }
 
         [Fact]
@@ -247,20 +245,24 @@ namespace Garvelix.PelroZo.Tests
         public void ForecastWindBlendsBetweenEpochs()
         {
             DateTime epoch = new DateTime(2026, 12, 13, 12, 0, 0, DateTimeKind.Utc);
-            AtmosphericModelManager manager = new AtmosphericModelManager(new WeatherTimeService());
-            // The sync file's AtmosphericModel section (6), as the program reads it.
-            byte[] sync = SyncData(6, Forecast(epoch, Grid(270, 20), epoch.AddHours(3), Grid(360, 20)));
-            SyncUtilities.ReadSyncData(new MemoryStream(sync), new MessageLog(), new Host(), null, null, null, null, null, manager);
+            using (ProgramStart program = new ProgramStart())
+            {
+                AtmosphericModelManager manager = program.Environment.AtmosphericModelManager;
+                // The sync file's AtmosphericModel section (6), as the program reads it.
+                byte[] sync = SyncData(6, Forecast(epoch, Grid(270, 20), epoch.AddHours(3), Grid(360, 20)));
+                SyncUtilities.ReadSyncData(new MemoryStream(sync), program.Environment.MessageLog, program.Environment, null, null, null, null, null, manager);
+                Assert.True(program.Until(() => manager.IsEpochLoaded(epoch), 5));
 
-            EarthPosition position = new EarthPosition(0.5, 50.5);
-            Velocity wind = manager.GetWind(epoch.AddMinutes(90), position, VerticalPosition.Altitude(3000));
-            // Half way from 270/20 to 360/20, blended as vectors.
-            Assert.Equal(315, wind.Direction, 6);
-            Assert.Equal(20 * Math.Sqrt(0.5), wind.Speed, 6);
-            Assert.Equal(20, manager.GetWind(epoch, position, VerticalPosition.Altitude(3000)).Speed, 6);
-            // Before the first epoch its wind stands for the whole three hours, and no further.
-            Assert.Equal(270, manager.GetWind(epoch.AddMinutes(-90), position, VerticalPosition.Altitude(3000)).Direction, 6);
-            Assert.True(manager.GetWind(epoch.AddMinutes(-190), position, VerticalPosition.Altitude(3000)) == Velocity.Invalid);
+                EarthPosition position = new EarthPosition(0.5, 50.5);
+                Velocity wind = manager.GetWind(epoch.AddMinutes(90), position, VerticalPosition.Altitude(3000));
+                // Half way from 270/20 to 360/20, blended as vectors.
+                Assert.Equal(315, wind.Direction, 6);
+                Assert.Equal(20 * Math.Sqrt(0.5), wind.Speed, 6);
+                Assert.Equal(20, manager.GetWind(epoch, position, VerticalPosition.Altitude(3000)).Speed, 6);
+                // Before the first epoch its wind stands for the whole three hours, and no further.
+                Assert.Equal(270, manager.GetWind(epoch.AddMinutes(-90), position, VerticalPosition.Altitude(3000)).Direction, 6);
+                Assert.True(manager.GetWind(epoch.AddMinutes(-190), position, VerticalPosition.Altitude(3000)) == Velocity.Invalid);
+            }
         }
 
         [Fact]
