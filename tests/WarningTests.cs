@@ -19,7 +19,7 @@ namespace Garvelix.PelroZo.Tests
     public class WarningTests
     {
         // Where frmMain starts the simulator on the emulator.
-        private static readonly EarthPosition Home = EarthPosition.Parse("N505922.75 W0020750.80");
+        internal static readonly EarthPosition Home = EarthPosition.Parse("N505922.75 W0020750.80");
 
         private static AirspaceEntity Danger(string name, double fromEast, double toEast)
         {
@@ -117,7 +117,7 @@ namespace Garvelix.PelroZo.Tests
         }
 
         // The simulator as frmMain starts it on the emulator (at its speed and heading unless given).
-        private static GpsSimulator StartSimulator(ApplicationEnvironment environment, float speed, float heading = 10)
+        internal static GpsSimulator StartSimulator(ApplicationEnvironment environment, float speed, float heading = 10)
         {
             GpsSimulator simulator = new GpsSimulator(environment.InFlightServices.OtherAircraftService, environment.DataManager.TerrainElevation, environment.AtmosphericModelManager, Home, 1700, speed, heading);
             simulator.Aircraft.Start();

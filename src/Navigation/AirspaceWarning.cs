@@ -641,6 +641,16 @@ namespace Garvelix.PelroZo.Navigation
 
 		private void DrawObstructionWarnings(DrawingContext context, MercatorProjection projection)
 		{
+			ObstructionWarning obstructionWarning = this.DisplayingObstructionWarning;
+			if (obstructionWarning != null)
+			{
+				// The arrow is placed as the airspace warning's is: its tip on the obstruction, its
+				// base one sixth of the minimum screen size back along the track's angle.
+				PointF obstructionPoint = projection.WorldToLocalPlatform(obstructionWarning.PassedEntity.Entity.Position);
+				float angle = (float)(obstructionWarning.CurrentTrack - projection.Rotation - 125);
+				float screenSize = ScaledRendering.MinimumScreenSizeInches * ScaledRendering.DotsPerInch / 6.0f;
+				this.DrawObstructionWarningArrow(context, obstructionPoint, PolygonUtilities.GetCirclePoint(obstructionPoint, screenSize, angle - 180));
+			}
 		}
 
 		/// <summary>

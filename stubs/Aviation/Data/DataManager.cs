@@ -100,6 +100,8 @@ namespace Garvelix.Aviation
 
 		public PointGeographyManager PointGeographyManager { get { return pointGeographyManager; } }
 
+		public EntityManager<Obstruction> ObstructionManager { get { return obstructionManager; } }
+
 		/// <summary>The entities of every manager, as the map draws them.</summary>
 		public MapDataManager MapData { get { return mapData; } }
 

@@ -563,7 +563,7 @@ namespace Garvelix.Aviation
 				: RhumbLine.CalculatePosition(route.Start, route.Heading, distance);
 		}
 
-		/// <summary>Aerodromes, radio aids, reporting points, towns and point features within FeatureDistance of the routes.</summary>
+		/// <summary>Aerodromes, radio aids, reporting points, towns, point features and obstructions within FeatureDistance of the routes.</summary>
 		IList<PassedPositionedEntity> TestSpotEntities()
 		{
 			List<PassedPositionedEntity> passed = new List<PassedPositionedEntity>();
@@ -590,6 +590,7 @@ namespace Garvelix.Aviation
 			}
 			if (dataManager.PointGeographyManager != null)
 				foreach (Entity entity in dataManager.PointGeographyManager) candidates.Add(entity);
+			foreach (Entity entity in dataManager.ObstructionManager) candidates.Add(entity);
 
 			foreach (Entity entity in candidates)
 			{
