@@ -21,7 +21,7 @@ namespace Garvelix.PelroZo.Tests
     public class WarningTests
     {
         // Where frmMain starts the simulator on the emulator.
-        private static readonly EarthPosition Home = EarthPosition.Parse("N505922.75 W0020750.80");
+        internal static readonly EarthPosition Home = EarthPosition.Parse("N505922.75 W0020750.80");
 
         private static AirspaceEntity Danger(string name, double fromEast, double toEast)
         {
