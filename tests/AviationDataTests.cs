@@ -65,11 +65,12 @@ namespace Garvelix.PelroZo.Tests
         }
 
         // One airspace record with a rectangular boundary, from the surface to 2500 ft.
-        private static void WriteAirspace(BinaryWriter w, string identifier, double south, double west, double north, double east)
+        internal static void WriteAirspace(BinaryWriter w, string identifier, double south, double west, double north, double east,
+            AirspaceType type = AirspaceType.ControlZone)
         {
             w.Write(identifier);
             w.Write(identifier + " Zone");
-            w.Write((int)AirspaceType.ControlZone);
+            w.Write((int)type);
             w.Write(string.Empty);
             w.Write((int)AirspaceClassification.D);
             w.Write((int)AirspaceActive.Yes);

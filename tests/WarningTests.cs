@@ -23,26 +23,34 @@ namespace Garvelix.PelroZo.Tests
         // Where frmMain starts the simulator on the emulator.
         internal static readonly EarthPosition Home = EarthPosition.Parse("N505922.75 W0020750.80");
 
-        private static AirspaceEntity Danger(string name, double fromEast, double toEast)
+        // The charts folder with a chart (README, "Chart file format") whose FIR holds Home and
+        // whose danger area, from the surface to 2500 ft, lies fromEast to toEast nm east of
+        // Home; the last map position, where the chart manager loads charts from, is Home.
+        private static string DangerChart(string name, double fromEast, double toEast)
         {
             double factor = 60 * Math.Cos(Home.LatitudeInDegrees * Math.PI / 180);
             double west = Home.LongitudeInDegrees + fromEast / factor, east = Home.LongitudeInDegrees + toEast / factor;
             double south = Home.LatitudeInDegrees - 0.1, north = Home.LatitudeInDegrees + 0.1;
-            return new AirspaceEntity(name, name, AirspaceType.Danger, string.Empty, AirspaceClassification.None, AirspaceActive.Yes,
-                new PolygonGeometry(new[] { new EarthPosition(west, south), new EarthPosition(west, north), new EarthPosition(east, north), new EarthPosition(east, south) }),
-                new VerticalGeometry(VerticalPosition.Surface, VerticalPosition.FlightLevel(50)), null, string.Empty);
+            string charts = ProgramStart.NewChartsFolder();
+            AviationDataTests.WriteChart(Path.Combine(charts, "south.skydata"), "South", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(27), DateTime.UtcNow.AddDays(-2),
+                AviationDataTests.Packed("south.chartairspace", true, w => { w.Write(1); AviationDataTests.WriteAirspace(w, "EGTT", 49.0, -5.0, 53.0, 2.0); }),
+                AviationDataTests.Packed("south.airspace", true, w => { w.Write(1); AviationDataTests.WriteAirspace(w, name, south, west, north, east, AirspaceType.Danger); }));
+            File.WriteAllText(ProgramStart.SettingsFile, string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                "[LastDisplayOptions]\nLastMapCentrePosition={0:R} {1:R}\n", Home.LatitudeInDegrees, Home.LongitudeInDegrees));
+            return charts;
         }
 
-        // Flying east at a mile a second towards a danger area 2 nm ahead: the bar warns of it,
-        // dismissing clears the bar, and flying in gives the flashing "Entered Airspace" alert.
+        // Flying east at a mile a second towards a danger area 2 nm ahead, in the chart loaded
+        // at the start: the bar warns of it, dismissing clears the bar, and flying in gives the
+        // flashing "Entered Airspace" alert, the radar keeping the area all the way.
         [Fact]
         public void FlyingIntoAnAirspaceWarnsThenAlertsEntry()
         {
-            using (ProgramStart program = new ProgramStart())
+            using (ProgramStart program = new ProgramStart(DangerChart("EGD999", 2, 40)))
             {
                 NavigationServices services = program.Environment.InFlightServices;
-                AirspaceEntity danger = Danger("EGD999 TESTRANGE", 2, 40);
-                program.Environment.DataManager.AirspaceManager.AddLooseItems(new[] { danger });
+                Assert.True(program.Until(() => program.Environment.DataManager.AirspaceManager.Any(a => a.Identifier == "EGD999"), 30));
+                AirspaceEntity danger = program.Environment.DataManager.AirspaceManager.Single(a => a.Identifier == "EGD999");
                 List<Alert> alerts = new List<Alert>();
                 services.WarningService.AlertActivated += (s, e) => { if (e.Alert != null) alerts.Add(e.Alert); };
                 int changes = 0;
@@ -71,6 +79,7 @@ namespace Garvelix.PelroZo.Tests
                 Assert.True(entered.Flash);
                 Assert.Equal(PelroZoSound.DangerEntered, entered.Sound);
                 Assert.Null(services.WarningService.Warning);
+                Assert.Contains(services.ApproachingFeaturesData.Results.GeometryEntityResults, r => r.Airspace == danger);
             }
         }
 
