@@ -51,7 +51,7 @@ namespace Garvelix.PelroZo.Tests
         }
 
         // An aerodrome whose METAR is fresh has the METAR's wind drawn over it at 1:250,000, in
-        // the colour of its speed.
+        // the colour of its speed, and its name beside the wind.
         [Fact]
         public void AerodromeWithAFreshMetarHasItsWindDrawn()
         {
@@ -61,13 +61,20 @@ namespace Garvelix.PelroZo.Tests
                     "Z 27025KT 9999 SCT030 12/08 Q1013";
                 program.Environment.TafMetarContainer.Merge(TafMetarPackage.Deserialize(new MemoryStream(WeatherTests.Package(new[] { metar }, new string[0]))), new MessageLog());
 
-                MapControl map = MapRenderTests.ShowChart(program, 250000, MapRenderTests.Aerodrome());
+                Aerodrome aerodrome = MapRenderTests.Aerodrome();
+                MapControl map = MapRenderTests.ShowChart(program, 250000, aerodrome);
                 Point at = Point.Round(map.PrimaryMap.Job.Projection.WorldToLocal(MapRenderTests.Field));
                 int radius = (int)ScaledRendering.MM(5);
                 Color outline;
                 Color shaft = WeatherDrawing.GetWindColor(new Velocity(270, 25), out outline);
+                Color name = ChartRenderer.Current.CreateEntityLabel(aerodrome, program.Environment.Options.MappingOptions.CurrentMappingOptions.EntityLabelling, 250000, false).ForeColor;
                 using (Bitmap chart = new Bitmap(map.PrimaryMap.Layer))
+                {
                     Assert.True(MapRenderTests.Count(chart, new Rectangle(at.X - radius, at.Y - radius, 2 * radius, 2 * radius), shaft) >= 20);
+                    // The aerodrome's name stands beside the wind's square, outside it.
+                    Assert.True(MapRenderTests.Count(chart, new Rectangle(at.X + radius + 1, at.Y - 2 * radius, 100, 4 * radius), name)
+                        + MapRenderTests.Count(chart, new Rectangle(at.X - radius - 101, at.Y - 2 * radius, 100, 4 * radius), name) >= 10);
+                }
             }
         }
 

@@ -68,7 +68,14 @@ namespace Garvelix.PelroZo.Mapping
 
             if (label != null)
             {
-                e.LabelContext.AddPointLabel(r, label, false);
+                // The name goes beside the symbol and whatever the detail renderer keeps labels
+                // clear of (a METAR's wind), so it is not lost inside that area.
+                Rectangle labelBounds = r;
+                if (e.Results != null)
+                    foreach (EntityRenderResult result in e.Results)
+                        if (result.HitTestBounds != RectangleF.Empty)
+                            labelBounds = Rectangle.Union(labelBounds, Rectangle.Ceiling(result.HitTestBounds));
+                e.LabelContext.AddPointLabel(labelBounds, label, false);
             }
 
             // An airfield can be rendered more than once, so its rectangles build up in one list
