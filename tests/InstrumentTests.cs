@@ -83,6 +83,38 @@ namespace Garvelix.PelroZo.Tests
             }
         }
 
+        // In flight, a change to the largest text (x1.5) rebuilds the tiles: every one of them,
+        // and the side view below them, lies within the instruments panel, the direction
+        // indicator square, and the new side view holds the results the old one had.
+        [Fact]
+        public void AtTheLargestTextEveryTileFitsThePanelAndTheSideViewKeepsItsResults()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                InstrumentOptions options = program.Environment.Options.InstrumentOptions;
+                options.ShowTrack = true;
+                options.ShowWind = true;
+                program.Form.FlightDisplay.AnimateViewTransition();
+                FieldInfo profileField = typeof(FlightDisplay).GetField("approachingFeatures", BindingFlags.NonPublic | BindingFlags.Instance);
+                PropertyInfo results = typeof(OrthographicRouteBase).GetProperty("Results", BindingFlags.NonPublic | BindingFlags.Instance);
+                WarningTests.StartSimulator(program.Environment, 100, 90);
+                Assert.True(program.Until(() => results.GetValue(profileField.GetValue(program.Form.FlightDisplay), null) != null, 10));
+
+                options.FontSizeMultiplier = 1.5f;
+
+                Control profile = (Control)profileField.GetValue(program.Form.FlightDisplay);
+                Assert.NotNull(results.GetValue(profile, null));
+                List<InstrumentHostControl> hosts = (List<InstrumentHostControl>)typeof(FlightDisplay)
+                    .GetField("instrumentHosts", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program.Form.FlightDisplay);
+                Assert.Equal(8, hosts.Count);
+                Rectangle panel = profile.Parent.ClientRectangle;
+                foreach (Control tile in hosts.Cast<Control>().Concat(new[] { profile }))
+                    Assert.True(tile.Width > 10 && tile.Height > 10 && panel.Contains(tile.Bounds), tile.Bounds.ToString());
+                InstrumentHostControl hsi = hosts.Single(h => h.Instrument is HsiInstrument);
+                Assert.Equal(hsi.Width, hsi.Height);
+            }
+        }
+
         // The flight display's instrument tiles show the navigation data they are given, and a
         // tap on a tile cycles its mode.
         [Fact]

@@ -47,6 +47,8 @@ namespace Garvelix.PelroZo.Mapping
             environment.Options.AircraftDisplayOptions.OptionsChanged += new EventHandler(this.OnDrawingDependentItemChanged);
             ChartRenderer.ChartRendererChanged += new EventHandler(this.OnChartRendererChanged);
             this.contextMenu = new Garvelix.PelroZo.UI.MenuItem();
+            // A view built in flight (after an option change) shows the results already worked out.
+            this.OnPenetrationDataDataChanged(this, EventArgs.Empty);
         }
 
         void OnChartRendererChanged(object sender, EventArgs e)

@@ -288,42 +288,74 @@ namespace Garvelix.PelroZo.Navigation
 
 		/// <summary>
 		/// Rows of instruments at their measured sizes, as many to a row as fit; the side view
-		/// takes whatever height is left below them.
+		/// takes whatever height is left below them. A tile too large for the panel (the direction
+		/// indicator at large text) shrinks, keeping its shape, until the rows end within the panel,
+		/// above the 10 pixels the side view's graph keeps at least.
 		/// </summary>
 		private void LayoutInstruments()
 		{
 			Rectangle area = this.instrumentsPanel.ClientRectangle;
 			int margin = ScaledRendering.ScaleInt(2);
-			int x = area.X, y = area.Y, rowHeight = 0;
+			List<Size> sizes = new List<Size>();
 
 			using (Graphics graphics = this.instrumentsPanel.CreateGraphics())
 			{
 				foreach (InstrumentHostControl host in this.instrumentHosts)
-				{
-					Size size = host.GetRequiredSize(graphics);
-					size.Width = Math.Min(size.Width, area.Width);
+					sizes.Add(host.GetRequiredSize(graphics));
+			}
 
-					if (x > area.X && x + size.Width > area.Right)
-					{
-						x = area.X;
-						y += rowHeight + margin;
-						rowHeight = 0;
-					}
+			int bottom = area.Bottom - (this.approachingFeatures != null ? 10 + margin : 0);
+			int largest = Math.Min(area.Width, area.Height);
+			int end;
+			Rectangle[] bounds = ArrangeInstruments(area, margin, sizes, largest, out end);
+			while (end > bottom && largest > 1)
+			{
+				largest = Math.Max(1, largest - (end - bottom));
+				bounds = ArrangeInstruments(area, margin, sizes, largest, out end);
+			}
 
-					Rectangle bounds = new Rectangle(x, y, size.Width, size.Height);
-					if (host.Bounds != bounds)
-						host.Bounds = bounds;
-
-					x += size.Width + margin;
-					rowHeight = Math.Max(rowHeight, size.Height);
-				}
+			for (int i = 0; i < bounds.Length; i++)
+			{
+				if (this.instrumentHosts[i].Bounds != bounds[i])
+					this.instrumentHosts[i].Bounds = bounds[i];
 			}
 
 			if (this.approachingFeatures != null)
 			{
-				int top = y + rowHeight + margin;
+				int top = end + margin;
 				this.approachingFeatures.Bounds = new Rectangle(area.X, top, area.Width, Math.Max(0, area.Bottom - top));
 			}
+		}
+
+		/// <summary>
+		/// Places the tiles in rows, no side longer than largest; end is the last row's bottom.
+		/// </summary>
+		private static Rectangle[] ArrangeInstruments(Rectangle area, int margin, List<Size> sizes, int largest, out int end)
+		{
+			Rectangle[] bounds = new Rectangle[sizes.Count];
+			int x = area.X, y = area.Y, rowHeight = 0;
+
+			for (int i = 0; i < sizes.Count; i++)
+			{
+				Size size = sizes[i];
+				int side = Math.Max(size.Width, size.Height);
+				if (side > largest)
+					size = new Size(size.Width * largest / side, size.Height * largest / side);
+
+				if (x > area.X && x + size.Width > area.Right)
+				{
+					x = area.X;
+					y += rowHeight + margin;
+					rowHeight = 0;
+				}
+
+				bounds[i] = new Rectangle(x, y, size.Width, size.Height);
+				x += size.Width + margin;
+				rowHeight = Math.Max(rowHeight, size.Height);
+			}
+
+			end = y + rowHeight;
+			return bounds;
 		}
 
 		#endregion
