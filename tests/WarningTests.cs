@@ -143,14 +143,14 @@ namespace Garvelix.PelroZo.Tests
         }
 
         // A one-minute reminder set through the timer service alerts with its text once its minute
-        // has been counted.
+        // has been counted; its message, however short, is wide enough for the dismiss hint.
         [Fact]
         public void ReminderTimerAlertsWhenItRunsOut()
         {
             using (ProgramStart program = new ProgramStart())
             {
                 NavigationServices services = program.Environment.InFlightServices;
-                ScheduledTimer fuel = new ScheduledTimer("Change fuel tanks", 1, ScheduledTimerDisplayType.Alert);
+                ScheduledTimer fuel = new ScheduledTimer("Check fuel", 1, ScheduledTimerDisplayType.Alert);
                 services.TimerService.AddTimer(fuel);
                 program.Until(() => false, 2);
                 Assert.Null(services.WarningService.CurrentAlert);
@@ -158,8 +158,11 @@ namespace Garvelix.PelroZo.Tests
                 fuel.IncrementCounter();
 
                 Assert.True(program.Until(() => services.WarningService.CurrentAlert != null, 3));
-                Assert.Equal("Change fuel tanks", services.WarningService.CurrentAlert.Detail);
+                Assert.Equal("Check fuel", services.WarningService.CurrentAlert.Detail);
                 Assert.False(fuel.Due());
+                MessageControl shown = program.Form.FlightDisplay.Controls.OfType<MessageControl>().Single();
+                Size hint = (Size)typeof(MessageControl).GetField("dismissTextSize", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shown);
+                Assert.True(shown.Width >= hint.Width + 4, shown.Width + " < " + hint.Width);
             }
         }
 

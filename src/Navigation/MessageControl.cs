@@ -111,6 +111,7 @@ namespace Garvelix.PelroZo.Navigation
                     using (Font dismissFont = FontSizing.CreateReadingFont(FontSizing.NormalFontType.Small, FontStyle.Regular))
                     {
                         this.dismissTextSize = IndependentText.MeasureText(g, dismissText, dismissFont, TextFormattingInformation.LeftCentreTextFormat);
+                        measuredSize.Width = Math.Max(measuredSize.Width, this.dismissTextSize.Width);
                     }
                 }
             }
