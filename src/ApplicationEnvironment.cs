@@ -105,6 +105,8 @@ namespace Garvelix.PelroZo
 			// The same path is given for both of the first two data locations.
 			dataManager = new DataManager(this, messageLog, mixedPath, mixedPath, newDataStoreDirectory);
 			dataManager.NotamManager.MappingOptions.SetGeneralDates(12, false);
+			// Airspace with a ground-referenced top is clipped over the highest terrain under it.
+			options.MappingOptions.InitializeTerrainElevationCache(dataManager.TerrainElevation);
 			// Charts are not all loaded at startup until the chart manager below has been built
 			// and has reported whether automatic chart loading is available.
 			this.dataManager.LoadAllChartsOnStartup = false;

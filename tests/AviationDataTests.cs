@@ -10,6 +10,7 @@ using Garvelix.Aviation;
 using Garvelix.Aviation.Loaders;
 using Garvelix.Mapping;
 using Garvelix.PelroZo.Mapping;
+using Garvelix.PelroZo.Navigation;
 using Garvelix.PelroZo.Properties;
 using Garvelix.PelroZo.UI;
 using Xunit;
@@ -64,9 +65,10 @@ namespace Garvelix.PelroZo.Tests
             return new KeyValuePair<string, byte[]>(name, bytes);
         }
 
-        // One airspace record with a rectangular boundary, from the surface to 2500 ft.
+        // One airspace record with a rectangular boundary, from the surface to 2500 ft unless
+        // another top is given.
         internal static void WriteAirspace(BinaryWriter w, string identifier, double south, double west, double north, double east,
-            AirspaceType type = AirspaceType.ControlZone)
+            AirspaceType type = AirspaceType.ControlZone, VerticalPositionType topType = VerticalPositionType.Altitude, int top = 2500)
         {
             w.Write(identifier);
             w.Write(identifier + " Zone");
@@ -75,7 +77,7 @@ namespace Garvelix.PelroZo.Tests
             w.Write((int)AirspaceClassification.D);
             w.Write((int)AirspaceActive.Yes);
             w.Write((int)VerticalPositionType.Reference); w.Write(0);
-            w.Write((int)VerticalPositionType.Altitude); w.Write(2500);
+            w.Write((int)topType); w.Write(top);
             w.Write(4);
             foreach (double[] p in new[] { new[] { south, west }, new[] { north, west }, new[] { north, east }, new[] { south, east } })
             {
@@ -255,15 +257,16 @@ namespace Garvelix.PelroZo.Tests
             Assert.Equal(new EarthPosition(-0.25, 51.5), waypoint.Position);
         }
 
-        // Airspace culling: the cache over the program's terrain, made before the program's first
-        // load reads the chart's terrain file, asks for a redraw when the terrain arrives and
-        // takes the highest terrain in the grid cells the chart's airspace covers.
+        // Airspace culling in flight, through the cache the program builds over its terrain: an
+        // ATZ up to 2000 ft above ground is judged by the highest terrain under it (1200 ft, in
+        // the grid cell its north-east corner cuts), so at 8000 ft, the map hiding what lies
+        // below 3000 ft, its 3200 ft top stays on the map; at 9000 ft it is left off.
         [Fact]
-        public void AirspaceCullingCacheTakesTheHighestTerrainUnderAnAirspaceFromTheTerrainFile()
+        public void AirspaceWhoseTopIsAboveGroundIsLeftOffTheMapFlyingWellAboveIt()
         {
             string charts = ProgramStart.NewChartsFolder();
             WriteChart(Path.Combine(charts, "south.skydata"), "South", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(27), DateTime.UtcNow.AddDays(-2),
-                Packed("south.chartairspace", true, w => { w.Write(1); WriteAirspace(w, "EGXX", 50.05, -0.95, 50.25, -0.75); }));
+                Packed("south.chartairspace", true, w => { w.Write(1); WriteAirspace(w, "EGXX", 50.05, -0.95, 50.25, -0.75, AirspaceType.Atz, VerticalPositionType.ReferenceToGround, 2000); }));
             short[,] heights = new short[6, 6];
             heights[1, 1] = 400;   // 50.1N 0.9W, under the airspace
             heights[2, 3] = 1200;  // 50.2N 0.7W, in the grid cell its north-east corner cuts
@@ -271,20 +274,26 @@ namespace Garvelix.PelroZo.Tests
             WriteTerrain(Path.Combine(charts, "south.terrain"), heights);
             File.WriteAllText(ProgramStart.SettingsFile, "[LastDisplayOptions]\nLastMapCentrePosition=50.15 -0.85\n");
 
-            AirspaceTerrainElevationCache cache = null;
-            bool redrawNeeded = false;
-            using (ProgramStart program = new ProgramStart(charts, environment =>
+            using (ProgramStart program = new ProgramStart(charts))
             {
-                cache = new AirspaceTerrainElevationCache(environment.DataManager.TerrainElevation);
-                cache.RedrawNeeded += delegate { redrawNeeded = true; };
-            }))
-            {
-                DataManager dataManager = program.Environment.DataManager;
-                Assert.True(program.Until(() => dataManager.AirspaceManager.Any(), 20));
+                ApplicationEnvironment environment = program.Environment;
+                Assert.True(program.Until(() => environment.DataManager.AirspaceManager.Any(), 20));
+                AirspaceEntity airspace = Assert.Single(environment.DataManager.AirspaceManager);
+                MapControl map = program.Form.FlightDisplay.Map;
+                EarthPosition centre = new EarthPosition(-0.85, 50.15);
+                map.Projection.Scale = 500000;
+                map.Projection.CentrePoint = centre;
 
-                AirspaceEntity airspace = Assert.Single(dataManager.AirspaceManager);
-                Assert.True(redrawNeeded);
-                Assert.Equal(1200, cache.GetMaximumTerrainElevationUnderAirspace(airspace));
+                GpsSimulator simulator = new GpsSimulator(environment.InFlightServices.OtherAircraftService, environment.DataManager.TerrainElevation,
+                    environment.AtmosphericModelManager, centre, 8000, 60, 90);
+                simulator.Aircraft.Start();
+                environment.InFlightServices.GpsServices.Open(simulator);
+                Assert.True(program.Until(() => environment.NavigationData.Altitude > 7990 && !environment.Options.MappingOptions.ShouldCullAirspace(airspace)
+                    && map.PrimaryMap != null && map.PrimaryMap.EntityRenderResults.ContainsKey(airspace), 10));
+
+                simulator.Aircraft.Altitude = 9000;
+                Assert.True(program.Until(() => environment.Options.MappingOptions.ShouldCullAirspace(airspace)
+                    && !map.PrimaryMap.EntityRenderResults.ContainsKey(airspace), 10));
             }
         }
     }
