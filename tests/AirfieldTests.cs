@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Text;
 using System.Windows.Forms;
 using Garvelix.Aviation;
 using Garvelix.Aviation.Managers;
@@ -188,24 +186,8 @@ namespace Garvelix.PelroZo.Tests
                 environment.DataManager.WaypointManager.AerodromeManager.AddLooseItems(new[] { airfield });
 
                 DateTime observed = DateTime.UtcNow.AddMinutes(-20);
-                string metar = observed.ToString("yyyy/MM/dd HH:mm", CultureInfo.InvariantCulture) + "\r\nMETAR EGXY " +
-                    observed.ToString("ddHHmm", CultureInfo.InvariantCulture) + "Z 24015KT 9999 SCT030 12/08 Q1013";
-                using (MemoryStream stream = new MemoryStream())
-                {
-                    // The sync package TafMetarPackage reads: signature, length, two empty null
-                    // lists, one METAR, no TAF.
-                    BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
-                    writer.Write(226435133);
-                    writer.Write(0);
-                    writer.Write((ushort)0);
-                    writer.Write((ushort)0);
-                    writer.Write((ushort)1);
-                    writer.Write(metar);
-                    writer.Write((ushort)0);
-                    stream.Seek(4, SeekOrigin.Begin);
-                    writer.Write((int)stream.Length - 8);
-                    environment.TafMetarContainer.Merge(TafMetarPackage.Deserialize(new MemoryStream(stream.ToArray())), new MessageLog());
-                }
+                string metar = WeatherTests.DateLine(observed) + "METAR EGXY " + WeatherTests.Group(observed, "ddHHmm") + "Z 24015KT 9999 SCT030 12/08 Q1013";
+                environment.TafMetarContainer.Merge(TafMetarPackage.Deserialize(new MemoryStream(WeatherTests.Package(new[] { metar }, new string[0]))), new MessageLog());
 
                 EarthPosition start = GreatCircle.CalculatePosition(Field, 270, 6);
                 environment.Trip.SelectedJourney.AddTurningpoint(start);

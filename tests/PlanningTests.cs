@@ -19,17 +19,22 @@ namespace Garvelix.PelroZo.Tests
         private static readonly EarthPosition Popham = new EarthPosition(-1.23, 51.19);
         private static readonly EarthPosition Goodwood = new EarthPosition(-0.76, 50.86);
 
-        // Two journeys: Oxford - Popham - Goodwood at FL45 with a leg at 2500 ft and an alternate,
-        // then Goodwood - Oxford; flown with an aircraft from the library.
-        private static Trip MakeTrip(Trip trip, Aircraft aircraft)
+        // Oxford - Popham - Goodwood at FL45 with a leg at 2500 ft and an alternate.
+        private static void PlanFirstJourney(Journey first)
         {
-            Journey first = trip.SelectedJourney;
             first.Level = VerticalPosition.FlightLevel(45);
             first.AddTurningpoint(Oxford);
             first.AddTurningpoint(Popham);
             first.AddTurningpoint(Goodwood);
             first.Legs[0].Level = VerticalPosition.Altitude(2500);
             first.Alternate = new RhumbLineLeg(new Turningpoint(Popham));
+        }
+
+        // Two journeys: the first journey above, then Goodwood - Oxford; flown with an aircraft
+        // from the library.
+        private static Trip MakeTrip(Trip trip, Aircraft aircraft)
+        {
+            PlanFirstJourney(trip.SelectedJourney);
             Journey second = new Journey();
             trip.Journeys.Add(second);
             second.AddTurningpoint(Goodwood);
@@ -58,13 +63,7 @@ namespace Garvelix.PelroZo.Tests
                 ApplicationEnvironment environment = program.Environment;
                 DocumentManagement documents = environment.DocumentManagement;
                 Trip trip = environment.Trip;
-                Journey first = trip.SelectedJourney;
-                first.Level = VerticalPosition.FlightLevel(45);
-                first.AddTurningpoint(Oxford);
-                first.AddTurningpoint(Popham);
-                first.AddTurningpoint(Goodwood);
-                first.Legs[0].Level = VerticalPosition.Altitude(2500);
-                first.Alternate = new RhumbLineLeg(new Turningpoint(Popham));
+                PlanFirstJourney(trip.SelectedJourney);
                 byte[] before = Save(trip);
 
                 RouteTests.Answer<FileOpenDialog>(dialog =>
