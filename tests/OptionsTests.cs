@@ -35,6 +35,21 @@ namespace Garvelix.PelroZo.Tests
             {
                 File.Delete(file);
             }
+
+            // With no date in its name and no #START line, the log starts at the file's own time,
+            // read from its folder rather than the working one.
+            string undated = Path.Combine(Path.GetTempPath(), "EGHH - EGHI.flightlog");
+            File.WriteAllText(undated,
+                "0,N504649.00 W0015032.00,90,0,38\r\n" +
+                "60000,N504700.00 W0014900.00,NaN,95,1200\r\n");
+            try
+            {
+                Assert.True(FlightLog.Deserialize(undated).LogStartTime > DateTime.Now.AddDays(-1));
+            }
+            finally
+            {
+                File.Delete(undated);
+            }
         }
     }
 }

@@ -857,7 +857,8 @@ namespace Garvelix.PelroZo.Analysis
 
 			IEnumerable<string[]> lines = Csv.ParseCsv(contents);
 
-			DateTime logTime = GetFlightLogDateFromFilename(filename);
+			FileStream fileStream = stream as FileStream;
+			DateTime logTime = GetFlightLogDateFromFilename(fileStream != null ? fileStream.Name : filename);
 			List<FlightLogSnapshot> snapshots = new List<FlightLogSnapshot>();
 			foreach (string[] line in lines)
 			{
