@@ -214,7 +214,7 @@ namespace Garvelix.PelroZo.Tests
         }
 
         // A wind forecast as AtmosphericModelManager.LoadForecastData reads it: identifier, region,
-        // then epochs of 3000' wind grids over 0..1 E, 50..51 N.
+        // then epochs of one wind grid over 0..1 E, 50..51 N, given for 3000' and for FL100.
         static byte[] Forecast(params object[] epochs)
         {
             using (MemoryStream stream = new MemoryStream())
@@ -227,13 +227,16 @@ namespace Garvelix.PelroZo.Tests
                     writer.Write("StartEpoch");
                     writer.Write(((DateTime)epochs[i]).ToFileTimeUtc());
                     writer.Write(3);
-                    writer.Write("WindData");
-                    writer.Write("A");
-                    writer.Write("3000");
-                    writer.Write(1.0); writer.Write(1.0);
-                    byte[] grid = (byte[])epochs[i + 1];
-                    writer.Write((long)grid.Length);
-                    writer.Write(grid);
+                    foreach (string[] level in new[] { new[] { "A", "3000" }, new[] { "F", "100" } })
+                    {
+                        writer.Write("WindData");
+                        writer.Write(level[0]);
+                        writer.Write(level[1]);
+                        writer.Write(1.0); writer.Write(1.0);
+                        byte[] grid = (byte[])epochs[i + 1];
+                        writer.Write((long)grid.Length);
+                        writer.Write(grid);
+                    }
                     writer.Write("EndEpoch");
                 }
                 writer.Write("EndData");
@@ -259,6 +262,8 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Equal(315, wind.Direction, 6);
                 Assert.Equal(20 * Math.Sqrt(0.5), wind.Speed, 6);
                 Assert.Equal(20, manager.GetWind(epoch, position, VerticalPosition.Altitude(3000)).Speed, 6);
+                // A flight level is looked up in the flight level grids.
+                Assert.Equal(270, manager.GetWind(epoch, position, VerticalPosition.FlightLevel(100)).Direction, 6);
                 // Before the first epoch its wind stands for the whole three hours, and no further.
                 Assert.Equal(270, manager.GetWind(epoch.AddMinutes(-90), position, VerticalPosition.Altitude(3000)).Direction, 6);
                 Assert.True(manager.GetWind(epoch.AddMinutes(-190), position, VerticalPosition.Altitude(3000)) == Velocity.Invalid);

@@ -350,7 +350,7 @@ namespace Garvelix.PelroZo.Briefing
 			// should exist at those points.
 			if (level.Type == VerticalPositionType.Altitude && level.Value >= 16000)
 				level = Combined.FlightLevel(level.Value / 100);
-			else if (level.Type == VerticalPositionType.FlightLevel && level.Value <= 8000)
+			else if (level.Type == VerticalPositionType.FlightLevel && level.Value <= 80)
 				level = Combined.Altitude(level.Value * 100);
 
 			// Requirements are gathered only inside BeginSession/EndSession. One
