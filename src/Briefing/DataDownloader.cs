@@ -22,7 +22,8 @@ namespace Garvelix.PelroZo.Briefing
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 			request.UserAgent = GetUserAgent(license);
-			HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+			using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+			{
 
 			// The server flags unusable data with this header; callers get the literal "DI"
 			// instead of decompressed content.
@@ -54,6 +55,7 @@ namespace Garvelix.PelroZo.Briefing
 				}
 			}
 			return ret;
+			}
 		}	
 	}
 }
