@@ -128,9 +128,9 @@ namespace Garvelix.PelroZo.Briefing
 
             public override Size Measure(Graphics graphics, int availableWidth)
             {
-                // Narrows the wrap width before measuring. Text measured narrower than it is drawn
-                // wraps at least as early, so the measured height is not too small.
-                availableWidth -= ScaledRendering.ScaleInt(4);
+                // Narrows the wrap width by the 4-pixel text inset on both sides, the same width
+                // Draw uses, so the measured height is not too small.
+                availableWidth -= ScaledRendering.ScaleInt(4) * 2;
 
                 int textHeight;
                 using (Font font = CreateFont())
