@@ -482,7 +482,7 @@ namespace Garvelix.PelroZo.Briefing
 
 			string landingSummary = GetAerodromeInformation (landing, true);
 
-			string label = String.Empty;
+			string label = (landingSummary != null) ? landingSummary : String.Empty;
 
 			TableCell waypointTableCell = new TableCell (label);
 			waypointTableCell.Tag = this.journey.Legs[this.journey.Legs.Count - 1].Finish;
@@ -499,9 +499,11 @@ namespace Garvelix.PelroZo.Briefing
 			// waypoint.
 			Waypoint takeoff = this.dataManager.WaypointManager.ResolveOrFindCloseWaypoint (journey.Start.Position);
 
+			PelroZoLabel takeoffColumnLabel;
+
 			if (takeoff == null)
 			{
-				PelroZoLabel takeoffColumnLabel = new PelroZoLabel (
+				takeoffColumnLabel = new PelroZoLabel (
 					FormattingOptions.Default.FormatPosition (journey.Start.Position),
 					ColorUtility.Black,
 					0,
@@ -509,12 +511,15 @@ namespace Garvelix.PelroZo.Briefing
 			}
 			else
 			{
-				PelroZoLabel takeoffColumnLabel = CreateWaypointLabel (takeoff);
+				takeoffColumnLabel = CreateWaypointLabel (takeoff);
 			}
 
 			string takeoffSummary = GetAerodromeInformation (takeoff, false);
 
-			string label = String.Empty;
+			string label = takeoffColumnLabel.Text;
+
+			if (takeoffSummary != null)
+				label = label + LineBreak + takeoffSummary;
 
 			TableCell waypointTableCell = new TableCell (label);
 			waypointTableCell.Tag = journey;
@@ -835,9 +840,9 @@ namespace Garvelix.PelroZo.Briefing
 
 			foreach (RadioAid nav in waypointManager.RadioAidManager)
 			{
-				// Only the Vor and Dme types take part in the search. Other types are never
-				// picked.
-				if (nav.Type == RadioAidType.Vor || nav.Type == RadioAidType.Dme)
+				// Only the Vor, Dme and VorWithDme types take part in the search. Other types are
+				// never picked.
+				if (nav.Type == RadioAidType.Vor || nav.Type == RadioAidType.Dme || nav.Type == RadioAidType.VorWithDme)
 				{
 					double calculatedDistance = GreatCircle.CalculateDistance (position, nav.Position);
 
