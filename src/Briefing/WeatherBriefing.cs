@@ -553,9 +553,8 @@ namespace Garvelix.PelroZo.Briefing {
 					else {
 						// Split the cell into two rows
 						rowOne = new Rectangle(bounds.X, bounds.Y, bounds.Width, textHeight * 2);
-						// The second row starts halfway down the cell, not after the wind rows, so
-						// it relies on the height Measure returned.
-						rowTwo = new Rectangle(bounds.X, bounds.Y + bounds.Height / 2, bounds.Width, textHeight * 2);
+						// The second row starts directly after the two wind rows.
+						rowTwo = new Rectangle(bounds.X, bounds.Y + textHeight * 2, bounds.Width, textHeight * 2);
 					}
 
 					if(wind != null)
