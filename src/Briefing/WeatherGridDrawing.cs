@@ -131,9 +131,9 @@ namespace Garvelix.PelroZo.Briefing
 					lineBounds.Offset(0, lineBounds.Height);
 				}
 
-				// isLeft is not flipped for the prevailing line, only for later items; each time
+				// isLeft starts as if already flipped for the prevailing line when there is one; each time
 				// it turns false, the next line moves to the top of the next column.
-				bool isLeft = true;
+				bool isLeft = prevailing != null;
 				foreach (VisibilityInformation vis in visibility)
 				{
 					if (vis.DirectionSpecified)
