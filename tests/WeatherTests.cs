@@ -166,6 +166,13 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Equal(VfrConditionsType.Bad, WeatherWarningOptions.GetVfrConditions(container.GetCachedMetar(IcaoEntity.GetIcaoEntity("EGCC")), options));
                 Metar closed = Metar.Parse(DateLine(Observed) + "METAR EGPH " + Group(Observed, "ddHHmm") + "Z 18005KT CAVOK 01/M03 Q1002 R/SNOCLO");
                 Assert.Equal(VfrConditionsType.Bad, WeatherWarningOptions.GetVfrConditions(closed, options));
+
+                // A few clouds rate good at any height; light rain rates better than moderate rain.
+                Func<string, VfrConditionsType> rate = groups => WeatherWarningOptions.GetVfrConditions(
+                    Metar.Parse(DateLine(Observed) + "METAR EGPH " + Group(Observed, "ddHHmm") + "Z 18005KT 9999 " + groups + " 08/04 Q1002"), options);
+                Assert.Equal(VfrConditionsType.Good, rate("FEW006"));
+                Assert.Equal(VfrConditionsType.Good, rate("-RA FEW040"));
+                Assert.Equal(VfrConditionsType.Marginal, rate("RA FEW040"));
             }
         }
 

@@ -386,12 +386,12 @@ namespace Garvelix.PelroZo.Briefing
 				case WeatherType.Rain:
 				case WeatherType.Snow:
 				case WeatherType.Drizzle:
-					// Moderate intensity, or any strength other than Heavy or Light, falls through
-					// to Good.
+					// Light intensity falls through to Good; moderate intensity, or any strength
+					// other than Heavy or Light, rates Marginal.
 					if (weather.Strength == WeatherStrength.Heavy) {
 						return VfrConditionsType.Bad;
 					}
-					else if (weather.Strength == WeatherStrength.Light) {
+					else if (weather.Strength != WeatherStrength.Light) {
 						return VfrConditionsType.Marginal;
 					}
 					break;
@@ -435,7 +435,7 @@ namespace Garvelix.PelroZo.Briefing
 			if (cloud.Type == CloudType.Cumulonimbus || cloud.Type == CloudType.ToweringCumulus) {
 				return VfrConditionsType.Marginal;
 			}
-			else if (cloud.Coverage == CloudCoverage.None) {
+			else if (cloud.Coverage == CloudCoverage.None || cloud.Coverage == CloudCoverage.Few) {
 				return VfrConditionsType.Good;
 			}
 			else if ((cloud.Coverage == CloudCoverage.Overcast || cloud.Coverage == CloudCoverage.Broken) && cloud.Bottom >= options.GoodOvercastBrokenCloudBase) {
@@ -450,7 +450,7 @@ namespace Garvelix.PelroZo.Briefing
 			else if (cloud.Coverage == CloudCoverage.Scattered && cloud.Bottom >= options.MarginalScatteredCloudBase) {
 				return VfrConditionsType.Marginal;
 			}
-			// Any coverage not listed (e.g. few) and any base below the marginal limit rates Bad.
+			// Any coverage not listed and any base below the marginal limit rates Bad.
 			return VfrConditionsType.Bad;
 		}
 
