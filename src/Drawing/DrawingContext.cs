@@ -200,10 +200,15 @@ namespace Garvelix.PelroZo.Drawing
 		/// <param name="pen">The drawing pen.</param>
 		public void DrawRectangle(Rectangle bounds, PelroZoBrush brush, PelroZoPen pen)
 		{
-			// This integer overload fills through NativeSupport on the bitmap, not through
-			// Graphics.
+			// This integer overload fills through NativeSupport on the bitmap when there is one,
+			// otherwise through Graphics.
 			if (brush != null)
-				NativeSupport.FillRectangle(bitmap, bounds, brush);
+			{
+				if (this.bitmap != null)
+					NativeSupport.FillRectangle(bitmap, bounds, brush);
+				else
+					graphics.DrawRectangle(bounds, brush, null);
+			}
 			if (pen != null)
 			{
 				// Dashed pens of thickness 1.5 or more are drawn by NativeSupport on the bitmap as
