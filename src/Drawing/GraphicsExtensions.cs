@@ -113,7 +113,7 @@ namespace Garvelix.PelroZo.Drawing
             }
             // The final window is checked here. A trailing delimiter gives a trailing empty entry,
             // so "a,b," gives "a", "b", "".
-            if (hashDelimeter == hashSubString && s.Substring(length - lengthDelimeter, lengthDelimeter)
+            if (length - lengthDelimeter >= i && hashDelimeter == hashSubString && s.Substring(length - lengthDelimeter, lengthDelimeter)
                                                   == delimeter)
             {
                 resultArray.Add(s.Substring(i, length - lengthDelimeter - i));
