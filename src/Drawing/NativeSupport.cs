@@ -345,7 +345,7 @@ namespace Garvelix.PelroZo.Drawing
 
             //determine maximum amount of dots
             int maxDots = Convert.ToInt32(
-                Math.Ceiling((total / ds) * dotLengths.Length / 2));
+                Math.Floor((total / ds) * dotLengths.Length / 2) + 1);
 
             // Each dot takes four points, so the array holds maxDots * 4 entries. Any slot the
             // loop never reaches stays at (0,0), and both drawing branches below still walk the
