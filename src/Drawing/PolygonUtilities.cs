@@ -369,7 +369,7 @@ namespace Garvelix.PelroZo.Drawing
                     }
                     AddPoint(ref outputArray, ref outputCount, p1);
                 }
-                else if (p0Inside)
+                else if (p0Inside && (closed || i > 0))
                 {
                     AddPoint(ref outputArray, ref outputCount, LineIntercept(bounds, edge, p0, p1));
                 }
