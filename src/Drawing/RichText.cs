@@ -72,6 +72,8 @@ namespace Garvelix.PelroZo.Drawing
 								totalHeight += maxHeight;
 								y += maxHeight;
 								maxHeight = 0;
+								if (keySize.Width + 10 + valueSize.Width > width)
+									valueSize = IndependentText.MeasureText(graphics, kvp.Value.Text, valueFont, width - keySize.Width - 10, gormInfo);
 							}
 						}
 						else
