@@ -133,8 +133,6 @@ namespace Garvelix.PelroZo.Mapping
             if (!fillBackground)
                 symbol.Brush = null;
 
-            symbol.Brush = null;
-
             if (symbol.Brush != null)
                 RenderAirfieldSymbolShapeWithBackground(graphics, airfield, bounds, drawRunways, rotation, symbol);
             else
