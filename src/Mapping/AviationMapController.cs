@@ -187,7 +187,7 @@ namespace Garvelix.PelroZo.Mapping
 
         /// <summary>
         /// Supplies a render-ahead projection three times the visible width and height, anchored at
-        /// the origin, while PixelSize keeps the visible size. Nothing is rendered ahead while a
+        /// the origin, with a PixelSize of the same size. Nothing is rendered ahead while a
         /// GPS is open.
         /// </summary>
         private void OnRenderAhead(object sender, MapRenderAheadEventArgs e)
@@ -200,8 +200,8 @@ namespace Garvelix.PelroZo.Mapping
 
             MercatorProjection aheadProjection = this.mapView.Projection.Clone();
             e.PixelSize = new Size(
-                (int)Math.Ceiling(aheadProjection.ClientBounds.Width),
-                (int)Math.Ceiling(aheadProjection.ClientBounds.Height));
+                (int)Math.Ceiling(aheadProjection.ClientBounds.Width * 3),
+                (int)Math.Ceiling(aheadProjection.ClientBounds.Height * 3));
 
             // A 400 by 300 view gives ahead bounds of 1200 by 900.
             aheadProjection.ClientBounds = new RectangleF(
