@@ -449,9 +449,10 @@ namespace Garvelix.PelroZo.Mapping
             var polyGeometry = terrainClippingCache.GetClippedPositions(
                 (PolygonGeometry)geometry, e.Projection);
             if (polyGeometry == null) return;
-            // The view lies inside the world terrain regions, so only coastline outlines are drawn
-            // over the land background.
-            if (terrainOptimization == TerrainSessionOptimization.DrawOutlinesOnly)
+            // When the view lies inside the world terrain regions, or terrain rendering is not
+            // supported, only coastline outlines are drawn.
+            if (terrainOptimization == TerrainSessionOptimization.DrawOutlinesOnly ||
+                terrainRendering == null)
             {
                 var pen = new PelroZoPen(ChartRenderer.Current.LandOutlineColor);
                 MapDrawingUtilities.DrawTwoDimensionalGeometry(e.Context, e.ProjectedDataCache,
