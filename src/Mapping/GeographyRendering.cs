@@ -432,7 +432,7 @@ namespace Garvelix.PelroZo.Mapping
 			float ticks = distanceAtMaximumDisplayRange / 20;
 			// Twenty chevrons are drawn. The +1 tolerance lets float accumulation still reach the
 			// last tick at the full range.
-			for (float distance = ticks; distance <= distanceAtMaximumDisplayRange + 1; distance += ticks)
+			for (float distance = ticks; ticks > 0 && distance <= distanceAtMaximumDisplayRange + 1; distance += ticks)
 			{
 				PointF fan0af = PolygonUtilities.GetCirclePoint(point, distance, angle - 5);
 				PointF fan1af = PolygonUtilities.GetCirclePoint(point, distance, angle + 5);
