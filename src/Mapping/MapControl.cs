@@ -506,17 +506,22 @@ namespace Garvelix.PelroZo.Mapping
                     // Each entity is checked by only one method, in this order: custom function,
                     // then polygon, then bounds. The first method the entity provides decides the
                     // result, even if the point misses.
-                    if (entityResult.HitTestFunction != null && entityResult.HitTestFunction(
-                        worldPoint, entityResult.HitTestData, PrimaryMap.Job.Projection, out size))
+                    if (entityResult.HitTestFunction != null)
                     {
-                        entityResultList.Add(entityResult);
-                        entityResultSizeList.Add(size);
+                        if (entityResult.HitTestFunction(
+                            worldPoint, entityResult.HitTestData, PrimaryMap.Job.Projection, out size))
+                        {
+                            entityResultList.Add(entityResult);
+                            entityResultSizeList.Add(size);
+                        }
                     }
-                    else if (entityResult.HitTestPolygon != null 
-                        && IsPointInPolygon(entityResult.HitTestPolygon, worldPoint))
+                    else if (entityResult.HitTestPolygon != null)
                     {
-                        entityResultList.Add(entityResult);
-                        entityResultSizeList.Add(PolygonUtilities.AreaOfPolygon(entityResult.HitTestPolygon));
+                        if (IsPointInPolygon(entityResult.HitTestPolygon, worldPoint))
+                        {
+                            entityResultList.Add(entityResult);
+                            entityResultSizeList.Add(PolygonUtilities.AreaOfPolygon(entityResult.HitTestPolygon));
+                        }
                     }
                     else if (entityResult.HitTestBounds != RectangleF.Empty)
                     {
@@ -729,10 +734,9 @@ namespace Garvelix.PelroZo.Mapping
         public void PanVertical(double miles)
         {
             double angleChangeDegrees = miles / 60;
-            double longitudeAngleChange = angleChangeDegrees * Math.Abs(Math.Cos(Projection.CentrePoint.LatitudeInRadians));
             Projection.CentrePoint = new EarthPosition(
                 Projection.CentrePoint.LongitudeInDegrees,
-                Projection.CentrePoint.LatitudeInDegrees + longitudeAngleChange);
+                Projection.CentrePoint.LatitudeInDegrees + angleChangeDegrees);
         }
 
         public void ZoomTo(EarthClippingRegion region, double borderMiles)
