@@ -102,7 +102,7 @@ namespace Garvelix.PelroZo.Mapping
 						{
 							using (Pen sdpOutline = pen.CreateSdpOutline())
 							{
-								context.Graphics.DrawPolygon(sdpOutline, points);
+								context.Graphics.DrawLines(sdpOutline, points);
 							}
 						}
 
