@@ -155,7 +155,12 @@ namespace Garvelix.PelroZo.Mapping
         protected void DrawSpotEntities(OrthographicRouteRenderingContext context, Rectangle clipBounds)
         {
             // With no results the route length is unlimited. However, the loop below reads
-            // this.results directly, so it still needs results to be set.
+            // this.results directly, so nothing is drawn until results are set.
+            if (this.results == null)
+            {
+                return;
+            }
+
             var routeLength = this.Results != null ? this.Results.Parameters.TotalDistance : double.MaxValue;
             foreach (PassedPositionedEntity spotEntity in this.results.SpotEntityResults)
             {
@@ -433,9 +438,12 @@ namespace Garvelix.PelroZo.Mapping
                         }
                     }
 
-                    // If the leg has no elevation entries, closestPointIndex stays at -1 and this
-                    // indexing throws.
-                    elevation = entries[closestPointIndex].MaximumElevation;
+                    // If the leg has no elevation entries, closestPointIndex stays at -1 and the
+                    // elevation stays at zero.
+                    if (closestPointIndex >= 0)
+                    {
+                        elevation = entries[closestPointIndex].MaximumElevation;
+                    }
                 }
 
                 // The terrain elevation is rounded up before the reference-based altitude is
@@ -618,7 +626,10 @@ namespace Garvelix.PelroZo.Mapping
             // The pen size is half the pixels per mile, at least 3 and at most 3 mm. It is passed
             // as the fill pen size, and the thin pen is 1.
             var defaultThinPenSize = Math.Min(Math.Max(milesPerPixel * 0.5f, 3), ScaledRendering.MM(3));
-            this.RenderAggregateAirspace(context, 1, defaultThinPenSize);
+            if (context.AirspaceAggregations != null)
+            {
+                this.RenderAggregateAirspace(context, 1, defaultThinPenSize);
+            }
         }
 
         /// <summary>
