@@ -204,9 +204,9 @@ namespace Garvelix.PelroZo.Mapping {
 			const double step = 15.0;
 			// Rings start just outside the first aerodrome rectangle's width plus half the symbol
 			// span and step out by a full symbol span, so at most three rings are tried. Example:
-			// a 20-wide symbol beside a 40-wide marker gives a search radius of 22, rings at 51
-			// and 73, and nothing beyond 66 is skipped.
-			for (double radius = intersectRadius + searchRadius / 2; radius <= searchRadius * 3; radius += searchRadius) {
+			// a 20-wide symbol beside a 40-wide marker gives a search radius of 22 and rings at
+			// 51, 73 and 95.
+			for (double radius = intersectRadius + searchRadius / 2; radius <= intersectRadius + searchRadius * 3; radius += searchRadius) {
 				for (int bearing = 0; bearing < 360; bearing += (int) step) {
 					PointF avoidPoint = PolygonUtilities.GetCirclePoint(point, radius, bearing);
 					RectangleF targetBounds = new RectangleF(avoidPoint.X - bounds.Width / 2, avoidPoint.Y - bounds.Height / 2, bounds.Width, bounds.Height);
