@@ -223,8 +223,8 @@ namespace Garvelix.PelroZo.Mapping
 				else if (packedFile.Filename.EndsWith (".SELECTIVE.TOWNS",
 					StringComparison.InvariantCultureIgnoreCase))
 				{
-					// Reads from the chart stream, not the packed file's own stream.
-					EntityPackage<Town> town = TownLoader.LoadTowns (chartStream);
+					// Reads from the packed file's own stream.
+					EntityPackage<Town> town = TownLoader.LoadTowns (stream);
 					if (town != null)
 						towns.Add (town);
 				}
