@@ -67,6 +67,8 @@ namespace Garvelix.PelroZo.Mapping
 		/// </summary>
 		public void Dispose()
 		{
+			this.tileEngine.TilesChanged -= this.OnTilesChanged;
+			ChartRenderer.ChartRendererChanged -= OnChartRendererChanged;
 			ClearCaches();
 		}
 
@@ -228,10 +230,12 @@ namespace Garvelix.PelroZo.Mapping
 				if (this.screenBrush != IntPtr.Zero)
 				{
 					DrawingMethods.DeleteObject(this.screenBrush);
+					this.screenBrush = IntPtr.Zero;
 				}
 				if (this.terrainLayer != IntPtr.Zero)
 				{
 					DrawingMethods.DeleteObject(this.terrainLayer);
+					this.terrainLayer = IntPtr.Zero;
 				}
 
 				// Create the new layer and brush.
