@@ -439,9 +439,16 @@ namespace Garvelix.PelroZo.Mapping
 		{
 			if (TilesChanged != null)
 			{
-				// The event is marshalled through the host queue because it is raised from the
-				// rendering thread as well as from the caller's thread.
-				dataManagerHost.EnqueueOperation(new PelroZoAction(delegate { TilesChanged(this, e); }), false);
+				// When a host is set, the event is marshalled through the host queue because it is
+				// raised from the rendering thread as well as from the caller's thread.
+				if (dataManagerHost == null)
+				{
+					TilesChanged(this, e);
+				}
+				else
+				{
+					dataManagerHost.EnqueueOperation(new PelroZoAction(delegate { TilesChanged(this, e); }), false);
+				}
 			}
 		}
 
@@ -517,7 +524,7 @@ namespace Garvelix.PelroZo.Mapping
 				}
 				else
 				{
-					if (neededTiles.Count > 0)
+					if (neededTiles.Count > 0 && evt != null)
 					{
 						// The thread is woken only after a completed frame, so it renders exactly
 						// the tiles that frame asked for.
@@ -748,7 +755,7 @@ namespace Garvelix.PelroZo.Mapping
 			bitmap.UnlockBits(bmpData);
 			// Only tiles with no missing elevations go to disk. A partial tile is kept in memory
 			// so it can be redrawn when data arrives.
-			if (completeData)
+			if (completeData && DynamicTerrain == null)
 			{
 				CacheTile(tileAddress, bitmap, chartRenderer);
 			}
@@ -972,8 +979,8 @@ namespace Garvelix.PelroZo.Mapping
 			return ColorUtility.FromArgb(128, 0, 128);
 		}
 
-		private ChartRenderer cachedChartRenderer;
-		private double cachedScale;
+		private static ChartRenderer cachedChartRenderer;
+		private static double cachedScale;
 		private static Color[] terrainColorLookup;
 
 		#endregion // Methods & Propertiess
@@ -1038,6 +1045,11 @@ namespace Garvelix.PelroZo.Mapping
 			// The hash uses only X and Y. This stays consistent with ==, which also compares
 			// PixelsPerMile, because equal addresses always share X and Y.
 			return X ^ Y;
+		}
+
+		public override bool Equals(object obj)
+		{
+			return obj is TerrainTileAddress && this == (TerrainTileAddress)obj;
 		}
 
 		public static bool operator ==(TerrainTileAddress left, TerrainTileAddress right)
