@@ -29,8 +29,10 @@ namespace Garvelix.PelroZo
 				// and no exception, and the body is not read.
 				if(webResponse.Headers["X-PelroZo-DataInvalid"] == "true")
 				{
+					WebHeaderCollection invalidHeaders = webResponse.Headers;
+					webResponse.Close();
 					return new DownloadDataFinishedEventArgs(state,
-						false, null, new byte[0], webResponse.Headers, true);
+						false, null, new byte[0], invalidHeaders, true);
 				}
 
 				byte[] downloadedBytes;
