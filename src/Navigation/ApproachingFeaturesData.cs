@@ -101,7 +101,12 @@ namespace Garvelix.PelroZo.Navigation
       if (!gpsServices.IsDeviceOpen)
       {
         updateTimer.Stop();
+        if (cancellationToken != null)
+        {
+          cancellationToken.Cancelled = true;
+        }
         PopulateWithNullData();
+        OnDataChanged(EventArgs.Empty);
         return;
       }
 
@@ -230,7 +235,11 @@ namespace Garvelix.PelroZo.Navigation
       if (DataChanged != null)
       {
         dataManager.Host.RunOnUIThread(delegate {
-          DataChanged(this, e);
+          EventHandler handler = DataChanged;
+          if (handler != null)
+          {
+            handler(this, e);
+          }
         });
       }
     }
