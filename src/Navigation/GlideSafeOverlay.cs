@@ -188,7 +188,7 @@ namespace Garvelix.PelroZo.Navigation
                 }
             }
 
-            if (this.glideProjection != null)
+            if (this.glideProjection != null && navigationData.Position != EarthPosition.Unknown)
             {
                 // The aircraft's current pixel position is recomputed on every draw, so the cached
                 // outline follows the aircraft.
