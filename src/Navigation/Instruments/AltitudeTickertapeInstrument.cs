@@ -180,7 +180,11 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			// A wider test string is used from 10000 ft up, so the five-digit readout still fits
 			// within 90% of the width.
 			using (Font positionFont = IndependentText.CreateFontToFitWidth(graphics, FontSizing.ReadingFontFamily, FontStyle.Bold, scrollerBounds.Width * 0.9f, Altitude >= 10000 ? "99999" : "9999"))
+			{
+				if (positionFont == null)
+					return;
 				fontHeight = positionFont.Size;
+			}
 
 			using (Font boldFont = new Font(FontSizing.ReadingFontFamily, fontHeight, FontStyle.Bold))
 			using (Font regularFont = new Font(FontSizing.ReadingFontFamily, fontHeight * 0.8f, FontStyle.Bold))
