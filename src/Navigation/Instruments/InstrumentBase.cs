@@ -248,7 +248,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
             }
 
             /// Draw the instrument background using created background bitmap...
-            context.Graphics.DrawImage (InstrumentBackgroundBitmap, 0, 0);
+            context.Graphics.DrawImage (InstrumentBackgroundBitmap, bounds.X, bounds.Y);
         }
 
         #region Fields
