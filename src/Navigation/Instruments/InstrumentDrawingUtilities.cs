@@ -171,11 +171,11 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 				graphics.DrawString(text, font, brush, bounds, textFormat.StringFormat);
 				bounds.Offset(1, 1);
 				graphics.DrawString(text, font, brush, bounds, textFormat.StringFormat);
-				bounds.Offset(-2, 0);
+				bounds.Offset(1, -1);
 				graphics.DrawString(text, font, brush, bounds, textFormat.StringFormat);
-				bounds.Offset(1, 1);
+				bounds.Offset(-1, -1);
 				graphics.DrawString(text, font, brush, bounds, textFormat.StringFormat);
-				bounds.Offset(0, -1);
+				bounds.Offset(0, 1);
 			}
 
 			using (Brush brush = new SolidBrush(color))
