@@ -30,6 +30,8 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 
 		bool trackingWaypointDisplayed;
 
+		bool showPosition;
+
 		public event EventHandler Click;
 
 		public PositionInstrument(WaypointManager waypointManager, NavigationServices navigationServices, MagneticDeclination magneticDeclination,
@@ -40,6 +42,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			this.magneticDeclination = magneticDeclination;
 			this.options = options;
 			this.mappingOptions = mappingOptions;
+			this.showPosition = showPosition;
 
 			// Must run before CalculateFields and needs navigationServices assigned, since it
 			// subscribes to the position monitor for the chosen coarseness.
@@ -404,11 +407,10 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 					mappingOptions.Features == ChartFeatures.Ifr, mappingOptions.CurrentMappingOptions.ShowInstrumentReportingPoints);
 			}
 
-			if (navigationServices.CourseGuard.Course == null)
+			if (!showPosition)
 			{
-				newTopLine = null;
+				newBottomLine = null;
 			}
-			newBottomLine = null;
 
 			// Redraw is requested only when the text changes, so position updates that give the
 			// same text cost nothing.
