@@ -27,7 +27,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			this.options = options;
 			
 			// Initialise to defaults
-			this.Speed = navigationData.Speed;
+			this.Speed = (float)FormattingOptions.Default.ConvertSpeed((double)navigationData.Speed);
 			
 			// Attach event handlers
 			navigationData.GetSpeedMonitor(0.5F).ValueChanged += new EventHandler(OnSpeedChanged);
@@ -136,7 +136,11 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			float itemSize = Math.Max((float)scrollerBounds.Width * 0.03F, 2F);
 			float textSize;
 			using (Font textFont = IndependentText.CreateFontToFitWidth(graphics, FontSizing.ReadingFontFamily, FontStyle.Bold, (float)scrollerBounds.Width * 0.9F, "9999"))
+			{
+				if (textFont == null)
+					return;
 				textSize = textFont.Size;
+			}
 			
 			using (Font textFont = new Font(FontSizing.ReadingFontFamily, textSize, FontStyle.Bold))
 			{
