@@ -96,6 +96,14 @@ namespace Garvelix.PelroZo.Navigation.Instruments {
 
       // Detaches from the message log so later messages no longer Invoke into this instance.
       messageLog.MessageAdded -= new EventHandler<MessageEventArgs>(this.OnMessageAdded);
+      gpsServices.DeviceStateChanged -= new EventHandler(this.OnGpsDeviceStateChanged);
+      navigationData.GpsFixStateChanged -= new EventHandler(this.OnGpsFixStateChanged);
+      dataManager.BackgroundLoadingStatusChanged -= new EventHandler(OnBackgroundLoadingStatusChanged);
+
+      // Stop the redraw timer
+      this.redrawTimer.Enabled = false;
+      this.redrawTimer.Tick -= new EventHandler(this.OnRedrawTimerTick);
+      this.redrawTimer.Dispose();
     }
     /// <summary>
     /// Shows the user the messages.
