@@ -41,8 +41,8 @@ namespace Garvelix.PelroZo.Navigation
 			float protectedVerticalMargin = 400f;
 			
 			foreach (OtherAircraft scratchAircraft in this.Aircraft) {
-				// Only reports without a threat type are given a computed threat time.
-				if (scratchAircraft.LastSighting.ThreatType == AircraftThreatType.Unspecified) {
+				// Only reports with a known position and without a threat type are given a computed threat time.
+				if (scratchAircraft.LastSighting.IsPositionKnown && scratchAircraft.LastSighting.ThreatType == AircraftThreatType.Unspecified) {
 					scratchAircraft.ThreatTime = this.CalculateThreatTime(this.navigationData, protectedLateralRadius, protectedVerticalMargin, scratchAircraft);
 				}
 			}
