@@ -98,6 +98,10 @@ namespace Garvelix.PelroZo.Navigation
 
 		private void OnDependentItemChanged(object sender, EventArgs e)
 		{
+			if (!enabled)
+			{
+				return;
+			}
 			Analyse();
 		}
 
