@@ -108,9 +108,11 @@ namespace Garvelix.PelroZo
 				}
 				
 				// Split
+				if (line.IndexOf('=') < 0)
+					continue;
 				string propertyName = line.Substring(0, line.IndexOf('='));
 				// Splits at the first '=', so values may contain '=' themselves. A line with no
-				// '=' makes IndexOf return -1 and Substring throws.
+				// '=' is skipped.
 				string rawData = line.Substring(line.IndexOf('=') + 1);
 
 				// Bloody statics

@@ -189,6 +189,13 @@ namespace Garvelix.PelroZo.Tests
                 ApplicationEnvironment next = ProgramStart.Build();
                 Assert.Equal("COM7", next.Options.LastDisplayOptions.GpsPort);
                 Assert.Equal(7, next.Options.NavigationOptions.AirspaceWarningMinutes);
+
+                // A blank line under a section header, as a hand edit leaves, is passed over.
+                File.WriteAllLines(ProgramStart.SettingsFile, File.ReadAllLines(ProgramStart.SettingsFile)
+                    .SelectMany(line => line == "[LastDisplayOptions]" || line == "[NavigationOptions]" ? new[] { line, "" } : new[] { line }));
+                next = ProgramStart.Build();
+                Assert.Equal("COM7", next.Options.LastDisplayOptions.GpsPort);
+                Assert.Equal(7, next.Options.NavigationOptions.AirspaceWarningMinutes);
             }
         }
 
