@@ -137,9 +137,10 @@ namespace Garvelix.PelroZo.Planning
 		/// <param name="aircraftList">The query returning the list of aircraft.</param>
 		public void AddRange(List<Aircraft> aircraftList)
 		{
-			// Unlike Add, AddRange raises no AircraftChanged event, so anyone listening for
-			// changes will not see aircraft added in bulk.
+			// Like Add, AddRange raises AircraftChanged, once for the whole batch of aircraft
+			// added in bulk.
 			collection.AddRange(aircraftList);
+			OnAircraftChanged(EventArgs.Empty);
 		}
 
 		#endregion
