@@ -616,10 +616,14 @@ namespace Garvelix.PelroZo.Planning
                     }
                     else
                     {
-                        // The return value is ignored, so an unsupported export type still reaches
-                        // the code that clears the modified flag. FileMode.Create has already
-                        // truncated the file.
-                        SaveRouteImporter (filename, stream);
+                        // An unsupported export type stops here and leaves the modified flag set.
+                        // FileMode.Create has already truncated the file.
+                        if (!SaveRouteImporter (filename, stream))
+                        {
+                            if (saveAsNew)
+                                this.filename = string.Empty;
+                            return false;
+                        }
                     }
                 }
 
