@@ -70,8 +70,8 @@ namespace Garvelix.PelroZo.Planning
 			trip.AnyJourneyChanged += new EventHandler(OnAnyJourneyChanged);
 			trip.SelectedJourneyChanged += new EventHandler<RouteChangeEventArgs>(OnSelectedJourneyChanged);
 
-			// The forecast subscription is guarded for a null model, but OnRouteLoaded and
-			// OnRouteCleared use the model unconditionally.
+			// The forecast subscription and the model calls in OnRouteLoaded and
+			// OnRouteCleared are guarded for a null model.
 			if (atmosphericModel != null)
 			{
 				atmosphericModel.ForecastDataChanged += OnForecastDataChanged;
@@ -326,6 +326,8 @@ namespace Garvelix.PelroZo.Planning
 
 		private void OnRouteLoaded(object sender, EventArgs e)
 		{
+			if (atmosphericModel == null)
+				return;
 			atmosphericModel.SetInspectionAltitude(trip.SelectedJourney.Level.GetAltitude(0), true);
 			if (trip.SelectedJourney.TakeoffTime != DateTime.MinValue)
 			{
@@ -340,9 +342,11 @@ namespace Garvelix.PelroZo.Planning
 		private void OnRouteCleared(object sender, EventArgs e)
 		{
 			notamDownloadManager.SetPermanentFirs(new IcaoEntity[0]);
-			atmosphericModel.ResetRequirements();
+			if (atmosphericModel != null)
+				atmosphericModel.ResetRequirements();
 			plateDownloadManager.ClearEntities();
-			atmosphericModel.TimeService.SetNow();
+			if (atmosphericModel != null)
+				atmosphericModel.TimeService.SetNow();
 			ClearLocalFlight();
 		}
 
