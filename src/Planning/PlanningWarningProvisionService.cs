@@ -42,6 +42,7 @@ namespace Garvelix.PelroZo.Planning
             // The selected journey is tracked through the SelectedJourney property so its fuel and
             // weight events can be moved to the new journey.
             this.environment.Trip.SelectedJourneyChanged += OnSelectedJourneyChanged;
+            this.SelectedJourney = this.environment.Trip.SelectedJourney;
 
             // Check for data eligibility expiration
             if (this.environment.Licensing.Licenses.PlanningLicense.DataEligibilityExpiration < DateTime.Now)
@@ -444,9 +445,9 @@ namespace Garvelix.PelroZo.Planning
 
             UserInterfaceServices.Instance.ShowYesNo(text, () =>
             {
-                // The MSA is rounded to the nearest whole number before being set, so the new
-                // level can fall just below a fractional MSA. For example, 1500.4 becomes 1500.
-                leg.SetNewLevel(new VerticalPosition((int)Math.Round(altitude)));
+                // The MSA is rounded up to a whole number before being set, so the new level is
+                // never below a fractional MSA. For example, 1500.4 becomes 1501.
+                leg.SetNewLevel(new VerticalPosition((int)Math.Ceiling(altitude)));
             });
         }
 
