@@ -98,7 +98,8 @@ namespace Garvelix.PelroZo.Tests
         }
 
         // Route View (start menu): one row per point and per leg with the leg's distance and track,
-        // the total above; Insert, Remove and Reverse edit the route and the rows follow.
+        // the total above; Insert, Remove and Reverse edit the route and the rows follow, and
+        // Alternate sets the journey's alternate.
         [Fact]
         public void RouteViewListsTheLegsAndItsButtonsEditTheRoute()
         {
@@ -112,6 +113,7 @@ namespace Garvelix.PelroZo.Tests
                 FieldInfo headerText = typeof(WeatherBriefing.HeaderItem).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance);
                 List<string> headers = new List<string>();
                 List<Shown[]> shownLegs = new List<Shown[]>();
+                bool alternateShown = false;
                 Func<SimpleList, SimpleListItem[]> legRows = list => list.Items.Where(i => i.GetType().Name == "BetweenTurningpointsItem").ToArray();
                 Action<SimpleList> look = list =>
                 {
@@ -138,6 +140,17 @@ namespace Garvelix.PelroZo.Tests
                         look(list);
                         Press(window, "Reverse");
                         look(list);
+                        // Alternate, answered with a position typed into the finder.
+                        alternateShown = window.Buttons.Any(b => b.Text == "Alternate");
+                        if (alternateShown)
+                        {
+                            Answer<WaypointFinder>(finder =>
+                            {
+                                finder.Controls.OfType<TextBox>().Single().Text = "N505000.00 W0011000.00";
+                                Press(finder, "OK");
+                            });
+                            Press(window, "Alternate");
+                        }
                     });
                 }
 
@@ -156,6 +169,8 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Equal(Goodwood, shownLegs[3][0].Start);
                 Assert.Equal(Oxford, shownLegs[3][1].Finish);
                 Assert.Equal(RhumbLine.CalculateHeading(Goodwood, Popham), shownLegs[3][0].Track, 3);
+                Assert.True(alternateShown);
+                Assert.Equal(EarthPosition.Parse("N505000.00 W0011000.00"), environment.Trip.SelectedJourney.Alternate.Finish.Position);
             }
         }
 

@@ -130,7 +130,7 @@ namespace Garvelix.PelroZo.Planning
 		void SetEditButtons()
 		{
 			Buttons.Clear();
-			Buttons.AddRange(new SkdButtonBase[] { reverseButton, saveButton, openButton, newButton });
+			Buttons.AddRange(new SkdButtonBase[] { reverseButton, alternateButton, saveButton, openButton, newButton });
 			
 			// Dialog is null while the window is being built, so the change is only announced once
 			// the window is hosted.
