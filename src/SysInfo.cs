@@ -127,7 +127,7 @@ namespace Garvelix.PelroZo
 			{
 				SYSTEM_INFO_WCE30 si30;
 				GetSystemInfo30(out si30);
-				return (ProcessorArchitecture)si30.wProcessorArch;
+				return (ProcessorArchitecture)(si30.dwOemId & 0xFFFF);
 			}
 		}
 	}
