@@ -128,9 +128,9 @@ namespace Garvelix.PelroZo.UI
 				captureControl.Capture &&
 				captureControl.waitingForGesture)
 			{
-				// Runs on the first instance's handler, so the press point is transformed by that
-				// instance's OnTransformTouchCoordinates rather than the capture owner's.
-				PointF location = GetTransformedLocation(captureControl.dragStartPoint);
+				// Runs on the first instance's handler, so the press point is transformed through
+				// the capture owner's OnTransformTouchCoordinates explicitly.
+				PointF location = captureControl.GetTransformedLocation(captureControl.dragStartPoint);
 				captureControl.DetermineGestureRecipient(MapGestureType.LongPress, location, null).TouchLongPress(location);
 				// Clearing this stops the later mouse-up from also reporting a tap for the same
 				// press.
