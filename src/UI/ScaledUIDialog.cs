@@ -121,9 +121,13 @@ namespace Garvelix.PelroZo.UI {
                         this.inputPanel.EnabledChanged -=new EventHandler(this.inputPanel1_EnabledChanged);
                     }
                 } catch {}
+                this.control.TitleChanged -= new EventHandler(this.OnTitleChanged);
                 // The hosted control is removed first so base.Dispose does not dispose it with the
                 // form's children.
                 this.Controls.Remove(this.control);
+                foreach (SkdButtonBase button in this.control.Buttons) {
+                    this.Controls.Remove(button);
+                }
             }
             base.Dispose(disposing);
         }
@@ -241,7 +245,7 @@ namespace Garvelix.PelroZo.UI {
                             // The space left of the leftmost button in the bottom row goes to the
                             // control's extra features; width is clamped to 0 when the row is
                             // full.
-                            this.extraSpaceBounds = new Rectangle(0, freeShape.Bottom - buttonSpace.Height, Math.Max(xpos + buttonSpace.Width, 0), buttonSpace.Height);
+                            this.extraSpaceBounds = new Rectangle(0, freeShape.Bottom + ScaledRendering.ScaleInt(4), Math.Max(xpos + buttonSpace.Width, 0), buttonSpace.Height);
                         }
                     }
 
