@@ -179,14 +179,14 @@ namespace Garvelix.PelroZo.UI
                 // Draw disclaimer text
                 float normalSize = FontSizing.GetNormalFontSize(FontSizing.NormalFontType.Large);
                 // Starts at the Large reading size and shrinks the font by 0.5 points until the
-                // disclaimer fits the remaining height. The text is then centred vertically in
+                // disclaimer fits the remaining height or the size is down to 0.5 points. The text is then centred vertically in
                 // that space.
                 while (true)
                 {
                     using (Font disclaimerFont = FontSizing.CreateReadingFont(normalSize, FontStyle.Regular))
                     {
                         Size disclaimerMeasurement = IndependentText.MeasureText(graphics, LanguageStrings.NoticeDisclaimer, disclaimerFont, bounds.Width, textFormat);
-                        if (disclaimerMeasurement.Height <= bounds.Height)
+                        if (disclaimerMeasurement.Height <= bounds.Height || normalSize <= 0.5f)
                         {
                             IndependentText.DrawText(graphics, LanguageStrings.NoticeDisclaimer, disclaimerFont,
                                 new Rectangle(bounds.X, bounds.Y + bounds.Height / 2 - disclaimerMeasurement.Height / 2, bounds.Width, disclaimerMeasurement.Height),
