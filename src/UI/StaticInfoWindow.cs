@@ -75,8 +75,8 @@ namespace Garvelix.PelroZo.UI
 		{
 			base.OnPaint(e);
 			this.EnsurePlateImages();
-			// pageNumber must be a valid index here. It is not clamped after a re-render that
-			// produces fewer pages.
+			// pageNumber must be a valid index here. EnsurePlateImages clamps it after a re-render
+			// that produces fewer pages.
 			Bitmap buffer = this.plateImages[this.pageNumber];
 			e.Graphics.DrawImage(buffer, 0, 0);
 		}
@@ -134,6 +134,9 @@ namespace Garvelix.PelroZo.UI
 				while(morePages);
 
 				Cursor.Current = Cursors.Default;
+				if(this.pageNumber > this.plateImages.Count - 1)
+					this.pageNumber = this.plateImages.Count - 1;
+				this.pageUpButton.Enabled = this.pageNumber > 0;
 				this.pageDownButton.Enabled = this.pageNumber < this.plateImages.Count - 1;
 			}
 		}
