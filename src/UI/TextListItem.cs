@@ -50,16 +50,16 @@ namespace Garvelix.PelroZo.UI
                 }
             }
 
-            // Measure adds 2 units of padding above and below, but Draw insets by twice the
+            // Measure adds 2 units of padding above and below, and Draw insets by the same
             // padding on each side. With padding 2, a 24-pixel text height gets a 28-pixel row,
-            // yet the text is drawn into a 20-pixel box.
+            // and the text is drawn into a 24-pixel box.
             this.padding = ScaledRendering.ScaleInt(2);
             return new Size(0, this.textHeight + this.padding * 2);
         }
 
         public override void Draw(DrawingContext context, Rectangle bounds)
         {
-            bounds.Inflate(0, -this.padding * 2);
+            bounds.Inflate(0, -this.padding);
 
             using (Font font = this.CreateFont())
             {
