@@ -398,12 +398,12 @@ namespace Garvelix.PelroZo
                 {
                     this.pendingOperations.Add(packageDelegate);
 
-                    // The timer is enabled through Invoke because it belongs to the UI thread.
-                    // Invoke blocks while the lock is held, so the tick handler would deadlock if
-                    // this were called from a non-UI thread while a tick was waiting on the lock.
+                    // The timer is enabled through BeginInvoke because it belongs to the UI thread.
+                    // BeginInvoke does not wait for the UI thread, so the lock is never held while
+                    // waiting on a tick.
                     if (!this.presentEntitiesTimer.Enabled)
                     {
-                        this.Invoke(new EventHandler(delegate
+                        this.BeginInvoke(new EventHandler(delegate
                         {
                             this.presentEntitiesTimer.Enabled = true;
                         }));
