@@ -45,10 +45,10 @@ namespace Garvelix.PelroZo.Drawing
 
 				using (Font keyFont = new Font(fontName, normalFontSize, keyStyle))
 				using (Font valueFont = new Font(fontName, normalFontSize, valueStyle))
-				using (TextFormattingInformation gormInfo = TextFormattingInformation.CreateFormattingInformation(false, true, StringAlignment.Near, StringAlignment.Near, true))
+				using (TextFormattingInformation valueFormat = TextFormattingInformation.CreateFormattingInformation(false, true, StringAlignment.Near, StringAlignment.Near, true))
 				{
 					Size keySize = IndependentText.MeasureText(graphics, kvp.Key.Text, keyFont, TextFormattingInformation.LeftCentreTextFormat);
-					Size valueSize = IndependentText.MeasureText(graphics, kvp.Value.Text, valueFont, gormInfo);
+					Size valueSize = IndependentText.MeasureText(graphics, kvp.Value.Text, valueFont, valueFormat);
 
 					// Pairs that do not fit either wrap the value within the remaining width or
 					// move to a new row, depending on how far across the row they are.
@@ -60,7 +60,7 @@ namespace Garvelix.PelroZo.Drawing
 							if (x < rectangle.X + rectangle.Width * 0.5)	// Only start from new line if we are more than half way across
 											// to ensure at least some layout flow for small printers
 							{
-								valueSize = IndependentText.MeasureText(graphics, kvp.Value.Text, valueFont, width - keySize.Width - 10, gormInfo);
+								valueSize = IndependentText.MeasureText(graphics, kvp.Value.Text, valueFont, width - keySize.Width - 10, valueFormat);
 
 								fitsOnLine = keySize.Width + 10 + valueSize.Width <= width;
 							}
@@ -73,18 +73,18 @@ namespace Garvelix.PelroZo.Drawing
 								y += maxHeight;
 								maxHeight = 0;
 								if (keySize.Width + 10 + valueSize.Width > width)
-									valueSize = IndependentText.MeasureText(graphics, kvp.Value.Text, valueFont, width - keySize.Width - 10, gormInfo);
+									valueSize = IndependentText.MeasureText(graphics, kvp.Value.Text, valueFont, width - keySize.Width - 10, valueFormat);
 							}
 						}
 						else
-							valueSize = IndependentText.MeasureText(graphics, kvp.Value.Text, valueFont, width - keySize.Width - 10, gormInfo);
+							valueSize = IndependentText.MeasureText(graphics, kvp.Value.Text, valueFont, width - keySize.Width - 10, valueFormat);
 					}
 					
 					IndependentText.DrawText(graphics, kvp.Key.Text, keyFont, new Rectangle(x, y, keySize.Width, keySize.Height), TextFormattingInformation.LeftCentreTextFormat, kvp.Key.ForeColor);
 					x += keySize.Width + 10;
 					width -= keySize.Width + 10;
 
-					IndependentText.DrawText(graphics, kvp.Value.Text, valueFont, new Rectangle(x, y, valueSize.Width, valueSize.Height), gormInfo, kvp.Value.ForeColor);
+					IndependentText.DrawText(graphics, kvp.Value.Text, valueFont, new Rectangle(x, y, valueSize.Width, valueSize.Height), valueFormat, kvp.Value.ForeColor);
 
 					x += valueSize.Width + 10;
 					width -= valueSize.Width + 10;

@@ -104,8 +104,8 @@ namespace Garvelix.PelroZo.Mapping
 				if (!rdi.runway.Active)
 					continue;
 
-				// The minimum free length for a centreline, despite the name, is 10 mm.
-				float l5mm = ScaledRendering.MM(10);
+				// The minimum free length for a centreline is 10 mm.
+				float minCentrelineLength = ScaledRendering.MM(10);
 
 				// Draw displaced threshold lines
 
@@ -146,7 +146,7 @@ namespace Garvelix.PelroZo.Mapping
 
 				// A centreline is drawn only on tarmac or concrete, only when precisely mapped,
 				// and only when at least 10 mm remains between the labels.
-				if (distance >= l5mm && ShouldDrawCentrelinesForSurface(rdi.runway.SurfaceType) && rdi.MappedPrecisely)
+				if (distance >= minCentrelineLength && ShouldDrawCentrelinesForSurface(rdi.runway.SurfaceType) && rdi.MappedPrecisely)
 				{
 					// The dash width is 5% of the runway width, for example 1 px for a 20 px
 					// runway. Runways narrower than 20 px get no centreline.

@@ -20,7 +20,7 @@ namespace Garvelix.PelroZo.Mapping
 
 
 		private static ChartRenderer current;
-		private static EventHandler el;
+		private static EventHandler chartRendererChanged;
 		private static Notam dummyNotam;
 		private static readonly Color textAnnotationColor = ColorUtility.Black;
 		private static readonly Color obstructionColor = ColorUtility.FromArgb(57, 44, 119);
@@ -155,9 +155,9 @@ namespace Garvelix.PelroZo.Mapping
 		public static event EventHandler ChartRendererChanged
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { el += value; }
+			add { chartRendererChanged += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { el -= value; }
+			remove { chartRendererChanged -= value; }
 		}
 
 		/// <summary>
@@ -165,8 +165,8 @@ namespace Garvelix.PelroZo.Mapping
 		/// </summary>
 		private static void OnChartRendererChanged(EventArgs e)
 		{
-			if (el != null)
-				el(null, e);
+			if (chartRendererChanged != null)
+				chartRendererChanged(null, e);
 		}
 
 
@@ -459,7 +459,7 @@ namespace Garvelix.PelroZo.Mapping
 			}
 		}
 
-		public virtual Color GetSceneyLabelColor(SceneryLabelType type, double scale)
+		public virtual Color GetSceneryLabelColor(SceneryLabelType type, double scale)
 		{
 			if (type == SceneryLabelType.Other)
 				return ColorUtility.FromArgb(128, 128, 0, 128);

@@ -68,7 +68,7 @@ namespace Garvelix.PelroZo.Mapping
             {
                 // With a host, tiles load asynchronously; without one, they load synchronously.
                 if (dataManagerHost != null)
-                    tileEngine = TerrainTileEngine.CreateAsyncrhonous(dataManager, dataManagerHost);
+                    tileEngine = TerrainTileEngine.CreateAsynchronous(dataManager, dataManagerHost);
                 else
                     tileEngine = TerrainTileEngine.CreateSynchronous(dataManager);
                 terrainRendering = new TerrainRendering(tileEngine);

@@ -249,8 +249,8 @@ namespace Garvelix.PelroZo.Mapping
 						// This depends on Hill01..Hill06 being consecutive enum values. Sizes step
 						// evenly from min to max: Hill01 gets 8, Hill06 gets 17, and each step
 						// adds 1.8 pt.
-						int ghillId = labelType - SceneryLabelType.Hill01;
-						float fraction = ghillId / 5f;
+						int hillId = labelType - SceneryLabelType.Hill01;
+						float fraction = hillId / 5f;
 						return minFontSize + (maxFontSize - minFontSize) * fraction;
 					}
 				case SceneryLabelType.Mountain01:

@@ -27,7 +27,7 @@ namespace Garvelix.PelroZo.Mapping
 		/// </summary>
 		/// <param name="dataManager">The data manager providing the terrain data.</param>
 		/// <param name="dataManagerHost">The data manager host used to invalidate the map.</param>
-		public static TerrainTileEngine CreateAsyncrhonous(DataManager dataManager, IDataManagerHost dataManagerHost)
+		public static TerrainTileEngine CreateAsynchronous(DataManager dataManager, IDataManagerHost dataManagerHost)
 		{
 			return new TerrainTileEngine(dataManager, false) { dataManagerHost = dataManagerHost };
 		}
@@ -98,7 +98,7 @@ namespace Garvelix.PelroZo.Mapping
 		#endregion // Dispose
 
 
-		#region Methods & Propertiess
+		#region Methods & Properties
 
 		private TerrainRenderingSchedule renderingSchedule = TerrainRenderingSchedule.Delayed;
 
@@ -268,7 +268,7 @@ namespace Garvelix.PelroZo.Mapping
 				// tile may have been loaded/locked
 			}
 		}
-		#endregion // CacheDiretory
+		#endregion // CacheDirectory
 
 
 		#region Caching Related Methods
@@ -809,8 +809,8 @@ namespace Garvelix.PelroZo.Mapping
 			// computation of height gradients...
 			for (int y = -1; y < pixelHeight + 1; y++)
 			{
-				float python = tileY + y * TerrainTileEngine.boxSize + TerrainTileEngine.boxSize * 0.5f;
-				float kungfuhsion = (float)projection.LocalToWorldCore(new PointF(tileX, python)).LatitudeInDegrees;
+				float sampleY = tileY + y * TerrainTileEngine.boxSize + TerrainTileEngine.boxSize * 0.5f;
+				float rowLatitude = (float)projection.LocalToWorldCore(new PointF(tileX, sampleY)).LatitudeInDegrees;
 
 				// This is an optimization for slow terrain data access; it doesn't stop the rendering,
 				// just makes it a little faster
@@ -818,7 +818,7 @@ namespace Garvelix.PelroZo.Mapping
 				{
 					// Failing to optimize only slows sampling, so errors are swallowed or logged
 					// and the row is still sampled.
-					terrainData.OptimizeForInterpolationAlongLatitude(kungfuhsion, bottomLeft.LongitudeInDegrees, topRight.LongitudeInDegrees);
+					terrainData.OptimizeForInterpolationAlongLatitude(rowLatitude, bottomLeft.LongitudeInDegrees, topRight.LongitudeInDegrees);
 				}
 				catch (IOException)
 				{
@@ -827,13 +827,13 @@ namespace Garvelix.PelroZo.Mapping
 				catch (Exception ex)
 				{
 					CrashReporter.LogException(ex, "Optimizing for Terrain Interpolation " +
-						kungfuhsion + ", " + bottomLeft.LongitudeInDegrees + ", " + topRight.LongitudeInDegrees);
+						rowLatitude + ", " + bottomLeft.LongitudeInDegrees + ", " + topRight.LongitudeInDegrees);
 				}
 
 				for (int x = -1; x < pixelWidth + 1; x++)
 				{
 					EarthPosition actual =
-						projection.LocalToWorldCore(new PointF(tileX + x * TerrainTileEngine.boxSize + TerrainTileEngine.boxSize * 0.5f, python));
+						projection.LocalToWorldCore(new PointF(tileX + x * TerrainTileEngine.boxSize + TerrainTileEngine.boxSize * 0.5f, sampleY));
 					try
 					{
 						positions[x + 1, y + 1] = terrainData.GetTerrainElevation(actual);
@@ -983,7 +983,7 @@ namespace Garvelix.PelroZo.Mapping
 		private static double cachedScale;
 		private static Color[] terrainColorLookup;
 
-		#endregion // Methods & Propertiess
+		#endregion // Methods & Properties
 
 
 		#region Private Fields & Constants
