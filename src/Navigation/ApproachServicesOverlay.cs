@@ -248,26 +248,25 @@ namespace Garvelix.PelroZo.Navigation
 
                 EarthPosition startPosition = GetThresholdPosition(airfield, runway);
 
-                // Despite its name this is the threshold's pixel position. The
-                // pixels-per-nautical-mile value is measured as the on-screen distance to a point
+                // The pixels-per-nautical-mile value is measured as the on-screen distance to a point
                 // 1 nm along the runway bearing, which accounts for the local Mercator scale and
                 // the zoom.
-                PointF pixelsPerMile = projection.WorldToLocalPlatform(startPosition);
+                PointF thresholdPosition = projection.WorldToLocalPlatform(startPosition);
                 PointF nmPosition = projection.WorldToLocalPlatform(GreatCircle.CalculatePosition(startPosition, trueBearing, 1.0));
-                float pix = PolygonUtilities.CalculateDistance(pixelsPerMile, nmPosition);
+                float pixelsPerMile = PolygonUtilities.CalculateDistance(thresholdPosition, nmPosition);
 
                 // Zero means inactive, and DrawMapExtendedRunway relies on that exact value to
                 // pick the inactive style.
                 float activeCentrelineLength = 0f;
                 if (approachServices.SelectedApproach != null && approachServices.SelectedApproach.Runway == runway)
                 {
-                    activeCentrelineLength = pix * (float)approachServices.Options.ApproachToolsDistance;
+                    activeCentrelineLength = pixelsPerMile * (float)approachServices.Options.ApproachToolsDistance;
                 }
 
                 // The drawing angle points away from the runway along the approach side (bearing
                 // minus 180) and is corrected for map rotation. For example, a bearing of 270 on
                 // an unrotated map gives 90.
-                PointF[] polygon = DrawMapExtendedRunway(graphics, pixelsPerMile, (float)(trueBearing - 180 - projection.Rotation), pix, activeCentrelineLength, runway.Identifier, runwayLabels);
+                PointF[] polygon = DrawMapExtendedRunway(graphics, thresholdPosition, (float)(trueBearing - 180 - projection.Rotation), pixelsPerMile, activeCentrelineLength, runway.Identifier, runwayLabels);
                 // Only the label polygon is stored, so taps on the centreline itself, away from
                 // the label, are not recognised.
                 runwayLabels.Add(new KeyValuePair<PointF[], RunwayEnd>(polygon, runway));

@@ -288,11 +288,11 @@ namespace Garvelix.PelroZo.Navigation
       // Build line of true courses:
       // 1. Ahead by VIEWAHEADMINUTES of flight, at least 10 miles
       float miles = Math.Max(navigationData.Speed * ApproachingFeaturesData.VIEWAHEADMINUTES / 60f, 10);
-      RhumbLine rearCourse = new RhumbLine(navigationData.Position, RhumbLine.CalculatePosition(
+      RhumbLine aheadCourse = new RhumbLine(navigationData.Position, RhumbLine.CalculatePosition(
           navigationData.Position, navigationData.Heading, miles));
       // 2. Behind by VIEWBEHINDMILES miles
-      RhumbLine forwardCourse = new RhumbLine(GreatCircle.CalculatePosition(
-          navigationData.Position, navigationData.Heading - 180, 1), navigationData.Position);
+      RhumbLine behindCourse = new RhumbLine(GreatCircle.CalculatePosition(
+          navigationData.Position, navigationData.Heading - 180, VIEWBEHINDMILES), navigationData.Position);
 
       // Obtain set of airspaces to be considered
       IEnumerable<AirspaceEntity> airspace = GetNavigationCandidateAirspace();
@@ -301,7 +301,7 @@ namespace Garvelix.PelroZo.Navigation
       // point along the lines is projected from the climb or descent rate.
       InFlightParameters parameters = new InFlightParameters(
           navigationData.Heading, navigationData.Speed, navigationData.Altitude,
-          verticalSpeed, navigationData.Position, new [] { forwardCourse, rearCourse },
+          verticalSpeed, navigationData.Position, new [] { behindCourse, aheadCourse },
           airspace, DataManager, GetAltitudeBasedOnVerticalSpeed);
       cancellationToken = new PenetrationCalculationCancellationToken();
       parameters.CancellationToken = cancellationToken;

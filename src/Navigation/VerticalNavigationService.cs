@@ -248,16 +248,14 @@ namespace Garvelix.PelroZo.Navigation
 		private void Analyse()
 		{
 			double distanceAlongRoute;
-			// This is the index into LinearEntries from GetVerticalNavigationPosition, not an
-			// unused value.
-			int dummy;
+			int startIndex;
 			VerticalNavigationState newState = null;
 			if (situationService.IsFlying)
 			{
-				if (GetVerticalNavigationPosition(navigationData.Position, navigationData.Heading, out distanceAlongRoute, out dummy))
+				if (GetVerticalNavigationPosition(navigationData.Position, navigationData.Heading, out distanceAlongRoute, out startIndex))
 				{
 					FlightModel model = trip.SelectedJourney.Model;
-					FlightModelPositionEntry lastEntry = model.LinearEntries[dummy];
+					FlightModelPositionEntry lastEntry = model.LinearEntries[startIndex];
 
 					newState = GetNavigationState(model, lastEntry);
 				}

@@ -514,10 +514,10 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 				// Computed even when the position is unknown; a NaN result falls through to NaN
 				// deviation.
 				double headingToThreshold = GreatCircle.CalculateHeading (navigationData.Position, RunwayEnd.ThresholdPosition);
-				bool magnetic;
-				double trueBearing = RunwayEnd.GetTrueBearing(out magnetic);
+				bool mappedPrecisely;
+				double trueBearing = RunwayEnd.GetTrueBearing(out mappedPrecisely);
 
-				if (!magnetic)	// Ignore magnetic, as we don't know what to compare it to
+				if (!mappedPrecisely)	// Ignore a bearing not mapped precisely, as we don't know what to compare it to
 					trueBearing = double.NaN;
 
 				// Angular error from the runway bearing in degrees, not distance, which is why the
@@ -615,10 +615,9 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 		{
 			if (!Single.IsNaN (navigationData.Speed) && navigationData.Speed >= 30)
 			{
-				// Named hours but holds minutes. Example: 3 nm at 90 kt is 2 min, so 1000 ft gives
-				// 500 fpm.
-				double hours = distanceToThreshold / navigationData.Speed * 60;
-				double fpm = altitudeAboveThresholdFeet / hours;
+				// Example: 3 nm at 90 kt is 2 min, so 1000 ft gives 500 fpm.
+				double minutes = distanceToThreshold / navigationData.Speed * 60;
+				double fpm = altitudeAboveThresholdFeet / minutes;
 				// Rounded to the nearest 10 fpm.
 				int fpmRounded = (int)Math.Round(fpm / 10) * 10;
 				string message = "Descend at " + fpmRounded + " fpm";
