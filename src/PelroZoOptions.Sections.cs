@@ -5,9 +5,8 @@ using Garvelix.PelroZo.Navigation;
 namespace Garvelix.PelroZo
 {
 	/// <summary>
-	/// The sections of the settings whose classes come from files that are not in the build yet
-	/// (chart renderers, NOTAM mapping, route warnings, breadcrumbs, the aircraft symbol); this part joins the build
-	/// with them.
+	/// The sections of the settings whose classes belong to the map and warnings (chart renderers,
+	/// NOTAM mapping, route warnings, breadcrumbs, the aircraft symbol).
 	/// </summary>
 	public partial class PelroZoOptions
 	{

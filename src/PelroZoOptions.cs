@@ -18,7 +18,7 @@ namespace Garvelix.PelroZo
 	/// and back, always in the invariant culture so that a file moves between devices.
 	/// </summary>
 	/// <remarks>
-	/// Sections whose classes are not yet in the build are declared in PelroZoOptions.Sections.cs.
+	/// The map and warning sections are declared in PelroZoOptions.Sections.cs.
 	/// </remarks>
 	public partial class PelroZoOptions
 	{

@@ -520,8 +520,8 @@ namespace Garvelix.PelroZo.Mapping
 
 		public override PelroZoPen CreateRailwayPen(Railway railway, MercatorProjection projection)
 		{
-			// GetScale is not shown, so the range of fade is not known here; it scales the alpha
-			// of both railway pens, and the cast to int truncates that product.
+			// fade scales the alpha of both railway pens, and the cast to int truncates that
+			// product.
 			float fade = 2 - GetScale(projection, 50000f, 100000f, 0.75f);
 			// The line width is 0.4 mm scaled for rendering, but never less than 1.
 			float lineWidth = Math.Max(ScaledRendering.MMPrecise(0.4f), 1);

@@ -478,8 +478,7 @@ namespace Garvelix.PelroZo.Mapping
 			// outline (only at exactly 1) or none.
 			float s = 2 - CommonRenderer.GetScale(projection, 50000, 100000, 0.75f);
 
-			// 255 * s is the alpha, so s must stay within 0 to 1 for a valid alpha; the shown code
-			// does not prove that range for GetScale.
+			// 255 * s is the alpha.
 			System.Drawing.Color motorColor = ColorUtility.FromArgb((int)(255 * s), 8, 165, 231);
 			System.Drawing.Color majorColor = ColorUtility.FromArgb((int)(255 * s), 247, 115, 24);
 			System.Drawing.Color minorColor = ColorUtility.FromArgb((int)(255 * s), 247, 214, 82);

@@ -22,7 +22,7 @@ namespace Garvelix.PelroZo.Planning
         public PlanningWarningProvisionService(ApplicationEnvironment environment, PenetrationData penetrationData,
             PlanningWarningService warningService, PlanningWarningOptions planningWarningOptions)
         {
-            // Every subscription made below is never undone in the shown code, so this instance
+            // None of the subscriptions made below is ever removed, so this instance
             // lives as long as the sources it listens to and keeps refreshing warnings for them.
             this.environment = environment;
             this.penetrationData = penetrationData;

@@ -1275,9 +1275,9 @@ namespace Garvelix.PelroZo.Planning
 			PointF startPoint = GetIntermediatePoint(polygon[0], polygon[polygon.Length - 1]);
 			PointF endPoint = GetIntermediatePoint(polygon[polygon.Length / 2 - 1], polygon[polygon.Length / 2]);
 
-			float widthrouteThickness = PolygonUtilities.CalculateDistance(polygon[polygon.Length - 1], polygon[0]);
+			float routeThickness = PolygonUtilities.CalculateDistance(polygon[polygon.Length - 1], polygon[0]);
 
-			PelroZoPen routePen = new PelroZoPen(PelroZoColorTable.RouteAlternateColor, widthrouteThickness) { DashStyle = PelroZoDashStyle.Dash };
+			PelroZoPen routePen = new PelroZoPen(PelroZoColorTable.RouteAlternateColor, routeThickness) { DashStyle = PelroZoDashStyle.Dash };
 			context.DrawLine(routePen, startPoint, endPoint);
 		}
 

@@ -192,12 +192,12 @@ namespace Garvelix.PelroZo.UI
 			{
 				using (Font normalFont = CreateNormalFont())
 				{
-					Size measaure = IndependentText.MeasureText(graphics, "aBcDeFg", normalFont, TextFormattingInformation.LeftCentreTextFormat);
+					Size size = IndependentText.MeasureText(graphics, "aBcDeFg", normalFont, TextFormattingInformation.LeftCentreTextFormat);
 					// The row is 1.8 text lines tall, but never shorter than a button plus 4
 					// scaled pixels, so the Load/Unload button fits.
-					measaure.Height = (int)(measaure.Height * 1.8);
-					measaure.Height = Math.Max(measaure.Height, SkdColorButton.MinimumButtonSize.Height + ScaledRendering.ScaleInt(4));
-					return measaure;
+					size.Height = (int)(size.Height * 1.8);
+					size.Height = Math.Max(size.Height, SkdColorButton.MinimumButtonSize.Height + ScaledRendering.ScaleInt(4));
+					return size;
 				}
 			}
 

@@ -57,7 +57,7 @@ namespace Garvelix.PelroZo.UI {
             // runs without keyboard space.
             try {
                 inputPanel = new InputPanel();
-                inputPanel.EnabledChanged +=new EventHandler(this.inputPanel1_EnabledChanged);
+                inputPanel.EnabledChanged +=new EventHandler(this.OnInputPanelEnabledChanged);
             }
             catch {
                 // InputPanel is not supported on the device
@@ -118,7 +118,7 @@ namespace Garvelix.PelroZo.UI {
                 // Unhooking is guarded because the InputPanel may fail on devices without one.
                 try {
                     if (this.inputPanel != null) {
-                        this.inputPanel.EnabledChanged -=new EventHandler(this.inputPanel1_EnabledChanged);
+                        this.inputPanel.EnabledChanged -=new EventHandler(this.OnInputPanelEnabledChanged);
                     }
                 } catch {}
                 this.control.TitleChanged -= new EventHandler(this.OnTitleChanged);
@@ -218,7 +218,7 @@ namespace Garvelix.PelroZo.UI {
                     freeShape.Y += actualTitleBarHeight;
                     freeShape.Height -= actualTitleBarHeight;
                     // Leaves room at the bottom for the on-screen keyboard, as last measured in
-                    // inputPanel1_EnabledChanged.
+                    // OnInputPanelEnabledChanged.
                     freeShape.Height -= this.bottomSpace;
 
                     if (buttonSpace != Size.Empty) {
@@ -299,7 +299,7 @@ namespace Garvelix.PelroZo.UI {
             this.Invalidate();
         }
 
-        private void inputPanel1_EnabledChanged(object sender, EventArgs e) {
+        private void OnInputPanelEnabledChanged(object sender, EventArgs e) {
             // Keyboard space is only kept when the panel is up and actually shrinks the visible
             // desktop; it is the gap between the visible desktop bottom and the screen bottom.
             if (inputPanel.Enabled && inputPanel.VisibleDesktop != Screen.PrimaryScreen.WorkingArea) {

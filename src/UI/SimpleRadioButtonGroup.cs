@@ -50,18 +50,17 @@ namespace Garvelix.PelroZo.UI
             using (Font optionsFont = CreateLargeFont())
             {
                 bounds.Inflate(0, -ScaledRendering.ScaleInt(2));
-                // Each option is stacked in turn from the top of the inset bounds, so this running
-                // value is a Y coordinate even though it is named x.
-                int x = bounds.Y;
+                // Each option is stacked in turn from the top of the inset bounds.
+                int y = bounds.Y;
 
                 foreach (SimpleRadioOption option in options)
                 {
                     // The option bounds are only assigned here during drawing, so they stay empty
                     // until the first Draw after Measure.
-                    option.bounds = new Rectangle(bounds.X, x,
+                    option.bounds = new Rectangle(bounds.X, y,
                         bounds.Width, option.desiredSize.Height);
                     DrawOption(context.Graphics, option, optionsFont);
-                    x += option.desiredSize.Height;
+                    y += option.desiredSize.Height;
                 }
             }
         }
