@@ -130,7 +130,7 @@ namespace Garvelix.PelroZo.Briefing
             {
                 // Narrows the wrap width by the 4-pixel text inset on both sides, the same width
                 // Draw uses, so the measured height is not too small.
-                availableWidth -= ScaledRendering.ScaleInt(4) * 2;
+                availableWidth -= ScaledRendering.ScaleInt(PADDING) * 2;
 
                 int textHeight;
                 using (Font font = CreateFont())
@@ -140,7 +140,7 @@ namespace Garvelix.PelroZo.Briefing
                     // Height must match what Draw removes: 3 above and below for the margin, then
                     // 4 above and below for the text inset. At scale 1, 40 px of text gives a
                     // height of 40 + 8 + 6 = 54. Width 0 leaves the width to the list.
-                    return new Size(0, textHeight + ((ScaledRendering.ScaleInt(4)) * 2 + (ScaledRendering.ScaleInt(3) * 2)));
+                    return new Size(0, textHeight + ((ScaledRendering.ScaleInt(PADDING)) * 2 + (ScaledRendering.ScaleInt(VERTICALMARGIN) * 2)));
                 }
             }
 
@@ -149,7 +149,7 @@ namespace Garvelix.PelroZo.Briefing
                 Graphics graphics = context.Graphics;
 
                 // Removes the same 3-pixel margin that Measure added twice.
-                bounds.Inflate(0, -ScaledRendering.ScaleInt(3));
+                bounds.Inflate(0, -ScaledRendering.ScaleInt(VERTICALMARGIN));
                 
                 if (gradientBitmap == null)
                 {
@@ -163,7 +163,7 @@ namespace Garvelix.PelroZo.Briefing
                 }
 
                 // Insets the text by the same 4 pixels that Measure reserved on each side.
-                bounds.Inflate(-ScaledRendering.ScaleInt(4), -ScaledRendering.ScaleInt(4));
+                bounds.Inflate(-ScaledRendering.ScaleInt(PADDING), -ScaledRendering.ScaleInt(PADDING));
 
                 using (Font font = CreateFont())
                 using (TextFormattingInformation tf = CreateTextFormat())
