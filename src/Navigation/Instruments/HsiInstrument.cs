@@ -201,6 +201,8 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			// every label.
 			using (Font boxFont = IndependentText.CreateFontToFitWidth(context.Graphics, FontSizing.ReadingFontFamily, FontStyle.Regular, bounds.Width * 0.1f, "888"))
 			{
+				if (boxFont == null)
+					return;
 				Size boxContentSize = IndependentText.MeasureText(context, trackingIdentifier, boxFont);
 				boxContentSize.Width = boxContentSize.Width + (UIElementSize.StandardPadding * 2);
 				RectangleF boxArea = new Rectangle(bounds.X + (int)(bounds.Width * 0.35f) - boxContentSize.Width / 2,
@@ -286,8 +288,12 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 						// Fonts are created and disposed on every 30 degree label, 12 times per
 						// redraw.
 						using (Font baseFont = IndependentText.CreateFontToFitWidth(context.Graphics, FontSizing.ReadingFontFamily, FontStyle.Regular, tickLength * 2, "88"))
-						using (Font boldFont = new Font(baseFont.Name, baseFont.Size, FontStyle.Bold))
+						using (Font boldFont = baseFont != null ? new Font(baseFont.Name, baseFont.Size, FontStyle.Bold) : null)
 						{
+							// With no font narrow enough, the ticks are drawn without labels.
+							if (baseFont == null)
+								continue;
+
 							// Move our value so it is 0-359
 							int heading10s = i % 360;
 							while (heading10s < 0)
