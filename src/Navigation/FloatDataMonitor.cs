@@ -26,8 +26,8 @@ namespace Garvelix.PelroZo.Navigation
 		{
 			// Crossing between NaN and a number always counts, because the difference test below
 			// is false whenever either side is NaN.
-			bool flag = (float.IsNaN(this.dataSource.Value) && !float.IsNaN(this.lastValue)) || (!float.IsNaN(this.dataSource.Value) && float.IsNaN(this.lastValue));
-			if (flag || Math.Abs(this.lastValue - this.dataSource.Value) >= this.threshold)
+			bool knownStateChanged = (float.IsNaN(this.dataSource.Value) && !float.IsNaN(this.lastValue)) || (!float.IsNaN(this.dataSource.Value) && float.IsNaN(this.lastValue));
+			if (knownStateChanged || Math.Abs(this.lastValue - this.dataSource.Value) >= this.threshold)
 			{
 				this.lastValue = this.dataSource.Value;
 				this.OnValueChanged(EventArgs.Empty);

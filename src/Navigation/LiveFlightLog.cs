@@ -109,16 +109,16 @@ namespace Garvelix.PelroZo.Navigation
 			}
 			// Name clashes add a counter, for example "A - B 202001011200 (1).flightlog", and
 			// count up until a free name is found.
-			int num = 1;
+			int suffix = 1;
 			while (true)
 			{
-				string validNewfile = Path.Combine(Path.GetDirectoryName(newfile), Path.GetFileNameWithoutExtension(newfile) + " (" + num + ")" + Path.GetExtension(newfile));
+				string validNewfile = Path.Combine(Path.GetDirectoryName(newfile), Path.GetFileNameWithoutExtension(newfile) + " (" + suffix + ")" + Path.GetExtension(newfile));
 				if (!File.Exists(validNewfile))
 				{
 					File.Move(oldfile, validNewfile);
 					break;
 				}
-				num++;
+				suffix++;
 			}
 		}
 

@@ -198,27 +198,27 @@ namespace Garvelix.PelroZo.Navigation
 		/// </summary>
 		private float GetHistoricalAltitude(int secondsAgo)
 		{
-			double num = double.MaxValue;
+			double bestAgeDifference = double.MaxValue;
 			DataReading dataReading = this.altitudeReadings[0];
 			DataReading[] array = this.altitudeReadings;
 			for (int i = 0; i < array.Length; i++)
 			{
-				DataReading dataReading2 = array[i];
+				DataReading candidate = array[i];
 				// Zero is treated as empty, so a genuine reading of exactly zero feet is also
 				// ignored.
-				if (!float.IsNaN(dataReading2.Reading) && dataReading2.Reading != 0f)
+				if (!float.IsNaN(candidate.Reading) && candidate.Reading != 0f)
 				{
 					// Integer division truncates the age to whole seconds before conversion, e.g.
 					// 2999 ms counts as 2.
-					double num2 = (double)((Environment.TickCount - dataReading2.Time) / 1000);
-					if (Math.Abs(num2 - (double)secondsAgo) < num)
+					double age = (double)((Environment.TickCount - candidate.Time) / 1000);
+					if (Math.Abs(age - (double)secondsAgo) < bestAgeDifference)
 					{
-						num = Math.Abs(num2 - (double)secondsAgo);
-						dataReading = dataReading2;
+						bestAgeDifference = Math.Abs(age - (double)secondsAgo);
+						dataReading = candidate;
 					}
 				}
 			}
-			if (num < 2.0)
+			if (bestAgeDifference < 2.0)
 			{
 				return dataReading.Reading;
 			}
@@ -230,27 +230,27 @@ namespace Garvelix.PelroZo.Navigation
 		/// </summary>
 		private float GetAverageAltitudeBetween(int minimumSecondsAgo, int maximumSecondsAgo)
 		{
-			float num = 0f;
-			int num2 = 0;
+			float total = 0f;
+			int count = 0;
 			// Walks backwards from the slot before the newest around the ring and stops on
 			// reaching the newest, so the newest sample itself is never included.
 			for (int i = (this.altitudeIndex == 0) ? (this.altitudeReadings.Length - 1) : (this.altitudeIndex - 1); i != this.altitudeIndex; i = ((i == 0) ? (this.altitudeReadings.Length - 1) : (i - 1)))
 			{
 				if (!float.IsNaN(this.altitudeReadings[i].Reading) && this.altitudeReadings[i].Reading != 0f)
 				{
-					double num3 = (double)((Environment.TickCount - this.altitudeReadings[i].Time) / 1000);
-					if (num3 >= (double)minimumSecondsAgo && num3 <= (double)maximumSecondsAgo)
+					double age = (double)((Environment.TickCount - this.altitudeReadings[i].Time) / 1000);
+					if (age >= (double)minimumSecondsAgo && age <= (double)maximumSecondsAgo)
 					{
-						num += this.altitudeReadings[i].Reading;
-						num2++;
+						total += this.altitudeReadings[i].Reading;
+						count++;
 					}
 				}
 			}
-			if (num2 == 0)
+			if (count == 0)
 			{
 				return float.NaN;
 			}
-			return num / (float)num2;
+			return total / (float)count;
 		}
 
 		private struct DataReading
@@ -287,24 +287,24 @@ namespace Garvelix.PelroZo.Navigation
 			};
 			for (int i = 0; i < array.Length; i++)
 			{
-				int num = array[i];
+				int tolerance = array[i];
 				// Level test pairs an age with a tolerance, e.g. within 30 of the reading 15
 				// seconds ago, down to within 5 of the reading 2 seconds ago; any one match
 				// reports zero.
-				float historicalAltitude = this.GetHistoricalAltitude(num / 2);
-				if (!float.IsNaN(historicalAltitude) && Math.Abs(historicalAltitude - this.Altitude) <= (float)num)
+				float historicalAltitude = this.GetHistoricalAltitude(tolerance / 2);
+				if (!float.IsNaN(historicalAltitude) && Math.Abs(historicalAltitude - this.Altitude) <= (float)tolerance)
 				{
 					this.VerticalSpeed = 0f;
 					return;
 				}
 			}
-			float averageAltitudeBetween = this.GetAverageAltitudeBetween(20, 30);
-			float averageAltitudeBetween2 = this.GetAverageAltitudeBetween(0, 10);
-			if (!float.IsNaN(averageAltitudeBetween) && !float.IsNaN(averageAltitudeBetween2))
+			float olderAverage = this.GetAverageAltitudeBetween(20, 30);
+			float recentAverage = this.GetAverageAltitudeBetween(0, 10);
+			if (!float.IsNaN(olderAverage) && !float.IsNaN(recentAverage))
 			{
 				// Windows are about 20 seconds apart in age, so times 3 scales the difference to a
 				// per-minute rate; e.g. 100 to 160 gives 180.
-				this.VerticalSpeed = (averageAltitudeBetween2 - averageAltitudeBetween) * 3f;
+				this.VerticalSpeed = (recentAverage - olderAverage) * 3f;
 				return;
 			}
 			// Zero, not NaN, when history is too short for both windows.

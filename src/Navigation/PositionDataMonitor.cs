@@ -24,11 +24,11 @@ namespace Garvelix.PelroZo.Navigation
 		{
 			// Known/Unknown switches always count, since a distance involving Unknown would not be
 			// meaningful.
-			bool flag = (this.dataSource.Position == EarthPosition.Unknown && this.lastPosition != EarthPosition.Unknown) || (this.dataSource.Position != EarthPosition.Unknown && this.lastPosition == EarthPosition.Unknown);
+			bool knownStateChanged = (this.dataSource.Position == EarthPosition.Unknown && this.lastPosition != EarthPosition.Unknown) || (this.dataSource.Position != EarthPosition.Unknown && this.lastPosition == EarthPosition.Unknown);
 			// Distance is compared against threshold in whatever unit
 			// GreatCircle.CalculateDistance returns; the last reported position is updated only
 			// when an event is raised, so slow drift accumulates until it crosses.
-			if (flag || GreatCircle.CalculateDistance(this.lastPosition, this.dataSource.Position) >= this.threshold)
+			if (knownStateChanged || GreatCircle.CalculateDistance(this.lastPosition, this.dataSource.Position) >= this.threshold)
 			{
 				this.lastPosition = this.dataSource.Position;
 				this.OnValueChanged(EventArgs.Empty);

@@ -71,11 +71,11 @@ namespace Garvelix.PelroZo.Navigation
 		}
 		/// <summary>
 		/// Only while stopped; returns the nearest aerodrome within 1.5 and a runway end whose
-		/// threshold is closer than num, or null.
+		/// threshold is closer than maximumThresholdDistance (300 m), or null.
 		/// </summary>
 		public Aerodrome GetAirfield(out RunwayEnd nearestRunway)
 		{
-			double num = 0.16198704103671707;
+			double maximumThresholdDistance = 0.16198704103671707;
 			nearestRunway = null;
 			if (this.Situation != FlightSituation.Stopped || this.navigationData.Position == EarthPosition.Unknown)
 			{
@@ -84,16 +84,16 @@ namespace Garvelix.PelroZo.Navigation
 			Aerodrome aerodrome = this.dataManager.WaypointManager.AerodromeManager.FindNearest(this.navigationData.Position, 1.5);
 			if (aerodrome != null)
 			{
-				double num2 = double.MaxValue;
+				double nearestDistance = double.MaxValue;
 				foreach (RunwayEnd current in aerodrome.RunwayEnds)
 				{
 					if (current.ThresholdPosition != EarthPosition.Unknown)
 					{
-						double num3 = GreatCircle.CalculateDistance(this.navigationData.Position, current.ThresholdPosition);
-						if (num3 < num && num3 < num2)
+						double distance = GreatCircle.CalculateDistance(this.navigationData.Position, current.ThresholdPosition);
+						if (distance < maximumThresholdDistance && distance < nearestDistance)
 						{
 							nearestRunway = current;
-							num2 = num3;
+							nearestDistance = distance;
 						}
 					}
 				}
@@ -153,14 +153,14 @@ namespace Garvelix.PelroZo.Navigation
 				{
 					// Once well above terrain, 5 seconds under speed 10 counts as landed; before
 					// that, 20 seconds.
-					int num = this.reachedAltitude ? 5 : 20;
+					int landingDelaySeconds = this.reachedAltitude ? 5 : 20;
 					if (this.DippedBelowTime == DateTime.MinValue)
 					{
 						this.DippedBelowTime = DateTime.UtcNow;
 					}
 					else
 					{
-						if (DateTime.UtcNow > this.DippedBelowTime.AddSeconds(num))
+						if (DateTime.UtcNow > this.DippedBelowTime.AddSeconds(landingDelaySeconds))
 						{
 							float maximumElevationFeet = dataManager.TerrainElevation.GetMaximumElevationFeet(this.navigationData.Position);
 							// Stops only near the ground (within 300 of the highest terrain), or
@@ -182,9 +182,9 @@ namespace Garvelix.PelroZo.Navigation
 			}
 			if (this.Situation == FlightSituation.Flying && !this.reachedAltitude)
 			{
-				float maximumElevationFeet2 = dataManager.TerrainElevation.GetMaximumElevationFeet(this.navigationData.Position);
+				float maximumElevationFeet = dataManager.TerrainElevation.GetMaximumElevationFeet(this.navigationData.Position);
 				// 500 above the highest terrain counts as having reached altitude.
-				if (!float.IsNaN(maximumElevationFeet2) && this.navigationData.Altitude > maximumElevationFeet2 + 500f)
+				if (!float.IsNaN(maximumElevationFeet) && this.navigationData.Altitude > maximumElevationFeet + 500f)
 				{
 					this.reachedAltitude = true;
 				}

@@ -223,7 +223,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 			float textAndNeedleGapSize = Math.Max((float)scrollerBounds.Width * 0.03F, 2F);
 			float needleSize = Math.Max((float)scrollerBounds.Width * 0.04F, 3F);
 			
-			float num = (float)(this.ClientRectangle.Y + this.ClientRectangle.Height / 2);
+			float centreY = (float)(this.ClientRectangle.Y + this.ClientRectangle.Height / 2);
 			float unitsPerPixel = 1F / (pixelsPerTenUnits / 10);
 			
 			// Visible speed range; ticks are drawn on every multiple of ten from the floor of the
@@ -257,7 +257,7 @@ namespace Garvelix.PelroZo.Navigation.Instruments
 						{
 							// Higher speeds sit higher on the tape: a tick ten units above the
 							// current speed is pixelsPerTenUnits above the centre.
-							float linePos = num + (Speed - i) / 10F * pixelsPerTenUnits;
+							float linePos = centreY + (Speed - i) / 10F * pixelsPerTenUnits;
 
 							graphics.DrawLine(linePen, (float)(scrollerBounds.Right - 1), (float)(int)(linePos), scrollerBounds.Right - 1 - needleSize * 2F, (float)(int)(linePos));
 
