@@ -176,11 +176,11 @@ namespace Garvelix.PelroZo
 			if (navigationData.Position != EarthPosition.Unknown)
 			{
 				hadGpsFix = true;
-				loadedChartsBasedOnPosition = GetFirsFromArea(AvailableFirs, navigationData.Position, 30.0);
+				loadedChartsBasedOnPosition = GetChartsFromArea(AvailableFirs, navigationData.Position, 30.0);
 			}
 			else if (!hadGpsFix && lastKnownPosition != EarthPosition.Unknown)
 			{
-				loadedChartsBasedOnPosition = GetFirsFromArea(AvailableFirs, lastKnownPosition, 30.0);
+				loadedChartsBasedOnPosition = GetChartsFromArea(AvailableFirs, lastKnownPosition, 30.0);
 			}
 
 			// Forced charts are added without duplicates, so a forced chart that is also in range
@@ -203,7 +203,7 @@ namespace Garvelix.PelroZo
 			}
 		}
 
-		private List<SkyDataHeaders> GetFirsFromArea(IEnumerable<AirspaceEntity> firSupply, EarthPosition centre, double radius)
+		private List<SkyDataHeaders> GetChartsFromArea(IEnumerable<AirspaceEntity> firSupply, EarthPosition centre, double radius)
 		{
 			List<SkyDataHeaders> loadedChartFiles = new List<SkyDataHeaders>();
 			foreach (AirspaceEntity fir in AreaBrief.GetAirspacesFromArea(firSupply, centre, radius))

@@ -25,7 +25,7 @@ namespace Garvelix.PelroZo.Briefing
             Dictionary<Notam, string> groupingNameMap = new Dictionary<Notam, string>();
 
             //collect all notams which apply for the airfield. First go through the waypoints
-            bool aerodromeAdded;
+            bool warnAboutNoAirfield;
             // With legs, the journey's start, finish and alternate aerodromes are used; otherwise
             // only the aerodrome nearest the centre.
             if (parameters.Journey.Legs.Count != 0)
@@ -34,18 +34,18 @@ namespace Garvelix.PelroZo.Briefing
                     parameters.DataManager.NotamManager,
                     parameters.Journey,
                     parameters.DataManager.WaypointManager,
-                    out aerodromeAdded);
+                    out warnAboutNoAirfield);
             }
             else
             {
-                aerodromeAdded = NarrowRouteBrief.AddAerodromeNotam(notamList,
+                warnAboutNoAirfield = NarrowRouteBrief.AddAerodromeNotam(notamList,
                    parameters.DataManager.NotamManager,
                    parameters.DataManager.WaypointManager,
                    parameters.CentrePosition);
             }
 
-            // The flag here means "warn": an airfield could not be matched to an ICAO identifier.
-            if (aerodromeAdded)
+            // An airfield could not be matched to an ICAO identifier.
+            if (warnAboutNoAirfield)
             {
                 areaBrief.Warnings.Add(new PlanningWarning(
                     Guid.NewGuid(),

@@ -113,7 +113,7 @@ namespace Garvelix.PelroZo.Briefing
         {
             // Starts as a warning; cleared only when an ICAO aerodrome is found or when the
             // position resolves to a known waypoint.
-            bool success = true; // whether to warn that no aerodrome was found
+            bool warnAboutNoAirfield = true;
 
             // Searches within a distance of 1 of the position for an aerodrome.
             Aerodrome ad = waypointManager.AerodromeManager.FindNearest(aerodromePosition, 1);
@@ -161,12 +161,12 @@ namespace Garvelix.PelroZo.Briefing
                 else
                 {
                     // The airfield does not have an ICAO identifier
-                    success = false;
+                    warnAboutNoAirfield = false;
                 }
             }
             else if (waypointManager.ResolveWaypoint(aerodromePosition) != null)
             {
-                success = false; // position resolves to a known waypoint
+                warnAboutNoAirfield = false; // position resolves to a known waypoint
             }
 
             // Include any NOTAM within 5 nm of the airfield
@@ -186,7 +186,7 @@ namespace Garvelix.PelroZo.Briefing
                 }
             }
 
-            return success;
+            return warnAboutNoAirfield;
         }
 
         /// <summary>

@@ -246,7 +246,7 @@ namespace Garvelix.PelroZo.Briefing {
 
 			private IEnumerable<Aviation.Weather.CloudInformation> clouds;
 
-			private Aviation.Weather.CloudCoverageDescription ccd;
+			private Aviation.Weather.CloudCoverageDescription cloudCoverage;
 
 			private int textHeight;
 
@@ -256,10 +256,10 @@ namespace Garvelix.PelroZo.Briefing {
 
 			private WeatherWarningOptions options = new WeatherWarningOptions();
 
-			public WeatherItem(ICollection<Aviation.Weather.WeatherInformation> weatherInformation, IEnumerable<Aviation.Weather.CloudInformation> clouds, Aviation.Weather.CloudCoverageDescription ccd) {
+			public WeatherItem(ICollection<Aviation.Weather.WeatherInformation> weatherInformation, IEnumerable<Aviation.Weather.CloudInformation> clouds, Aviation.Weather.CloudCoverageDescription cloudCoverage) {
 				this.weatherInformation = weatherInformation;
 				this.clouds = clouds;
-				this.ccd = ccd;
+				this.cloudCoverage = cloudCoverage;
 			}
 
 			public override Size Measure(Graphics graphics, int availableWidth) {
@@ -301,7 +301,7 @@ namespace Garvelix.PelroZo.Briefing {
 					// Render the weather
 					WeatherGridDrawing.DrawWeatherCell(
 						graphics, bounds, font, Drawing.TextFormattingInformation.LeftCentreTextFormat, SystemColors.WindowText,
-						this.weatherInformation, this.clouds, this.ccd, this.columns
+						this.weatherInformation, this.clouds, this.cloudCoverage, this.columns
 					);
 				}
 			}

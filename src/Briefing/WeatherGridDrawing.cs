@@ -198,7 +198,7 @@ namespace Garvelix.PelroZo.Briefing
 		/// <summary>
 		/// Draws the information necessary for the WeatherGrid 'Weather' cell.
 		/// </summary>
-		public static void DrawWeatherCell(Graphics graphics, Rectangle bounds, Font font, TextFormattingInformation textFormat, Color foreColor, ICollection<WeatherInformation> weatherInformation, IEnumerable<CloudInformation> clouds, CloudCoverageDescription ccd, int columns)
+		public static void DrawWeatherCell(Graphics graphics, Rectangle bounds, Font font, TextFormattingInformation textFormat, Color foreColor, ICollection<WeatherInformation> weatherInformation, IEnumerable<CloudInformation> clouds, CloudCoverageDescription cloudCoverage, int columns)
 		{
 			int lineHeight = IndependentText.MeasureText(graphics, "abcdefghijklmnopqrstuvwxyz", font, textFormat).Height;
 			// columns must be non-zero. Entries go left to right and wrap to a new line after

@@ -248,7 +248,7 @@ namespace Garvelix.PelroZo.Planning
 		private static Waypoint PickWaypoint(List<Waypoint> results, EarthPosition lastPosition)
 		{
 			bool containsVor = false;
-			bool containsHighApproachLevel = false;
+			bool containsNdb = false;
 			foreach (Waypoint w in results)
 			{
 				RadioAid ra = w as RadioAid;
@@ -260,14 +260,14 @@ namespace Garvelix.PelroZo.Planning
 					}
 					else if(ra.Type == RadioAidType.Ndb)
 					{
-						containsHighApproachLevel = true;
+						containsNdb = true;
 					}
 				}
 			}
 
 			// The cast below holds because both results are radio aids whenever this pair test
 			// passes.
-			if (containsHighApproachLevel && containsVor && results.Count == 2 && GreatCircle.CalculateDistance(results[0].Position, results[1].Position) < 10.0)
+			if (containsNdb && containsVor && results.Count == 2 && GreatCircle.CalculateDistance(results[0].Position, results[1].Position) < 10.0)
 			{
 				if (((RadioAid)results[0]).IsVor)
 				{

@@ -47,15 +47,15 @@ namespace Garvelix.PelroZo.Planning
             journey.Start.Position = fromPosition;
             if (route.Length > 0)
             {
-                string planningDescription, comments;
-                int plannedCruisingAltitude;
-                // The parsed plan supplies its own legs between the two positions; the parsed
-                // description and comments are not used here.
-                foreach (RhumbLineLeg leg in FlightPlanImporter.ParseFlightPlan(route, dataManager, fromPosition, toPosition, out plannedCruisingAltitude, out planningDescription, out comments))
+                string errors, warnings;
+                int minimumAltitude;
+                // The parsed plan supplies its own legs between the two positions; the parse
+                // errors and warnings are not used here.
+                foreach (RhumbLineLeg leg in FlightPlanImporter.ParseFlightPlan(route, dataManager, fromPosition, toPosition, out minimumAltitude, out errors, out warnings))
                     journey.Legs.Add(leg);
-                // The filed cruising altitude only ever raises the journey level, never lowers it.
-                if (plannedCruisingAltitude > journey.Level.GetAltitude(0))
-                    journey.Level = new VerticalPosition(plannedCruisingAltitude);
+                // The parsed minimum altitude only ever raises the journey level, never lowers it.
+                if (minimumAltitude > journey.Level.GetAltitude(0))
+                    journey.Level = new VerticalPosition(minimumAltitude);
             }
             else
             {
