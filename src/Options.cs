@@ -55,7 +55,7 @@ namespace Garvelix.PelroZo
 					
 					if (line.StartsWith("["))
 					{
-						string currentElemLevel2Name = line.Substring(1, line.Length - 2);
+						string sectionName = line.Substring(1, line.Length - 2);
 						
 						// Loops because the nested reader stops at the next header and hands its
 						// name back, so one header read can chain through many sections.
@@ -63,12 +63,12 @@ namespace Garvelix.PelroZo
 						{
 							// NonPublic is needed here because TimerService is internal; section
 							// lookup must match the flags SerializeOptions uses to write them.
-							PropertyInfo prop = options.GetType().GetProperty(currentElemLevel2Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
+							PropertyInfo prop = options.GetType().GetProperty(sectionName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
 							if (prop == null)
 								break;
 							
-							object currentElemLevel2 = prop.GetValue(options, null);
-							CustomSerializedOptions custom = currentElemLevel2 as CustomSerializedOptions;
+							object section = prop.GetValue(options, null);
+							CustomSerializedOptions custom = section as CustomSerializedOptions;
 							if (custom != null)
 							{
 								// A custom section consumes its own lines; after it the outer loop
@@ -78,8 +78,8 @@ namespace Garvelix.PelroZo
 							}
 							else
 							{
-								DeserializeOptions(reader, currentElemLevel2, out currentElemLevel2Name);
-								if (currentElemLevel2Name == null)
+								DeserializeOptions(reader, section, out sectionName);
+								if (sectionName == null)
 									break;
 							}
 						}
@@ -134,18 +134,18 @@ namespace Garvelix.PelroZo
 			
 			using (StreamWriter writer = new StreamWriter(path, false, Encoding.UTF8))
 			{
-				foreach (PropertyInfo elemLevel1 in options.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic))
+				foreach (PropertyInfo sectionProperty in options.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic))
 				{
-					object elemLevel2 = elemLevel1.GetValue(options, null);
+					object section = sectionProperty.GetValue(options, null);
 					// Header is written even when the section has no writable values, so loading
 					// still finds it.
-					writer.WriteLine("[" + elemLevel1.Name + "]");
+					writer.WriteLine("[" + sectionProperty.Name + "]");
 
-					CustomSerializedOptions custom = elemLevel2 as CustomSerializedOptions;
+					CustomSerializedOptions custom = section as CustomSerializedOptions;
 					if (custom != null)
 						custom.Serialize(environment, writer);
 					else
-						SerializeOptions(writer, elemLevel1.Name, elemLevel2);
+						SerializeOptions(writer, sectionProperty.Name, section);
 				}
 			}
 		}
