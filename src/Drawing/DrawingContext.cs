@@ -89,7 +89,7 @@ namespace Garvelix.PelroZo.Drawing
 		/// <param name="pen">The drawing pen.</param>
 		public void DrawArrow(PelroZoBrush fillBrush, PointF basePoint, PointF tipPoint, float shaftThickness, float capWidth, float capLength, PelroZoPen pen)
 		{
-			float angle = (float)PolygonUtilities.GetAngleBetween(basePoint, tipPoint);
+			float angle = PolygonUtilities.GetAngleBetween(basePoint, tipPoint);
 			float size = PolygonUtilities.CalculateDistance(basePoint, tipPoint);
 			// For example, a base-to-tip distance of 20 with capLength 15 clamps the cap to 10.
 			capLength = Math.Min(capLength, size * 0.5f);						// Don't let the cap length exceed half the size
@@ -123,7 +123,7 @@ namespace Garvelix.PelroZo.Drawing
 		/// <param name="thickness">The thickness.</param>
 		public void DrawArrow(Color color, PointF basePoint, PointF tipPoint, float thickness)
 		{
-			float angle = (float)PolygonUtilities.GetAngleBetween(basePoint, tipPoint);
+			float angle = PolygonUtilities.GetAngleBetween(basePoint, tipPoint);
 			float size = PolygonUtilities.CalculateDistance(basePoint, tipPoint);
 
 			// The cap is three thicknesses long but never more than half the arrow. With length 40
@@ -189,7 +189,7 @@ namespace Garvelix.PelroZo.Drawing
 		/// </summary>
 		public void DrawText(string text, Font font, Rectangle bounds, TextHAlign hAlign, TextVAlign vAlign, bool allowWrap, Color foreColor, Color shadowColor)
 		{
-			IndependentText.DrawText(graphics, text, font, Rectangle.Round(bounds), hAlign, vAlign, allowWrap, foreColor, shadowColor);
+			IndependentText.DrawText(graphics, text, font, bounds, hAlign, vAlign, allowWrap, foreColor, shadowColor);
 		}
 
 		/// <summary>

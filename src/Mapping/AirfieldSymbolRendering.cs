@@ -192,7 +192,7 @@ namespace Garvelix.PelroZo.Mapping
                     case AirfieldPrimaryTrafficType.Glider:
                         // The letter font is fitted to half the symbol width. If no font fits, no
                         // letter is drawn.
-                        using (Font font = IndependentText.CreateFontToFitWidth ((Graphics)graphics, "Tahoma", FontStyle.Regular, bounds.Width * 0.5f, "G"))
+                        using (Font font = IndependentText.CreateFontToFitWidth (graphics, "Tahoma", FontStyle.Regular, bounds.Width * 0.5f, "G"))
                         {
                             if (font != null)
                             {
@@ -202,7 +202,7 @@ namespace Garvelix.PelroZo.Mapping
                         break;
 
                     case AirfieldPrimaryTrafficType.BusinessHub:
-                        using (Font font = IndependentText.CreateFontToFitWidth((Graphics)graphics, "Tahoma", FontStyle.Regular, bounds.Width * 0.5f, "B"))
+                        using (Font font = IndependentText.CreateFontToFitWidth(graphics, "Tahoma", FontStyle.Regular, bounds.Width * 0.5f, "B"))
                         {
                             if (font != null)
                             {

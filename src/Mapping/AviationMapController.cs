@@ -205,8 +205,8 @@ namespace Garvelix.PelroZo.Mapping
 
             // A 400 by 300 view gives ahead bounds of 1200 by 900.
             aheadProjection.ClientBounds = new RectangleF(
-                (float)0,
-                (float)0,
+                0,
+                0,
                 aheadProjection.ClientBounds.Width * 3,
                 aheadProjection.ClientBounds.Height * 3);
 

@@ -395,7 +395,7 @@ namespace Garvelix.PelroZo.Mapping
         bool TryDrawLabelAgainstPolygonEdge( DrawingContext context, MapLabel label, string text, Font font, Size textSize, PolygonEdge edge, int edgePadding )
         {
             // Get angle of the label (calculate angle between the edge start and end)
-            float angle = ( float ) PolygonUtilities.GetAngleBetween( edge.Point1, edge.Point2 );
+            float angle = PolygonUtilities.GetAngleBetween( edge.Point1, edge.Point2 );
 
             PointF radiusVector = PolygonUtilities.GetCirclePoint( PointF.Empty, textSize.Height, angle + 90 );
             // Rounding up the perpendicular offset makes the box at least the full text height,

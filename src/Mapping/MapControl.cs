@@ -1165,7 +1165,7 @@ namespace Garvelix.PelroZo.Mapping
 
             // Need to rotate and resize, So if the buffers aren't an exact match, draw something to show redrawing is taking place.
 
-            float rotationAngle = (float)PolygonUtilities.GetAngleBetween(availableTopLeft, availableTopRight) - 90;
+            float rotationAngle = PolygonUtilities.GetAngleBetween(availableTopLeft, availableTopRight) - 90;
             
             rotationAngle = -rotationAngle;
 

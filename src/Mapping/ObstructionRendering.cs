@@ -110,7 +110,7 @@
  
          private static void DrawObstructionLink(DrawingContext context, PointF startPoint, PointF finishPoint, float startHeight, float finishHeight, float dotThickness, PelroZoPen linkPen)
          {
-             float angle = (float)PolygonUtilities.GetAngleBetween(startPoint, finishPoint);
+             float angle = PolygonUtilities.GetAngleBetween(startPoint, finishPoint);
              float distance = PolygonUtilities.CalculateDistance(startPoint, finishPoint);
  
              PointF control1 = PolygonUtilities.GetCirclePoint(startPoint, distance * .25, angle);
@@ -156,8 +156,8 @@
  			{
  				PointF linkEnd = e.Projection.WorldToLocalPlatform(obstruction.ConnectedTo.Position);
  
- 				angleToNextTower = (float) PolygonUtilities.GetAngleBetween(location, linkEnd);
- 				distanceBetweenTowers = (float) PolygonUtilities.CalculateDistance(location, linkEnd);
+ 				angleToNextTower = PolygonUtilities.GetAngleBetween(location, linkEnd);
+ 				distanceBetweenTowers = PolygonUtilities.CalculateDistance(location, linkEnd);
  				
  				float width = Math.Max(ScaledRendering.MMPrecise(.33f), 1);
  				

@@ -37,7 +37,7 @@ namespace Garvelix.PelroZo.Mapping {
 					float d = PolygonUtilities.CalculateDistance(fromPoint, point);
 					// The angle runs from the new position back to the true position, so the arrow
 					// points at where the beacon really is.
-					float degrees = (float) PolygonUtilities.GetAngleBetween(point, fromPoint);
+					float degrees = PolygonUtilities.GetAngleBetween(point, fromPoint);
 					// The arrow spans the middle third of the gap and grows with distance, but is
 					// never thinner than 2.
 					float thickness = Math.Max(d * 0.1f, 2f);

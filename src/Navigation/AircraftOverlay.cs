@@ -283,7 +283,7 @@ namespace Garvelix.PelroZo.Navigation {
 			float heading;
 			if (draggingMode == 1) {
 				if (draggingPositions.Count >= 2) {
-					heading = (float) PolygonUtilities.GetAngleBetween(draggingPositions[0], draggingPositions[draggingPositions.Count - 1]) + projection.Rotation;
+					heading = PolygonUtilities.GetAngleBetween(draggingPositions[0], draggingPositions[draggingPositions.Count - 1]) + projection.Rotation;
 				}
 				else {
 					heading = (float) navigationData.Heading;

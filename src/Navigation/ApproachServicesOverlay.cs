@@ -638,7 +638,7 @@ namespace Garvelix.PelroZo.Navigation
             float capLength, 
             PelroZoPen pen)
         {
-            float angle = (float)PolygonUtilities.GetAngleBetween(basePoint, tipPoint);
+            float angle = PolygonUtilities.GetAngleBetween(basePoint, tipPoint);
             float length = PolygonUtilities.CalculateDistance(basePoint, tipPoint);
 
             // Adjust the cap length if the arrow is too small.

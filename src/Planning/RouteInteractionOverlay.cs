@@ -1292,7 +1292,7 @@ namespace Garvelix.PelroZo.Planning
 		{
 			// The route width is recovered from the polygon itself, because the first and last
 			// points are the two sides at the start (see CreateRoutePolygon).
-			float thickness = (float)PolygonUtilities.CalculateDistance(polygon[0], polygon[polygon.Length - 1]);
+			float thickness = PolygonUtilities.CalculateDistance(polygon[0], polygon[polygon.Length - 1]);
 
 			if (hot)
 			{
