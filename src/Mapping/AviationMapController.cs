@@ -199,9 +199,6 @@ namespace Garvelix.PelroZo.Mapping
             }
 
             MercatorProjection aheadProjection = this.mapView.Projection.Clone();
-            e.PixelSize = new Size(
-                (int)Math.Ceiling(aheadProjection.ClientBounds.Width * 3),
-                (int)Math.Ceiling(aheadProjection.ClientBounds.Height * 3));
 
             // A 400 by 300 view gives ahead bounds of 1200 by 900.
             aheadProjection.ClientBounds = new RectangleF(
@@ -209,6 +206,9 @@ namespace Garvelix.PelroZo.Mapping
                 0,
                 aheadProjection.ClientBounds.Width * 3,
                 aheadProjection.ClientBounds.Height * 3);
+            e.PixelSize = new Size(
+                (int)Math.Ceiling(aheadProjection.ClientBounds.Width),
+                (int)Math.Ceiling(aheadProjection.ClientBounds.Height));
 
             e.AheadProjection = aheadProjection;
         }
