@@ -234,13 +234,13 @@ namespace Garvelix.PelroZo.Tests
                     writer.Write("StartEpoch");
                     writer.Write(((DateTime)epochs[i]).ToFileTimeUtc());
                     writer.Write(3);
+                    byte[] grid = (byte[])epochs[i + 1];
                     foreach (string[] level in new[] { new[] { "A", "3000" }, new[] { "F", "100" } })
                     {
                         writer.Write("WindData");
                         writer.Write(level[0]);
                         writer.Write(level[1]);
                         writer.Write(1.0); writer.Write(1.0);
-                        byte[] grid = (byte[])epochs[i + 1];
                         writer.Write((long)grid.Length);
                         writer.Write(grid);
                     }
