@@ -30,20 +30,25 @@ namespace Garvelix.PelroZo.Tests
                 1100, 30, RunwaySurfaceType.Asphalt, true, 0, null);
         }
 
-        private static Aerodrome MakeAerodrome(IEnumerable<Runway> runways, IEnumerable<RadioStation> frequencies)
+        private static Aerodrome MakeAerodrome(IEnumerable<Runway> runways, IEnumerable<RadioStation> frequencies, string remarks = null)
         {
             return new Aerodrome("EGXY", null, "Testfield", Field, 300, AirfieldPrimaryTrafficType.Mixed, AirfieldOwnership.Civilian,
-                AirfieldAvailability.Public, runways, frequencies, null, null, null, null, null, null, null, null, null);
+                AirfieldAvailability.Public, runways, frequencies, null, null, null, null, null, null, null, remarks, null);
+        }
+
+        private static ApproachPlatePrinter NewPrinter(DataManager dataManager, Aerodrome airfield)
+        {
+            // The program's own PrintAction shares its full name with System.Drawing's, so it is
+            // taken from the constructor.
+            Type printAction = typeof(ApproachPlatePrinter).GetConstructors()[0].GetParameters()[3].ParameterType;
+            return (ApproachPlatePrinter)Activator.CreateInstance(typeof(ApproachPlatePrinter),
+                PrintingOptions.Screen, dataManager, airfield, Enum.Parse(printAction, "PrintToScreen"), 96);
         }
 
         // Renders the aerodrome's info pages as the static info window does, and counts the dark pixels.
         private static int RenderInk(DataManager dataManager, Aerodrome airfield, out int pages)
         {
-            // The program's own PrintAction shares its full name with System.Drawing's, so it is
-            // taken from the constructor.
-            Type printAction = typeof(ApproachPlatePrinter).GetConstructors()[0].GetParameters()[3].ParameterType;
-            ApproachPlatePrinter printer = (ApproachPlatePrinter)Activator.CreateInstance(typeof(ApproachPlatePrinter),
-                PrintingOptions.Screen, dataManager, airfield, Enum.Parse(printAction, "PrintToScreen"), 96);
+            ApproachPlatePrinter printer = NewPrinter(dataManager, airfield);
             printer.BeginPrint();
             printer.SkipMap();
             int ink = 0;
@@ -84,6 +89,22 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Equal(1, pagesWith);
                 Assert.True(without > 0);
                 Assert.True(with > without * 1.1, with + " vs " + without);
+
+                // Remarks taller than a page start the next page below its title, and run off it
+                // there rather than asking for pages without end.
+                int pagesWithRemarks;
+                RenderInk(dataManager, MakeAerodrome(null, null, string.Join(" ", Enumerable.Repeat("Noise abatement procedures apply to all departures.", 150))), out pagesWithRemarks);
+                Assert.Equal(2, pagesWithRemarks);
+
+                // A reporting point's nearest VOR is the one nearest the point, not the aerodrome.
+                dataManager.WaypointManager.RadioAidManager.AddLooseItems(new[] {
+                    new RadioAid("NER", "Near", GreatCircle.CalculatePosition(Field, 90, 5), RadioAidType.VorWithDme, 0, 0, 112.5m, 100),
+                    new RadioAid("FAR", "Far", GreatCircle.CalculatePosition(Field, 0, 40), RadioAidType.VorWithDme, 0, 0, 113.5m, 100) });
+                VisualReportingPoint point = new VisualReportingPoint(GreatCircle.CalculatePosition(Field, 0, 35), "NTH", "North Point",
+                    VisualReportingPointType.Visual, WaypointFlags.None, "EGXY");
+                TableCell[] cells = (TableCell[])typeof(ApproachPlatePrinter).GetMethod("CreateVrpCells", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(NewPrinter(dataManager, MakeAerodrome(null, null)), new object[] { point });
+                Assert.StartsWith("FAR ", cells[3].Text);
             }
         }
 

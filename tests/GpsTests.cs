@@ -147,6 +147,12 @@ namespace Garvelix.PelroZo.Tests
                 Assert.Equal(30f, data.Heading);
                 Assert.Equal(48.133967, data.Position.LatitudeInDegrees, 6);
                 Assert.Equal(-11.5, data.Position.LongitudeInDegrees, 6);
+
+                // A sentence that passes its checksum but cannot be read is reported once and
+                // dropped: the sentence that follows it in a later read still moves the data.
+                Assert.Throws<TargetInvocationException>(() => Feed(port, "$GPRMC,123522.00,A,48x9.038,N,01129.000,W,050.0,030.0,230324,003.1,W*10\r\n"));
+                Feed(port, "$GPRMC,123523.00,A,4810.038,N,01128.000,W,060.0,030.0,230324,003.1,W*53\r\n");
+                Assert.True(program.Until(() => data.Speed == 60f, 5));
             }
         }
 

@@ -97,6 +97,29 @@ namespace Garvelix.PelroZo.Tests
             public Shown(RhumbLineLeg leg) { Start = leg.Start.Position; Finish = leg.Finish.Position; Distance = leg.Distance; Track = leg.Track; }
         }
 
+        // A typed route's point given by bearing and distance from a named point: the bearing is
+        // magnetic, as from a VOR, so the point lies on the true bearing the declination there gives.
+        [Fact]
+        public void TypedRouteBearingFromANamedPointIsMagnetic()
+        {
+            using (ProgramStart program = new ProgramStart())
+            {
+                DataManager dataManager = program.Environment.DataManager;
+                EarthPosition point = new EarthPosition(-70.0, 45.0);
+                dataManager.WaypointManager.InstrumentReportingPointManager.AddLooseItems(new[] { new InstrumentReportingPoint("BOSOX", point) });
+                int minimumAltitude;
+                string errors, warnings;
+                RhumbLineLeg[] legs = FlightPlanImporter.ParseFlightPlan("BOSOX090020", dataManager, GreatCircle.CalculatePosition(point, 270, 50),
+                    GreatCircle.CalculatePosition(point, 90, 100), out minimumAltitude, out errors, out warnings);
+
+                MagneticDeclinationWarning warning;
+                float declination = dataManager.MagneticDeclination.CalculateDeclination(DateTime.UtcNow, 45f, -70f, 0f, out warning);
+                Assert.Equal(2, legs.Length);
+                Assert.Equal(20, GreatCircle.CalculateDistance(point, legs[0].Finish.Position), 3);
+                Assert.Equal(90 + declination, GreatCircle.CalculateHeading(point, legs[0].Finish.Position), 1);
+            }
+        }
+
         // Route View (start menu): one row per point and per leg with the leg's distance and track,
         // the total above; Insert, Remove and Reverse edit the route and the rows follow, and
         // Alternate sets the journey's alternate.

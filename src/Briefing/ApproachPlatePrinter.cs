@@ -220,11 +220,8 @@ namespace Garvelix.PelroZo.Briefing
                 }
                 else
                 {
-                    // Continuation pages are always portrait. originalY is reset after the
-                    // rotation so that DrawParagraphs can tell whether it is starting at the top
-                    // of this page.
+                    // Continuation pages are always portrait.
                     EnforcePortrait(transform, ref rectangle);
-                    originalY = rectangle.Y;
                 }
 
                 // A continuation page still gets the title and border, because titleDrawn is only
@@ -240,6 +237,9 @@ namespace Garvelix.PelroZo.Briefing
                         graphics.DrawRectangle(pen, rectangle);
                     }
                     titleDrawn = true;
+                    // originalY is reset below the title, after the rotation, so that
+                    // DrawParagraphs can tell whether it is starting at the top of this page.
+                    originalY = rectangle.Y;
                 }
 
                 if (this.printedLocation == false)
@@ -819,8 +819,8 @@ namespace Garvelix.PelroZo.Briefing
 
         List<RadioAid> GetVorDmesNearestTo(EarthPosition position)
         {
-            // Only stations that are both VOR and DME within 50 are kept. The sort is by distance
-            // from this airfield, not from the position passed in.
+            // Only stations that are both VOR and DME within 50 are kept, nearest the position
+            // first.
             List<RadioAid> results = new List<RadioAid>(this.dataManager.WaypointManager.RadioAidManager.FindWithin(position, 50.0));
             for(int i = results.Count - 1; i >= 0; i--)
             {
@@ -829,7 +829,7 @@ namespace Garvelix.PelroZo.Briefing
             }
             results.Sort(delegate(RadioAid s1, RadioAid s2)
             {
-                return GreatCircle.CalculateDistance(s1.Position, this.airfield.Position).CompareTo(GreatCircle.CalculateDistance(s2.Position, this.airfield.Position));
+                return GreatCircle.CalculateDistance(s1.Position, position).CompareTo(GreatCircle.CalculateDistance(s2.Position, position));
             });
             return results;
         }

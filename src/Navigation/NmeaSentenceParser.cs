@@ -200,8 +200,9 @@ namespace Garvelix.PelroZo.Navigation
 				catch (Exception ex)
 				{
 					// A parse failure in any handler escapes to the caller with the offending
-					// sentence in the message. The sentences after it in this buffer are not
-					// processed, and the remainder is not trimmed from the buffer.
+					// sentence in the message. The sentence is trimmed from the buffer first, so
+					// the sentences after it are processed with the next data.
+					buffer = buffer.Substring(nextSentenceStart);
 					throw new Exception("Unexpected GPS data encountered: " + sentence, ex);
 				}
 			}

@@ -97,9 +97,8 @@ namespace Garvelix.PelroZo.Navigation
 				}
 				catch
 				{
-					// A sentence the parser cannot read stays at the head of its buffer, so the
-					// buffer is cleared and reading goes on with the data that follows.
-					this.ResetBuffer();
+					// The parser has dropped the sentence it cannot read, so reading goes on with
+					// the data that follows.
 				}
 			}
 		}

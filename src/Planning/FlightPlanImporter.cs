@@ -96,11 +96,13 @@ namespace Garvelix.PelroZo.Planning
 									return GreatCircle.CalculateDistance(lastPosition, s1.Position).CompareTo(GreatCircle.CalculateDistance(lastPosition, s2.Position));
 								});
 
-								// This bearing is passed to the calculation as given, whereas the
-								// VOR branch applies the aid's declination.
+								// The bearing is magnetic, so it is made true with the declination
+								// at the point, as the VOR branch applies the aid's declination.
 								int magneticTrack = int.Parse(waypointToken.Substring(5, 3));
 								int distanceNauticalMiles = int.Parse(waypointToken.Substring(8));
-								thisWaypoint = GreatCircle.CalculatePosition(results[0].Position, magneticTrack, distanceNauticalMiles);
+								MagneticDeclinationWarning declinationWarning;
+								float declination = dataManager.MagneticDeclination.CalculateDeclination(DateTime.UtcNow, (float)results[0].Position.LatitudeInDegrees, (float)results[0].Position.LongitudeInDegrees, 0f, out declinationWarning);
+								thisWaypoint = GreatCircle.CalculatePosition(results[0].Position, magneticTrack + declination, distanceNauticalMiles);
 							}
 							else
 							{
